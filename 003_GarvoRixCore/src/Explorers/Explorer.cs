@@ -1,0 +1,8 @@
+namespace GarvoRix.Core.Explorers;
+
+/// <summary>
+/// One explorer on this device (spec: high-scores § Explorers and Exploration Save Files).
+/// Yours alone - two explorers on the one device each keep their own exploration save and their
+/// own progress.
+/// </summary>
+public sealed record Explorer(string Id, string Name);
