@@ -1,3 +1,6 @@
+/*
+ * Lists the ranks an explorer can hold, numbered from zero in the order shown.
+ */
 namespace GarvoRix.Core.Difficulty;
 
 /// <summary>
@@ -5,14 +8,13 @@ namespace GarvoRix.Core.Difficulty;
 /// </summary>
 public enum ExplorerRank
 {
-    /// <summary>The easiest title.</summary>
-    Kid,
-
     /// <summary>The default title.</summary>
     Apprentice,
 
+    Adept,
+
     /// <summary>The hardest title.</summary>
-    Wizard
+    Archmage,
 }
 
 /// <summary>Helpers for <see cref="ExplorerRank"/>.</summary>

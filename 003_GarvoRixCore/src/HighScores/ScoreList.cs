@@ -33,7 +33,7 @@ public static class ScoreListExtensions
     /// The standing that counts for a score taken at a rank; any rank other than Adept or
     /// Archmage goes on the Apprentice list.
     /// </summary>
-    public static ScoreList For(ExplorerRank rank) => rank switch
+    public static ScoreList For(this ExplorerRank rank) => rank switch
     {
         ExplorerRank.Archmage => ScoreList.Archmage,
         ExplorerRank.Adept => ScoreList.Adept,

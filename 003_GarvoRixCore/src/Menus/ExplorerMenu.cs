@@ -22,13 +22,13 @@ public static class ExplorerMenu
         ArgumentNullException.ThrowIfNull(roster);
         ArgumentNullException.ThrowIfNull(canChoose);
 
-        // For StartRun the filter passes everyone, so canChoose is never called.
+        // For NewExploration the filter passes everyone, so canChoose is never called.
         List<MenuItem> items = roster.Explorers
-            .Where(explorer => purpose == ExplorerMenuPurpose.StartRun || canChoose(explorer))
+            .Where(explorer => purpose == ExplorerMenuPurpose.NewExploration || canChoose(explorer))
             .Select(explorer => new MenuItem(explorer.Id, explorer.Name))
             .ToList();
 
-        if (purpose == ExplorerMenuPurpose.StartRun && !roster.IsFull)
+        if (purpose == ExplorerMenuPurpose.NewExploration && !roster.IsFull)
         {
             items.Add(new MenuItem(NewExplorer, "New explorer"));
         }

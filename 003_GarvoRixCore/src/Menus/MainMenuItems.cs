@@ -26,7 +26,7 @@ public static class MainMenuItems
     public const string RankPrefix = "rank-";
 
     /// <summary>
-    /// For example, "rank-Novice" gives Novice. Enum.TryParse also accepts numbers such as
+    /// For example, "rank-Apprentice" gives Apprentice. Enum.TryParse also accepts numbers such as
     /// "rank-7", so IsDefined is needed to reject values no rank declares. Matching is
     /// case-sensitive, and any other id gives null.
     /// </summary>
@@ -40,7 +40,7 @@ public static class MainMenuItems
     /// <summary>What each starting point means, under the rank item it belongs to.</summary>
     public static string Describe(ExplorerRank rank) => rank switch
     {
-        ExplorerRank.Novice => "From a single wisp. For first explorers.",
+        ExplorerRank.Apprentice => "From a single wisp. For first explorers.",
         _ => ""
     };
 

@@ -61,7 +61,7 @@ public sealed class PlayerMovement
             case CellState.Line:
                 return StepOutcome.HitOwnLine;
 
-            case CellState.Unrevealed:
+            case CellState.Empty:
                 // LastSafePosition stays on the ground the line left from, so a loss returns the
                 // player there.
                 Line.Extend(_grid, target);

@@ -243,7 +243,7 @@ public sealed class ExplorationRun
             [.. Runes.Owned],
             RerollsLeft,
             PendingRuneChoice: pending
-                ? EarnedBoon ? PendingRuneChoice.Boons : PendingRuneChoice.Cursed
+                ? EarnedBoon ? PendingRuneChoice.Boons : PendingRuneChoice.Runes
                 : PendingRuneChoice.None,
             PendingOfferRerolled: pending && _choice.OfferRerolled,
             Streak,

@@ -6,7 +6,7 @@ namespace GarvoRix.Core.Run;
 /// <summary>Where saved text is kept, by slot name.</summary>
 public interface ISaveStore
 {
-    string Read(string slot);
+    string? Read(string slot);
 
     void Write(string slot, string content);
 

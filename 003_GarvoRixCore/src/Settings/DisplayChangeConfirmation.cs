@@ -13,6 +13,14 @@ public sealed class DisplayChangeConfirmation
     /// <summary>How long the player has to confirm.</summary>
     public const double TimeoutSeconds = 30.0;
 
+    /// <summary>Starts the countdown on a change from <paramref name="previous"/> to <paramref name="proposed"/>.</summary>
+    public DisplayChangeConfirmation(GameSettings previous, GameSettings proposed)
+    {
+        Previous = previous;
+        Proposed = proposed;
+        SecondsLeft = TimeoutSeconds;
+    }
+
     public GameSettings Previous { get; }
 
     public GameSettings Proposed { get; }

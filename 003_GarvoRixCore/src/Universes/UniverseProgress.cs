@@ -22,7 +22,7 @@ public sealed record UniverseProgress(
     IReadOnlyList<GridPosition> Line,
     PlayerProgress Player,
     IReadOnlyList<WispProgress> Wisps,
-    SpellProgress Spells,
+    SpellProgress? Spells,
     int RandomDraws = 0,
     bool LifeLostHere = false);
 

@@ -81,7 +81,7 @@ public sealed class UniverseSession : ISpellWorld
     public PlayfieldSimulation Simulation { get; }
     public UniverseTimer Timer { get; }
     public SpellSystem? Spells { get; }
-    public UniverseState State { get; private set; } = UniverseState.Ready;
+    public UniverseState State { get; private set; } = UniverseState.WaitingForFirstMove;
     public int Lives => _lives.Count;
 
     /// <summary>What it takes to win this universe - normally <see cref="UniverseSettings.WinPercent"/>,
@@ -106,7 +106,7 @@ public sealed class UniverseSession : ISpellWorld
     /// True before the first move of a fresh round and after restoring a started one; either way
     /// the next non-None direction is what gets things moving.
     /// </summary>
-    public bool AwaitsFirstMove => State == UniverseState.Ready || IsHeldUntilMove;
+    public bool AwaitsFirstMove => State == UniverseState.WaitingForFirstMove || IsHeldUntilMove;
 
     /// <param name="streak">how many universes in a row this run has closed - the Glory multiplier for it</param>
     /// <param name="gloryMultiplier">the computed multiplier for that streak</param>
@@ -130,7 +130,7 @@ public sealed class UniverseSession : ISpellWorld
     /// </summary>
     public UniverseProgress CaptureProgress()
     {
-        var started = State != UniverseState.Ready;
+        var started = State != UniverseState.WaitingForFirstMove;
         var remaining = Timer.RemainingSeconds;
         var hold = Timer.HoldSeconds;
         var win = WinPercent;
@@ -157,7 +157,7 @@ public sealed class UniverseSession : ISpellWorld
     public void RestoreProgress(UniverseProgress progress)
     {
         ArgumentNullException.ThrowIfNull(progress);
-        if (State != UniverseState.Ready
+        if (State != UniverseState.WaitingForFirstMove
             || progress.WinPercent < 1 || progress.WinPercent > 100
             || progress.ClosedLines < 0 || progress.GrandSweeps < 0
             || progress.GrandSweeps > progress.ClosedLines
@@ -208,7 +208,7 @@ public sealed class UniverseSession : ISpellWorld
         }
         // In a fresh round the first non-None direction starts the round and the clock; before it,
         // the simulation still updates, but Tick does nothing because the timer isn't running.
-        if (State == UniverseState.Ready && direction != Direction.None)
+        if (State == UniverseState.WaitingForFirstMove && direction != Direction.None)
         {
             State = UniverseState.Playing;
             Timer.Start();
