@@ -229,7 +229,7 @@ public sealed class ExplorationRun
         // records universe 6 with a pending choice, since 5 % 5 == 0.
         var pending = beforeUniverse ? HasRuneChoiceAhead : IsRuneChoiceBeforeUniverse;
 
-        // The pending kind is Boons when a boon was earned and Cursed otherwise. The rerolled flag
+        // The pending kind is Boons when a boon was earned and Runes otherwise. The rerolled flag
         // is only recorded alongside a pending choice, so Resume reopens it from the reroll
         // stream.
         return new(
