@@ -80,7 +80,7 @@ public sealed record UniverseLayout(
         ThemeProfile profile = ThemeCatalog.For(theme);
         // Profiles with a known setting keep Classic's mountains and zero shore, and draw only
         // script, horizon, variant, ocean and focus.
-        if (profile.Setting != ModelSetting.Unknown)
+        if (profile.Setting != ThemeSetting.Land)
         {
             // This uses the same salt as the general path, so the script is drawn from an
             // identical stream position in both.
@@ -141,7 +141,7 @@ public sealed record UniverseLayout(
         // If the drawn variant does not offer the drawn terrain, the whole choice is rerun from
         // the same seed with that variant fixed. The retry passes a variant, so this recursion
         // happens at most once.
-        if (variant is null && !profile.TerrainsFor(layout.Variant).Any(option => option.Terrain == terrain))
+        if (variant is null && !profile.TerrainsFor(layout.Variant).Any(option => option.Kind == terrain))
             return Choose(seed, theme, time, layout.Variant);
 
         UniverseLayout ready = layout with { Variant = variant ?? layout.Variant };
@@ -156,7 +156,7 @@ public sealed record UniverseLayout(
         // or the default pool when the theme names none.
         RidgeStyle ridges = (profile.Setting, layout.Terrain) switch
         {
-            (not ModelSetting.Unknown, _) => RidgeStyle.Classic,
+            (not ThemeSetting.Land, _) => RidgeStyle.Classic,
             (_, Terrain.Plains) => Pick(r, [(RidgeStyle.Classic, 3), (RidgeStyle.Rolling, 3), (RidgeStyle.Open, 1)]),
             (_, Terrain.Mesas) => RidgeStyle.Classic,
             _ => Pick(r, profile.RidgesFor(layout.Variant) ?? [(RidgeStyle.Classic, 6), (RidgeStyle.Alpine, 2), (RidgeStyle.Rolling, 2),
@@ -183,7 +183,7 @@ public sealed record UniverseLayout(
 
     /// <summary>The colour-script's own distribution for the hour: which light the seed reaches
     /// for. <c>Natural</c> stays the commonest at every hour; the others come in by time of day,
-    /// and <c>AuroraGreen</c> only by day under a theme with a sky.</summary>
+    /// and <c>AlpineWhite</c> only by day under a theme with a sky.</summary>
     private static ColourScript PickScript(IRandomSource r, ThemeProfile profile, TimeOfDay time) =>
         Pick(r, [
         (ColourScript.Natural, 12),
@@ -192,7 +192,7 @@ public sealed record UniverseLayout(
         (ColourScript.BlossomPink, time == TimeOfDay.Night ? 0 : 1),
         (ColourScript.VioletDream, 1),
         (ColourScript.IceCyan, time == TimeOfDay.Day ? 1 : 0),
-        (ColourScript.AuroraGreen, time == TimeOfDay.Day && profile.HasSky ? 1 : 0),
+        (ColourScript.AlpineWhite, time == TimeOfDay.Day && profile.HasSky ? 1 : 0),
         (ColourScript.StormSlate, time == TimeOfDay.Night ? 0 : 1),
         (ColourScript.EmeraldShade, time == TimeOfDay.Night ? 0 : 1),
         (ColourScript.AbyssTeal, time != TimeOfDay.Day ? 1 : 0),

@@ -6,7 +6,6 @@
  * that cast, and stone, foliage and accent never pass through it. The palette depends only on the
  * recipe, so an equal recipe gives an equal palette.
  */
-using GarvoRix.Core.Themes;
 using GarvoRix.Universe.Themes;
 
 namespace GarvoRix.Universe;
@@ -46,8 +45,8 @@ public sealed record UniversePalette(
         var celestial = SunOrMoon(recipe, skyHue);
         // Themes without a sky always get Normal season colours, so their ground never shows snow,
         // spring or autumn tones.
-        var (groundTop, groundBottom) = Ground(groundHue, light, profile.HasSky ? recipe.Conditions.Season : Season.Normal, hueShift);
-        var foliage = FoliageColour(foliageHue, light, profile.HasSky ? recipe.Conditions.Season : Season.Normal, hueShift);
+        var (groundTop, groundBottom) = Ground(groundHue, light, profile.HasSky ? recipe.Conditions.Season : Season.Summer, hueShift);
+        var foliage = FoliageColour(foliageHue, light, profile.HasSky ? recipe.Conditions.Season : Season.Summer, hueShift);
         var scriptLook = ColourScripts.For(recipe.Layout.Script);
         // With no script this stays the identity, so the later cast calls leave colours unchanged.
         Func<Rgb, Rgb> cast = color => color;

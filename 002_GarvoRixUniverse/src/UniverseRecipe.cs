@@ -140,7 +140,7 @@ public sealed record UniverseRecipe(
         /// Non-Normal seasons use their enum name as the title word.
         /// </summary>
         public static string ForSeason(Season season) =>
-            season == Season.Normal ? string.Empty : season.ToString();
+            season == Season.Summer ? string.Empty : season.ToString();
 
         public static string ForWeather(Weather weather) => weather switch
         {

@@ -6,9 +6,7 @@
  * source while it paints. ValueNoise supplies the seeded noise, from 0 to 1, for both the ground
  * and painting.
  */
-using GarvoRix.Core.Math;
 using GarvoRix.Core.Randomness;
-using GarvoRix.Core.Terrain;
 
 namespace GarvoRix.Universe;
 

@@ -5,7 +5,6 @@
  * Each reads the scene's palette, light side, horizon and weather, and several return early at
  * night, in winter, outside dusk or under cloud.
  */
-using GarvoRix.Core.Geometry;
 using GarvoRix.Core.Randomness;
 
 namespace GarvoRix.Universe.Detail;

@@ -8,7 +8,6 @@
  * baseV, and a smaller returned value is a taller silhouette.
  */
 using GarvoRix.Core;
-using GarvoRix.Core.Geometry;
 using GarvoRix.Core.Randomness;
 
 namespace GarvoRix.Universe.Detail;
@@ -64,12 +63,12 @@ public static class Buildings
             new Vec(outerX, top),
             new Vec(innerX, top - 0.008),
             new Vec(innerX, baseV - 0.004)
-        ], scene.Shade(wall, 0.55 * -1), boundary: 1.0);
+        ], scene.Shade(wall, 0.55 * -1), alpha: 1.0);
         // Main face with subtle vertical weathering.
         canvas.FillRect(center - half, top, center + half, baseV,
             (pu, pv) => scene.Shade(wall,
                 0.15 + (scene.Noise.Fbm(pu * aspect * 50, pv * 50, octaves: 2) - 0.5) * 0.2 -
-                (pv - top) / height * 0.25), boundary: 1.0);
+                (pv - top) / height * 0.25), alpha: 1.0);
 
         if (detailed)
         {
@@ -78,8 +77,8 @@ public static class Buildings
             {
                 // Each cornice is a lit band 4% wider than the wall on each side, with a darker
                 // line just under it; bands repeat every 0.06 and stop 0.02 above the base.
-                canvas.FillRect(center - half * 1.04, v, center + half * 1.04, v + 0.004, scene.Shade(wall, 0.45), boundary: 1.0);
-                canvas.FillRect(center - half, v + 0.004, center + half, v + 0.007, scene.Shade(wall, -0.4), boundary: 1.0);
+                canvas.FillRect(center - half * 1.04, v, center + half * 1.04, v + 0.004, scene.Shade(wall, 0.45), alpha: 1.0);
+                canvas.FillRect(center - half, v + 0.004, center + half, v + 0.007, scene.Shade(wall, -0.4), alpha: 1.0);
             }
 
             // Window grid with lit/unlit selection.

@@ -7,8 +7,6 @@
  * above a given level. All sizes are in canvas u/v units, with v growing downward, so a
  * structure's top is baseV minus its height.
  */
-using GarvoRix.Universe.Drawing;
-using GarvoRix.Universe.Rendering;
 
 namespace GarvoRix.Universe.Detail;
 

@@ -8,9 +8,7 @@
  * choice in the scene. Rubble draws nothing itself; it registers StoneBlock props on a Stage,
  * which draws them later.
  */
-using GarvoRix.Core.Geometry;
 using GarvoRix.Core.Randomness;
-using GarvoRix.Core.Rendering;
 using GarvoRix.Universe;
 using GarvoRix.Universe.Staging;
 

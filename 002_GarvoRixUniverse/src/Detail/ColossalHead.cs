@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Linq;
 using GarvoRix.Core;
 using GarvoRix.Core.Randomness;
-using GarvoRix.Simulation;
 using GarvoRix.Universe.Staging;
 
 namespace GarvoRix.Universe.Detail;
@@ -47,7 +46,7 @@ public static class ColossalHead
             return side <= 0 ? null : scene.Shade(scene.Palette.GroundTop, -0.6 * side);
         }, 0.55));
 
-        canvas.FillPolygon(head.Outline(), (pu, pv) => head.Color(scene, stone, moss, pu, pv), pixelCoverage: 1);
+        canvas.FillPolygon(head.Outline(), (pu, pv) => head.Color(scene, stone, moss, pu, pv), alpha: 1);
 
         // Crown spikes and the crest are painted after the head fill so they overlap the top of
         // the skull.

@@ -7,7 +7,6 @@
 using System;
 using GarvoRix.Core;
 using GarvoRix.Core.Randomness;
-using GarvoRix.Simulation;
 using GarvoRix.Universe.Staging;
 
 namespace GarvoRix.Universe.Detail;

@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using GarvoRix.Core;
 using GarvoRix.Core.Randomness;
-using GarvoRix.Simulation;
 using GarvoRix.Universe.Staging;
 
 namespace GarvoRix.Universe.Detail;

@@ -11,7 +11,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GarvoRix.Core.Randomness;
-using GarvoRix.Core.Vector;
 
 namespace GarvoRix.Universe.Detail;
 

@@ -8,7 +8,6 @@
 using System;
 using System.Linq;
 using GarvoRix.Core.Randomness;
-using GarvoRix.Core.Vector;
 
 namespace GarvoRix.Universe.Detail;
 

@@ -5,9 +5,6 @@
  * growth, and depth goes to Tint.Field for distance tinting. Horizontal offsets are divided by the
  * canvas aspect so shapes keep their proportions on screen.
  */
-using GarvoRix.Core.Drawing;
-using GarvoRix.Core.Geometry;
-using GarvoRix.Core.Shading;
 
 namespace GarvoRix.Universe.Detail;
 

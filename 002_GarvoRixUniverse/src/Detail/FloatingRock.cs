@@ -6,9 +6,6 @@
  * shifts every later random value. The far parameter, 0 when near, thins roots and the cap and
  * blends debris toward the haze colour.
  */
-using GarvoRix.Core.Drawing;
-using GarvoRix.Core.Geometry;
-using GarvoRix.Core.Palette;
 
 namespace GarvoRix.Universe.Detail;
 

@@ -6,8 +6,6 @@
  * changes every later tree. Vertical positions grow downward, and horizontal distances are divided
  * by the canvas aspect so that radii are measured in canvas height.
  */
-using GarvoRix.Core.Drawing;
-using GarvoRix.Core.Geometry;
 
 namespace GarvoRix.Universe.Detail;
 

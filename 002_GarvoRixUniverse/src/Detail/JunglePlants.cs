@@ -9,7 +9,6 @@
  */
 using GarvoRix.Core;
 using GarvoRix.Core.Randomness;
-using static GarvoRix.Core.Randomness.RandomExtensions;
 
 namespace GarvoRix.Universe.Detail;
 

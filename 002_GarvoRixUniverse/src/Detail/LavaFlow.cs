@@ -7,7 +7,6 @@
  */
 using GarvoRix.Core;
 using GarvoRix.Core.Randomness;
-using static GarvoRix.Core.Randomness.RandomExtensions;
 
 namespace GarvoRix.Universe.Detail;
 

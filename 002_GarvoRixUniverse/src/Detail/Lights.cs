@@ -4,7 +4,6 @@
  * scene.LightsOn; the torch always glows.
  */
 using GarvoRix.Core.Randomness;
-using GarvoRix.Universe.Generation;
 
 namespace GarvoRix.Universe.Detail;
 

@@ -7,7 +7,6 @@
  * changes what later draws from that source return.
  */
 using GarvoRix.Core.Randomness;
-using GarvoRix.Universe.Generation;
 
 namespace GarvoRix.Universe.Detail;
 

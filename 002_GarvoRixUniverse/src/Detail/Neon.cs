@@ -256,7 +256,7 @@ public static class Neon
             // frame by 0.1.
             var c = color.Lighten(line ? 0.4 : 0);
             return c.Darken(line ? 0 : 0.6 - scan - frame);
-        }, opacity: 0.45);
+        }, alpha: 0.45);
 
         // The emitter casts light on whatever is below it.
         canvas.AddGlow(new Vec(u, v), size * 1.8, color, 0.25 * GlowStrength(scene));
@@ -285,7 +285,7 @@ public static class Neon
             canvas.DrawLine(
                 new Vec(v.U - heading * trail, v.V + 0.002),
                 new Vec(v.U - heading * length, v.V + 0.002),
-                0.002, Swatches.Neon.CarTrail, opacity: 0.5);
+                0.002, Swatches.Neon.CarTrail, alpha: 0.5);
             // The body is 2 × length wide and 0.8 × length tall, centred on the car's point.
             canvas.FillRect(
                 v.U - length, v.V - length * 0.4, v.U + length, v.V + length * 0.4,

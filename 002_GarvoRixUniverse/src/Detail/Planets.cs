@@ -7,7 +7,6 @@
  */
 namespace GarvoRix.Universe.Detail;
 
-using GarvoRix.Core.Drawing;
 using GarvoRix.Core.Randomness;
 
 /// <summary>The planets and their rings: each with shading, cratering or banding,

@@ -9,7 +9,6 @@
  */
 namespace GarvoRix.Universe.Detail;
 
-using GarvoRix.Core.Drawing;
 
 /// <summary>The pools of the cave (glowing, cool), and the still water
 /// with its cached mirror image and its streams of glow.</summary>

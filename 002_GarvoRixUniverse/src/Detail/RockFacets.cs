@@ -8,7 +8,6 @@
  */
 namespace GarvoRix.Universe.Detail;
 
-using GarvoRix.Core.Drawing;
 
 /// <summary>The cave rock's facets: a Voronoi pattern in the ground's coordinates,
 /// each cell tilted, with dark gullies at the cell edges, streaks, veins and grain.</summary>

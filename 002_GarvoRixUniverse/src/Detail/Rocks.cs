@@ -8,7 +8,6 @@
  * only a source built from its seed argument.
  */
 using GarvoRix.Core;
-using GarvoRix.Core.Drawing;
 using GarvoRix.Core.Randomness;
 
 namespace GarvoRix.Universe.Detail;

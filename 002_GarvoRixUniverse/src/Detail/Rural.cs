@@ -7,7 +7,6 @@
  * a fence is built by calling it once per post in order, with null for the first post.
  */
 using GarvoRix.Core;
-using GarvoRix.Core.Drawing;
 
 namespace GarvoRix.Universe.Detail;
 

@@ -40,10 +40,10 @@ public static class Ships
             new Vec(u - sternward * half * 0.6, deckU)],
             (pu, _) => scene.Shade(hull, scene.Round(pu, u, half) * 0.3));
 
-        // Masthead is a V value, so a larger fraction gives a taller mast: the caravel's 0.85
+        // Masthead is a V value, so a larger fraction gives a taller mast: the sloop's 0.85
         // beats the others' 0.75.
-        double masthead = sheer - length * (rig == ShipRig.Caravel ? 0.85 : 0.75);
-        if (rig == ShipRig.Caravel)
+        double masthead = sheer - length * (rig == ShipRig.Sloop ? 0.85 : 0.75);
+        if (rig == ShipRig.Sloop)
         {
             Mast(canvas, u, sheer, masthead, rigging);
             // The two triangles sit just either side of the mast line, one reaching -sternward and

@@ -7,7 +7,6 @@
  * called. Airship, Chimney and ClockTower take values from the shared scene.Random, while Smoke
  * builds its own source from the recipe seed, so its drift does not depend on those draws.
  */
-using GarvoRix.Core.Interface;
 using GarvoRix.Core.Randomness;
 
 namespace GarvoRix.Universe.Detail;

@@ -4,7 +4,6 @@
  * is built through a local mapper from stone-relative offsets, x scaled by inner and aspect and y
  * measured upward from the ground line.
  */
-using GarvoRix.Core.Interface;
 
 namespace GarvoRix.Universe.Detail;
 

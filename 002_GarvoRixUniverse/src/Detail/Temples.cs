@@ -8,8 +8,6 @@
  * from scene.Random and is skipped in winter.
  */
 using GarvoRix.Core;
-using GarvoRix.Core.Geometry;
-using GarvoRix.Core.Imaging;
 using GarvoRix.Core.Randomness;
 
 namespace GarvoRix.Universe.Detail;

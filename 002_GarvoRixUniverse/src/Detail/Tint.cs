@@ -13,7 +13,7 @@ namespace GarvoRix.Universe.Detail;
 public static class Tint
 {
     /// <summary>Time-of-day tint plus distance haze; a depth of 1 keeps the colour, lower depths fade into the haze.</summary>
-    public static Rgb Field(UniverseScene scene, Rgb color, double depth)
+    public static Rgb Field(UniverseScene scene, Rgb color, double depth = 1)
     {
         UniversePalette p = scene.Palette;
         // Any time other than dusk or night leaves the colour unchanged.

@@ -5,8 +5,6 @@
  * lamps become tail lamps, round lamps become bars with a light bar between them, and the grille
  * is left out.
  */
-using GarvoRix.Universe.Linework;
-using GarvoRix.Universe.Palette;
 
 namespace GarvoRix.Universe.Detail;
 

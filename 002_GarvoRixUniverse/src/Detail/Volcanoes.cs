@@ -5,8 +5,6 @@
  * cone's width at any height. Vertical values grow downward, so topV lies above baseV.
  */
 using GarvoRix.Core.Randomness;
-using GarvoRix.Universe.Linework;
-using GarvoRix.Universe.Palette;
 
 namespace GarvoRix.Universe.Detail;
 

@@ -7,7 +7,6 @@
  * width fraction and row.
  */
 using System.Threading.Tasks;
-using GarvoRix.Universe.Palette;
 
 namespace GarvoRix.Universe.Detail;
 

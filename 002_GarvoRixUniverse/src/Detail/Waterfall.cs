@@ -7,7 +7,6 @@
  * scene.Random.
  */
 using GarvoRix.Core.Randomness;
-using GarvoRix.Universe.Palette;
 
 namespace GarvoRix.Universe.Detail;
 

@@ -33,7 +33,7 @@ public sealed class FloatingIslandsFeature : IUniverseFeature
     public static ThemeProfile Profile { get; } = new ThemeProfile(
         UniverseTheme.FloatingIslands,
         () => new FloatingIslandsFeature(),
-        new ThemeHues(0.56, 0.58, 0.07, hillV: 0.30, shoreV: 0.52, snowV: 0.18))
+        new ThemeHues(0.56, 0.58, 0.07, 0.30, 0.52, 0.18))
     {
         LayoutTitles = ["Floating Isles", "The Island Castle", "The Bridged Isles", "The Sky Ship"],
         LayoutSubjects = [Subject.Islands, Subject.Castle, Subject.Bridge, Subject.Vehicle],
@@ -515,7 +515,7 @@ public sealed class FloatingIslandsFeature : IUniverseFeature
             double fv = Math.Min(0.97, v + r.Range(0.18, 0.35));
             Rgb ice = p.SkyHorizon.Lighten(0.4).Lerp(p.Haze, far * 0.5);
             Waterfall.Fall(canvas, scene, fu, v + 0.003, fv, r.Range(0.012, 0.018) * (1 - far), ice,
-                fu < u ? -1 : 1, Liquid.Water, 0, high: true);
+                fu < u ? -1 : 1, Liquid.Water, 0, intoMist: true);
         }
 
         // The stage's filter tests only u, keeping props within 0.9 half of the centre.

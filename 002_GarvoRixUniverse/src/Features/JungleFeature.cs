@@ -3,7 +3,6 @@
  * one of four layout painters picked by the layout variant. Fireflies are added afterwards when
  * the scene has lights on and the sky is not overcast.
  */
-using GarvoRix.Core.Geometry;
 using GarvoRix.Universe.Detail;
 using GarvoRix.Universe.Features.Jungle;
 using GarvoRix.Universe.Themes;

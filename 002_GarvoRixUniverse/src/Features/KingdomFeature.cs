@@ -3,7 +3,6 @@
  * layout painters chosen by the layout variant. No lights or other effects are added after the
  * layout has painted.
  */
-using GarvoRix.Core.Geometry;
 using GarvoRix.Universe.Features.Kingdom;
 using GarvoRix.Universe.Themes;
 using GarvoRix.Universe.Variety;

@@ -7,7 +7,6 @@
  * seed. Masks opened with BeginMask are always closed by EndMask and passed straight to
  * Shore.Reflect before the next mask begins.
  */
-using GarvoRix.Core.Maths;
 using GarvoRix.Universe.Detail;
 using GarvoRix.Universe.Features.OpenSea;
 using GarvoRix.Universe.Staging;
@@ -71,7 +70,7 @@ public sealed class OpenSeaFeature : IUniverseFeature
         if (scene.IsNight || !rng.Chance(0.6)) return;
         // By day the bird colour is pulled 15% toward the sky top; at any other time the birds are
         // dark silhouettes taken from the sky top.
-        var bright = scene.Recipe.Time == Time.Day
+        var bright = scene.Recipe.Time == TimeOfDay.Day
             ? Swatches.Seabird.Lerp(scene.Palette.SkyTop, 0.15)
             : scene.Palette.SkyTop.Darken(0.55);
         // A subject left of centre (avoidU 0.3) sends the flock to u 0.62–0.85, and one at or
@@ -321,7 +320,7 @@ public sealed class OpenSeaFeature : IUniverseFeature
                 Footprint.Round(stackU, stackV, size * 0.6 / aspect, aspect),
                 (c2, s2) =>
                 {
-                    Rocks.Boulder(c2, s2, stackU, stackV, size, rock, detailed: false);
+                    Rocks.Boulder(c2, s2, stackU, stackV, size, rock, moss: false);
                     // a pale line at its foot
                     c2.FillRect(stackU - size * 0.55 / aspect, stackV - 0.002,
                         stackU + size * 0.55 / aspect, stackV + 0.002,

@@ -105,7 +105,7 @@ public sealed class RuinsFeature : IUniverseFeature
         // sequence stays the same.
         for (var i = 0; i < 6; i++)
         {
-            var palmU = baseU + (random.Chance() ? -1 : 1) * random.Range(half * 1.05, half * 1.8);
+            var palmU = baseU + (random.Chance(0.5) ? -1 : 1) * random.Range(half * 1.05, half * 1.8);
             var palmV = scene.GroundV(palmU) + random.Range(0.03, 0.1);
             var palmHeight = random.Range(0.10, 0.16);
             if (!scene.IsLandAt(palmU, 0.02))
@@ -350,7 +350,7 @@ public sealed class RuinsFeature : IUniverseFeature
 
         // Rubble is registered on the same stage before painting, so the stage orders it along
         // with the obelisks.
-        Classical.Rubble(stage, stone, 8, scaleWithGround: true);
+        Classical.Rubble(stage, stone, 8, shadow: true);
         stage.Paint();
     }
 
@@ -404,7 +404,7 @@ public sealed class RuinsFeature : IUniverseFeature
         for (var glyphV = shaftTop + 0.02; glyphV < shaftBase - 0.02; glyphV += 0.018 * scale)
         {
             var glyphHalf = half * 0.35 * (1 - (shaftBase - glyphV) / (shaftBase - shaftTop) * 0.3);
-            canvas.FillRect(u - glyphHalf, glyphV, u + glyphHalf, glyphV + 0.004 * scale, scene.Shade(stone, -0.45), blend: 0.7);
+            canvas.FillRect(u - glyphHalf, glyphV, u + glyphHalf, glyphV + 0.004 * scale, scene.Shade(stone, -0.45), alpha: 0.7);
         }
 
         if (isBroken)
@@ -440,7 +440,7 @@ public sealed class RuinsFeature : IUniverseFeature
 
             // This draw happens while the stage paints, so whether a cap gets the gilded glow
             // depends on the stream at paint time.
-            if (random.Chance())
+            if (random.Chance(0.5))
             {
                 canvas.AddGlow(new Vec(u, shaftTop - capHeight), 0.02, Swatches.Ruins.GildedTip, 0.35);
             }
@@ -466,7 +466,7 @@ public sealed class RuinsFeature : IUniverseFeature
         {
             // Columns land 0.2–0.4 from the centre on a random side. Their height is drawn only
             // when there is land, after the position draws.
-            var columnU = u + (random.Chance() ? -1 : 1) * random.Range(0.2, 0.4);
+            var columnU = u + (random.Chance(0.5) ? -1 : 1) * random.Range(0.2, 0.4);
             if (scene.IsLandAt(columnU, 0.02))
             {
                 PlaceColumn(stage, columnU, scene.GroundV(columnU) + 0.02, 0.022, random.Range(0.06, 0.16), stone);
@@ -494,7 +494,7 @@ public sealed class RuinsFeature : IUniverseFeature
                 Math.Min(0.92, baseV + random.Range(0.02, 0.07)), size * 0.85);
         }
 
-        Classical.Rubble(stage, stone, 8, scaleWithGround: true);
+        Classical.Rubble(stage, stone, 8, shadow: true);
         stage.Paint();
     }
 
@@ -535,7 +535,7 @@ public sealed class RuinsFeature : IUniverseFeature
         canvas.FillRect(u - plinthHalf, plinthTop, u + plinthHalf, baseV,
             (pu, pv) => Classical.Weathered(scene, pu, pv, stone, u, plinthHalf, aspect));
         canvas.FillRect(u - plinthHalf, plinthTop, u + plinthHalf, plinthTop + 0.005, scene.Shade(stone, 0.45));
-        canvas.FillRect(u - plinthHalf * 0.7, plinthTop + size * 0.06, u + plinthHalf * 0.7, plinthTop + size * 0.08, scene.Shade(stone, -0.35), blend: 0.6);
+        canvas.FillRect(u - plinthHalf * 0.7, plinthTop + size * 0.06, u + plinthHalf * 0.7, plinthTop + size * 0.08, scene.Shade(stone, -0.35), alpha: 0.6);
 
         // Both legs share the same widths, and the foot block extends 1.3 times further on the +
         // side.
@@ -568,7 +568,7 @@ public sealed class RuinsFeature : IUniverseFeature
             canvas.FillPolygon(shin, (pu, pv) => Classical.Weathered(scene, pu, pv, stone, legU, thigh, aspect, 0.05));
 
             canvas.DrawLine(new Vec(legU - kneeHalf * 0.6, kneeV), new Vec(legU + kneeHalf * 0.6, kneeV + 0.004),
-                0.003, scene.Shade(stone, -0.5), blend: 0.6);
+                0.003, scene.Shade(stone, -0.5), alpha: 0.6);
 
             // -sign points each foot outward, away from the other leg.
             StoneFoot.Paint(canvas, scene, stone, legU, plinthTop, size, -sign);
@@ -584,7 +584,7 @@ public sealed class RuinsFeature : IUniverseFeature
         stage.PlaceFixed(
             PropKind.Standing,
             Footprint.Round(u, baseV, width * 0.65, stage.Aspect),
-            (c, s) => Classical.Column(c, s, u, baseV, width, height, fluted: true, stone),
+            (c, s) => Classical.Column(c, s, u, baseV, width, height, broken: false, stone),
             new ShadowCast(0.26));
     }
 
@@ -692,7 +692,7 @@ public sealed class RuinsFeature : IUniverseFeature
                 new ShadowCast(0.26));
         }
 
-        Classical.Rubble(stage, stone, 6, scaleWithGround: true);
+        Classical.Rubble(stage, stone, 6, shadow: true);
         stage.Paint();
     }
 
@@ -759,7 +759,7 @@ public sealed class RuinsFeature : IUniverseFeature
                 new ShadowCast(0.24));
         }
 
-        Classical.Rubble(stage, stone, 8, scaleWithGround: true);
+        Classical.Rubble(stage, stone, 8, shadow: true);
         stage.Paint();
     }
 
@@ -787,7 +787,7 @@ public sealed class RuinsFeature : IUniverseFeature
         // passed to the fallen drums.
         var grass = scene.IsWinter ? null : (Rgb?)palette.GroundTop.Lerp(palette.Foliage, 0.4);
 
-        random.Chance();
+        random.Chance(0.5);
         var templeU = scene.FocusU;
         // A temple in the left half puts the arch at u 0.66–0.8, otherwise at 0.2–0.34. The arch
         // is only placed when there is land and no lake within 0.08.
@@ -804,7 +804,7 @@ public sealed class RuinsFeature : IUniverseFeature
                 PropKind.Structure,
                 new Footprint(archU, archV, 0.1, 0.03),
                 (c, s) => Classical.Arch(c, s, archU, archV, stone),
-                new ShadowCast(0.26, Came: 0.03));
+                new ShadowCast(0.26, Deepest: 0.03));
         }
 
         var templeV = scene.GroundV(templeU) + 0.035;
@@ -813,7 +813,7 @@ public sealed class RuinsFeature : IUniverseFeature
             PropKind.Structure,
             new Footprint(templeU, templeV, 0.17 * scene.Scale + 0.024, 0.05),
             (c, s) => Classical.Temple(c, s, templeU, templeV, stone),
-            new ShadowCast(0.24, Came: 0.05));
+            new ShadowCast(0.24, Deepest: 0.05));
 
         for (var i = 0; i < 3; i++)
         {
@@ -821,7 +821,7 @@ public sealed class RuinsFeature : IUniverseFeature
             var drumV = scene.GroundV(u) + random.Range(0.08, 0.2);
             // Three fallen drums anywhere across 0.08–0.92, each sized by the floor's perspective
             // scale at its v. The footprint half-width is 2.1 radii divided by the aspect.
-            var drumRadius = random.Range(0.025, 0.035) * stage.Floor.ScaleRelativeTo(drumV);
+            var drumRadius = random.Range(0.025, 0.035) * stage.Floor.Scale(drumV);
             stage.Place(
                 PropKind.Standing,
                 new Footprint(u, drumV, drumRadius * 1.1 / aspect + drumRadius / aspect, drumRadius),
@@ -835,7 +835,7 @@ public sealed class RuinsFeature : IUniverseFeature
             // and darkened by up to 20%.
             var u = random.Range(0.02, 0.98);
             var blockV = scene.GroundV(u) + random.Range(0.03, 0.22);
-            var blockSize = random.Range(0.012, 0.03) * stage.Floor.ScaleRelativeTo(blockV);
+            var blockSize = random.Range(0.012, 0.03) * stage.Floor.Scale(blockV);
             var blockStone = stone.Darken(random.Range(0.0, 0.2));
             stage.Place(
                 PropKind.Standing,

@@ -7,8 +7,6 @@
  * order of the calls fixes the picture for a seed: adding or moving a draw changes everything
  * drawn after it.
  */
-using GarvoRix.Core.Engine;
-using GarvoRix.Core.Geometry;
 using GarvoRix.Core.Randomness;
 using GarvoRix.Universe.Detail;
 using GarvoRix.Universe.Staging;
@@ -157,7 +155,7 @@ public sealed class SpiritRealmFeature : IUniverseFeature
             double size = 0.003 + Math.Max(0, v - scene.HorizonV) * 0.012;
             // The halo has six times the radius of the bright core drawn over it.
             canvas.AddGlow(at, size * 6.0, wash, 0.30);
-            canvas.FillCircle(at, size, wash.Lighten(0.5), solidity: 0.9);
+            canvas.FillCircle(at, size, wash.Lighten(0.5), alpha: 0.9);
         }
     }
 
@@ -217,7 +215,7 @@ public sealed class SpiritRealmFeature : IUniverseFeature
             double grain = (scene.Noise.Fbm(pu * aspect * 60.0, pv * 60.0, 2) - 0.5) * 0.3;
             // Haze mixes in by up to 0.3 at the gate and fades to none at the bottom.
             return scene.Shade(stone, tread + grain - 0.1).Lerp(scene.Palette.Haze, (1 - depth) * 0.3);
-        }, solidity: 1.0);
+        }, alpha: 1.0);
 
         var stage = new Stage(canvas, scene);
         // The reserved band is the path widened 1.4 times, from just above the gate downward. The
@@ -339,7 +337,7 @@ public sealed class SpiritRealmFeature : IUniverseFeature
             // Cloud colour mixes in from 0.05 below sea level and reaches its cap of 0.75 at 0.275
             // below.
             return scene.Shade(slope, light).Lerp(cloud, Math.Clamp((pv - seaV - 0.05) / 0.3, 0, 0.75));
-        }, solidity: 1.0);
+        }, alpha: 1.0);
 
         double towerHeight = random.Range(0.26, 0.32) * Math.Max(0.85, scene.Scale);
         var walls = Tint.Field(scene, Swatches.SpiritRealm.Walls, 1.0);
@@ -484,7 +482,7 @@ public sealed class SpiritRealmFeature : IUniverseFeature
             return scene.Shade(stone.Lerp(p.Foliage, moss * 0.4),
                 course + ((scene.Noise.Fbm(pu * aspect * 120.0, pv * 120.0, 2) - 0.5) * 0.3))
                 .Lerp(p.Haze, (1 - depth) * 0.35);
-        }, solidity: 1.0);
+        }, alpha: 1.0);
 
         var stage = new Stage(canvas, scene);
         stage.ReserveArea(PropKind.Path, (pu, pv) =>

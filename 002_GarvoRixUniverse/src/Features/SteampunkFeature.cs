@@ -10,13 +10,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using GarvoRix.Core.Drawing;
-using GarvoRix.Core.Drawing.Enums;
-using GarvoRix.Core.Drawing.Extensions;
 using GarvoRix.Core.Randomness;
-using GarvoRix.Core.Randomness.Extensions;
 using GarvoRix.Universe.Detail;
-using GarvoRix.Universe.Palettes;
 using GarvoRix.Universe.Themes;
 using GarvoRix.Universe.Variety;
 

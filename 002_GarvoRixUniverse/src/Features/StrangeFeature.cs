@@ -261,7 +261,7 @@ public sealed class StrangeFeature : IUniverseFeature
         // runs, not at placement.
         stage.PlaceFixed(PropKind.Structure, new Footprint(u, baseV, half * 1.05, 0.03, 0.008),
             (c, s) => Colonnade(c, s, u, baseV, half, height, stone),
-            new ShadowCast(0.24, Behind: 0.038));
+            new ShadowCast(0.24, Deepest: 0.038));
 
         // Fallen tentacles draped over the square.
         var fallen = 2 + r.Next(2);
@@ -304,7 +304,7 @@ public sealed class StrangeFeature : IUniverseFeature
 
         // Rubble is placed before stage.Paint so it is laid out together with the tentacles; mist
         // goes on after, over the painted stage.
-        Classical.Rubble(stage, stone, 10, columns: false);
+        Classical.Rubble(stage, stone, 10, shadow: false);
         stage.Paint();
         Ambience.Mist(canvas, scene, baseV - 0.005, strength: 0.25);
     }
@@ -335,7 +335,7 @@ public sealed class StrangeFeature : IUniverseFeature
             var cu = u - half * 0.8 + i * spacing;
             var tall = i == keystone || i == keystone + 1;
             var top = Classical.Column(canvas, scene, cu, capitalAt, radius,
-                tall ? height * 0.85 : height * r.Range(0.3, 0.7), fractured: !tall, stone);
+                tall ? height * 0.85 : height * r.Range(0.3, 0.7), broken: !tall, stone);
             if (tall) keystoneTop = top;
         }
         // The lintel runs from just left of the keystone column to just right of its neighbour:
@@ -520,7 +520,7 @@ public sealed class StrangeFeature : IUniverseFeature
             var size = r.Range(0.012, 0.03) * stage.Floor.Scale(sv);
             stage.Place(PropKind.Standing, Footprint.Round(su, sv, size / aspect, aspect),
                 (c, s) => Rocks.Boulder(c, s, su, sv, size, bone.Darken(0.1),
-                    capped: false));
+                    moss: false));
         }
 
         stage.Paint();

@@ -18,7 +18,6 @@ using GarvoRix.Universe.Detail;
 using GarvoRix.Universe.Staging;
 using GarvoRix.Universe.Themes;
 using GarvoRix.Universe.Variety;
-using static RandomExtensions;
 
 /// <summary>A painted sea bed: ruins, kelp, coral, shells, and fish-filled water above.</summary>
 public sealed class SunkenRealmFeature : IUniverseFeature
@@ -166,7 +165,7 @@ public sealed class SunkenRealmFeature : IUniverseFeature
                 {
                     // Three kelp stalks on each side step outward from the hall edge in 0.012
                     // increments.
-                    Sea.Kelp(c, scn, u + side * (half + i * 0.012), floor + 0.003, Range(r, 0.08, 0.16) * s, p.Foliage);
+                    Sea.Kelp(c, scn, u + side * (half + i * 0.012), floor + 0.003, r.Range(0.08, 0.16) * s, p.Foliage);
                 }
             }
         });
@@ -174,8 +173,8 @@ public sealed class SunkenRealmFeature : IUniverseFeature
         // fallen stones here and there
         for (int i = 0; i < 6; i++)
         {
-            double bu = Range(r, 0.05, 0.95);
-            double bv = FloorV(scene, bu, Range(r, 0.25, 0.90));
+            double bu = r.Range(0.05, 0.95);
+            double bv = FloorV(scene, bu, r.Range(0.25, 0.90));
             // Stones further down the canvas, where Floor.Scale is larger, are drawn bigger.
             double size = 0.012 + stage.Floor.Scale(bv) * 0.025;
             stage.Place(PropKind.Standing, Footprint.Round(bu, bv, size / aspect, aspect), (c, scn) =>
@@ -218,16 +217,16 @@ public sealed class SunkenRealmFeature : IUniverseFeature
         double aspect = stage.Aspect;
         for (int i = 0; i < count; i++)
         {
-            double cu = Range(r, 0.04, 0.96);
+            double cu = r.Range(0.04, 0.96);
             // Depths from 0.1 to 0.6 keep these columns in the back half of the bed.
-            double cv = FloorV(scene, cu, Range(r, 0.1, 0.6));
+            double cv = FloorV(scene, cu, r.Range(0.1, 0.6));
             double prox = stage.Floor.Scale(cv);
             double width = 0.012 + prox * 0.030;
-            double height = width * Range(r, 3.0, 6.0);
+            double height = width * r.Range(3.0, 6.0);
             // Eight columns in ten are drawn broken.
-            bool broken = Chance(r, 0.8);
+            bool broken = r.Chance(0.8);
             // Lower proximity, meaning further back, blends up to 35% toward the haze colour.
-            Rgb color = stone.Darken(Range(r, 0.05, 0.2)).Lerp(p.Haze, (1 - prox) * 0.35);
+            Rgb color = stone.Darken(r.Range(0.05, 0.2)).Lerp(p.Haze, (1 - prox) * 0.35);
             stage.Place(PropKind.Standing, Footprint.Round(cu, cv, width * 0.6, aspect), (c, scn) =>
                 Classical.Column(c, scn, cu, cv, width, height, broken, color));
         }
@@ -246,7 +245,7 @@ public sealed class SunkenRealmFeature : IUniverseFeature
             Classical.Arch(c, scn, u, floor, stone));
         // side decides the layout around the arch: the far temple and the fallen drums go on one
         // side, and the broken columns on the other.
-        double side = Chance(scene.Random, 0.5) ? 1.0 : -1.0;
+        double side = scene.Random.Chance(0.5) ? 1.0 : -1.0;
         FarTemple(scene, stage, u, side, stone);
         ArchRuins(scene, stage, u, floor, side, stone);
         StandingColumns(scene, stage, stone, 3);
@@ -282,8 +281,8 @@ public sealed class SunkenRealmFeature : IUniverseFeature
             double columnV = floor + 0.015 + i * 0.025;
             double prox = stage.Floor.ScaleRelativeTo(columnV, floor);
             double width = 0.034 * s * prox;
-            double height = Range(r, 0.08, 0.17) * s * prox;
-            Rgb color = stone.Darken(Range(r, 0.03, 0.12));
+            double height = r.Range(0.08, 0.17) * s * prox;
+            Rgb color = stone.Darken(r.Range(0.03, 0.12));
             stage.Place(PropKind.Standing, Footprint.Round(column, columnV, width * 0.6, aspect), (c, scn) =>
                 Classical.Column(c, scn, column, columnV, width, height, broken: true, color));
         }
@@ -300,9 +299,9 @@ public sealed class SunkenRealmFeature : IUniverseFeature
 
         for (int i = 0; i < 6; i++)
         {
-            double bu = u + Range(r, -0.3, 0.3) * s, bv = floor + Range(r, 0.02, 0.12);
-            double size = Range(r, 0.012, 0.022) * stage.Floor.ScaleRelativeTo(bv, floor + 0.05);
-            Rgb color = stone.Darken(Range(r, 0.05, 0.25));
+            double bu = u + r.Range(-0.3, 0.3) * s, bv = floor + r.Range(0.02, 0.12);
+            double size = r.Range(0.012, 0.022) * stage.Floor.ScaleRelativeTo(bv, floor + 0.05);
+            Rgb color = stone.Darken(r.Range(0.05, 0.25));
             stage.Place(PropKind.Standing, Footprint.Round(bu, bv, size / aspect, aspect), (c, scn) =>
                 Classical.StoneBlock(c, scn, bu, bv, size, color));
         }
@@ -318,19 +317,19 @@ public sealed class SunkenRealmFeature : IUniverseFeature
         Rgb rockTone = stone.Darken(0.15).Lerp(p.Foliage, 0.12);
         for (int i = 0; i < count; i++)
         {
-            double bu = Range(r, 0.02, 0.98), bv = FloorV(scene, bu, Range(r, 0.05, 0.95));
-            double size = 0.015 + stage.Floor.Scale(bv) * Range(r, 0.05, 0.12);
+            double bu = r.Range(0.02, 0.98), bv = FloorV(scene, bu, r.Range(0.05, 0.95));
+            double size = 0.015 + stage.Floor.Scale(bv) * r.Range(0.05, 0.12);
             // Boulders toward the back blend up to 40% toward the haze colour.
             Rgb color = rockTone.Lerp(p.Haze, (1 - stage.Floor.Scale(bv)) * 0.4);
             stage.Place(PropKind.Standing, Footprint.Round(bu, bv, size * 0.7 / aspect, aspect), (c, scn) =>
-                Rocks.Boulder(c, scn, bu, bv, size, color, highlight: true));
+                Rocks.Boulder(c, scn, bu, bv, size, color, moss: true));
         }
 
         Rgb[] tones = Underwater(scene, Swatches.SunkenRealm.ClutterTones);
         for (int i = 0; i < count; i++)
         {
             // Brain corals stay at depth 0.20 or more, out of the far strip along the ground line.
-            double cu = Range(r, 0.02, 0.98), cv = FloorV(scene, cu, Range(r, 0.20, 0.95));
+            double cu = r.Range(0.02, 0.98), cv = FloorV(scene, cu, r.Range(0.20, 0.95));
             double size = 0.008 + stage.Floor.Scale(cv) * 0.035;
             Rgb color = tones[r.Next(tones.Length)];
             stage.Place(PropKind.Standing, Footprint.Round(cu, cv, size / aspect, aspect), (c, scn) => BrainCoral.Paint(c, scn, cu, cv, size, color));
@@ -340,10 +339,10 @@ public sealed class SunkenRealmFeature : IUniverseFeature
         Rgb star = Tint.Underwater(scene, Swatches.SunkenRealm.StarfishRed);
         for (int i = 0; i < count; i++)
         {
-            double su = Range(r, 0.02, 0.98), sv = FloorV(scene, su, Range(r, 0.30, 0.98));
+            double su = r.Range(0.02, 0.98), sv = FloorV(scene, su, r.Range(0.30, 0.98));
             double size = 0.008 + stage.Floor.Scale(sv) * 0.032;
             // The star-or-shell choice is drawn now, so the callback itself draws nothing from r.
-            bool isStar = Chance(r, 0.5);
+            bool isStar = r.Chance(0.5);
             stage.Place(PropKind.Cover, Footprint.Round(su, sv, size / aspect, aspect), (c, scn) =>
             {
                 if (isStar)
@@ -396,15 +395,15 @@ public sealed class SunkenRealmFeature : IUniverseFeature
 
             for (int i = 0; i < 18; i++)
             {
-                double pu01 = Range(r, 0.05, 0.95);
+                double pu01 = r.Range(0.05, 0.95);
                 // With pu01 between 0.05 and 0.95, the index falls from 1 to 22, which keeps the
                 // roots off the two end points.
                 Vec root = outline[(int)(pu01 * STEPS)];
-                double height = Range(r, 0.05, 0.10) * s;
+                double height = r.Range(0.05, 0.10) * s;
                 Rgb color = corals[r.Next(corals.Length)];
                 // Roughly 55% of the roots grow branching coral. The rest get a brain coral at
                 // half the height, set slightly lower.
-                if (Chance(r, 0.55))
+                if (r.Chance(0.55))
                 {
                     Sea.Coral(c, scn, root.U, root.V + 0.004, height, color);
                 }
@@ -422,17 +421,17 @@ public sealed class SunkenRealmFeature : IUniverseFeature
                 // The anemone spots start at point 4, which keeps them off the thin left end of
                 // the shelf.
                 Vec spot = outline[4 + r.Next(17)];
-                Anemone.Paint(c, scn, spot.U, spot.V + 0.004, Range(r, 0.02, 0.035) * s * 1.4);
+                Anemone.Paint(c, scn, spot.U, spot.V + 0.004, r.Range(0.02, 0.035) * s * 1.4);
             }
         });
 
         for (int i = 0; i < 16; i++)
         {
-            double cu = Range(r, 0.03, 0.97), cv = FloorV(scene, cu, Range(r, 0.1, 0.95));
+            double cu = r.Range(0.03, 0.97), cv = FloorV(scene, cu, r.Range(0.1, 0.95));
             double size = 0.03 + stage.Floor.Scale(cv) * 0.08;
             Rgb color = corals[r.Next(corals.Length)];
             // About 40% of the loose corals are round brain corals. The rest branch.
-            bool round = Chance(r, 0.4);
+            bool round = r.Chance(0.4);
             stage.Place(PropKind.Standing, Footprint.Round(cu, cv, size * 0.4 / aspect, aspect), (c, scn) =>
             {
                 if (round)
@@ -459,7 +458,7 @@ public sealed class SunkenRealmFeature : IUniverseFeature
         // how many scene.Random draws the layout used.
         SeededRandomSource r = new(scene.Recipe.Seed ^ 0x000A_3F0A);
         Rgb[] tones = Underwater(scene, Swatches.SunkenRealm.AmphoraTones);
-        double lean = Chance(r, 0.5) ? 1.0 : -1.0;
+        double lean = r.Chance(0.5) ? 1.0 : -1.0;
         // At most six attempts per urn are made, so with a count of 4 the loop stops after 24
         // attempts even if fewer urns fit.
         for (int drawn = 0, attempts = 0; drawn < count && attempts < count * 6; attempts++)
@@ -476,27 +475,27 @@ public sealed class SunkenRealmFeature : IUniverseFeature
     private static bool PlaceAmphora(UniverseScene scene, Stage stage, SeededRandomSource r, Rgb[] tones, double lean)
     {
         double aspect = stage.Aspect;
-        double u = Range(r, 0.04, 0.96);
+        double u = r.Range(0.04, 0.96);
         // Urns stay in the front part of the bed, at depths from 0.3 to 0.95.
-        double v = FloorV(scene, u, Range(r, 0.3, 0.95));
+        double v = FloorV(scene, u, r.Range(0.3, 0.95));
         double prox = stage.Floor.Scale(v);
         double size = 0.035 + prox * 0.09;
         Rgb color = tones[r.Next(tones.Length)].Lerp(scene.Palette.Haze, (1 - prox) * 0.2);
-        double tilt = lean * Range(r, 1.35, 1.8);
+        double tilt = lean * r.Range(1.35, 1.8);
 
         // Half the urns stand whole. The others are placed as a base plus a separate top piece.
-        if (Chance(r, 0.5))
+        if (r.Chance(0.5))
         {
             return stage.Place(PropKind.Standing, Footprint.Round(u, v, size * 0.5 / aspect, aspect), (c, scn) =>
                 Amphora.Paint(c, scn, u, v, size, tilt, color));
         }
 
         // Both pieces are drawn with the same jag value. The top piece is tilted by its own draw.
-        double jag = Range(r, 0.0, 100.0), topTilt = lean * Range(r, 1.25, 1.9);
+        double jag = r.Range(0.0, 100.0), topTilt = lean * r.Range(1.25, 1.9);
         // The neck lies beside the base, 0.6 to 0.95 of the urn's size toward the lean, and
         // shifted slightly in V.
-        double neckU = u + lean * size * Range(r, 0.6, 0.95) / aspect;
-        double neckV = v + Range(r, -0.2, 0.25) * size * 0.3;
+        double neckU = u + lean * size * r.Range(0.6, 0.95) / aspect;
+        double neckV = v + r.Range(-0.2, 0.25) * size * 0.3;
         // If the base is rejected the top is never placed, and the attempt counts as a failure.
         // Once the base is accepted the urn counts as drawn, whatever happens to the top.
         if (!stage.Place(PropKind.Standing, Footprint.Round(u, v, size * 0.3 / aspect, aspect), (c, scn) =>
@@ -519,7 +518,7 @@ public sealed class SunkenRealmFeature : IUniverseFeature
         Rgb[] tones = Underwater(scene, Swatches.SunkenRealm.ScallopTones);
         for (int i = 0; i < 10; i++)
         {
-            double su = Range(r, 0.03, 0.97), sv = FloorV(scene, su, Range(r, 0.35, 0.98));
+            double su = r.Range(0.03, 0.97), sv = FloorV(scene, su, r.Range(0.35, 0.98));
             double size = 0.01 + stage.Floor.Scale(sv) * 0.035;
             // Shells further back blend up to 30% toward the haze colour.
             Rgb color = tones[r.Next(tones.Length)].Lerp(p.Haze, (1 - stage.Floor.Scale(sv)) * 0.3);
@@ -534,10 +533,10 @@ public sealed class SunkenRealmFeature : IUniverseFeature
         IRandomSource r = scene.Random;
         for (int i = 0; i < count; i++)
         {
-            double ku = Range(r, 0.0, 1.0);
+            double ku = r.Range(0.0, 1.0);
             // nearest caps how far forward kelp may grow, ranging from 0.6 in the coral garden to
             // 1.0 in the kelp forest.
-            double distance = Range(r, 0.020, nearest);
+            double distance = r.Range(0.020, nearest);
             double kv = FloorV(scene, ku, distance);
             double height = 0.12 + stage.Floor.Scale(kv) * 0.45;
             // The haze blend uses the drawn depth, not the final V, so kelp near the ground line
@@ -565,21 +564,21 @@ public sealed class SunkenRealmFeature : IUniverseFeature
         });
 
         Sea.LightRays(canvas, scene);
-        double drift = Chance(r, 0.5) ? 1.0 : -1.0;
+        double drift = r.Chance(0.5) ? 1.0 : -1.0;
         // At night the fish are a lightened haze colour instead of the gold swatch.
         Rgb fish = scene.IsNight ? p.Haze.Lighten(0.2) : Swatches.SunkenRealm.FishGold.Lerp(p.Haze, 0.25);
         for (int i = 0; i < 1 + r.Next(2); i++)
         {
             // Schools are centred in open water, between V 0.20 and 0.05 above the horizon.
-            Vec center = new(Range(r, 0.15, 0.85), Range(r, 0.20, horizon - 0.05));
-            Sea.FishSchool(canvas, scene, center, 10 + r.Next(10), Range(r, 0.06, 0.10), Range(r, 0.012, 0.02), drift, fish);
+            Vec center = new(r.Range(0.15, 0.85), r.Range(0.20, horizon - 0.05));
+            Sea.FishSchool(canvas, scene, center, 10 + r.Next(10), r.Range(0.06, 0.10), r.Range(0.012, 0.02), drift, fish);
         }
 
         for (int i = 0; i < 3; i++)
         {
             // Each of the three bubble columns starts below the horizon and carries 5 to 9
             // bubbles.
-            Sea.Bubbles(canvas, scene, Range(r, 0.1, 0.9), Range(r, horizon + 0.05, 0.95), 5 + r.Next(5));
+            Sea.Bubbles(canvas, scene, r.Range(0.1, 0.9), r.Range(horizon + 0.05, 0.95), 5 + r.Next(5));
         }
 
         // Plankton is drawn last, so it lies over the fish and bubbles.

@@ -44,8 +44,8 @@ public sealed class UndergroundFeature : IUniverseFeature
     /// </summary>
     public static ThemeProfile Profile { get; } = new(UniverseTheme.Underground,
         static () => new UndergroundFeature(),
-        new ThemeHues(LakeHue: 0.72, LakeHueVariance: 0.74, CloudHue: 0.72, MountainLightnessMin: 0.48,
-            MountainLightnessMax: 0.50, CloudSaturation: 0.18))
+        new ThemeHues(0.72, 0.74, 0.72, 0.48,
+            0.50, 0.18))
     {
         LayoutTitles = ["A Crystal Cavern", "The Underground Lake", "The Skylight Cavern", "The Mushroom Grotto", "The Dwarven Gate"],
         LayoutSubjects = [Subject.Crystals, Subject.Lake, Subject.Waterfall, Subject.Fungi, Subject.Gate],

@@ -41,8 +41,8 @@ public sealed class VolcanoFeature : IUniverseFeature
     /// </summary>
     public static ThemeProfile Profile { get; } = new(UniverseTheme.Volcanic,
         static () => new VolcanoFeature(),
-        new ThemeHues(LakeHue: 0.03, LakeHueVariance: 0.02, CloudHue: 0.00, MountainLightnessMin: 0.08,
-            MountainLightnessMax: 0.06, CloudSaturation: 0.18))
+        new ThemeHues(0.03, 0.02, 0.00, 0.08,
+            0.06, 0.18))
     {
         LayoutTitles = ["The Burning Mountain", "A Lake of Fire", "The Obsidian Fortress", "The Lava Chasm"],
         LayoutSubjects = [Subject.Volcano, Subject.Lake, Subject.Castle, Subject.Gate],

@@ -659,7 +659,7 @@ namespace GarvoRix.Universe.Features
                 var needles = Tint.Field(scene, Swatches.WildPeaks.Frost, Math.Clamp(scale * 1.6, 0.0, 1.0));
                 stage.Place(PropKind.Standing,
                     Footprint.Round(u, v, height * 0.03 / aspect, aspect),
-                    (canvas, scene) => NorthernTrees.Birch(canvas, scene, u, v, height, needles, whiteTrunk: true));
+                    (canvas, scene) => NorthernTrees.Birch(canvas, scene, u, v, height, needles, frosted: true));
             }
 
             // The fence, clump and scattered birches are all drawn by this one stage pass.

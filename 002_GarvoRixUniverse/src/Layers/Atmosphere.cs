@@ -6,7 +6,6 @@
  */
 using GarvoRix.Core.Randomness;
 using GarvoRix.Universe.Detail;
-using GarvoRix.Universe.Seed;
 using GarvoRix.Universe.Themes;
 
 namespace GarvoRix.Universe.Layers;
@@ -29,7 +28,6 @@ internal static class Atmosphere
         var glowStrength = scene.Recipe.Time switch
         {
             TimeOfDay.Dusk => 0.22,
-            TimeOfDay.Dawn => 0.12,
             _ => 0.06,
         };
         var fogStrength = scene.Weather == Weather.Mist ? 0.24 : 0.12;

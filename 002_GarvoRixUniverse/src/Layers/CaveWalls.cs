@@ -7,7 +7,6 @@
  */
 using GarvoRix.Core.Randomness;
 using GarvoRix.Universe.Detail;
-using GarvoRix.Universe.Seed;
 
 namespace GarvoRix.Universe.Layers;
 

@@ -8,7 +8,6 @@
  */
 using GarvoRix.Core.Randomness;
 using GarvoRix.Universe.Detail;
-using GarvoRix.Universe.Seed;
 using GarvoRix.Universe.Themes;
 
 namespace GarvoRix.Universe.Layers;

@@ -260,7 +260,7 @@ internal static class GroundPainter
                 canvas.FillCircle(new Vec(u, v), size * 0.18, Swatches.Land.Pebble);
             }
             else if (kind == 1)
-                Rocks.Boulder(canvas, scene, u, v + size * 0.2, size * 0.9, p.Stone.Lerp(p.GroundBottom, 0.4), sketchy: true);
+                Rocks.Boulder(canvas, scene, u, v + size * 0.2, size * 0.9, p.Stone.Lerp(p.GroundBottom, 0.4), moss: true);
             else if (setting != GroundScatter.Stones)
                 GroundPlants.GrassTuft(canvas, scene, u, v, size * 2.2, p.GroundTop.Lerp(p.Foliage, 0.4));
         }

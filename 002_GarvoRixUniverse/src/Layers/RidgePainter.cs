@@ -57,7 +57,7 @@ internal static class RidgePainter
             // bands are drawn.
             case RidgeStyle.Open:
                 Ridge(canvas, scene, scene.HorizonV - 0.005, 0.025, 2.0, p.FarRidge,
-                      11, false, 0.55, winter: winter);
+                      11, false, 0.55, winterCover: winter);
                 return;
             case RidgeStyle.Alpine:
                 // Winter drops snowFrom to 0.3, which lowers the snow line. With baseV 0.4 and
@@ -138,11 +138,11 @@ internal static class RidgePainter
             // The middle band is scaled down and pushed back by recess. Rolling gets rounded hills
             // (peaks 0); other styles blend 60% toward Summits.
             Ridge(canvas, scene, scene.HorizonV - 0.06 * recess, 0.11 * recess, 3.5 * chainWide, far,
-                  17, false, 0.18, winter: winter, peaks: scene.Layout.Ridges == RidgeStyle.Rolling ? 0.0 : 0.6);
+                  17, false, 0.18, winterCover: winter, peaks: scene.Layout.Ridges == RidgeStyle.Rolling ? 0.0 : 0.6);
             // The nearest band sits just above the horizon. Math.Min keeps the Alpine recess of
             // 1.25 from making it taller than 0.07.
             Ridge(canvas, scene, scene.HorizonV - 0.02, 0.07 * System.Math.Min(recess, 1.0),
-                  5.0 * chainWide, p.NearRidge, 23, false, 0.0, winter: winter);
+                  5.0 * chainWide, p.NearRidge, 23, false, 0.0, winterCover: winter);
         }
     }
 
@@ -318,7 +318,7 @@ internal static class RidgePainter
         // Непогода: рассеянный свет, более серые тона и сильнее дымка.
         var (diffuse, weatherLight) =
             scene.Weather == Weather.Storm ? (0.35, 0.6) :
-            scene.Weather is Weather.Snow or Weather.Blizzard ? (0.6, 0.3) : (1.0, 0.0);
+            scene.Weather is Weather.Snow ? (0.6, 0.3) : (1.0, 0.0);
         // Bad weather greys the snow toward the sky mix and multiplies the haze by 1 +
         // weatherLight, capped at 0.8. A storm turns haze 0.55 into 0.88, which is clamped to 0.8.
         snowColor = snowColor.Lerp(scene.Palette.SkyHorizon.Lerp(scene.Palette.SkyTop, 0.5), weatherLight * 0.6);

@@ -20,7 +20,7 @@ public static class RockLayer
     public static void Paint(Canvas canvas, UniverseScene scene)
     {
         ThemeProfile profile = scene.Recipe.Profile;
-        if (profile.Setting != ThemeSetting.Outdoor) return;
+        if (profile.Setting != ThemeSetting.Land) return;
 
         // XOR with a constant gives this layer its own stream, which repeats for the same seed.
         // The coast draws come first, so they shift the lake results.

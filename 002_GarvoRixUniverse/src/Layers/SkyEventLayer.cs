@@ -6,7 +6,6 @@
  * order, therefore changes the values that later draws receive. Sprites use canvas primitives, and
  * the aurora and rainbow shade every pixel, blending into the colour already there.
  */
-using GarvoRix.Core.Assets;
 using GarvoRix.Core.Randomness;
 using GarvoRix.Universe.Detail;
 

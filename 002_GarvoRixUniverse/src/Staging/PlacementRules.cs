@@ -37,5 +37,5 @@ public static class PlacementRules
 
     /// <summary>Whether a prop of this kind needs a solid floor line under its center.</summary>
     public static bool NeedsSolidFloor(PropKind kind) =>
-        kind is PropKind.Body or PropKind.Standing or PropKind.Structure;
+        kind is PropKind.Water or PropKind.Standing or PropKind.Structure;
 }

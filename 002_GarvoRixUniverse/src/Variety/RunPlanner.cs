@@ -171,9 +171,9 @@ public static class RunPlanner
     static double AccentCost(UniverseLayout layout)
     {
         // Totals range from 0 to 9.5.
-        double cost = layout.Script == Script.Absent ? 0 : 5;
-        cost += layout.Sky == SkyStyle.Clear ? 0 : 3;
-        cost += layout.Ridges == Ridges.None ? 0 : 1.5;
+        double cost = layout.Script == ColourScript.Natural ? 0 : 5;
+        cost += layout.Sky == SkyStyle.Disc ? 0 : 3;
+        cost += layout.Ridges == RidgeStyle.Classic ? 0 : 1.5;
         return cost;
     }
 

@@ -67,7 +67,7 @@ public sealed record UniverseSignature(UniverseTheme Theme, Medium Medium, Backd
             + (SkyBody == other.SkyBody ? 1 : 0)
             + (Subject == other.Subject ? 2 : 0)
             + (Ground == other.Ground ? 1.5 : 0)
-            + (Weather is not Weather.Calm && Weather == other.Weather ? 0.5 : 0);
+            + (Weather is not Weather.Clear && Weather == other.Weather ? 0.5 : 0);
         return score;
     }
 
@@ -90,7 +90,7 @@ public sealed record UniverseSignature(UniverseTheme Theme, Medium Medium, Backd
     /// </returns>
     private static Backdrop BackdropOf(ThemeSetting setting, UniverseLayout layout) => setting switch
     {
-        ThemeSetting.Sky => layout.OceanBelow ? Backdrop.SkyOverSea : Backdrop.AirySky,
+        ThemeSetting.Sky => layout.OceanBelow ? Backdrop.SeaHorizon : Backdrop.CloudSea,
         ThemeSetting.Cavern => Backdrop.CaveWalls,
         ThemeSetting.Underwater => Backdrop.Reef,
 
@@ -160,7 +160,7 @@ public sealed record UniverseSignature(UniverseTheme Theme, Medium Medium, Backd
     /// </summary>
     private static Ground GroundOf(UniverseRecipe recipe, ThemeProfile profile) =>
         recipe.Season == Season.Winter && profile.HasSeasons
-            && profile.Ground is Ground.Dirt or Ground.Flowers or Ground.Paving
+            && profile.Ground is Ground.Grass or Ground.Flowers or Ground.Paving
                 ? Ground.Snow
                 : profile.Ground;
 

@@ -7,7 +7,6 @@
  * and block painters all read, so those work only after it has run. The upper part is drawn
  * raised, so its pixels add the lift back to find which stone point they show.
  */
-using GarvoRix.Core.Geometry;
 using GarvoRix.Core.Randomness;
 using GarvoRix.Universe.Detail;
 using GarvoRix.Universe.Staging;
@@ -86,9 +85,9 @@ internal sealed class RiftArchLayout
         var mainWidth = rng.Range(0.24, 0.30) * _scene.Scale;
         // Only the base is given as the footprint, 60% of the arch's width and 0.04 deep; the arch
         // itself is drawn through PaintArch when the stage paints.
-        stage.PlaceFixed(PropKind.Gateway, new Footprint(mainU, mainV, mainWidth * 0.6, 0.04, 0.0),
+        stage.PlaceFixed(PropKind.Structure, new Footprint(mainU, mainV, mainWidth * 0.6, 0.04, 0.0),
                          (_, _) => PaintArch(mainU, mainV, mainHeight, mainWidth, blockShadows),
-                         new ShadowCast(0.26, opacity: 0.05));
+                         new ShadowCast(0.26, Deepest: 0.05));
 
         for (var i = 0; i < 3 + rng.Next(3); i++) // the hoodoos
         {

@@ -93,7 +93,7 @@ internal sealed class CanalCityLayout
             {
                 // Heights are 0.1–0.22 times the scene scale, and the far row gets 0.8 of that.
                 Buildings.Paint(_canvas, _scene, centre, baseV, width,
-                    _r.Range(0.1, 0.22) * _scene.Scale * (near ? 1 : 0.8), back, bright: near);
+                    _r.Range(0.1, 0.22) * _scene.Scale * (near ? 1 : 0.8), back, detailed: near);
             }
             u += width + _r.Range(0, 0.006);
         }

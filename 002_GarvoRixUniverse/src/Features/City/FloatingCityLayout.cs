@@ -151,7 +151,7 @@ internal sealed class FloatingCityLayout
                 var centerness = Math.Abs(centre - _u0) / _half;
                 var bh = _r.Range(0.10, 0.22) * height * _scene.Scale * (1.1 - centerness * 0.6);
                 var top = Buildings.Paint(_canvas, _scene, centre, _topV + 0.002 + row * 0.008,
-                    width, bh, shade, bright: row == 1);
+                    width, bh, shade, detailed: row == 1);
                 // Only the front row is recorded. A smaller v is higher on the picture, so MinBy
                 // on top finds the tallest roof.
                 if (row == 1) buildings.Add((centre, top, width / 2));

@@ -86,7 +86,7 @@ internal static class HillCitadelLayout
         {
             var hu = u - tHalf + 2 * tHalf * (i + 0.5) / houses;
             Buildings.Paint(canvas, scene, hu, v, tHalf * 2 / houses * 0.7,
-                scene.Random.Range(0.04, 0.07) * scene.Scale, shade: 0, bright: true);
+                scene.Random.Range(0.04, 0.07) * scene.Scale, far: 0, detailed: true);
         }
     }
 
@@ -100,7 +100,7 @@ internal static class HillCitadelLayout
         {
             var big = Math.Abs(offset) < 0.3;
             var rise = Buildings.Paint(canvas, scene, u + offset * terraceHalf * 0.6, terraceV,
-                terraceHalf * (big ? 0.32 : 0.20), (big ? 0.13 : 0.08) * scene.Scale, shade: 0, bright: true);
+                terraceHalf * (big ? 0.32 : 0.20), (big ? 0.13 : 0.08) * scene.Scale, far: 0, detailed: true);
             top = Math.Min(top, rise);
         }
         Crystals.Finial(canvas, scene, u, top);
@@ -118,7 +118,7 @@ internal static class HillCitadelLayout
             if (Math.Abs(centre - u) > half * 1.1 && scene.IsLandAt(Math.Clamp(centre, 0, 1), width / 2))
             {
                 Buildings.Paint(canvas, scene, centre, footV + 0.02, width,
-                    scene.Random.Range(0.06, 0.14), shade: 0, bright: true);
+                    scene.Random.Range(0.06, 0.14), far: 0, detailed: true);
             }
             cu += width + scene.Random.Range(0.004, 0.015);
         }

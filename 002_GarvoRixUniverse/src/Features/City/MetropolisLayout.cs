@@ -265,7 +265,7 @@ internal sealed class MetropolisLayout
         var widthPx = _canvas.Width;
         var heightPx = _canvas.Height;
         var deep = _p.SkyTop.Darken(0.45);
-        var mirror = Detail.WaterBlur.Build(_canvas, _waterV, radius: 0.9);
+        var mirror = Detail.WaterBlur.Build(_canvas, _waterV, squeeze: 0.9);
         // Reflection rows are counted down from the water line's pixel row; the Max keeps them at
         // zero or more.
         var waterRow = (int)(_waterV * heightPx);

@@ -63,7 +63,7 @@ internal static class SkylineLayout
             {
                 // Each rank stands 0.035 lower, so the front rank sits 0.07 below the ground.
                 var baseV = scene.GroundV(Math.Clamp(c, 0, 1)) + row * 0.035; // recession
-                var top = Detail.Buildings.Paint(canvas, scene, c, baseV, width, height, shade, front: row == 2);
+                var top = Detail.Buildings.Paint(canvas, scene, c, baseV, width, height, shade, detailed: row == 2);
                 if (row == 2)
                     front.Add((c, top, width / 2));
             }

@@ -6,7 +6,7 @@
  * colour drawn there is reused for the tier strips, the maglev strip, the train trim and their
  * glows. Every random draw shares scene.Random in call order.
  */
-using GarvoRix.Universe.Backdrop;
+using GarvoRix.Core.Randomness;
 using GarvoRix.Universe.Detail;
 using GarvoRix.Universe.Staging;
 
@@ -53,7 +53,7 @@ internal sealed class ArcologyLayout
         }
         Spire();
         // The sign spans the middle half of the bottom tier, between 0.12 and 0.08 above the base.
-        Neon.Sign(_canvas, _scene, _u - _bottomHalf * 0.5, _baseV - 0.12, _u + _bottomHalf * 0.5, _baseV - 0.08, Neon.Color(_r));
+        Neon.Sign(_canvas, _scene, _u - _bottomHalf * 0.5, _baseV - 0.12, _u + _bottomHalf * 0.5, _baseV - 0.08, Neon.Color(_r), vertical: false);
         WetSurfaces.Street(_canvas, _scene, _baseV);
         Maglev();
         Drones();
@@ -86,7 +86,7 @@ internal sealed class ArcologyLayout
             // cursor still advances, which leaves a gap around it.
             if (Math.Abs(left - _u) > 0.2)
             {
-                Neon.Tower(_canvas, _scene, left + width / 2, _baseV, width, _r.Range(0.15, 0.35) * _scene.Scale, 0.3, lit: true);
+                Neon.Tower(_canvas, _scene, left + width / 2, _baseV, width, _r.Range(0.15, 0.35) * _scene.Scale, 0.3, signs: true);
             }
             left += width + _r.Range(0.004, 0.02);
         }

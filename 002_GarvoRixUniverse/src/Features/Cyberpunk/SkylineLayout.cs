@@ -4,7 +4,7 @@
  * top value anchors the hologram. Flying cars and the wet street come last. TowerRow collects the
  * top returned by Neon.Tower for each tower.
  */
-using GarvoRix.Universe.Backdrop;
+using GarvoRix.Core.Randomness;
 using GarvoRix.Universe.Detail;
 using GarvoRix.Universe.Staging;
 
@@ -51,7 +51,7 @@ internal static class SkylineLayout
             double width = r.Range(0.04, 0.085) * (row == 0 ? 0.8 : 1.0);
             double height = r.Range(0.18, 0.50) * (row == 0 ? 0.7 : 1.0) * scene.Scale;
             double pu = u + width / 2;
-            double top = Neon.Tower(canvas, scene, pu, streetV - (row == 0 ? 0.03 : 0.0), width, height, sunSide, lit: row == 1);
+            double top = Neon.Tower(canvas, scene, pu, streetV - (row == 0 ? 0.03 : 0.0), width, height, sunSide, signs: row == 1);
             towers.Add((pu, top, width / 2));
             u += width + r.Range(0.002, 0.012);
         }

@@ -103,9 +103,9 @@ internal sealed class StreetCanyonLayout
 		{
 			var w = _r.Range(0.012, 0.035);
 			Neon.Tower(_canvas, _scene, _vu + _r.Range(-0.16, 0.16), _vv + 0.004, w, _r.Range(0.06, 0.3) * _scene.Scale,
-				_r.Range(0.55, 0.85), false, veil: _smog);
+				_r.Range(0.55, 0.85), false, fog: _smog);
 		}
-		Neon.Tower(_canvas, _scene, _vu + _r.Range(-0.03, 0.03), _vv + 0.01, 0.05, 0.42 * _scene.Scale, 0.4, true, veil: _smog);
+		Neon.Tower(_canvas, _scene, _vu + _r.Range(-0.03, 0.03), _vv + 0.01, 0.05, 0.42 * _scene.Scale, 0.4, true, fog: _smog);
 		_canvas.AddGlow(new Vec(_vu, _vv - 0.02), 0.3, _smog, 0.3 * _glow);
 		Neon.FlyingCars(_canvas, _scene, 2 + _r.Next(3), 0.10, _vv - 0.12);
 	}

@@ -48,7 +48,7 @@ internal static class DuneSeaLayout
             // position.
             stage.PlaceFixed(PropKind.Standing,
                 Footprint.Round(cu, cv, size * 1.2 / canvas.Aspect, canvas.Aspect),
-                (c, _) => Creatures.Camel(c, cu, cv, size, facing, dark));
+                (c, _) => Creatures.Camel(c, cu, cv, size, facing, dark, kneeling: false));
             if (i == 0)
             {
                 // The figure stands 1.5 sizes ahead of the lead camel, on the side it faces.

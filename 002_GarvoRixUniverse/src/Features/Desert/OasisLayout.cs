@@ -6,7 +6,7 @@
  * ellipse is returned so sand tufts are scattered only below it. Stage.Paint runs last, so
  * everything queued is drawn over the pool.
  */
-using GarvoRix.Universe.Backdrop;
+using GarvoRix.Core.Randomness;
 using GarvoRix.Universe.Detail;
 using GarvoRix.Universe.Staging;
 
@@ -176,7 +176,7 @@ internal sealed class OasisLayout
         double camelV = tentV + 0.025;
         var camel = Tint.Desert(_scene, Swatches.Desert.Camel);
         stage.Place(PropKind.Standing, Footprint.Round(camelU, camelV, camelSize * 1.2 / aspect, aspect),
-            (c, _) => Creatures.Camel(c, camelU, camelV, camelSize, -tentSide, camel, lying: true));
+            (c, _) => Creatures.Camel(c, camelU, camelV, camelSize, -tentSide, camel, kneeling: true));
 
         if (!_scene.LightsOn)
         {

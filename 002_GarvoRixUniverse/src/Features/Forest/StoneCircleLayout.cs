@@ -78,7 +78,7 @@ internal static class StoneCircleLayout
         var aspect = stage.Aspect;
         var scale = 0.7 * perspective;
         var height = random.Range(0.13, 0.19) * scale * scene.Scale;
-        var shape = random.Chance(0.5) ? Monuments.SteleTop.Arched : Monuments.SteleTop.Peaked;
+        var shape = random.Chance(0.5) ? Monuments.SteleTop.Rounded : Monuments.SteleTop.Pointed;
         stage.PlaceFixed(
             PropKind.Standing,
             Footprint.Round(u, v, height * 0.9 * 0.17 * 1.7 / aspect, aspect),

@@ -169,14 +169,14 @@ internal sealed class HiddenFallsLayout
         var froth = _scene.Palette.SkyHorizon.Lerp(Rgb.White, 0.5);
         var width = _r.Range(0.04, 0.055) * _scene.Scale;
         Waterfall.Fall(_canvas, _scene, _lipU, WallTop(_lipU), _waterV, width, froth,
-            dir: _r.Chance(0.5) ? 1 : -1, Liquid.Water, lean: 0, mark: false);
+            outward: _r.Chance(0.5) ? 1 : -1, Liquid.Water, drift: 0, intoMist: false);
         var second = _r.Chance(0.5);
         // secondU is drawn whether or not the second fall is painted, so later draws don't shift
         // with that coin.
         var secondU = _lipU + (_r.Chance(0.5) ? -1 : 1) * _r.Range(0.09, 0.14);
         if (second)
             Waterfall.Fall(_canvas, _scene, secondU, WallTop(secondU) + 0.012, _waterV,
-                width * 0.4, froth, dir: 0.3, Liquid.Water, lean: 0, mark: false);
+                width * 0.4, froth, outward: 0.3, Liquid.Water, drift: 0, intoMist: false);
         // The splash for each fall needs its width and position.
         return (width, second, secondU);
     }
@@ -193,7 +193,7 @@ internal sealed class HiddenFallsLayout
         Waterfall.Splash(_canvas, _scene, _lipU, _waterV + 0.004, width, _seed);
         if (second)
             Waterfall.Splash(_canvas, _scene, secondU, _waterV + 0.003, width * 0.4, _seed + 1);
-        Ambience.Mist(_canvas, _scene, _waterV, intensity: 0.45);
+        Ambience.Mist(_canvas, _scene, _waterV, strength: 0.45);
         return bankBase;
     }
 
@@ -236,7 +236,7 @@ internal sealed class HiddenFallsLayout
                 // tv 0.7, PoolHalf is 0.24 + 0.1 * 1.7 = 0.41; an extra 0.05 and a lip at 0.5 put
                 // the trees at 0.04 or 0.96.
                 var tu = _lipU + side * (PoolHalf(tv) + _r.Range(0.03, 0.14));
-                var scale = stage.Floor.ScaleRelativeTo(tv);
+                var scale = stage.Floor.Scale(tv);
                 // The height is capped so that tv − th is never below 0.04.
                 var th = Math.Min(_r.Range(0.4, 0.55) * scale, tv - 0.04);
                 stage.Place(PropKind.Standing,

@@ -121,7 +121,7 @@ internal static class JungleScenery
         // A haze band over the tops, painted as an effect.
         var mistV = scene.HorizonV + 0.07 + row * 0.025;
         // The effect is keyed at 0.002 below the line the mist itself is painted at.
-        stage.Effect(scene.HorizonV + 0.06 + row * 0.025 + 0.012, (c, s) => Ambience.Mist(c, s, mistV, intensity: 0.3));
+        stage.Effect(scene.HorizonV + 0.06 + row * 0.025 + 0.012, (c, s) => Ambience.Mist(c, s, mistV, strength: 0.3));
     }
 
     /// <summary>
@@ -209,7 +209,7 @@ internal static class JungleScenery
                     // Rocks are placed as Standing, while every plant is Cover.
                     stage.Place(PropKind.Standing,
                         Footprint.Round(u, v, boulder * 0.6 / aspect, aspect),
-                        (c, s) => Rocks.Boulder(c, s, u, v, boulder, rock, mossy: true));
+                        (c, s) => Rocks.Boulder(c, s, u, v, boulder, rock, moss: true));
                     break;
             }
         }

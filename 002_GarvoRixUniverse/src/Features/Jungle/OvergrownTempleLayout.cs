@@ -53,7 +53,7 @@ internal static class OvergrownTempleLayout
         JungleScenery.Canopy(stage, scene, rows: 3); // backdrop band
         stage.Paint();
         // The mist lies just above the base, over the queued props that have now been painted.
-        Ambience.Mist(canvas, scene, baseV - height * 0.08, intensity: 0.22);
+        Ambience.Mist(canvas, scene, baseV - height * 0.08, strength: 0.22);
     }
 
     /// <summary>The tower off to one side, in the distance: small and hazy-faded.</summary>

@@ -34,7 +34,7 @@ internal static class PyramidLayout
         var stage = new Stage(canvas, scene);
         stage.PlaceFixed(PropKind.Structure,
             new Footprint(u, baseV, half, 0.06, 0),
-            (c, s) => Temples.StepPyramid(c, s, u, baseV, height, stone, JungleScenery.Leaves(s, 1.0), step: 8));
+            (c, s) => Temples.StepPyramid(c, s, u, baseV, height, stone, JungleScenery.Leaves(s, 1.0), tiers: 8));
         // No clear predicate is passed, so the canopy rows are queued without a pyramid exclusion
         // of their own.
         JungleScenery.Canopy(stage, scene, rows: 2);
@@ -45,7 +45,7 @@ internal static class PyramidLayout
         JungleScenery.Undergrowth(stage, scene, 50, baseV + 0.04,
             (pu, pv) => Math.Abs(pu - u) < 0.13 * height / aspect && pv < baseV + 0.1);
         stage.Paint();
-        Ambience.Mist(canvas, scene, baseV - 0.01, intensity: 0.3);
+        Ambience.Mist(canvas, scene, baseV - 0.01, strength: 0.3);
         // The lianas come after stage.Paint, so they lie over the stones and trees.
         HangLianas(canvas, scene, steles, u, baseV, half, height);
         Ambience.Beams(canvas, scene, 2 + r.Next(3), 0, baseV + 0.05);
@@ -86,8 +86,8 @@ internal static class PyramidLayout
             var su = Math.Clamp(u + side * r.Range(0.26, 0.36), 0.05, 0.95);
             var sv = r.Range(0.8, 0.88);
             // The stele height follows the floor scale at its own v, relative to the scene.
-            var sh = r.Range(0.16, 0.22) * stage.Floor.ScaleRelativeTo(sv);
-            var top = r.Chance(0.5) ? Monuments.SteleTop.Cross : Monuments.SteleTop.Spike;
+            var sh = r.Range(0.16, 0.22) * stage.Floor.Scale(sv);
+            var top = r.Chance(0.5) ? Monuments.SteleTop.Rounded : Monuments.SteleTop.Pointed;
             // Place returns whether the prop was accepted, and only accepted steles get a liana.
             if (stage.Place(PropKind.Structure,
                     Footprint.Round(su, sv, sh * 0.2 / aspect, aspect),

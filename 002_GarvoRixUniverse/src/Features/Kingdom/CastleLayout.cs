@@ -6,7 +6,6 @@
  * returns a function from depth to the road's centre and half-width. Village uses it to set houses
  * beside the road, and Street uses it to run each path to the road's edge.
  */
-using GarvoRix.Core.Geometry;
 using GarvoRix.Universe.Detail;
 using GarvoRix.Universe.Staging;
 
@@ -51,7 +50,7 @@ internal static class CastleLayout
                     wallHeight * scene.Random.Range(2.7, 3.3), stone, top);
                 foreach (var side in new[] { -1.0, 1.0 })
                     Castles.RoundTower(canvas, scene, center + side * width * .24, baseV - .01 * scene.Scale, width * .1,
-                        wallHeight * scene.Random.Range(1.8, 2.4), stone, roof, groundLight: top);
+                        wallHeight * scene.Random.Range(1.8, 2.4), stone, roof, windowsAbove: top);
                 // The wall is drawn after the keep and side towers so that it covers their bases.
                 Castles.Wall(canvas, scene, center, wallHalf * 2, baseV, wallHeight, stone);
                 foreach (var sign in new[] { -1.0, 1.0 })
@@ -83,12 +82,12 @@ internal static class CastleLayout
                         wallHeight * scene.Random.Range(2, 2.6), stone, roof, double.MaxValue);
                 }
             },
-            new ShadowCast(.16, Outline: .04));
+            new ShadowCast(.16, Deepest: .04));
 
         // The road to the gate, trees on either side, and the village along the road.
         var road = KingdomScenery.Road(canvas, scene, center, baseV, stage);
-        KingdomScenery.PlaceTrees(stage, center, width, left: true);
-        KingdomScenery.PlaceTrees(stage, center, width, left: false);
+        KingdomScenery.PlaceTrees(stage, center, width, behind: true);
+        KingdomScenery.PlaceTrees(stage, center, width, behind: false);
         Village(stage, baseV, roof, road);
         // Paints every placed prop, the castle structure included, before the birds are drawn.
         stage.Paint();

@@ -5,7 +5,6 @@
  * hill follows, and then the windmill, a farmhouse, haystacks and trees are placed on one stage
  * and painted together.
  */
-using GarvoRix.Core.Geometry;
 using GarvoRix.Universe.Detail;
 using GarvoRix.Universe.Staging;
 
@@ -63,7 +62,7 @@ internal static class FarmlandLayout
         double millU = scene.FocusU, millBase = scene.GroundV(millU) + .02;
         KingdomScenery.Hill(canvas, scene, millU, millBase + .015, .12 * scene.Scale, height: .03);
 
-        var stage = new Stage(canvas, scene, floor: null, castShadow: null);
+        var stage = new Stage(canvas, scene, raisedFloor: null, shadows: null);
         const double HubAt = .2;
         // HubAt sets the footprint radius to a fifth of the mill's size, so only its base claims
         // ground.
@@ -90,7 +89,7 @@ internal static class FarmlandLayout
                 (canvas, scene) => Rural.Haystack(canvas, scene, u, v, size));
         }
 
-        KingdomScenery.PlaceTrees(stage, millU, 0.3, left: true);
+        KingdomScenery.PlaceTrees(stage, millU, 0.3, behind: true);
         stage.Paint();
     }
 }

@@ -7,7 +7,6 @@
  * WaterD and BrinkD, so they agree on where the edges lie. The lantern is only known once the
  * props have painted, so Beam must run after Props.
  */
-using GarvoRix.Core.Geometry;
 using GarvoRix.Universe.Detail;
 using GarvoRix.Universe.Staging;
 
@@ -264,7 +263,7 @@ internal sealed class LighthouseLayout
         stage.PlaceFixed(PropKind.Structure,
             new Footprint(houseU, houseV, houseSize * .5 / _aspect, .015),
             (canvas, scene) => Lighthouse.KeeperHouse(canvas, scene, houseU, houseV, houseSize),
-            new ShadowCast(unitLean, Outline: .015));
+            new ShadowCast(unitLean, Deepest: .015));
 
         // Boulders in the water off the cliff's foot, each with a line of foam.
         var stone = Tint.Field(_scene, Swatches.OpenSea.LooseRock, 1);
@@ -300,7 +299,7 @@ internal sealed class LighthouseLayout
         var angle = rng.Range(-.06, .16);
         var distance = rng.Range(.7, 1.05);
         if (!_scene.IsNight || _lantern is not { } lamp) return;
-        var wet = _scene.Weather == WeatherKind.Clear ? .5 : .65;
+        var wet = _scene.Weather == Weather.Clear ? .5 : .65;
         // When _s is 1 the sea lies toward smaller u, so the beam is mirrored to π - angle; when
         // _s is -1 it uses angle as drawn.
         var crossing = _s > 0 ? Math.PI - angle : angle;
@@ -325,7 +324,7 @@ internal sealed class LighthouseLayout
             var span = rng.Range(.006, .010);
             if (!_scene.IsNight)
             {
-                var mood = _scene.Recipe.Time == LightCondition.Sunset
+                var mood = _scene.Recipe.Time == TimeOfDay.Dusk
                     ? Swatches.Seabird.Lerp(_scene.Palette.SkyTop, .15)
                     : _scene.Palette.SkyTop.Darken(.55);
                 Creatures.Birds(_canvas, _scene, p, count, .05, span, mood);

@@ -75,7 +75,7 @@ internal sealed class AqueductLayout
         // The shadow foot line runs from the mid-thickness foot at depth 1 to the vanishing point,
         // and PaintStands is the painter for the shadow-casting arcade.
         shadows.Paint(FootLine.Through(Project(1, 0, 0.5), new Vec(_vanishU, _vanishV)),
-            shadow: new ShadowCast(0.22, default, _thickness, default), PaintStands);
+            cast: new ShadowCast(0.22, default, _thickness, default), PaintStands);
         // Foreground runs after the arcade so props and trees cover its base.
         PaintForeground(shadows);
     }
@@ -401,7 +401,7 @@ internal sealed class AqueductLayout
 
     private void PaintForeground(ShadowPass shadows)
     {
-        var stage = new Stage(_canvas, _scene, reservations: null, shadows);
+        var stage = new Stage(_canvas, _scene, raisedFloor: null, shadows);
         var railA = Project(1, 0);
         var railB = new Vec(_vanishU, _vanishV);
         // Cross product against the rail from the near foot to the vanishing point; its sign tells

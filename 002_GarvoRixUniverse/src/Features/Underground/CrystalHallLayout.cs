@@ -48,7 +48,7 @@ internal static class CrystalHallLayout
         {
             double u = r.Range(0, 1.0);
             UndergroundScenery.PlaceStalagmite(stage, u, stage.Scene.GroundV(u) + r.Range(0, 0.08),
-                r.Range(0.012, 0.03), r.Range(0.07, 0.2), rock.Lighten(0.08), fling: false);
+                r.Range(0.012, 0.03), r.Range(0.07, 0.2), rock.Lighten(0.08), fixedSpot: false);
         }
     }
 
@@ -68,7 +68,7 @@ internal static class CrystalHallLayout
             {
                 double u = r.Range(0.05, 0.95);
                 if (UndergroundScenery.PlaceCluster(stage, u, stage.Scene.GroundV(u) + r.Range(0.02, 0.18), tint,
-                        width, fling: false))
+                        width, fixedSpot: false))
                 {
                     break;
                 }

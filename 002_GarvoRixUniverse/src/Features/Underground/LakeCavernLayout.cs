@@ -7,7 +7,6 @@
 using GarvoRix.Core.Randomness;
 using GarvoRix.Universe.Detail;
 using GarvoRix.Universe.Staging;
-using GarvoRix.Universe.Terrain;
 
 namespace GarvoRix.Universe.Features.Underground;
 

@@ -6,10 +6,8 @@
  * size place the moss, so these values carry through in that order.
  */
 using GarvoRix.Core.Randomness;
-using GarvoRix.Core.Science.Phenomena;
 using GarvoRix.Universe.Detail;
 using GarvoRix.Universe.Staging;
-using GarvoRix.Universe.Terrain;
 
 namespace GarvoRix.Universe.Features.Underground;
 

@@ -37,12 +37,12 @@ internal static class ConeLayout
             // The far cone is drawn at 0.45 of the near cone's height and half-width, in a
             // darkened far-ridge colour.
             Volcanoes.Cone(canvas, scene, farU, scene.HorizonV + 0.01, height * 0.45, half * 0.45,
-                palette.FarRidge.Darken(0.2), skyline: true);
+                palette.FarRidge.Darken(0.2), far: true);
         }
 
         // The plume is drawn before the cone, so the cone's outline covers the plume's base.
         Volcanoes.Plume(canvas, scene, u, ground - height, height);
-        Volcanoes.Cone(canvas, scene, u, ground, height, half, palette.NearRidge.Darken(0.35), skyline: false);
+        Volcanoes.Cone(canvas, scene, u, ground, height, half, palette.NearRidge.Darken(0.35), far: false);
 
         // One or two flows; a second one runs down the opposite flank.
         int direction = r.Chance(0.5) ? 1 : -1;

@@ -32,7 +32,7 @@ internal static class LavaChasmLayout
         Rgb rock = palette.NearRidge.Darken(0.35);
 
         Volcanoes.Plume(canvas, scene, peak, baseV - height, height);
-        Volcanoes.Cone(canvas, scene, peak, baseV, height, half, rock, skyline: false);
+        Volcanoes.Cone(canvas, scene, peak, baseV, height, half, rock, far: false);
 
         // The archway, drawn on top of the cone's wall.
         double gateHalf = 0.035 * scene.Scale;

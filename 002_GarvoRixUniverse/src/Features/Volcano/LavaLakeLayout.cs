@@ -28,7 +28,7 @@ internal static class LavaLakeLayout
         if (!scene.IsSea(farU, scene.HorizonV + 0.02))
         {
             Volcanoes.Cone(canvas, scene, farU, scene.HorizonV + 0.01, 0.16, 0.14,
-                palette.FarRidge.Darken(0.2), skyline: true);
+                palette.FarRidge.Darken(0.2), far: true);
             // The plume's top sits 0.15 above the horizon, which makes its height match the cone's
             // height of 0.16.
             Volcanoes.Plume(canvas, scene, farU, scene.HorizonV - 0.15, 0.15);

@@ -80,7 +80,7 @@ internal sealed class ObsidianFortressLayout
         double half = _r.Range(0.24, 0.3);
         Volcanoes.Plume(_canvas, _scene, peak, baseV - height, height);
         Volcanoes.Cone(_canvas, _scene, peak, baseV, height, half,
-            _scene.Palette.FarRidge.Lerp(_scene.Palette.NearRidge, 0.35).Darken(0.3), skyline: true);
+            _scene.Palette.FarRidge.Lerp(_scene.Palette.NearRidge, 0.35).Darken(0.3), far: true);
     }
 
     private void LavaRiver()
