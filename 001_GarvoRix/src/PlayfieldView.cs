@@ -95,7 +95,7 @@ public partial class PlayfieldView : Node2D
         bool runeChoice = services.Edition.RuneChoiceAfterFinalUniverse;
         _run = continueFrom is not null
             ? GarvoRix.Core.Run.ExplorationRun.Resume(continueFrom, difficulty, new GarvoRix.Core.Playfield.RevealResolver(), runeChoice)
-            : new GarvoRix.Core.Run.ExplorationRun(difficulty, Environment.TickCount, new GarvoRix.Core.Playfield.RevealResolver()) { RuneChoiceAfterFinalUniverse = runeChoice };
+            : new GarvoRix.Core.Run.ExplorationRun(difficulty, System.Environment.TickCount, new GarvoRix.Core.Playfield.RevealResolver()) { RuneChoiceAfterFinalUniverse = runeChoice };
         _flow = new RunFlow(_run);
         _picture = new GarvoRix.Scripts.Rendering.UniversePictureSlot(_run, _reveal);
         // Throws when no explorer is selected; the autosave is keyed by the explorer's id.
@@ -113,7 +113,7 @@ public partial class PlayfieldView : Node2D
         if (showTutorial)
         {
             // The cards are built from the first universe's win percent.
-            _tutorialCards = new TutorialCards(_run.Universe.WinPercent, careful: false);
+            _tutorialCards = new TutorialCards(_run.Universe.WinPercent, howToPlay: false);
             _tutorialHints = true;
         }
     }
@@ -128,7 +128,7 @@ public partial class PlayfieldView : Node2D
     private bool CardsShowing => _tutorialCards?.IsActive == true;
 
     /// <summary>No tutorial cards are up and the run is playing or still revealing - the pause button may appear.</summary>
-    public bool InPlay => !CardsShowing && (_run.State == RunState.Playing
+    public bool InPlay => !CardsShowing && (_run.State == RunState.InUniverse
         || (_flow.RevealAmount is { } revealing && revealing < 1d));
 
     /// <summary>Quit to the menu. The autosave is already on disk.</summary>
@@ -258,7 +258,7 @@ public partial class PlayfieldView : Node2D
         {
             OpenPause();
         }
-        else if (accept && _flow.Accept() == RunFlowStep.Entered)
+        else if (accept && _flow.Accept() == RunFlowStep.PanelShown)
         {
             _directionInput.ReleaseAll();
         }
@@ -291,21 +291,21 @@ public partial class PlayfieldView : Node2D
 
         // The rune chooser is reset before Accept leaves a completed universe, ahead of the next
         // rune choice.
-        if (_run.State == RunState.UniverseCompleted)
+        if (_run.State == RunState.UniverseComplete)
         {
             _runeChoice.Reset();
         }
 
         RunFlowStep step = _flow.Accept();
-        // Any step other than these and `Finished` returns false, so the Accept event falls
+        // Any step other than these and `BackToMenu` returns false, so the Accept event falls
         // through to movement.
-        if (step is RunFlowStep.ContinuedIdle or RunFlowStep.Advanced)
+        if (step is RunFlowStep.Retried or RunFlowStep.Continued)
         {
             _directionInput.ReleaseAll();
             return true;
         }
 
-        if (step == RunFlowStep.Finished)
+        if (step == RunFlowStep.BackToMenu)
         {
             // `_highScorePlace` was filled by `OnRunChanged` when the run ended.
             if (_highScorePlace is int place)
@@ -355,7 +355,7 @@ public partial class PlayfieldView : Node2D
         else
         {
             _run.Update(delta, _directionInput.Current);
-            if (_run.State == RunState.Playing)
+            if (_run.State == RunState.InUniverse)
             {
                 _coach?.Update(delta);
             }
@@ -557,17 +557,18 @@ public partial class PlayfieldView : Node2D
         {
             case RunChangeKind.UniverseCompleted:
                 _services.PlaySound(_run.LastUniverseInOneStroke
-                    ? SoundEffect.UniverseSweptInOneStroke
-                    : SoundEffect.UniverseFinished);
+                    ? SoundEffect.UniverseInOneStroke
+                    : SoundEffect.UniverseComplete);
                 break;
-            case RunChangeKind.RuneChosen:
-                _services.PlaySound(SoundEffect.LifeLost);
+            // A chosen rune opens the next universe, which is the change Core raises for it.
+            case RunChangeKind.UniverseStarted:
+                _services.PlaySound(SoundEffect.SpellCast);
                 break;
-            case RunChangeKind.RunEnded:
-                // Only a won game gets its own sound.
-                if (_run.State == RunState.WonGame)
+            case RunChangeKind.Ended:
+                // Only a lost run gets its own sound; a won one has just had its universe's.
+                if (_run.State == RunState.Lost)
                 {
-                    _services.PlaySound(SoundEffect.RunWon);
+                    _services.PlaySound(SoundEffect.ExplorationLost);
                 }
 
                 // `RecordRunEnded` returns the place earned or null; the universe number records
@@ -578,7 +579,7 @@ public partial class PlayfieldView : Node2D
     }
 
     private void OnLineClosed(RevealResult result)
-        => _services.PlaySound(SoundEffect.LineClosed);
+        => _services.PlaySound(SoundEffect.AreaRevealed);
 
     private void OnPlayerLifeLost(GridPosition where)
         => _services.PlaySound(SoundEffect.LifeLost);

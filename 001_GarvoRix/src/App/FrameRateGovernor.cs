@@ -59,6 +59,6 @@ public sealed partial class FrameRateGovernor : Node
         Engine.MaxFps = FrameRateCap.EngineMaxFps(
             inPlay,
             _chosenFps,
-            GodotDisplayServer.ScreenGetRefreshRate(GodotDisplayServer.ScreenOfMainWindow));
+            GodotDisplayServer.ScreenGetRefreshRate((int)GodotDisplayServer.ScreenOfMainWindow));
     }
 }

@@ -6,6 +6,7 @@
  * players owned here. Screens run intro, menu, then game or high scores, then menu again, and
  * every swap goes through Show. The governor reads the live screen back through ScreenInPlay.
  */
+using System;
 using System.Globalization;
 using Godot;
 using GarvoRix.Audio;
@@ -113,7 +114,7 @@ public partial class GameRoot : Node
 
         // Kept raw so NeedsVersion can look at the text as stored, not at the parsed settings.
         string? rawSettings = store.Read("settings");
-        var saved = notices.Note(GameSettings.Read(rawSettings), SavedData.Settings, key: "settings");
+        var saved = notices.Note(GameSettings.Read(rawSettings), SavedData.Options, slot: "settings");
         if (saved is not null && GameSettings.NeedsVersion(rawSettings))
         {
             // Settings that parsed but call for the version are written back at once in the
@@ -242,7 +243,7 @@ public partial class GameRoot : Node
     /// <summary>
     /// The one place a playfield is built, for a new run and for a continued one.
     /// </summary>
-    private void ShowGame(RunSnapshot? continueFrom, ExplorerRank rank = ExplorerRank.Ensign)
+    private void ShowGame(RunSnapshot? continueFrom, ExplorerRank rank = ExplorerRank.Apprentice)
     {
         // The services remember whether the tutorial has been shown already.
         var tutorial = Services.Progress.ShowsTutorial(continueFrom is null);

@@ -161,11 +161,11 @@ namespace GarvoRix.App
 
                 // Only a begun stall stores a report, so an end signal with no report held is
                 // ignored.
-                if (signal == HangSignal.Began)
+                if (signal == HangSignal.Hung)
 
                     _report = CrashReporter.ReportHang(_watchdog.StalledSeconds);
 
-                else if (signal == HangSignal.Ended && _report is not null)
+                else if (signal == HangSignal.Recovered && _report is not null)
 
 
 

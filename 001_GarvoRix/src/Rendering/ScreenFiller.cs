@@ -69,6 +69,24 @@ public partial class ScreenFiller : Node2D
     }
   }
 
+  // Planks run the whole width, one row every PlankHeight from the top of the area down. The
+  // grain comes from a generator seeded afresh on every draw, so it stays put from one redraw to
+  // the next.
+  private void DrawBoard(Rect2 area)
+  {
+    var random = new System.Random(Seed);
+    for (float top = area.Position.Y; top < area.End.Y; top += PlankHeight)
+    {
+      // Every other plank a shade darker, so the rows read as separate boards.
+      var plank = (int)((top - area.Position.Y) / PlankHeight) % 2 == 0
+        ? UiColors.Board.Wood : UiColors.Board.Wood.Darkened(0.08f);
+      DrawRect(new Rect2(area.Position.X, top, area.Size.X, PlankHeight), plank);
+      DrawGrain(random, area, top, plank);
+      // A dark seam along the foot of each plank.
+      DrawRect(new Rect2(area.Position.X, top + PlankHeight - 2, area.Size.X, 2), Shadow);
+    }
+  }
+
   private void DrawGrain(System.Random random, Rect2 area, float plankTop, Color plank)
   {
     // One streak per 40 pixels of width plus four, so a 1000-wide area draws 29.

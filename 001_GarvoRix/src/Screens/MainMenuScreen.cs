@@ -106,7 +106,7 @@ public partial class MainMenuScreen : Node2D
 
     public override void _Ready()
     {
-        this.RequireRealConstructor(_builtByGodot);
+        CodeBuiltNode.RequireRealConstructor(this, _builtByGodot);
         TextureFilter = TextureFilterEnum.LinearWithMipmaps;
         _background = SmoothTexture.Load("res://Assets/menu.png");
         _logo = SmoothTexture.Load("res://Assets/Branding/selroza_logo.png");
@@ -231,6 +231,9 @@ public partial class MainMenuScreen : Node2D
 
     private static float ItemTop(int index) => FirstItemY + index * ItemSpacing;
 
+    /// <summary>The middle of the menu panel, which the items are centred on.</summary>
+    private static float PanelCenterX => Panel.Position.X + Panel.Size.X / 2;
+
     private void DrawBackground() => ScreenPicture.DrawFitted(this, _background, Background, 1f);
 
     private void DrawSaveSummary(RunSnapshot save, float availableRight)
@@ -288,7 +291,7 @@ public partial class MainMenuScreen : Node2D
     {
         switch (purpose)
         {
-            case ExplorerMenuPurpose.New:
+            case ExplorerMenuPurpose.NewExploration:
                 if (_services!.Edition.HasRanks)
                 {
                     // Rebuilt before the rank menu so Back or Cancel returns to an up-to-date main
@@ -297,7 +300,7 @@ public partial class MainMenuScreen : Node2D
                     _menu = MainMenuItems.CreateRankChoice();
                 }
                 else
-                    NewExploration?.Invoke(ExplorerRank.Operator);
+                    NewExploration?.Invoke(ExplorerRank.Apprentice);
                 break;
             case ExplorerMenuPurpose.Continue:
                 // The save is read again at the moment of choice; if none exists nothing is raised
@@ -317,7 +320,7 @@ public partial class MainMenuScreen : Node2D
         switch (id)
         {
             case "new":
-                _picker!.Open(ExplorerMenuPurpose.New);
+                _picker!.Open(ExplorerMenuPurpose.NewExploration);
                 break;
             case "continue":
                 _picker!.Open(ExplorerMenuPurpose.Continue);

@@ -168,7 +168,7 @@ public partial class PauseOverlay : Node2D
             return;
         }
 
-        PanelChrome.Dim(this);
+        PanelChrome.Dim(this, 0.6f);
         Rect2 box = MenuBox();
         PanelChrome.Box(this, box);
         float center = box.Position.X + box.Size.X / 2f;
@@ -344,7 +344,7 @@ public partial class PauseOverlay : Node2D
     /// </summary>
     private static void DrawStacks(CanvasItem canvas, RuneSummary summary, float x, float top)
     {
-        float width = RuneMarks.Width();
+        float width = RuneMarks.Width(1f);
         // Labels sit 3 below the marks' top.
         float y = top + 3f;
         foreach ((bool curse, string label) part in new[]
@@ -360,7 +360,7 @@ public partial class PauseOverlay : Node2D
                 continue;
             }
 
-            RuneMarks.DrawOne(canvas, part.curse, new Vector2(x, top));
+            RuneMarks.DrawOne(canvas, part.curse, new Vector2(x, top), 1f);
             x += width + 4f;
             PixelFont.Draw(canvas, part.label, new Vector2(x, y), 1f, part.curse ? Bad : Good);
             // The cursor advances by mark width plus 4 and then label width plus 14, putting the
@@ -379,7 +379,7 @@ public partial class PauseOverlay : Node2D
             case HowToPlay:
                 // A new card set is built each time, so the guide always restarts from the
                 // beginning.
-                _howToPlay = new TutorialCards(_winPercent(), pausedDuringRun: true);
+                _howToPlay = new TutorialCards(_winPercent(), howToPlay: true);
                 break;
             case Abandon:
                 // Unpauses before raising the event, so handlers run with the tree already

@@ -96,6 +96,12 @@ public static class SoundEffectLibrary
             Tone.Note(0.64, 0.80, C4 / 2, Wave.Square, 0.10),
         ],
 
+        // A single short square blip, quiet enough to repeat on every key.
+        SoundEffect.MenuMove =>
+        [
+            Tone.Note(0.00, 0.05, E6, Wave.Square, 0.15),
+        ],
+
         _ => throw new ArgumentOutOfRangeException(nameof(effect), effect, null),
     };
 

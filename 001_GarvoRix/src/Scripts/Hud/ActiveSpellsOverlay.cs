@@ -35,7 +35,7 @@ public sealed class ActiveSpellsOverlay
         // sequence.
         if (spells.Spells.Count == 0) return;
         var rows = spells.Spells.Select(spell => (Text(spell), ColorOf(spell))).ToList();
-        var width = rows.Max(row => PixelFont.Measure(row.Item1)) + 2 * Padding;
+        var width = rows.Max(row => PixelFont.Measure(row.Item1, Pixel)) + 2 * Padding;
         // Takes out the spacing below the last row so the bottom padding matches the top. If a
         // line were 7 px tall, three rows would give 33 - 4 + 12 = 41 px.
         var height = rows.Count * RowHeight

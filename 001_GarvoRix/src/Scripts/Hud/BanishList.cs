@@ -27,10 +27,10 @@ public static class BanishList
     const int Visible = 5;
     const float Width = 540;
     static float Center => 320;
-    static readonly Color Selected = UiColors.SelectedText;
+    static readonly Color Selected = UiColors.Gold;
     static readonly Color CurseColor = UiColors.Alert;
-    static readonly Color EffectColor = UiColors.Muted;
-    static readonly Color Dim = UiColors.Tertiary;
+    static readonly Color EffectColor = UiColors.Info;
+    static readonly Color Dim = UiColors.Dim;
 
     public static void Draw(CanvasItem canvas, IReadOnlyList<Rune> curses, int selected,
         MagicWand? wand)

@@ -105,12 +105,12 @@ public sealed class FieldCalloutView
     }
 
     /// <summary>
-    /// Every size other than Md and Lg uses the 3 px scale.
+    /// Every size other than Medium and Large uses the 3 px scale.
     /// </summary>
     static float PixelOf(CalloutSize size) => size switch
     {
-        CalloutSize.Md => 4,
-        CalloutSize.Lg => 5,
+        CalloutSize.Medium => 4,
+        CalloutSize.Large => 5,
         _ => 3,
     };
 

@@ -194,10 +194,10 @@ public static partial class HudBar
         DrawLabel(canvas, box, label);
         // The bar fills from just after the caption and gap to the right padding, 10 px tall with
         // 2 px above and below in the 14 px box.
-        var start = box.Position.X + Padding + PixelFont.Measure(label) + LabelGap;
+        var start = box.Position.X + Padding + PixelFont.Measure(label, Pixel) + LabelGap;
         var barRect = new Rect2(start, box.Position.Y + BarInset, box.End.X - Padding - start,
             10);
-        RevealBar.Draw(canvas, barRect, revealedPercent, targetPercent, shadow: true);
+        RevealBar.Draw(canvas, barRect, revealedPercent, targetPercent, tickReach: BarInset, numbers: true);
     }
 
     static void DrawTime(CanvasItem canvas, Rect2 box, string seconds, Color color, bool held)
@@ -205,6 +205,18 @@ public static partial class HudBar
         HudIcons.DrawHourglass(canvas, new Vector2(box.Position.X + Padding, TextTop(box)),
             held ? Held : Label);
         DrawValue(canvas, box, seconds, color);
+    }
+
+    /// <summary>
+    /// The danger border over a box's sunken rim: two pixels wide, flashing between the bright and
+    /// the dim red four times a second.
+    /// </summary>
+    static void DangerBorder(CanvasItem canvas, Rect2 box, double clock)
+    {
+        var color = (int)(clock * 8) % 2 == 0 ? DangerBright : DangerDim;
+        // The rim lies wholly outside the box, from 0 to 2 pixels out, which a 2-pixel outline
+        // around the box grown by 1 covers.
+        canvas.DrawRect(box.Grow(1), color, false, 2);
     }
 
     /// <summary>
@@ -235,6 +247,6 @@ public static partial class HudBar
     {
         LivesField => HudIcons.HeartsWidth,
         TimeField => HudIcons.HourglassWidth + LabelGap,
-        _ => PixelFont.Measure(Fields[field].Label) + LabelGap,
+        _ => PixelFont.Measure(Fields[field].Label, Pixel) + LabelGap,
     };
 }

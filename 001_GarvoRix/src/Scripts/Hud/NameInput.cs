@@ -93,7 +93,7 @@ public sealed class NameInput
         new (label, MessageStyle.Input, _name.Text + "_", Warning: _refusal is not null, ShakeX: Shake(), GlowSeconds: _time),
         "",
         _refusal is not null
-            ? new (_refusal, MessageStyle.Warning)
+            ? new MessageLine(_refusal, MessageStyle.Warning)
             : "Type a name, then press {Enter}. {Esc} goes back."
     ];
 

@@ -38,9 +38,9 @@ internal static class PactCard
         var l = Layout.For(boon, curse, pixel)!;
 
         RuneCard.DrawTitle(canvas, boon, center, top);
-        // A wand upgrade shows the wand sprite where the marks would be, at the same offset that
+        // A banish shows the wand sprite where the marks would be, at the same offset that
         // RuneCard uses for a plain wand card.
-        if (boon.Kind is RuneKind.WandUpgrade)
+        if (boon.Kind is RuneKind.Banish)
             MagicWand.DrawSprite(canvas, new Vector2(center, top + RuneCard.MarksTop + 22f), 0f, 3f, 1f);
         else
             RuneMarks.DrawCentered(canvas, boon, center, top + RuneCard.MarksTop);

@@ -29,11 +29,11 @@ public static class ResetNoticeTexts
     public static string LineFor(SavedData data) =>
         data switch
         {
-            SavedData.Settings => "Options are back to their defaults.",
-            SavedData.Scores => "High scores and personal bests start empty.",
+            SavedData.Options => "Options are back to their defaults.",
+            SavedData.HighScores => "High scores and personal bests start empty.",
             SavedData.Explorers => "Explorers were removed, with their explorations.",
-            SavedData.Records => "An explorer's progress starts over.",
-            SavedData.Exploration => "A saved exploration was removed.",
+            SavedData.Progress => "An explorer's progress starts over.",
+            SavedData.Saves => "A saved exploration was removed.",
             _ => data.ToString(),
         };
 }

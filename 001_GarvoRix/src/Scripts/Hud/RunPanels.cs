@@ -42,26 +42,26 @@ public static class RunPanels
 
         switch (run.State)
         {
-            case RunState.RuneChoice:
+            case RunState.ChoosingRune:
                 runeChoice.Draw(canvas, run);
                 break;
             // Without a receipt this case does not match, and nothing is drawn for a completed
             // universe.
-            case RunState.UniverseCompleted when run.LastUniverseReceipt != null:
+            case RunState.UniverseComplete when run.LastUniverseReceipt != null:
                 ScoreReceiptPanel.DrawAbove(canvas, CompletedPanelBottom, universeTitle, run.LastUniverseReceipt,
                     CompletedFooter(run.LastUniverseGainedLife, run.EarnedBoon, run.HasRuneChoiceAhead));
                 break;
-            case RunState.RunCompleted:
+            case RunState.Completed:
                 // Falls back to the current universe's number when no final universe is recorded.
                 DrawDemoEnd(canvas, run.FinalUniverse ?? run.Universe.UniverseNumber, run.Score, highScorePlace);
                 break;
             case RunState.UniverseTimedOut:
                 MessagePanel.Draw(canvas, TimedOutTitle, TimedOutLines(run.Lives));
                 break;
-            case RunState.RunLost:
+            case RunState.Lost:
                 // The lost screen says the time ran out only when the current universe itself
                 // timed out; otherwise it reports no lives left.
-                DrawLost(canvas, run.Universe.State == Core.Universes.UniverseState.TimedOut, run.Score, highScorePlace);
+                DrawLost(canvas, run.Universe.State == Core.Universes.UniverseState.LostOutOfTime, run.Score, highScorePlace);
                 break;
         }
     }

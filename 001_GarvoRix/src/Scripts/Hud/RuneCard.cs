@@ -1,6 +1,6 @@
 /*
  * Draws fixed-size rune reward cards: a button base, a lift and glow for the selected card,
- * ornaments for non-common boons and wand upgrades, and then either a plain boon layout or a pact
+ * ornaments for non-common boons and banishes, and then either a plain boon layout or a pact
  * layout through PactCard. TextPixel must be called over all offers first, and its result passed
  * to Draw, so that every card's effect text uses one size. The layout constants here are shared
  * with PactCard, which also calls DrawTitle, DrawRule, DrawLines and LinesHeight so that both
@@ -114,9 +114,9 @@ public static partial class RuneCard
         }
 
         var rune = offer.Boon;
-        // Ornaments are drawn for every wand upgrade and every boon above common, brighter when
+        // Ornaments are drawn for every banish and every boon above common, brighter when
         // selected, with the Epic flag passed on.
-        if (rune.Kind == RuneKind.WandUpgrade || rune.Rarity != RuneRarity.Common)
+        if (rune.Kind == RuneKind.Banish || rune.Rarity != RuneRarity.Common)
             CardOrnaments.Draw(canvas, box, 6f, selected ? accent : accent.Darkened(0.45f),
                 rune.Rarity == RuneRarity.Epic);
 
@@ -130,6 +130,23 @@ public static partial class RuneCard
             DrawBoon(canvas, offer.Boon, center, top, textPixel);
     }
 
+    /// <summary>
+    /// The card's base: its face, lighter when selected, inside a bevel lit in the accent along the
+    /// top and left and shaded along the bottom and right, and a thin frame around it all.
+    /// </summary>
+    private static void DrawButton(CanvasItem canvas, Rect2 box, bool selected, Color accent)
+    {
+        canvas.DrawRect(box, selected ? UiColors.Runes.FaceSelected : UiColors.Runes.Face);
+        var light = accent.Darkened(selected ? 0.3f : 0.55f);
+        var shade = accent.Darkened(0.8f);
+        // The shaded sides are drawn last, so they take the corners where they meet the lit ones.
+        canvas.DrawRect(new Rect2(box.Position, new Vector2(box.Size.X, BevelWidth)), light);
+        canvas.DrawRect(new Rect2(box.Position, new Vector2(BevelWidth, box.Size.Y)), light);
+        canvas.DrawRect(new Rect2(box.Position.X, box.End.Y - BevelWidth, box.Size.X, BevelWidth), shade);
+        canvas.DrawRect(new Rect2(box.End.X - BevelWidth, box.Position.Y, BevelWidth, box.Size.Y), shade);
+        canvas.DrawRect(box, Frame, false, 1f);
+    }
+
     /// <summary>Draws a plain offer's boon.</summary>
     private static void DrawBoon(CanvasItem canvas, Rune rune, float center, float top,
         float pixel)
@@ -137,11 +154,11 @@ public static partial class RuneCard
         DrawTitle(canvas, rune, center, top);
         float effectTop;
 
-        // A wand upgrade has no rarity word, and its rule is drawn in gold rather than in a rarity
-        // colour.
-        if (rune.Kind == RuneKind.WandUpgrade)
+        // A banish takes no rarity roll, so it has no rarity word, and its rule is drawn in gold
+        // rather than in a rarity colour.
+        if (rune.Kind == RuneKind.Banish)
         {
-            // A wand upgrade shows the wand in place of the marks and the rarity.
+            // A banish shows the wand in place of the marks and the rarity.
             MagicWand.DrawSprite(canvas, new Vector2(center, top + MarksTop + 22f), 0f, 3f,
                 1f);
             DrawRule(canvas, center, top + RuleTop, Gold);
@@ -232,7 +249,7 @@ public static partial class RuneCard
     /// <summary>The colour a card is framed and lit in.</summary>
     public static Color AccentColor(Rune boon)
     {
-        if (boon.Kind == RuneKind.WandUpgrade)
+        if (boon.Kind == RuneKind.Banish)
             return Gold;
 
         // Common boons get a dedicated accent and rare boons get gold, while uncommon and epic

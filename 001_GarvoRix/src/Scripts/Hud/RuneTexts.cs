@@ -17,7 +17,7 @@ public static class RuneTexts
 {
     /// <summary>
     /// Banish gets the same title whether or not it counts as a curse; other curses get a "Cursed "
-    /// prefix, for example "Cursed PlayerSpeed".
+    /// prefix, for example "Cursed Haste".
     /// </summary>
     public static string Title(Rune rune) => rune.Kind == RuneKind.Banish
         ? "Banish"
@@ -30,20 +30,20 @@ public static class RuneTexts
     public static string Rarity(Rune rune) => rune.IsCurse
         ? rune.Rarity switch
         {
-            RuneRarity.Mild => "Mild",
-            RuneRarity.Harsh => "Harsh",
-            RuneRarity.Severe => "Severe",
-            RuneRarity.Dire => "Dire",
+            RuneRarity.Common => "Mild",
+            RuneRarity.Uncommon => "Harsh",
+            RuneRarity.Rare => "Severe",
+            RuneRarity.Epic => "Dire",
             _ => throw new ArgumentOutOfRangeException(nameof(rune), rune.Rarity, "Unknown rarity."),
         }
         : rune.Rarity.ToString();
 
     private static string Degree(RuneRarity rarity) => rarity switch
     {
-        RuneRarity.Mild => "a little",
-        RuneRarity.Harsh => "somewhat",
-        RuneRarity.Severe => "much",
-        RuneRarity.Dire => "far",
+        RuneRarity.Common => "a little",
+        RuneRarity.Uncommon => "somewhat",
+        RuneRarity.Rare => "much",
+        RuneRarity.Epic => "far",
         _ => throw new ArgumentOutOfRangeException(nameof(rarity), rarity, "Unknown rarity."),
     };
 
@@ -53,19 +53,19 @@ public static class RuneTexts
         // kinds whose text does not use it, such as Banish.
         string degree = Degree(rune.Rarity);
         bool boon = !rune.IsCurse;
-        // GoldRange, RewindOnLine and StartDelay ignore the boon flag and always use the
+        // Reach, Echo and Hourglass ignore the boon flag and always use the
         // favourable wording.
         return rune.Kind switch
         {
-            RuneKind.PlayerSpeed => boon ? $"You move {degree} faster" : $"You move {degree} slower",
-            RuneKind.EnemySpeed => boon ? $"Wisps move {degree} slower" : $"Wisps move {degree} faster",
-            RuneKind.UniverseTime => boon ? $"{Capital(degree)} more time in each universe" : $"{Capital(degree)} less time in each universe",
-            RuneKind.Score => boon ? $"Universes score {degree} more" : $"Universes score {degree} less",
-            RuneKind.Orbs => boon ? $"{Capital(degree)} more spell orbs, more golden orbs" : $"{Capital(degree)} fewer spell orbs, more violet orbs",
-            RuneKind.Reveal => boon ? $"Reveal {degree} less to win" : $"Reveal {degree} more to win",
-            RuneKind.GoldRange => $"Catch gold orbs from {degree} farther away",
-            RuneKind.RewindOnLine => $"A line taking a fifth of the field gives {degree} time back",
-            RuneKind.StartDelay => $"The clock waits {degree} longer after your first move",
+            RuneKind.Haste => boon ? $"You move {degree} faster" : $"You move {degree} slower",
+            RuneKind.Calm => boon ? $"Wisps move {degree} slower" : $"Wisps move {degree} faster",
+            RuneKind.Patience => boon ? $"{Capital(degree)} more time in each universe" : $"{Capital(degree)} less time in each universe",
+            RuneKind.Glory => boon ? $"Universes score {degree} more" : $"Universes score {degree} less",
+            RuneKind.Luck => boon ? $"{Capital(degree)} more spell orbs, more golden orbs" : $"{Capital(degree)} fewer spell orbs, more violet orbs",
+            RuneKind.Insight => boon ? $"Reveal {degree} less to win" : $"Reveal {degree} more to win",
+            RuneKind.Reach => $"Catch gold orbs from {degree} farther away",
+            RuneKind.Echo => $"A line taking a fifth of the field gives {degree} time back",
+            RuneKind.Hourglass => $"The clock waits {degree} longer after your first move",
             RuneKind.Banish => "Remove one of your curses",
             _ => throw new ArgumentOutOfRangeException(nameof(rune), rune.Kind, "Unknown rune kind."),
         };
@@ -104,15 +104,15 @@ public static class RuneTexts
         // Banish is not ownable, so it falls to the throwing default.
         return summary.Kind switch
         {
-            RuneKind.PlayerSpeed => favourable ? $"You move {amount} faster" : $"You move {amount} slower",
-            RuneKind.EnemySpeed => favourable ? $"Wisps move {amount} slower" : $"Wisps move {amount} faster",
-            RuneKind.UniverseTime => favourable ? $"{amount} more per universe" : $"{amount} less per universe",
-            RuneKind.Score => favourable ? $"{amount} more score" : $"{amount} less score",
-            RuneKind.Orbs => favourable ? $"{amount} more orbs, more gold orbs" : $"{amount} fewer orbs, more violet orbs",
-            RuneKind.Reveal => favourable ? $"Reveal {amount} less to win" : $"Reveal {amount} more to win",
-            RuneKind.GoldRange => $"Catch gold orbs {amount} farther",
-            RuneKind.RewindOnLine => $"{amount} back for a fifth of the field",
-            RuneKind.StartDelay => $"Clock waits {amount} after your first move",
+            RuneKind.Haste => favourable ? $"You move {amount} faster" : $"You move {amount} slower",
+            RuneKind.Calm => favourable ? $"Wisps move {amount} slower" : $"Wisps move {amount} faster",
+            RuneKind.Patience => favourable ? $"{amount} more per universe" : $"{amount} less per universe",
+            RuneKind.Glory => favourable ? $"{amount} more score" : $"{amount} less score",
+            RuneKind.Luck => favourable ? $"{amount} more orbs, more gold orbs" : $"{amount} fewer orbs, more violet orbs",
+            RuneKind.Insight => favourable ? $"Reveal {amount} less to win" : $"Reveal {amount} more to win",
+            RuneKind.Reach => $"Catch gold orbs {amount} farther",
+            RuneKind.Echo => $"{amount} back for a fifth of the field",
+            RuneKind.Hourglass => $"Clock waits {amount} after your first move",
             _ => throw new ArgumentOutOfRangeException(nameof(summary), summary.Kind, "Not an ownable rune kind."),
         };
     }

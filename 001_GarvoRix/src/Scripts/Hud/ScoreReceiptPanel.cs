@@ -179,7 +179,7 @@ public static class ScoreReceiptPanel
             Style style = line.IsBonus ? Style.Bonus : Style.Plain;
             rows.Add(line.Kind switch
             {
-                ScoreLineKind.UniverseRevealed => new Row(
+                ScoreLineKind.Revealed => new Row(
                     "Universe revealed",
                     Percent(line.Quantity),
                     points,
@@ -190,7 +190,7 @@ public static class ScoreReceiptPanel
                     points,
                     style),
                 ScoreLineKind.Lives => new Row("Lives", $"{line.Quantity:0}", points, style),
-                ScoreLineKind.ExcessReveal => new Row(
+                ScoreLineKind.AboveTarget => new Row(
                     "Over the target",
                     Percent(line.Quantity),
                     points,
@@ -200,7 +200,7 @@ public static class ScoreReceiptPanel
                     $"{line.Quantity:0}" + (line.Quantity == 1.0 ? " line" : " lines"),
                     points,
                     style),
-                ScoreLineKind.Sweep => new Row(
+                ScoreLineKind.GrandSweep => new Row(
                     "Grand Sweep",
                     $"{line.Quantity:0}" + (line.Quantity == 1.0 ? " sweep" : " sweeps"),
                     points,

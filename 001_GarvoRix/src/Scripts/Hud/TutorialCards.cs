@@ -9,6 +9,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using GarvoRix.Scripts.Input;
 using GarvoRix.Scripts.Rendering;
 using Godot;
@@ -90,6 +91,100 @@ public sealed partial class TutorialCards
         // Any event that arrives while the cards are active counts as consumed, including keys
         // that are neither accept nor cancel.
         return true;
+    }
+
+    /// <summary>
+    /// Draws the card now showing over everything beneath: the move card with its line demo, the
+    /// goal card with its readouts and orbs, then the lives and runes cards, each with the footer
+    /// and the card's number.
+    /// </summary>
+    public void Draw(CanvasItem canvas)
+    {
+        if (!IsActive)
+        {
+            return;
+        }
+
+        canvas.DrawRect(Card, Fill);
+        canvas.DrawRect(Card, Border, false, 2);
+        float center = Card.Position.X + Card.Size.X / 2;
+        switch (_card)
+        {
+            case 0:
+                DrawMoveCard(canvas, center);
+                break;
+            case 1:
+                DrawGoalCard(canvas, center);
+                break;
+            case 2:
+                TutorialRuleCards.DrawLives(canvas, Card);
+                break;
+            default:
+                TutorialRuleCards.DrawRunes(canvas, Card);
+                break;
+        }
+
+        string counter = $"{_card + 1} / {CardCount}";
+        PixelFont.Draw(canvas, counter, new Vector2(Card.End.X - 12 - PixelFont.Measure(counter, 1), Card.Position.Y + 10),
+            1, UiColors.Tutorial.Counter);
+        KeyCapText.DrawCentered(canvas, Footer(), center, Card.End.Y - 26, 2, Colors.White);
+    }
+
+    /// <summary>The keys, the line demo under them and the three rules of drawing a line.</summary>
+    private void DrawMoveCard(CanvasItem canvas, float center)
+    {
+        PixelFont.DrawCentered(canvas, TutorialTexts.MoveTitle, center, Card.Position.Y + 16, 3, UiColors.Gold, true);
+        KeyCapText.DrawCentered(canvas, TutorialTexts.MoveKeys, center, Card.Position.Y + 56, 2, Colors.White);
+        float y = TutorialWriting.Centered(canvas, TutorialTexts.MoveOtherKeys, center, Card.Position.Y + 82, Card.Size.X - 40);
+        // The demo's frame is 200 by 104 pixels, centred under the keys.
+        DrawLineDemo(canvas, new Vector2(center - 100, y + 6));
+        TutorialWriting.Bullets(canvas, TutorialTexts.MoveLines, Card.Position.X + 30, Card.End.X - 24, y + 124);
+    }
+
+    /// <summary>The goal, the two readouts it is read from, the clock, and what wisps and orbs do.</summary>
+    private void DrawGoalCard(CanvasItem canvas, float center)
+    {
+        PixelFont.DrawCentered(canvas, TutorialTexts.GoalTitle, center, Card.Position.Y + 16, 3, UiColors.Gold, true);
+        float y = TutorialWriting.Centered(canvas, TutorialTexts.GoalLine(_winPercent), center, Card.Position.Y + 56, Card.Size.X - 40);
+        // The readouts' wood panel reaches 7 pixels above and below their 14-pixel row.
+        DrawGoalBoxes(canvas, center, y + 8);
+        y = TutorialWriting.Centered(canvas, TutorialTexts.ClockLine, center, y + 40, Card.Size.X - 40) + 8;
+        float left = Card.Position.X + 30, textX = left + 34, right = Card.End.X - 24;
+        // Each line hangs beside its picture: a wisp's dot, then the two orbs, painted live.
+        DrawDot(canvas, new Vector2(left + 12, y + 6), Colors.White);
+        y = TutorialWriting.Left(canvas, TutorialTexts.WispLine, new Vector2(textX, y), right - textX) + TutorialWriting.ItemGap;
+        foreach ((OrbGasImage orb, string line, Color[] gas, Color glow) in new[]
+                 {
+                     (_goldOrb, TutorialTexts.GoldOrbLine, UiColors.Orb.GoldGas.ToArray(), UiColors.Orb.GoldGlow),
+                     (_violetOrb, TutorialTexts.VioletOrbLine, UiColors.Orb.VioletGas.ToArray(), UiColors.Orb.VioletGlow),
+                 })
+        {
+            orb.Paint(gas, glow, (float)_time);
+            canvas.DrawTexture(orb.Texture, new Vector2(left, y + 6 - OrbGasImage.Size / 2));
+            y = TutorialWriting.Left(canvas, line, new Vector2(textX, y), right - textX) + TutorialWriting.ItemGap;
+        }
+    }
+
+    /// <summary>
+    /// The revealed colour over part of the demo field: a sunset graded from the frame's top to its
+    /// bottom, one cell-high band at a time, so any part shows the slice of the sunset the whole
+    /// field would there. A ring of 4 draws only the area's one-cell border; 0 fills it.
+    /// </summary>
+    private static void DrawRevealed(CanvasItem canvas, Rect2 frame, Rect2 area, float ring)
+    {
+        for (float y = area.Position.Y; y < area.End.Y; y += 4)
+        {
+            Color color = RevealedTop.Lerp(RevealedBottom, (y + 2 - frame.Position.Y) / frame.Size.Y);
+            if (ring == 0 || y < area.Position.Y + ring || y >= area.End.Y - ring)
+            {
+                canvas.DrawRect(new Rect2(area.Position.X, y, area.Size.X, 4), color);
+            }
+            else
+            {
+                canvas.DrawRect(new Rect2(area.Position.X, y, ring, 4), color);
+                canvas.DrawRect(new Rect2(area.End.X - ring, y, ring, 4), color);
+            }
+        }
     }
 
     private string Footer()

@@ -142,7 +142,7 @@ public sealed class TutorialHintBar
     {
         Rect2 panel = shown.Box;
         // Hints about a wisp touching the line and a lost life get the alert border.
-        Color border = hint is TutorialHint.WispClipsLine or TutorialHint.LifeLost
+        Color border = hint is TutorialHint.WispNearLine or TutorialHint.LifeLost
             ? UiColors.Alert
             : UiColors.Frame;
         // The backing stays slightly see-through even at full opacity.

@@ -63,7 +63,7 @@ public static class TutorialTexts
     public const string HowToPlayLastFooter = "Press {Enter} or {Space} to close";
 
     /// <summary>
-    /// Maps each hint to its sentence; only RevealingTowardGoal uses the win percentage. Any hint
+    /// Maps each hint to its sentence; only NearTarget uses the win percentage. Any hint
     /// value without a case here throws ArgumentOutOfRangeException, which reaches every hint
     /// drawing call.
     /// </summary>
@@ -71,13 +71,13 @@ public static class TutorialTexts
     {
         return hint switch
         {
-            TutorialHint.LineIsOpen => "You're drawing a line - reach the revealed part again to close it.",
-            TutorialHint.LineClosed => "A glimpse of the universe! Close more lines to reveal the rest.",
-            TutorialHint.WispClipsLine => "Careful! A wisp touching your line costs a life.",
-            TutorialHint.OrbGlimpsed => "A spell orb! Gold ones help: touch or enclose them. Violet ones curse: touch or enclose them before they burst.",
+            TutorialHint.LineStarted => "You're drawing a line - reach the revealed part again to close it.",
+            TutorialHint.FirstReveal => "A glimpse of the universe! Close more lines to reveal the rest.",
+            TutorialHint.WispNearLine => "Careful! A wisp touching your line costs a life.",
+            TutorialHint.SpellAppeared => "A spell orb! Gold ones help: touch or enclose them. Violet ones curse: touch or enclose them before they burst.",
             TutorialHint.LifeLost => "You lost a life. You start again where your line began.",
-            TutorialHint.ClosingCrossesOwnLine => "You crossed your own line - that costs a life. Never turn back onto it.",
-            TutorialHint.RevealingTowardGoal => $"Almost there: reveal {winPercent}% to discover this universe.",
+            TutorialHint.OwnLineCrossed => "You crossed your own line - that costs a life. Never turn back onto it.",
+            TutorialHint.NearTarget => $"Almost there: reveal {winPercent}% to discover this universe.",
             _ => throw new System.ArgumentOutOfRangeException(nameof(hint), hint, "Unknown hint."),
         };
     }

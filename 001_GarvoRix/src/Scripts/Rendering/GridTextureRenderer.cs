@@ -37,7 +37,7 @@ public sealed class GridTextureRenderer : IDisposable
     {
         _grid = grid ?? throw new ArgumentNullException(nameof(grid));
         _palette = palette ?? throw new ArgumentNullException(nameof(palette));
-        _image = Image.CreateEmpty(grid.Width, grid.Height, mipmaps: false, Image.Format.Rgba8);
+        _image = Image.CreateEmpty(grid.Width, grid.Height, useMipmaps: false, Image.Format.Rgba8);
         for (int y = 0; y < grid.Height; y++)
             for (int x = 0; x < grid.Width; x++)
                 _image.SetPixel(x, y, _palette.ColorFor(grid.Get(new GridPosition(x, y))));

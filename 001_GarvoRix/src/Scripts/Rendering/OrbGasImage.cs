@@ -27,7 +27,7 @@ public sealed class OrbGasImage
     /// </summary>
     private const int Subsamples = 4;
 
-    private readonly Image _image = Image.CreateEmpty(Size, Size, mipmaps: false, Image.Format.Rgba8);
+    private readonly Image _image = Image.CreateEmpty(Size, Size, useMipmaps: false, Image.Format.Rgba8);
 
     public ImageTexture Texture { get; }
 

@@ -47,7 +47,7 @@ public sealed partial class PlayfieldActorsRenderer
     private readonly SparkField _playerSparks = new();
     private readonly WandTipImage _tipEnergy = new();
     /// <summary>
-    /// Set by HoldBackLineHead and read by the next DrawLineHead; null outside the Playing state or
+    /// Set by HoldBackLineHead and read by the next DrawLineHead; null outside the InUniverse state or
     /// when LineHead.Find returns none.
     /// </summary>
     private LineHead? _lineHead;
@@ -66,7 +66,7 @@ public sealed partial class PlayfieldActorsRenderer
         var frozen = run.Universe.Spells?.Active.PlayerFrozen ?? false;
         // Only emitting is gated; the Update below always runs, so sparks already out keep falling
         // and expire even while cards show or the player is frozen.
-        if (run.State == RunState.Playing && !cardsShowing && !player.IsRespawning && !frozen)
+        if (run.State == RunState.InUniverse && !cardsShowing && !player.IsRespawning && !frozen)
             _playerSparks.Trickle(PlayfieldLayout.CellCenter(player.DisplayPosition), delta);
         _playerSparks.Update(delta);
     }
@@ -77,8 +77,8 @@ public sealed partial class PlayfieldActorsRenderer
     /// </summary>
     public void HoldBackLineHead(ExplorationRun run, GridTextureRenderer renderer)
     {
-        // Outside Playing no head is kept, and HoldBack is given null.
-        _lineHead = run.State == RunState.Playing
+        // Outside InUniverse no head is kept, and HoldBack is given null.
+        _lineHead = run.State == RunState.InUniverse
             ? LineHead.Find(run.Universe.Simulation.Player, run.Universe.Simulation.Grid)
             : null;
         renderer.HoldBack(_lineHead?.Cell);
@@ -162,6 +162,16 @@ public sealed partial class PlayfieldActorsRenderer
         // The centre is rounded so the 16-pixel texture lands on whole pixels.
         _tipEnergy.Draw(canvas, center.Round());
         DrawDot(canvas, center, DotRadius, PlayerColor);
+    }
+
+    /// <summary>
+    /// A frozen player: no tip glow, only the dot, pulsing between its own colour and the petrify
+    /// colour.
+    /// </summary>
+    private static void DrawFrozenPlayer(CanvasItem canvas, CellPoint position, double timeSeconds)
+    {
+        var pulse = 0.5f + 0.5f * Mathf.Sin((float)timeSeconds * PetrifyPulsesPerSecond * Mathf.Tau);
+        DrawDot(canvas, PlayfieldLayout.CellCenter(position), DotRadius, PlayerColor.Lerp(PetrifyColor, pulse));
     }
 
     /// <summary>

@@ -46,7 +46,7 @@ public static class PlayfieldLayout
 
     /// <summary>Centre of a display position, matching <see cref="CellRect"/>.</summary>
     public static Vector2 CellCenter(CellPoint point) =>
-        Origin + (new Vector2(point.X, point.Y) + new Vector2(0.5f, 0.5f)) * CellSize;
+        Origin + (new Vector2((float)point.X, (float)point.Y) + new Vector2(0.5f, 0.5f)) * CellSize;
 
     /// <summary>Centre of a cell, from its top-left pixel.</summary>
     public static Vector2 CellCenter(GridPosition cell) =>

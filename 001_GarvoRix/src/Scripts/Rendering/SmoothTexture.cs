@@ -32,7 +32,7 @@ public static class SmoothTexture
         if (image.IsCompressed())
             image.Decompress();
 
-        image.GenerateMipmaps(false, false, 0.5f);
+        image.GenerateMipmaps(false);
         return ImageTexture.CreateFromImage(image);
     }
 }

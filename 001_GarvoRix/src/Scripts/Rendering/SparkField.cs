@@ -22,6 +22,9 @@ public sealed class SparkField
     /// <summary>Rate of <see cref="Trickle"/>'s sparks, per second.</summary>
     public const double TrickleSparksPerSecond = 16;
 
+    /// <summary>How long a spark takes to fade out at the end of its life.</summary>
+    private const float FadeSeconds = 0.3f;
+
     public RandomNumberGenerator Random { get; } = new();
     public float Gravity { get; set; } = 40f;
 
@@ -81,6 +84,17 @@ public sealed class SparkField
             // Spark is a struct, so the changed copy must be written back into the list.
             _sparks[i] = spark;
         }
+    }
+
+    /// <summary>
+    /// Draws every live spark as a square <paramref name="size"/> across in the wand tip's colour,
+    /// fading out over its last <see cref="FadeSeconds"/>.
+    /// </summary>
+    public void Draw(CanvasItem canvas, float size)
+    {
+        foreach (var spark in _sparks)
+            canvas.DrawRect(new Rect2((spark.Position - new Vector2(size, size) / 2).Round(), size, size),
+                new Color(MagicWand.TipColor, Mathf.Min(spark.Life / FadeSeconds, 1f)));
     }
 
     private struct Spark

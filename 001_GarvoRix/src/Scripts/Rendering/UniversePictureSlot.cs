@@ -114,7 +114,7 @@ public sealed class UniversePictureSlot
 
         // Failed runs before the report, so the attempt number in the report includes this
         // failure.
-        var givingUp = _state.Failed() == PictureFailureStep.ReturnToMenu;
+        var givingUp = _state.Failed() == PictureFailureStep.GiveUp;
         CrashReporter.Report(failure, $"universe picture (attempt {_state.Failures})", givingUp);
         if (givingUp)
             return false;

@@ -146,7 +146,7 @@ namespace GarvoRix.Scripts.Screens
             _menu = CreateMenu();
 
             // With nothing to list, only a new game may still go on.
-            if (_menu is null && purpose != ExplorerMenuPurpose.New)
+            if (_menu is null && purpose != ExplorerMenuPurpose.NewExploration)
 
                 return false;
 
@@ -232,7 +232,7 @@ namespace GarvoRix.Scripts.Screens
 
                 IsOpen = false;
 
-            else if (@event.IsActionPressed(GameActions.RemoveExplorer) && Purpose == ExplorerMenuPurpose.New &&
+            else if (@event.IsActionPressed(GameActions.RemoveExplorer) && Purpose == ExplorerMenuPurpose.NewExploration &&
 
                      _services.Explorers.Roster.Find(_menu!.Selected.Id) is { } chosen)
 
@@ -327,6 +327,47 @@ namespace GarvoRix.Scripts.Screens
                     "Press {Enter} or {Space} to remove, {Esc} to keep.");
 
             }
+
+        }
+
+
+
+        /// <summary>The middle of the panel, which the title and the rows are centred on.</summary>
+
+        private float CenterX => _panel.Position.X + _panel.Size.X / 2;
+
+
+
+        /// <summary>The top of a row: the first sits 46 below the panel's top, under the title.</summary>
+
+        private float ItemTop(int index) => _panel.Position.Y + 46 + index * ItemSpacing;
+
+
+
+        /// <summary>
+        /// The list covers the menu's own items: the panel, a title saying what is being asked,
+        /// the explorers with the selected one in gold, and a line about the selected entry.
+        /// </summary>
+
+        private void DrawList(CanvasItem canvas, MenuModel menu)
+
+
+
+        {
+
+            PanelChrome.Box(canvas, _panel);
+
+            PixelFont.DrawCentered(canvas, Purpose == ExplorerMenuPurpose.Continue ? "Continue as" : "Who is exploring?",
+
+                CenterX, _panel.Position.Y + 16, TitlePixel, UiColors.Gold, true);
+
+            for (int index = 0; index < menu.Items.Count; index++)
+
+                PixelFont.DrawCentered(canvas, menu.Items[index].Label, CenterX, ItemTop(index), ItemPixel,
+
+                    index == menu.SelectedIndex ? UiColors.Gold : Colors.White, true);
+
+            PixelFont.DrawCentered(canvas, AboutSelected(menu.Selected.Id), CenterX, _panel.End.Y - 20, SmallPixel, Info, true);
 
         }
 
@@ -535,7 +576,7 @@ namespace GarvoRix.Scripts.Screens
 
             if (save != null)
 
-                return Purpose != ExplorerMenuPurpose.New
+                return Purpose != ExplorerMenuPurpose.NewExploration
 
                     ? $"Saved: Universe {save.Universe}, {save.Lives} lives, score {ScoreText.Of(save.Score)}"
 
