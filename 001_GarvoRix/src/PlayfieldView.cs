@@ -560,7 +560,8 @@ public partial class PlayfieldView : Node2D
                     ? SoundEffect.UniverseInOneStroke
                     : SoundEffect.UniverseComplete);
                 break;
-            // A chosen rune opens the next universe, which is the change Core raises for it.
+            // A chosen rune opens the next universe, which is the change Core raises for it; a
+            // universe continued into without a choice raises it too.
             case RunChangeKind.UniverseStarted:
                 _services.PlaySound(SoundEffect.SpellCast);
                 break;
