@@ -77,7 +77,7 @@ public partial class IntroScreen : Node2D
     {
         if (_card is not { } t)
         {
-            double position = _video.StreamPosition;
+            double position = _video.GetStreamPosition();
             _video.Modulate = new Color(Colors.White, (float)IntroTimeline.VideoAlpha(position));
             _video.Volume = _sfxMuted ? 0f : (float)IntroTimeline.VideoVolume(position, _clipLength);
             if (_watch!.Update(delta, position, _video.IsPlaying()))
