@@ -41,6 +41,9 @@ public class CanvasItem : Node
     /// <summary>The drawing order among siblings; higher draws later.</summary>
     public int ZIndex { get; set; }
 
+    /// <summary>The item's tint, kept for the game to read back; nothing is drawn with it.</summary>
+    public Color Modulate { get; set; } = new Color(1, 1, 1, 1);
+
     /// <summary>Called when the item is to draw itself; only here may it call the Draw methods.</summary>
     public virtual void _Draw()
     {

@@ -50,6 +50,9 @@ public class VideoStreamPlayer : Control
     /// <summary>The sound's volume in decibels.</summary>
     public float VolumeDb { get; set; }
 
+    /// <summary>The linear volume, kept as set: no sound is played.</summary>
+    public float Volume { get; set; } = 1f;
+
     /// <summary>Whether the video is stretched to the control's size.</summary>
     public bool Expand { get; set; }
 
