@@ -234,6 +234,8 @@ public partial class PlayfieldView : Node2D
                 return false;
             case RuneChoiceAction.Choose:
                 _run.ChooseRune(intent.Offer, intent.Banished);
+                // Core raises no change of its own for a chosen rune, so its sound is played here.
+                _services.PlaySound(SoundEffect.SpellCast);
                 break;
             case RuneChoiceAction.Reroll:
                 _run.RerollRunes();
@@ -559,11 +561,6 @@ public partial class PlayfieldView : Node2D
                 _services.PlaySound(_run.LastUniverseInOneStroke
                     ? SoundEffect.UniverseInOneStroke
                     : SoundEffect.UniverseComplete);
-                break;
-            // A chosen rune opens the next universe, which is the change Core raises for it; a
-            // universe continued into without a choice raises it too.
-            case RunChangeKind.UniverseStarted:
-                _services.PlaySound(SoundEffect.SpellCast);
                 break;
             case RunChangeKind.Ended:
                 // Only a lost run gets its own sound; a won one has just had its universe's.

@@ -3,8 +3,8 @@
  * a plain rune card. Layout.For plans the card first with the boon's rarity word and then without
  * it, and returns null when neither plan leaves non-negative free height. Fits asks For for that
  * answer, and RuneCard.TextPixel uses it to pick the effect text size. Draw then asks For again
- * with the same boon, curse and pixel size, and places the boon above the rule, then the curse's
- * mark and name, then the curse's effect.
+ * with the same boon, curse and pixel size, and places the boon above the rule, then the line
+ * binding the curse, the curse's mark and name, then the curse's effect.
  */
 using GarvoRix.Core.Runes;
 using GarvoRix.Scripts.Rendering;
@@ -56,6 +56,8 @@ internal static class PactCard
         RuneCard.DrawLines(canvas, RuneTexts.Effect(boon), pixel, center,
             top + l.BoonEffectTop, Colors.White);
 
+        PixelFont.DrawCentered(canvas, BoundTo(curse), center, top + l.BoundTop, 1f,
+            RuneCard.RarityColor(curse), true);
         // The row height is the plan's mark size, so both the mark and the name centre vertically
         // within the same row.
         DrawCurseName(canvas, curse, center, top + l.CurseRowTop, l.CurseRowHeight);
