@@ -118,6 +118,35 @@ public partial class HighScoresScreen : Node2D
 
     private ScoreList Shown => _lists[_shown];
 
+    /// <summary>
+    /// The menu art under a dimmed panel, the tabs, one row a place of the shown list (the place
+    /// just won pulsing in gold), and the selected explorer's best beneath.
+    /// </summary>
+    public override void _Draw()
+    {
+        ScreenPicture.DrawFitted(this, _background, Background);
+        DrawRect(Panel, Dimmer);
+        DrawRect(Panel, PanelBorder, false, 2);
+        float center = Panel.Position.X + Panel.Size.X / 2;
+        DrawTabs(center, Panel.Position.Y + 18);
+        var entries = _services.HighScores.For(Shown).Entries;
+        for (int place = 0; place < HighScoreTable.Capacity; place++)
+        {
+            float top = FirstRowY + place * RowHeight;
+            var color = place >= entries.Count ? Faded
+                : Shown == _highlightList && place == _highlightPlace
+                    ? new Color(UiColors.Gold, 0.7f + 0.3f * Mathf.Sin((float)_time * 6))
+                    : Text;
+            DrawRight($"{place + 1}.", RankRight, top, RowPixel, color);
+            if (place >= entries.Count)
+                continue;
+            PixelFont.Draw(this, entries[place].Name, new Vector2(NameLeft, top), RowPixel, color, true);
+            PixelFont.DrawCentered(this, entries[place].Universe.ToString(), UniverseCenter, top, RowPixel, color, true);
+            DrawRight(ScoreText.Of(entries[place].Score), ScoreRight, top, RowPixel, color);
+        }
+        DrawPersonalBest(center, Panel.End.Y - 24);
+    }
+
     private void DrawPersonalBest(float center, float top)
     {
         // When no explorer is selected, no personal-best line is drawn.

@@ -181,6 +181,52 @@ public partial class MainMenuScreen : Node2D
         GetViewport().SetInputAsHandled();
     }
 
+    /// <summary>
+    /// Drawn in the reverse of the order input reaches the layers: the picture, the menu (unless
+    /// the picker's list covers it), the bottom bar with the saved run beside it, then the picker,
+    /// the options, the help cards, the reset notices and the crash notice on top.
+    /// </summary>
+    public override void _Draw()
+    {
+        DrawBackground();
+        if (!_picker!.CoversItems)
+            DrawMenu();
+        // The bar goes first, because it tells the summary how far right it may reach.
+        var free = DrawBottomBar();
+        if (_save != null)
+            DrawSaveSummary(_save, free);
+        _picker.Draw(this);
+        // The wand points at the list in front, and stays hidden under a question or a panel.
+        if ((!_picker.IsOpen || _picker.WandAnchor() != null) && !_options!.IsOpen && _howToPlay == null)
+            _wand.Draw(this, WandAnchor());
+        _options!.Draw(this);
+        _howToPlay?.Draw(this);
+        if (_services!.ResetNotices.Any)
+        {
+            PanelChrome.Dim(this, 0.6f);
+            MessagePanel.Draw(this, ResetNoticeTexts.Title, ResetNoticeTexts.Lines(_services.ResetNotices.Pending));
+        }
+        if (CrashNoticeShowing)
+            DrawCrashNotice(_services.CrashNoticeReport!);
+    }
+
+    /// <summary>The menu's panel: the title, the edition under it, a rule, then the items.</summary>
+    private void DrawMenu()
+    {
+        DrawRect(Panel, PanelFill);
+        DrawRect(Panel, PanelBorder, false, 2);
+        PixelFont.DrawCentered(this, "GarvoRix", PanelCenterX, Panel.Position.Y + 18, TitlePixel, UiColors.Gold, true);
+        if (_services!.Edition.IsDemo)
+            PixelFont.DrawCentered(this, "Demo", PanelCenterX, Panel.Position.Y + 48, ItemPixel, UiColors.Menu.Demo, true);
+        TitleRule.Draw(this, Panel, Panel.Position.Y + 70);
+        for (int index = 0; index < _menu.Items.Count; index++)
+        {
+            var item = _menu.Items[index];
+            var color = !item.Enabled ? Disabled : index == _menu.SelectedIndex ? UiColors.Gold : Colors.White;
+            PixelFont.DrawCentered(this, item.Label, PanelCenterX, ItemTop(index), ItemPixel, color, true);
+        }
+    }
+
     /// <summary>The same framed panel everything else uses.</summary>
     private void DrawCrashNotice(string reportPath)
     {
