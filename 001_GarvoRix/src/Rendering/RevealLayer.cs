@@ -117,10 +117,10 @@ public partial class RevealLayer : Node2D
         Vector2I size = new(columns, rows);
         if (_voidSky is null || _voidSkyCells != size)
         {
-            // Four RGB8 pixels per cell in each direction, so Bake must return 3 bytes per pixel.
-            // For example, a 10×8 grid gives a 40×32 image of 3840 bytes.
+            // Four RG8 pixels per cell in each direction, so Bake must return 2 bytes per pixel.
+            // For example, a 10×8 grid gives a 40×32 image of 2560 bytes.
             _voidSky = ImageTexture.CreateFromImage(
-                Image.CreateFromData(columns * 4, rows * 4, false, Image.Format.Rgb8,
+                Image.CreateFromData(columns * 4, rows * 4, false, Image.Format.Rg8,
                     VoidSky.Bake(columns, rows)));
             _voidSkyCells = size;
         }

@@ -123,8 +123,8 @@ public static class RevealBar
         var lit = new System.Func<float, Color>(x => x < fillEnd ? Track : TextOnTrack);
         // Right-aligned inside the "00%" slot; a wider number such as "100%" gets a zero offset
         // and pushes the target half right instead.
-        PixelFont.Draw(canvas, number, left + new Vector2(Mathf.Max(NumberSlot - Measure(number), 0f), 0f), 1f, lit, true);
-        PixelFont.Draw(canvas, Target(targetPercent), left + new Vector2(TargetOffset(number), 0f), 1f, lit, true);
+        PixelFont.Draw(canvas, number, left + new Vector2(Mathf.Max(NumberSlot - Measure(number), 0f), 0f), 1f, lit, true, monospace: true);
+        PixelFont.Draw(canvas, Target(targetPercent), left + new Vector2(TargetOffset(number), 0f), 1f, lit, true, monospace: true);
     }
 
     /// <summary>Where a target's mark falls across this bar, rounded the way it is drawn.</summary>
