@@ -1,7 +1,8 @@
-// The playfield's picture (RevealLayer): masked to the grid's cells over a baked void sky, it blends
-// the in-play mosaic into the revealed one by the reveal amount and adds a ward glow. TEXTURE is the
-// revealed mosaic. The mask has one texel a cell: empty black, revealed red, line green, with a line
-// join's legs in blue (right 1, left 2, down 4, up 8, over 15) and alpha 0 on the held-back line head.
+// The playfield's picture (RevealLayer): masked to the grid's cells over a baked void sky, it shows
+// the in-play mosaic on revealed cells, blends the whole field into the revealed mosaic by the reveal
+// amount and adds a ward glow. TEXTURE is the revealed mosaic. The mask has one texel a cell: empty
+// black, revealed red, line green, with a line join's legs in blue (right 1, left 2, down 4, up 8,
+// over 15) and alpha 0 on the held-back line head.
 shader_type canvas_item;
 
 uniform sampler2D in_play : filter_linear;
@@ -14,9 +15,9 @@ uniform vec4 ward_color : source_color;
 uniform float reveal = 0.0;
 uniform float ward = 0.0;
 
-// Half the width of a line's stroke, of a join's wider stroke and of the held-back head's hairline,
-// in cells.
-const float LINE_HALF = 0.3;
+// Half the width of a line's stroke (the band PlayfieldActorsRenderer draws the line head in), of
+// a turning join's wider stroke and of the held-back head's hairline, in cells.
+const float LINE_HALF = 0.25;
 const float JOIN_HALF = 0.4;
 const float HAIR_HALF = 0.08;
 
@@ -42,7 +43,7 @@ void fragment() {
 	vec2 f = fract(cell);
 	vec4 m = cell_at(cell);
 
-	vec4 picture = mix(texture(in_play, UV), texture(TEXTURE, UV), reveal);
+	vec4 picture = texture(in_play, UV);
 	vec2 sky = texture(void_sky, UV).rg;
 	// Nebula tints the empty colour; star light is baked at half strength.
 	vec3 dark = empty_color.rgb * (0.55 + 0.9 * sky.r) + vec3(sky.g * 2.0) * 0.6;
@@ -53,6 +54,8 @@ void fragment() {
 		// Under the stroke lies what the line cuts through: the void.
 		colour = vec4(dark, 1.0);
 		int legs = int(round(m.b * 15.0));
+		// Only where a horizontal leg meets a vertical one is the stroke drawn wider.
+		bool turns = (legs & 3) != 0 && (legs & 12) != 0;
 		bool covered = false;
 		if (m.a < 0.5) {
 			// The held-back head: a hairline toward every neighbouring line or ground cell.
@@ -62,7 +65,7 @@ void fragment() {
 		for (int i = 0; i < 4; i++) {
 			vec4 n = cell_at(cell + dirs[i]);
 			bool leg = legs > 0 ? (legs & (1 << i)) != 0 : (is_line(n) || n.r > 0.5);
-			float width = m.a < 0.5 ? HAIR_HALF : (legs > 0 ? JOIN_HALF : LINE_HALF);
+			float width = m.a < 0.5 ? HAIR_HALF : (turns ? JOIN_HALF : LINE_HALF);
 			covered = covered || (leg && on_leg(f, dirs[i], width));
 		}
 		if (covered) {
@@ -81,5 +84,6 @@ void fragment() {
 		}
 		colour.rgb += ward_color.rgb * 0.35 * ward * glow;
 	}
-	COLOR = colour;
+	// At a universe's end the whole field, void and line included, turns into the revealed picture.
+	COLOR = mix(colour, texture(TEXTURE, UV), reveal);
 }
