@@ -6,9 +6,12 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using GarvoRix.App;
+using GarvoRix.Core.Run;
 using Godot;
 using Xunit;
 
@@ -47,6 +50,14 @@ internal sealed class Game : IDisposable
     /// <summary>The screen GameRoot shows: its last child.</summary>
     public Node? Screen => Root.Children.LastOrDefault();
 
+    /// <summary>
+    /// The run on the playfield, or null on any other screen. The screen keeps it to itself, so it
+    /// is read from the screen's field.
+    /// </summary>
+    public ExplorationRun? Run => Screen is PlayfieldView view
+        ? (ExplorationRun?)typeof(PlayfieldView).GetField("_run", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(view)
+        : null;
+
     public bool Quit => EngineHost.QuitRequested;
 
     public int ExitCode => EngineHost.ExitCode;
@@ -55,6 +66,21 @@ internal sealed class Game : IDisposable
     public Game Wait(double seconds)
     {
         for (var frame = 0; frame < (int)Math.Round(seconds * 60) && !Quit; frame++)
+        {
+            EngineHost.Step(1.0 / 60);
+        }
+        return this;
+    }
+
+    /// <summary>
+    /// Runs frames until <paramref name="done"/> holds, for at most <paramref name="seconds"/> of
+    /// wall time: what the thread pool does, such as painting a universe's picture, takes its own
+    /// time beside the frames.
+    /// </summary>
+    public Game Until(Func<bool> done, double seconds = 30)
+    {
+        var clock = Stopwatch.StartNew();
+        while (!done() && clock.Elapsed.TotalSeconds < seconds && !Quit)
         {
             EngineHost.Step(1.0 / 60);
         }
