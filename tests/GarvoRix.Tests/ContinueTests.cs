@@ -22,10 +22,10 @@ public class ContinueTests
             user = game.User;
             game.ToMenu().Press(Key.Enter).Wait(0.5).Type("Ann").Press(Key.Enter).Wait(0.5).Press(Key.Escape);
             // Universe 1 won and universe 2 begun, with something revealed in it.
-            var wand = new Wand(game);
+            var wand = new Autopilot(game);
             wand.Play();
             game.Wait(3).Press(Key.Enter).Press(Key.Enter);
-            for (var second = 0; second < 100 && Wand.RunOf(game).Universe.RevealedPercent == 0; second++)
+            for (var second = 0; second < 100 && game.Run!.Universe.RevealedPercent == 0; second++)
             {
                 wand.Play(1);
             }
@@ -57,7 +57,7 @@ public class ContinueTests
     /// <summary>The universe, score, lives and revealed share of the run on the screen.</summary>
     private static (int, long, int, double) Where(Game game)
     {
-        var run = Wand.RunOf(game);
+        var run = game.Run!;
         return (run.Universe.UniverseNumber, run.Score, run.Lives, run.Universe.RevealedPercent);
     }
 }

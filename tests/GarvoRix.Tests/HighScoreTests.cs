@@ -23,9 +23,9 @@ public class HighScoreTests
         game.ToMenu().Press(Key.Enter).Wait(0.5).Type("Ann").Press(Key.Enter).Wait(0.5).Press(Key.Escape);
         // Universe 1 won for a score, then every life goes to the clock: a first move starts it,
         // Enter explores the universe again.
-        new Wand(game).Play();
+        new Autopilot(game).Play();
         game.Wait(3).Press(Key.Enter).Press(Key.Enter);
-        var run = Wand.RunOf(game);
+        var run = game.Run!;
         while (run.State != RunState.Lost)
         {
             game.Press(run.State == RunState.UniverseTimedOut ? Key.Enter : Key.Up).Wait(1);
@@ -61,8 +61,8 @@ public class HighScoreTests
 
         // Continue Exploration and the explorer; the universe won, its receipt, then a rune.
         game.Press(Key.Enter).Wait(0.5).Press(Key.Enter).Wait(0.5);
-        var run = Wand.RunOf(game);
-        new Wand(game).Play();
+        var run = game.Run!;
+        new Autopilot(game).Play();
         game.Wait(3).Press(Key.Enter).Press(Key.Enter).Wait(0.5);
         Assert.Equal((last, RunState.ChoosingRune), (run.Universe.UniverseNumber, run.State));
         game.Press(Key.Enter).Wait(0.5);

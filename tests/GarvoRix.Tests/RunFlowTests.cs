@@ -27,8 +27,8 @@ public class RunFlowTests
         using var game = new Game();
         // A new explorer, named on the picker, starts a run; Escape skips the tutorial cards.
         game.ToMenu().Press(Key.Enter).Wait(0.5).Type("Ann").Press(Key.Enter).Wait(0.5).Press(Key.Escape);
-        var wand = new Wand(game);
-        var run = Wand.RunOf(game);
+        var wand = new Autopilot(game);
+        var run = game.Run!;
         for (var universe = 1; universe <= 5; universe++)
         {
             wand.Play();
@@ -81,7 +81,7 @@ public class RunFlowTests
         // Continue Exploration and the explorer; Right to the banish card, Enter, Down to the
         // second curse, Enter.
         game.Press(Key.Enter).Wait(0.5).Press(Key.Enter).Wait(0.5);
-        var run = Wand.RunOf(game);
+        var run = game.Run!;
         var banish = run.RuneOffers.ToList().FindIndex(offer => offer.IsBanish);
         for (var card = 0; card < banish; card++)
         {
