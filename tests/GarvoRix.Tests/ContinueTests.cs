@@ -4,6 +4,7 @@
  * new exploration drops it.
  */
 using System.IO;
+using GarvoRix.Core.Playfield;
 using GarvoRix.Screens;
 using Godot;
 using Xunit;
@@ -25,10 +26,8 @@ public class ContinueTests
             var wand = new Autopilot(game);
             wand.Play();
             game.Wait(3).Press(Key.Enter).Press(Key.Enter);
-            for (var second = 0; second < 100 && game.Run!.Universe.RevealedPercent == 0; second++)
-            {
-                wand.Play(1);
-            }
+            // A small box off the top left corner: too little to win the universe.
+            game.WaitForPicture().ToCorner().Go(new(8, 0), true).Go(new(8, 8), false).Go(new(0, 8), true);
             where = Where(game);
 
             // Return to main menu, then Continue Exploration (selected) and the explorer.

@@ -31,12 +31,12 @@ public class PlayfieldTests
         Assert.All(material.Parameters.Keys, name =>
             Assert.Matches(new Regex($@"uniform \w+ {name}\b"), material.Shader!.Code));
 
-        // Out from the border and back, once the wisp is too far to get in (and again if it cut
-        // the line short): the wisp-free corner is revealed, and the clock runs.
+        // Out from the border and back, once the wisp is too far to get in while the box is drawn
+        // (and again if it cut the line short): the wisp-free corner is revealed, and the clock runs.
         var wisp = universe.Simulation.Wisps.Wisps[0];
         for (var tries = 0; universe.ShownRevealedPercent == 0 && tries < 2; tries++)
         {
-            game.ToCorner().Until(() => Math.Max(wisp.Position.X, wisp.Position.Y) > 70)
+            game.ToCorner().Until(() => wisp.Position.X > 100)
                 .Go(new(21, 0), true).Go(new(21, 21), false).Go(new(0, 21), true);
         }
         Assert.Equal(3, universe.ShownRevealedPercent);
