@@ -2,8 +2,8 @@
  * The tutorial: a new explorer's first run opens on the walk-through cards and then gives hints;
  * How to play shows the cards again from the pause menu; a later run starts straight away.
  */
+using System;
 using System.Reflection;
-using GarvoRix.Core.Playfield;
 using GarvoRix.Core.Tutorial;
 using Godot;
 using Xunit;
@@ -29,7 +29,13 @@ public class TutorialTests
         var player = game.WaitForPicture().Run!.Universe.Simulation.Player;
         var coach = (TutorialCoach)typeof(PlayfieldView)
             .GetField("_coach", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(view)!;
-        game.ToCorner().Go(new GridPosition(5, 0), true).Go(new GridPosition(5, 1), false);
+        // One step in from the start, once the wisp is too far off to bring the warning about it
+        // instead; the round, and so the spells, start only with that step.
+        var wisp = game.Run!.Universe.Simulation.Wisps.Wisps[0];
+        var start = player.Position;
+        var grid = game.Run.Universe.Simulation.Grid;
+        game.Until(() => Math.Max(Math.Abs(wisp.Position.X - start.X), Math.Abs(wisp.Position.Y - start.Y)) > 30)
+            .Press(start.Y == 0 ? Key.Down : start.Y == grid.Height - 1 ? Key.Up : start.X == 0 ? Key.Right : Key.Left);
         Assert.Equal(TutorialHint.LineStarted, coach.Current);
 
         // Paused, How to play (third) opens the cards: Esc leaves them for the pause menu, a
