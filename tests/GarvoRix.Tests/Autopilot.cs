@@ -44,7 +44,8 @@ internal sealed class Autopilot(Game game)
     /// </summary>
     public void Play(double seconds = 200)
     {
-        for (var frame = 0; frame < seconds * 60 && !game.Quit;)
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        for (var frame = 0; frame < seconds * 60 && !game.Quit && clock.Elapsed.TotalMinutes < 2;)
         {
             var run = game.Run!;
             if (run.State != RunState.InUniverse)
@@ -54,7 +55,8 @@ internal sealed class Autopilot(Game game)
             // The run stands still while the universe's picture is painted on other threads, which
             // are given the time; only frames in play count.
             var wisps = string.Join(",", run.Universe.Simulation.Wisps.Wisps.Select(wisp => wisp.CaptureProgress()));
-            if (wisps == _wisps)
+            // A restored universe holds everything still until a move, so it is steered at once.
+            if (wisps == _wisps && !run.Universe.IsHeldUntilMove)
             {
                 Hold(null);
                 _path = null;
