@@ -71,10 +71,8 @@ public class AudioStreamPlayer : Node
         public static readonly StringName VolumeDb = "volume_db";
     }
 
+    private readonly Playback _playback = new();
     private AudioStream? _stream;
-    private bool _playing;
-    private double _position;
-    private long _startFrame;
 
     /// <summary>The stream to play; setting it stops the playback.</summary>
     public AudioStream? Stream
@@ -93,7 +91,7 @@ public class AudioStreamPlayer : Node
     /// <summary>Whether the stream is playing and not paused; setting it plays or stops.</summary>
     public bool Playing
     {
-        get => _playing && !StreamPaused;
+        get => _playback.Playing && !StreamPaused;
         set
         {
             if (value)
@@ -116,36 +114,19 @@ public class AudioStreamPlayer : Node
     /// <summary>Plays the stream from <paramref name="fromPosition"/> seconds; without a stream nothing happens.</summary>
     public void Play(float fromPosition = 0f)
     {
-        if (_stream is null)
+        if (_stream is not null)
         {
-            return;
+            _playback.Start(this, fromPosition);
         }
-
-        if (!IsInsideTree())
-        {
-            EngineHost.Error("Playback can only happen when a node is inside the scene tree.");
-            return;
-        }
-
-        _playing = true;
-        _position = fromPosition;
-        _startFrame = GetTree().Frames;
     }
 
     /// <summary>Stops playback without raising Finished.</summary>
-    public void Stop() => _playing = false;
+    public void Stop() => _playback.Stop();
 
     internal override void InternalProcess(double delta)
     {
-        if (!_playing || StreamPaused || _stream is null || GetTree().Frames == _startFrame)
+        if (!StreamPaused && _stream is not null && _playback.Advance(GetTree(), delta, _stream.Length, _stream.Loops))
         {
-            return;
-        }
-
-        _position += delta;
-        if (!_stream.Loops && _position >= _stream.Length)
-        {
-            _playing = false;
             EngineHost.Raise(Finished);
         }
     }

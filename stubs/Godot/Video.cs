@@ -28,10 +28,8 @@ public class VideoStreamTheora : VideoStream
 /// <summary>Plays a video stream in a control's rectangle.</summary>
 public class VideoStreamPlayer : Control
 {
+    private readonly Playback _playback = new();
     private VideoStream? _stream;
-    private bool _playing;
-    private double _position;
-    private long _startFrame;
 
     /// <summary>The video to play; setting it stops the playback.</summary>
     public VideoStream? Stream
@@ -62,49 +60,34 @@ public class VideoStreamPlayer : Control
     /// <summary>Plays the video from its start; without a stream nothing happens.</summary>
     public void Play()
     {
-        if (_stream is null)
+        if (_stream is not null)
         {
-            return;
+            _playback.Start(this, 0);
         }
-
-        if (!IsInsideTree())
-        {
-            EngineHost.Error("Playback can only happen when a node is inside the scene tree.");
-            return;
-        }
-
-        _playing = true;
-        _position = 0;
-        _startFrame = GetTree().Frames;
     }
 
     /// <summary>Stops playback and rewinds, without raising Finished.</summary>
     public void Stop()
     {
-        _playing = false;
-        _position = 0;
+        _playback.Stop();
+        _playback.Position = 0;
     }
 
     /// <summary>Whether the video is playing.</summary>
-    public bool IsPlaying() => _playing;
+    public bool IsPlaying() => _playback.Playing;
 
     /// <summary>The seconds played.</summary>
-    public double GetStreamPosition() => _position;
+    public double GetStreamPosition() => _playback.Position;
 
     /// <summary>The video's length in seconds.</summary>
     public double GetStreamLength() => _stream?.Length ?? 0;
 
     internal override void InternalProcess(double delta)
     {
-        if (!_playing || Paused || _stream is null || GetTree().Frames == _startFrame)
+        if (!Paused && _stream is not null && _playback.Advance(GetTree(), delta, _stream.Length, loops: false))
         {
-            return;
-        }
-
-        _position = Math.Min(_position + delta, _stream.Length);
-        if (_position >= _stream.Length)
-        {
-            _playing = false;
+            // The position stops at the end, as the last frame is held.
+            _playback.Position = _stream.Length;
             EngineHost.Raise(Finished);
         }
     }
