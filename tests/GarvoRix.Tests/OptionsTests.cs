@@ -38,6 +38,19 @@ public class OptionsTests
         Assert.True(next.Root.Children.OfType<SfxPlayer>().Single().IsMuted);
     }
 
+    [Fact]
+    public void Scaling_stretches_the_640x400_canvas_over_the_window_or_keeps_whole_pixels()
+    {
+        using var game = new Game();
+        // The default 1920x1080: Auto stretches the canvas and widens it to the window's shape.
+        OpenOptions(game);
+        Assert.Equal(new Vector2(711, 400), game.Root.GetTree().Root.GetVisibleRect().Size.Round());
+
+        // Scaling, two rows down, goes from Auto to Sharp: 1920x1080 at a whole-pixel scale of 2.
+        game.Press(Key.Down).Press(Key.Down).Press(Key.Right);
+        Assert.Equal(new Vector2(960, 540), game.Root.GetTree().Root.GetVisibleRect().Size.Round());
+    }
+
     [Theory]
     [InlineData("keep", false)]
     [InlineData("revert", true)]
