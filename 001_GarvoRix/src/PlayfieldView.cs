@@ -563,10 +563,10 @@ public partial class PlayfieldView : Node2D
                     : SoundEffect.UniverseComplete);
                 break;
             case RunChangeKind.Ended:
-                // Only a lost run gets its own sound; a won one has just had its universe's.
-                if (_run.State == RunState.Lost)
+                // Only a won game gets its own sound.
+                if (_run.State == RunState.Completed)
                 {
-                    _services.PlaySound(SoundEffect.ExplorationLost);
+                    _services.PlaySound(SoundEffect.RunWon);
                 }
 
                 // `RecordRunEnded` returns the place earned or null; the universe number records

@@ -11,6 +11,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using GarvoRix.App;
+using GarvoRix.Audio;
+using GarvoRix.Core.Audio;
 using GarvoRix.Core.Run;
 using Godot;
 using Xunit;
@@ -61,6 +63,14 @@ internal sealed class Game : IDisposable
     public bool Quit => EngineHost.QuitRequested;
 
     public int ExitCode => EngineHost.ExitCode;
+
+    /// <summary>Whether a voice of the game's sound effects is playing <paramref name="effect"/>, told by its length.</summary>
+    public bool Sounds(SoundEffect effect)
+    {
+        var bytes = SfxSynth.Render(SoundEffectLibrary.Recipe(effect)).Length * 2;
+        return Root.Children.OfType<SfxPlayer>().Single().Children.OfType<AudioStreamPlayer>()
+            .Any(voice => voice.Playing && voice.Stream is AudioStreamWav wav && wav.Data.Length == bytes);
+    }
 
     /// <summary>Runs <paramref name="seconds"/> of frames.</summary>
     public Game Wait(double seconds)

@@ -1,9 +1,10 @@
 /*
  * The end of a run: the last life lost to the clock, or the demo's last universe won and its rune
- * chosen, ends it; its score is filed, and the high-score table opens after it. The table is also
- * on the menu, and leaving it returns to the menu.
+ * chosen, ends it, the won run with its own sound; its score is filed, and the high-score table
+ * opens after it. The table is also on the menu, and leaving it returns to the menu.
  */
 using System.IO;
+using GarvoRix.Core.Audio;
 using GarvoRix.Core.Editions;
 using GarvoRix.Core.Run;
 using GarvoRix.Core.Saving;
@@ -28,8 +29,10 @@ public class HighScoreTests
         var run = game.Run!;
         while (run.State != RunState.Lost)
         {
-            game.Press(run.State == RunState.UniverseTimedOut ? Key.Enter : Key.Up).Wait(1);
+            game.Press(run.State == RunState.UniverseTimedOut ? Key.Enter : Key.Up).Wait(0.5);
         }
+
+        Assert.False(game.Sounds(SoundEffect.RunWon));
 
         game.Press(Key.Enter).Wait(0.5);
         Assert.IsType<HighScoresScreen>(game.Screen);
@@ -67,6 +70,7 @@ public class HighScoreTests
         Assert.Equal((last, RunState.ChoosingRune), (run.Universe.UniverseNumber, run.State));
         game.Press(Key.Enter).Wait(0.5);
         Assert.Equal((last, RunState.Completed), (run.Universe.UniverseNumber, run.State));
+        Assert.True(game.Sounds(SoundEffect.RunWon));
         Assert.False(File.Exists(Path.Combine(game.User, "saves-demo", "run-e1.json")));
 
         game.Press(Key.Enter).Wait(0.5);

@@ -6,7 +6,6 @@
  */
 using System.IO;
 using System.Linq;
-using GarvoRix.Audio;
 using GarvoRix.Core.Audio;
 using GarvoRix.Core.Editions;
 using GarvoRix.Core.Playfield;
@@ -38,7 +37,7 @@ public class RunFlowTests
             game.Wait(3).Press(Key.Enter).Press(Key.Enter);
             if (universe < 5)
             {
-                Assert.False(Chimes(game));
+                Assert.False(game.Sounds(SoundEffect.SpellCast));
                 game.Wait(0.5);
                 // A boon earned by a masterful reveal is taken as offered.
                 if (run.State == RunState.ChoosingRune)
@@ -56,7 +55,7 @@ public class RunFlowTests
         Assert.NotEqual(offered, run.RuneOffers);
         var second = run.RuneOffers[1];
         game.Press(Key.Right).Press(Key.Enter);
-        Assert.True(Chimes(game));
+        Assert.True(game.Sounds(SoundEffect.SpellCast));
         Assert.Equal((6, RunState.InUniverse), (run.Universe.UniverseNumber, run.State));
         Assert.Contains(second.Boon, run.Runes.Owned);
     }
@@ -92,13 +91,5 @@ public class RunFlowTests
         Assert.Equal((6, RunState.InUniverse), (run.Universe.UniverseNumber, run.State));
         Assert.Contains(curses[0], run.Runes.Owned);
         Assert.DoesNotContain(curses[1], run.Runes.Owned);
-    }
-
-    /// <summary>Whether a voice of the game's sound effects is playing the chime of a cast spell.</summary>
-    private static bool Chimes(Game game)
-    {
-        var bytes = SfxSynth.Render(SoundEffectLibrary.Recipe(SoundEffect.SpellCast)).Length * 2;
-        return game.Root.Children.OfType<SfxPlayer>().Single().Children.OfType<AudioStreamPlayer>()
-            .Any(voice => voice.Playing && voice.Stream is AudioStreamWav wav && wav.Data.Length == bytes);
     }
 }

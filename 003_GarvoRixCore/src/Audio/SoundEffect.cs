@@ -12,6 +12,7 @@ public enum SoundEffect
     UniverseComplete,
     UniverseInOneStroke,
     ExplorationLost,
+    RunWon,
 
     /// <summary>The menus' short click, as when a typed name is refused.</summary>
     MenuMove,

@@ -96,6 +96,16 @@ public static class SoundEffectLibrary
             Tone.Note(0.64, 0.80, C4 / 2, Wave.Square, 0.10),
         ],
 
+        // Four rising notes up to a held high note over a quiet square.
+        SoundEffect.RunWon =>
+        [
+            Tone.Note(0.00, 0.12, G5, Wave.Triangle, 0.55),
+            Tone.Note(0.10, 0.12, C6, Wave.Triangle, 0.55),
+            Tone.Note(0.20, 0.12, E6, Wave.Triangle, 0.55),
+            Tone.Note(0.30, 0.70, G6, Wave.Triangle, 0.5),
+            Tone.Note(0.30, 0.70, C5, Wave.Square, 0.12),
+        ],
+
         // A single short square blip, quiet enough to repeat on every key.
         SoundEffect.MenuMove =>
         [
