@@ -67,9 +67,9 @@ internal sealed class Game : IDisposable
     /// <summary>Whether a voice of the game's sound effects is playing <paramref name="effect"/>, told by its length.</summary>
     public bool Sounds(SoundEffect effect)
     {
-        var bytes = SfxSynth.Render(SoundEffectLibrary.Recipe(effect)).Length * 2;
-        return Root.Children.OfType<SfxPlayer>().Single().Children.OfType<AudioStreamPlayer>()
-            .Any(voice => voice.Playing && voice.Stream is AudioStreamWav wav && wav.Data.Length == bytes);
+        var sfx = Root.Children.OfType<SfxPlayer>().Single();
+        return sfx.Children.OfType<AudioStreamPlayer>()
+            .Any(voice => voice.Playing && voice.Stream is AudioStreamWav wav && wav.GetLength() == sfx.LengthOf(effect));
     }
 
     /// <summary>Runs <paramref name="seconds"/> of frames.</summary>
