@@ -158,6 +158,7 @@ public sealed class Amphora
         if (Opening(x, y) is { } hole)
             return _scene.Shade(_color.Lerp(Rgb.Black, 0.55), -0.6 - 0.3 * hole);
         if (!Kept(x, y)) return null;
+        if (y < 0 || y > 1) return null;
 
         var r = Radius(y);
         if (Math.Abs(x) <= r) return Body(x / r, y, pu, pv);
