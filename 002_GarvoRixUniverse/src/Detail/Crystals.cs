@@ -96,16 +96,16 @@ public static class Crystals
             // lit side and a shadowed side.
             var root = new Vec(center + flat * 0.2, baseV);
             var rootTop = new Vec(center + flat * 0.2 + reach * 0.7, baseV - drop * 0.7);
-            var lit = crystal.Lighten(0.35);
-            var shadow = crystal.Darken(0.35);
+            var lit = scene.LightSide > 0 ? crystal.Lighten(0.35) : crystal.Darken(0.35);
+            var shadow = scene.LightSide > 0 ? crystal.Darken(0.35) : crystal.Lighten(0.35);
             // a flat root at the bed with two lit faces catching the light above it
             canvas.FillPolygon(new Vec[] { new(center - flat, baseV), root, rootTop, west },
                 (_, pv) => lit.Lerp(crystal, (baseV - pv) / drop), 0.92);
             canvas.FillPolygon(new Vec[] { root, new(center + flat, baseV), east, rootTop },
                 (_, pv) => shadow.Lerp(crystal, (baseV - pv) / drop * 0.6), 0.92);
             // the prism proper: a lit upper facet and a shadowed lower one meeting at the crease
-            canvas.FillPolygon(new Vec[] { west, rootTop, tip }, crystal.Lighten(0.6), 0.95);
-            canvas.FillPolygon(new Vec[] { rootTop, east, tip }, crystal.Lighten(0.1), 0.95);
+            canvas.FillPolygon(new Vec[] { west, rootTop, tip }, crystal.Lighten(scene.LightSide > 0 ? 0.6 : 0.1), 0.95);
+            canvas.FillPolygon(new Vec[] { rootTop, east, tip }, crystal.Lighten(scene.LightSide > 0 ? 0.1 : 0.6), 0.95);
             canvas.DrawLine(root, rootTop, 0.0015, Rgb.White, 0.55);
             if (i == tallest) canvas.FillCircle(tip, 0.004, Rgb.White, 0.9);
         }
