@@ -52,9 +52,9 @@ public static class GiantSpear
         // The barbed head at the throat: a long spike out along the run, two barbs
         // across it.
         double spikeLen = size * 0.22, barbLen = size * 0.085;
-        // dv keeps the head on the shaft's slope, rise over len. For size 1, spikeLen is 0.22 and
-        // dv is -0.03 × 0.22 / 0.32 ≈ -0.021.
-        double du = headSide * spikeLen / aspect, dv = -rise * spikeLen / len;   // (du, dv) along the head
+        // dv keeps the head on the shaft's slope, rise over twice len. For size 1, spikeLen is 0.22 and
+        // dv is -0.03 × 0.22 / 0.64 ≈ -0.010.
+        double du = headSide * spikeLen / aspect, dv = -rise * spikeLen / (2 * len);   // (du, dv) along the head
         // t is the fraction along the head (0 at the neck, 1 at the point). across is a purely
         // vertical offset, positive upward.
         Vec At(double t, double across) =>
