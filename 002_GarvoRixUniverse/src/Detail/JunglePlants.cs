@@ -434,7 +434,7 @@ public static class JunglePlants
             // frequency 300 across and 18 vertically, giving long vertical bark streaks.
             var t = (baseV - pv) / (height * 0.85);
             var bands = (scene.Noise.Fbm(pu * aspect * 300, pv * 18, 2) - 0.5) * 0.35;
-            return scene.Shade(bark, scene.Round(pu, BaseX(t), width * 0.75) * 0.7 + bands);
+            return scene.Shade(bark, scene.Round(pu, BaseX(t * 0.85), width * 0.75) * 0.7 + bands);
         });
 
         // The crotch sits at 82% of the height, just below the trunk's 85% top, so branches start
