@@ -56,7 +56,7 @@ public sealed class RockFacets(ValueNoise noise, double aspect, int seed)
         // With growth, rows are counted in the logarithm of the cell size. Its slope with respect
         // to v is Grow / cellSize, so dividing by Grow gives 1 / cellSize, the same local row
         // height as the flat case v / cellSize. Tall stretches each cell to Tall times its width.
-        double y        = Grow > 0 ? Math.Log(cellSize) / Grow / Tall : v / cellSize / Tall;
+        double y        = Grow > 0 ? (Math.Log(cellSize) / Grow + Math.Min(v - FromV, 0.0) / Size) / Tall : v / cellSize / Tall;
 
         int xc = (int)Math.Floor(x), yc = (int)Math.Floor(y);
 
