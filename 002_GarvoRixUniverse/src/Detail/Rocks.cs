@@ -165,7 +165,8 @@ public static class Rocks
     /// <summary>
     /// Interpolates the radius factor linearly between the two outline rays on either side of
     /// angle. The segment after the last ray wraps round to the first ray plus Tau, and t is lifted
-    /// by Tau when angle lies below a segment's start, so wrapped angles still compare. Returns 1,
+    /// by Tau when angle lies below a segment's start and lowered by Tau when it lies above the
+    /// segment's end, so wrapped angles still compare. Returns 1,
     /// the unjittered radius, when no segment contains the angle.
     /// </summary>
     private static double RadiusAt(double[] angles, double[] radii, double angle)
@@ -176,7 +177,7 @@ public static class Rocks
         {
             var a = angles[i];
             var b = i + 1 < n ? angles[i + 1] : angles[0] + Math.Tau;
-            var t = angle < a ? angle + Math.Tau : angle;
+            var t = angle < a ? angle + Math.Tau : angle > b ? angle - Math.Tau : angle;
 
             if (t >= a && t <= b)
             {
