@@ -85,7 +85,7 @@ public static class Vehicles
                 canvas.FillCircle(new Vec(su, lampV), halfW * 0.15, lamp.Lighten(0.35), 1);
             }
 
-            if (away)
+            if (away && side > 0)
             {
                 // A light bar across the boot between the lamps.
                 canvas.FillRect(u - halfW * 0.42, lampV - tall * 0.012, u + halfW * 0.42,
