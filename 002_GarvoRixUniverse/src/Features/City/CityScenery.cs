@@ -172,7 +172,7 @@ internal static class CityScenery
         var aspect = canvas.Aspect;
         const double wallV = 0.92;
         Rgb stone = scene.Palette.Stone.Lerp(Swatches.City.Stone, 0.4);
-        Rgb pale = stone.Darken(0.30);
+        Rgb pale = stone.Lighten(0.30);
 
         // The wall body darkens with depth below its top: 0.16 darker at the bottom edge of the
         // picture.
