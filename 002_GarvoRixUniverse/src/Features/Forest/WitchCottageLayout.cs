@@ -316,6 +316,7 @@ internal sealed class WitchCottageLayout
                 // A single square window on the shadow side and a round one on the light side,
                 // both at fixed positions off the centre line.
                 SquareWindow(At(-_scene.LightSide * 0.62, 0.42), glass, lit);
+                RoundWindow(At(_scene.LightSide * 0.62, 0.42), glass, lit);
                 break;
             default:
                 RoundWindow(At(_scene.LightSide * 0.66, 0.42), glass, lit);
