@@ -567,7 +567,8 @@ public sealed class SunkenRealmFeature : IUniverseFeature
         double drift = r.Chance(0.5) ? 1.0 : -1.0;
         // At night the fish are a lightened haze colour instead of the gold swatch.
         Rgb fish = scene.IsNight ? p.Haze.Lighten(0.2) : Swatches.SunkenRealm.FishGold.Lerp(p.Haze, 0.25);
-        for (int i = 0; i < 1 + r.Next(2); i++)
+        int schools = 1 + r.Next(2);
+        for (int i = 0; i < schools; i++)
         {
             // Schools are centred in open water, between V 0.20 and 0.05 above the horizon.
             Vec center = new(r.Range(0.15, 0.85), r.Range(0.20, horizon - 0.05));

@@ -89,7 +89,8 @@ internal sealed class RiftArchLayout
                          (_, _) => PaintArch(mainU, mainV, mainHeight, mainWidth, blockShadows),
                          new ShadowCast(0.26, Deepest: 0.05));
 
-        for (var i = 0; i < 3 + rng.Next(3); i++) // the hoodoos
+        var hoodoos = 3 + rng.Next(3);
+        for (var i = 0; i < hoodoos; i++) // the hoodoos
         {
             var u = rng.Range(0.04, 0.96);
             if (!_scene.IsLandAt(u, 0.02))
@@ -400,7 +401,8 @@ internal sealed class RiftArchLayout
     private void Shards()
     {
         var rng = _scene.Random;
-        for (var i = 0; i < 5 + rng.Next(4); i++) // a few, scattered along the gap
+        var shards = 5 + rng.Next(4);
+        for (var i = 0; i < shards; i++) // a few, scattered along the gap
         {
             // Shards spread to 1.3 half-widths either side of the centre, between 20% and 80% of
             // the lift above the split, with a little vertical jitter.
@@ -417,7 +419,8 @@ internal sealed class RiftArchLayout
     private void FallenBlocks(ShadowPass shadows)
     {
         var rng = _scene.Random;
-        for (var i = 0; i < 3 + rng.Next(3); i++)
+        var blocks = 3 + rng.Next(3);
+        for (var i = 0; i < blocks; i++)
         {
             // Each block lands on a random side, 0.85 to 1.3 half-widths out and just below the
             // base.

@@ -276,8 +276,8 @@ internal sealed class GiantTreeLayout
             double alpha = _r.NextDouble();
             // The main lobe is raised 0.02 × height above the tip.
             lobes.Add((new Vec(t.U, t.V - _height * 0.02), _height * _r.Range(0.085, 0.11), alpha, head));
-            // The bound is re-evaluated before each pass, so every check consumes a draw.
-            for (int i = 0; i < 1 + _r.Next(2); i++)
+            int satellites = 1 + _r.Next(2);
+            for (int i = 0; i < satellites; i++)
             {
                 // Bearings from π to 2π give sin ≤ 0, so the satellites sit beside or above the
                 // tip, within an ellipse 0.08 × height wide and 0.05 × height tall.

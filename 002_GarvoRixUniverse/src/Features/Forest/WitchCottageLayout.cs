@@ -475,7 +475,8 @@ internal sealed class WitchCottageLayout
     private void Pumpkins(Stage garden)
     {
         double aspect = _aspect;
-        for (int i = 0; i < 3 + _r.Next(3); i++)
+        int pumpkins = 3 + _r.Next(3);
+        for (int i = 0; i < pumpkins; i++)
         {
             // Left or right of the path, 0.6 to 2.0 half-widths out, and 0.01 to 0.05 in front of
             // the fence.
@@ -499,7 +500,8 @@ internal sealed class WitchCottageLayout
 
     private void ToadstoolPatch(Stage garden)
     {
-        for (int i = 0; i < 3 + _r.Next(4); i++)
+        int toadstools = 3 + _r.Next(4);
+        for (int i = 0; i < toadstools; i++)
         {
             double u = _u + (_r.Chance(0.5) ? 1 : -1) * _r.Range(0.6, 2.0) * _half;
             double v = _fenceV + _r.Range(0.010, 0.05);
@@ -514,7 +516,8 @@ internal sealed class WitchCottageLayout
     {
         // Field daisies, buttercups and clover.
         Wildflower[] andSoOn = [Wildflower.Daisy, Wildflower.Buttercup, Wildflower.Clover];
-        for (int i = 0; i < 8 + _r.Next(7); i++)
+        int flowers = 8 + _r.Next(7);
+        for (int i = 0; i < flowers; i++)
         {
             double u = _u + (_r.Chance(0.5) ? 1 : -1) * _r.Range(0.6, 2.0) * _half;
             double v = _fenceV + _r.Range(0.005, 0.05);

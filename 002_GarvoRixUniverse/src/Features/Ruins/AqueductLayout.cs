@@ -249,7 +249,8 @@ internal sealed class AqueductLayout
             // Groups sit near depths 2.2, 3.8, 5.4 and 7.0, each pushed up to 0.8 further.
             var z = 2.2 + i * 1.6 + _r.Range(0, 0.8);
             var at = Project(z, 0);
-            for (var j = 0; j < 1 + _r.Next(3); j++)
+            var trees = 1 + _r.Next(3);
+            for (var j = 0; j < trees; j++)
             {
                 var u = at.U + _inward * _r.Range(0.03, 0.12);
                 var v = at.V - _r.Range(0, 0.015);
