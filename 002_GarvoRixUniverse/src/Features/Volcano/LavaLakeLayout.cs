@@ -70,7 +70,6 @@ internal static class LavaLakeLayout
         });
 
         canvas.AddGlow(new Vec(0.5, top + 0.1), 0.6, Swatches.Lava, 0.25);
-        canvas.AddGlow(new Vec(0.5, top + 0.1), 0.6, Swatches.Lava, 0.25);
         Ambience.Embers(canvas, scene);
     }
 }
