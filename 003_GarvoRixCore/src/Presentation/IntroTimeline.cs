@@ -83,7 +83,7 @@ public static class IntroTimeline
 
     public static double SpellStart => WandEnterStart + WandEnterSeconds;
 
-    public static double SummonStart => SpellStart + SummonSeconds;
+    public static double SummonStart => SpellStart + SpellSeconds;
 
     public static double WandExitStart => SummonStart + SummonSeconds;
 
