@@ -1,7 +1,9 @@
 /*
- * The small rules the jobs rest on: how lives are lost, gained and earned, and how a revealed
- * share is shown.
+ * The small rules the jobs rest on: how lives are lost, gained and earned, how a revealed
+ * share is shown, and how a score is rounded.
  */
+using GarvoRix.Core.Runes;
+using GarvoRix.Core.Scoring;
 using GarvoRix.Core.Universes;
 
 namespace GarvoRix.Core.Tests;
@@ -43,5 +45,19 @@ public class RuleTests
         Assert.Equal(94, ShownPercent.Whole(94.9));
         Assert.Equal(123L, ShownPercent.Tenths(12.3));
         Assert.Equal(875L, ShownPercent.Tenths(87.5));
+    }
+
+    [Fact]
+    public void An_uncommon_Glory_rounds_a_half_point_away_from_zero()
+    {
+        // 800 + 29 × 7 + 333 + 1000 / 5 = 1536 points, 1690 in universe 1, and 1690 × 1.15 = 1943.5.
+        var glory = new RuneSet([new Rune(RuneKind.Glory, RuneRarity.Uncommon, false)]).ScoreMultiplier;
+        var receipt = ScoreReceipt.For(new UniverseResult
+        {
+            UniverseNumber = 1, RevealedPercent = 80, WinPercent = 80, ClosedLines = 5,
+            RemainingSeconds = 29, Lives = 1, GloryMultiplier = glory,
+        });
+        Assert.Equal(1690, receipt.AfterStreak);
+        Assert.Equal(1944, receipt.Total);
     }
 }

@@ -279,7 +279,8 @@ public sealed class ScoreReceipt
             (decimal)afterUniverse * (decimal)ScoreCalculator.StreakMultiplier(result.Streak), MidpointRounding.AwayFromZero);
         // Glory is applied last to the already rounded streak total. With a Glory of 1.5, 2367 ×
         // 1.5 = 3550.5 rounds to 3551.
-        var total = (long)Math.Round(afterStreak * result.GloryMultiplier, MidpointRounding.AwayFromZero);
+        var total = (long)Math.Round(
+            (decimal)afterStreak * (decimal)result.GloryMultiplier, MidpointRounding.AwayFromZero);
         return new(lines, subtotal, result.UniverseNumber,
             afterUniverse, result.Streak, afterStreak, result.GloryMultiplier, total);
     }
