@@ -551,7 +551,7 @@ public sealed class OpenSeaFeature : IUniverseFeature
         // The pavilion stands 0.11–0.15 under the horizon, nearer than the colonnades at
         // 0.045–0.06.
         var fv = horizonV + rng.Range(0.11, 0.15);
-        var fHalf = rng.Range(0.09, 0.11) * scale;
+        var fHeight = rng.Range(0.09, 0.11) * scale;
 
         // The pavilion takes the clear ground in the middle.
         canvas.BeginMask();
@@ -560,7 +560,7 @@ public sealed class OpenSeaFeature : IUniverseFeature
         Classical.Step(canvas, scene, focus - partners * 1.06, focus + partners * 1.06,
             fv - 0.012, fv, stone);
         var crown = Classical.Colonnade(canvas, scene, focus,
-            fv - 0.012, partners, fHalf, 8, stone);
+            fv - 0.012, partners, fHeight, 8, stone);
         // Two small domes sit at ±0.78·partners, and a large central dome of 0.42·partners is
         // drawn after them.
         foreach (var side in new[] { -1.0, 1.0 })
