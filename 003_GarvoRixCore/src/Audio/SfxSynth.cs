@@ -99,11 +99,11 @@ public static class SfxSynth
     private static double Envelope(double seconds, double duration)
     {
         // The rise lasts 4 ms, or a quarter of the tone if the tone is shorter than 16 ms.
-        double decay = Math.Min(AttackSeconds, duration / 4);
+        double attack = Math.Min(AttackSeconds, duration / 4);
 
-        if (seconds < decay) return seconds / decay;
+        if (seconds < attack) return seconds / attack;
 
-        double falling = 1 - (seconds - decay) / (duration - decay);
+        double falling = 1 - (seconds - attack) / (duration - attack);
         // The fall is squared: halfway through it the gain is 0.25, and it reaches 0 at the tone's
         // end.
         return Math.Max(falling, 0) * Math.Max(falling, 0);

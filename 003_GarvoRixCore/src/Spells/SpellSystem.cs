@@ -29,7 +29,7 @@ public sealed class SpellSystem
     private readonly SpellOrbLocator locator;
     private readonly SpellPicker picker;
     private readonly SpellEffects effects;
-    private readonly SpellModifiers storyModes;
+    private readonly SpellModifiers modifiers;
     /// <summary>
     /// Seconds since the run began, summed from Update's deltas; the schedule is asked in these
     /// terms.
@@ -45,7 +45,7 @@ public sealed class SpellSystem
         schedule = new SpellSchedule(timeLimitSeconds, random, modifiers.ExtraOrbChance);
         locator = new SpellOrbLocator(random);
         picker = new SpellPicker(random, modifiers.GoodChance);
-        storyModes = modifiers;
+        this.modifiers = modifiers;
         effects = new SpellEffects(random);
     }
 
@@ -104,7 +104,7 @@ public sealed class SpellSystem
             }
 
             // A good spell taken in reach
-            else if (!Orb.IsCurse && Orb.IsInReach(world.PlayerPosition, storyModes.GoldOrbCollectRadius))
+            else if (!Orb.IsCurse && Orb.IsInReach(world.PlayerPosition, modifiers.GoldOrbCollectRadius))
             {
                 Collect();
                 return;

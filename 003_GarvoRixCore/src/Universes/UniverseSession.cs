@@ -125,8 +125,8 @@ public sealed class UniverseSession : ISpellWorld
     };
 
     /// <summary>
-    /// Ready maps to Started false and any other state to true; the tutorial step and wait flag are
-    /// always written as 0 and false here.
+    /// Ready maps to Started false and any other state to true; the random draws and the life-lost flag
+    /// are always written as 0 and false here.
     /// </summary>
     public UniverseProgress CaptureProgress()
     {
@@ -142,11 +142,11 @@ public sealed class UniverseSession : ISpellWorld
         var wisps = new List<WispProgress>();
         wisps.AddRange(Simulation.Wisps.Wisps.Select(wisp => wisp.CaptureProgress()));
         var spells = Spells?.CaptureProgress();
-        const int tutorialStep = 0;
-        const bool stepWaits = false;
+        const int randomDraws = 0;
+        const bool lifeLostHere = false;
 
         return new UniverseProgress(started, remaining, hold, win, closedLines, grandSweeps,
-            field, lineCells, player, wisps, spells, tutorialStep, stepWaits);
+            field, lineCells, player, wisps, spells, randomDraws, lifeLostHere);
     }
 
     /// <summary>
