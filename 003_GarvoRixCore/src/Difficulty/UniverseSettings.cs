@@ -14,4 +14,4 @@ public sealed record UniverseSettings(
     double WispCellsPerSecond, 
     int WinPercent, 
     int TimeLimitSeconds, 
-    double PlayerCellsPerSecond = 15);
+    double PlayerCellsPerSecond = Player.PlayerDefaults.CellsPerSecond);

@@ -28,7 +28,7 @@ public sealed class ExplorerProfiles
         _store = store ?? throw new ArgumentNullException(nameof(store));
         _edition = edition ?? throw new ArgumentNullException(nameof(edition));
         _notices = notices ?? new ResetNotices();
-        var loaded = ExplorerRoster.Read(store.Read("explorers"));
+        var loaded = ExplorerRoster.Read(store.Read(ExplorerRoster.Slot));
         Roster = loaded.Value;
         // This runs before progress is loaded, so a reset roster leaves no run or progress slots
         // from before it.
@@ -183,11 +183,11 @@ public sealed class ExplorerProfiles
         foreach (string slot in _store.Slots().Where(slot =>
                      ExplorerSlotPrefixes.Any(prefix => slot.StartsWith(prefix, StringComparison.Ordinal))))
             _store.Delete(slot);
-        _store.Delete("explorers");
-        _notices.Report(SavedData.Explorers, "explorers", reason);
+        _store.Delete(ExplorerRoster.Slot);
+        _notices.Report(SavedData.Explorers, ExplorerRoster.Slot, reason);
     }
 
-    private void SaveRoster() => _store.Write("explorers", Roster.ToJson());
+    private void SaveRoster() => _store.Write(ExplorerRoster.Slot, Roster.ToJson());
 
     private static readonly string[] ExplorerSlotPrefixes = { "run-", "progress-" };
 }

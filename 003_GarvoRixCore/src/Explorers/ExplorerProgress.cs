@@ -133,7 +133,7 @@ public sealed record ExplorerProgress(
                     // came from other rules and are not continued.
                     Bests: dto.Scoring == 3 ? ReadBests(dto.Bests) : null));
         }
-        catch (JsonException) { return Loaded<ExplorerProgress>.Reset(None, "not valid JSON"); }
+        catch (JsonException) { return Loaded<ExplorerProgress>.Reset(None, Loaded<ExplorerProgress>.NotJson); }
     }
 
     /// <summary>

@@ -164,7 +164,7 @@ public sealed class ExplorerRoster
             return Loaded<ExplorerRoster>.Fine(roster);
         Dto? dto;
         try { dto = JsonSerializer.Deserialize<Dto>(json); }
-        catch (JsonException) { return Loaded<ExplorerRoster>.Reset(roster, "not valid JSON"); }
+        catch (JsonException) { return Loaded<ExplorerRoster>.Reset(roster, Loaded<ExplorerRoster>.NotJson); }
         if (dto is null)
             return Loaded<ExplorerRoster>.Reset(roster, "empty JSON");
 

@@ -112,7 +112,7 @@ public sealed class HighScoreBook
         {
             // Only a JsonException, for example from truncated text or a field of the wrong type,
             // becomes a reset here.
-            return Loaded<HighScoreBook>.Reset(new HighScoreBook(), "not valid JSON");
+            return Loaded<HighScoreBook>.Reset(new HighScoreBook(), Loaded<HighScoreBook>.NotJson);
         }
     }
 

@@ -40,8 +40,8 @@ public sealed class PlayerController
         GridPosition start,
         RevealResolver revealResolver,
         Func<IEnumerable<GridPosition>> wispPositions,
-        double cellsPerSecond = 15.0,
-        double respawnDelaySeconds = 1.0)
+        double cellsPerSecond = PlayerDefaults.CellsPerSecond,
+        double respawnDelaySeconds = PlayerDefaults.RespawnDelaySeconds)
     {
         _grid = grid ?? throw new ArgumentNullException(nameof(grid));
         _revealResolver = revealResolver ?? throw new ArgumentNullException(nameof(revealResolver));

@@ -146,7 +146,7 @@ public static class IntroTimeline
     /// <summary>
     /// The held tip's clock, smoothstepped.
     /// </summary>
-    public static double Summon(double t) => Smoothstep(Progress(t, SummonStart, 1.5));
+    public static double Summon(double t) => Smoothstep(Progress(t, SummonStart, SummonSeconds));
 
     /// <summary>
     /// The sweep's offset, as a fraction of the symbol cell's height: one full turn around a circle,

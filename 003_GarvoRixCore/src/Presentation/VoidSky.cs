@@ -51,7 +51,7 @@ public static class VoidSky
                 pixels[i] = ToByte(Nebula(x, y));
                 // Dividing by StarLightRange maps light 2 to byte 255. Where overlapping stars add
                 // up past 2, the value clips at 255.
-                pixels[i + 1] = ToByte(StarLight(x, y) / 2f);
+                pixels[i + 1] = ToByte(StarLight(x, y) / StarLightRange);
             }
         }
         return pixels;

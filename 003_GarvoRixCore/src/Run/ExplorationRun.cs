@@ -54,7 +54,7 @@ public sealed class ExplorationRun
         int Lives = 3,
         long Score = 0,
         IEnumerable<Rune>? Runes = null,
-        int RerollsLeft = 1,
+        int RerollsLeft = RuneRules.RerollsPerRun,
         int Streak = 0)
     {
         /// <summary>The streams of a run beginning at <paramref name="runSeed"/>.</summary>
@@ -233,7 +233,7 @@ public sealed class ExplorationRun
         // is only recorded alongside a pending choice, so Resume reopens it from the reroll
         // stream.
         return new(
-            2,
+            RunSnapshot.CurrentVersion,
             RunSeed,
             beforeUniverse
                 ? Universe.UniverseNumber + 1 // the rune choice happens first
@@ -333,7 +333,7 @@ public sealed class ExplorationRun
     public bool RuneChoiceAfterFinalUniverse { get; init; }
 
     /// <summary>Whether winning <paramref name="universeNumber"/> is followed by a rune choice: every fifth universe.</summary>
-    public static bool HasRuneChoiceAfter(int universeNumber) => universeNumber % 5 == 0;
+    public static bool HasRuneChoiceAfter(int universeNumber) => universeNumber % RuneRules.ChoiceEveryUniverses == 0;
 
     /// <summary>Whether winning the universe just completed earned the choice of a boon.</summary>
     public bool EarnedBoon => _choice.EarnedBoon;

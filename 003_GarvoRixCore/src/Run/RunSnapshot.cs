@@ -31,7 +31,7 @@ public sealed record RunSnapshot(
     int Lives,
     long Score,
     IReadOnlyList<Rune> Runes,
-    int RerollsLeft = 1,
+    int RerollsLeft = RuneRules.RerollsPerRun,
     PendingRuneChoice PendingRuneChoice = PendingRuneChoice.None,
     bool PendingOfferRerolled = false,
     /// <summary>Victories in a row so far (reference &#xA7;38); zero is what restarting mid-universe counts as.</summary>
@@ -121,7 +121,7 @@ public static class RunSnapshotSerializer
         /// The initializer value stays when the property is absent from the JSON, so a save without
         /// this field reads as one reroll.
         /// </summary>
-        public int RerollsLeft { get; set; } = 1;
+        public int RerollsLeft { get; set; } = RuneRules.RerollsPerRun;
         public PendingRuneChoice PendingRuneChoice { get; set; }
         public bool PendingOfferRerolled { get; set; }
         public int Streak { get; set; }
@@ -155,7 +155,7 @@ public static class RunSnapshotSerializer
                 || Lives < 1
                 || Score < 0
                 // More than the one reroll would let a crafted save grant rerolls that were never earned.
-                || RerollsLeft is < 0 or > 1
+                || RerollsLeft is < 0 or > RuneRules.RerollsPerRun
                 || !Enum.IsDefined(PendingRuneChoice)
                 || Streak < 0 || Streak > Universe
                 || !Enum.IsDefined(Rank))

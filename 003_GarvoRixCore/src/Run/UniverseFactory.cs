@@ -39,7 +39,7 @@ internal sealed class UniverseFactory(
         // those rebuilt from saves.
         var random = new CountingRandomSource(randomFor(universeNumber, RunStream.Universe));
         // The playfield geometry is fixed across all universes (reference &#xA7;6, &#xA7;16).
-        var grid = new PlayfieldGrid(154, 88);
+        var grid = new PlayfieldGrid(PlayfieldDefaults.Width, PlayfieldDefaults.Height);
         var wisps = new WispSpawner(random)
             .Spawn(grid, settings.WispCount, settings.WispCellsPerSecond);
         var origin = new SpawnLocator(random).RandomBorderCell(grid);

@@ -63,7 +63,7 @@ public sealed class RuneSet
     /// (rounded up) and never below a second.
     /// </summary>
     public int ApplyPatience(int baseSeconds) => Math.Max(
-        Math.Max(1, (int)Math.Ceiling(baseSeconds * 0.5)),
+        Math.Max(1, (int)Math.Ceiling(baseSeconds * RuneRules.PatienceFloorShare)),
         (int)Math.Round(baseSeconds + TimeBonusSeconds, MidpointRounding.AwayFromZero));
 
     /// <summary>
@@ -86,7 +86,7 @@ public sealed class RuneSet
     /// </summary>
     public int ApplyInsight(int baseWinPercent) =>
         Math.Clamp(baseWinPercent + WinPercentChange,
-            Math.Min(70, baseWinPercent), Math.Max(95, baseWinPercent));
+            Math.Min(RuneRules.InsightFloorPercent, baseWinPercent), Math.Max(RuneRules.InsightCeilingPercent, baseWinPercent));
 
     /// <summary>Extra cells from kept Reach.</summary>
     public int ReachCells => (int)Math.Round(Sum(RuneKind.Reach));
@@ -146,5 +146,5 @@ public sealed class RuneSet
     /// Example: two Haste runes worth 0.2 each give 1.4; Calm totalling 0.9 would give 0.1 and is
     /// raised to 0.25.
     /// </summary>
-    private static double Clamp(double multiplier) => Math.Clamp(multiplier, 0.25, 3.0);
+    private static double Clamp(double multiplier) => Math.Clamp(multiplier, RuneRules.MinMultiplier, RuneRules.MaxMultiplier);
 }

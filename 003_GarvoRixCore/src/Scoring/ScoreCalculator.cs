@@ -238,14 +238,17 @@ public sealed class ScoreReceipt
         // 10.
         var lines = new List<ScoreLine>
         {
-            new(ScoreLineKind.Revealed, revealedTenths / 10.0, 10, revealedTenths * 10 / 10),
-            new(ScoreLineKind.TimeLeft, result.RemainingSeconds, 7, result.RemainingSeconds * 7L),
-            new(ScoreLineKind.Lives, result.Lives, 333, result.Lives * 333L),
+            new(ScoreLineKind.Revealed, revealedTenths / 10.0, ScoreCalculator.PerRevealedPercent,
+                revealedTenths * ScoreCalculator.PerRevealedPercent / 10),
+            new(ScoreLineKind.TimeLeft, result.RemainingSeconds, ScoreCalculator.PerRemainingSecond,
+                result.RemainingSeconds * (long)ScoreCalculator.PerRemainingSecond),
+            new(ScoreLineKind.Lives, result.Lives, ScoreCalculator.PerLife,
+                result.Lives * (long)ScoreCalculator.PerLife),
         };
         // Strictly more than 50 tenths is required, so exactly 5.0 above pays nothing. With 75
         // tenths the row pays 75 × 50 / 10 = 375, and integer division drops any fraction.
         if (aboveTenths > ScoreCalculator.MinPercentAboveTarget * 10)
-            lines.Add(new(ScoreLineKind.AboveTarget, aboveTenths / 10.0, 50,
+            lines.Add(new(ScoreLineKind.AboveTarget, aboveTenths / 10.0, ScoreCalculator.PerPercentAboveTarget,
                 aboveTenths * ScoreCalculator.PerPercentAboveTarget / 10));
         var precision = ScoreCalculator.PrecisionBonus(result.ClosedLines);
         // PrecisionBonus already returns 0 for no lines or more than 20, so this check alone

@@ -129,7 +129,7 @@ public sealed record GameSettings(
         {
             // Only JsonException is caught: malformed text or a field of the wrong type resets the
             // settings with this reason.
-            return Loaded<GameSettings>.Reset(null, "not valid JSON");
+            return Loaded<GameSettings>.Reset(null, Loaded<GameSettings>.NotJson);
         }
     }
 

@@ -13,8 +13,8 @@ public sealed class ActiveSpells
     private readonly Dictionary<SpellKind, double> _remaining = new();
 
     public IReadOnlyDictionary<SpellKind, double> Remaining => _remaining;
-    public double PlayerSpeedMultiplier => IsActive(SpellKind.Swiftness) ? 1.5 : 1.0;
-    public double WispSpeedMultiplier => IsActive(SpellKind.Frost) ? 0.5 : 1.0;
+    public double PlayerSpeedMultiplier => IsActive(SpellKind.Swiftness) ? SpellRules.SwiftnessSpeedFactor : 1.0;
+    public double WispSpeedMultiplier => IsActive(SpellKind.Frost) ? SpellRules.FrostWispSpeedFactor : 1.0;
     public bool Warded => IsActive(SpellKind.Ward);
     public bool PlayerFrozen => IsActive(SpellKind.Petrify);
     public bool WispsErode => IsActive(SpellKind.Blight);

@@ -43,26 +43,26 @@ public sealed class SpellEffects
             case SpellKind.TimeWeave:
                 // AddTime ends the round if the clock reaches zero; for Drain the clock clamps at
                 // zero first.
-                world.AddTime(10);
+                world.AddTime(SpellRules.TimeWeaveSeconds);
                 break;
             case SpellKind.Drain:
-                world.AddTime(-5);
+                world.AddTime(SpellRules.DrainSeconds);
                 break;
             case SpellKind.Revelation:
                 // Lowers the target by 5 but not below the floor, and never raises one already
                 // under it: a target of 52 with a floor of 50 gives max(50, 47) = 50, and a target
                 // of 40 stays 40.
                 var floor = Math.Min(world.WinPercent, SpellRules.RevelationFloorPercent);
-                world.SetWinPercent(Math.Max(floor, world.WinPercent - 5));
+                world.SetWinPercent(Math.Max(floor, world.WinPercent + SpellRules.RevelationPercent));
                 break;
             case SpellKind.Veil:
                 // Raises the target by 2, capped at 90.
-                world.SetWinPercent(Math.Min(90,
-                    world.WinPercent + 2));
+                world.SetWinPercent(Math.Min(SpellRules.VeilCapPercent,
+                    world.WinPercent + SpellRules.VeilPercent));
                 break;
             case SpellKind.Rift:
                 var interloper = _spawner.SpawnAwayFrom(world.Grid, world.PlayerPosition,
-                    world.WispCellsPerSecond, 20, 1);
+                    world.WispCellsPerSecond, SpellRules.RiftMinDistanceFromPlayer, SpellRules.RiftDormantSeconds);
                 // The spawner may return null; the swarm is then left unchanged.
                 if (interloper is not null)
                 {

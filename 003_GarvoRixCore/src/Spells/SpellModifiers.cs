@@ -20,17 +20,17 @@ public sealed record SpellModifiers(double ExtraOrbChanceMultiplier = 1.0, doubl
     /// <summary>
     /// A multiplier of 2 gives 1.1, held at 1; a multiplier of 0 gives 0.
     /// </summary>
-    public double ExtraOrbChance => Math.Clamp(0.55 * ExtraOrbChanceMultiplier, 0, 1);
+    public double ExtraOrbChance => Math.Clamp(SpellRules.ExtraOrbChance * ExtraOrbChanceMultiplier, 0, 1);
 
     /// <summary>
     /// A bonus of 0.5 gives 1.1, held at 0.9; a bonus of -0.5 gives 0.1, raised to 0.25.
     /// </summary>
     public double GoodChance =>
-        Math.Clamp(0.6 + GoodChanceBonus,
-            0.25, 0.9);
+        Math.Clamp(SpellRules.GoodChance + GoodChanceBonus,
+            Runes.RuneRules.LuckMinGoodChance, Runes.RuneRules.LuckMaxGoodChance);
 
     /// <summary>
     /// ReachCells of 0 or below gives a radius of 1, and anything from 2 up gives 3.
     /// </summary>
-    public int GoldOrbCollectRadius => Math.Clamp(1 + ReachCells, 1, 3);
+    public int GoldOrbCollectRadius => Math.Clamp(SpellRules.OrbCollectRadius + ReachCells, SpellRules.OrbCollectRadius, Runes.RuneRules.MaxOrbCollectRadius);
 }

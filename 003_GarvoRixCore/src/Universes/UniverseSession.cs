@@ -327,7 +327,7 @@ public sealed class UniverseSession : ISpellWorld
         // Share of playable cells this close uncovered: 250 of 1,000 gives 25.0, a Grand Sweep
         // that also earns echo time; 200 gives 20.0, echo only; 199 gives 19.9, neither.
         var closedPercent = 100.0 * result.NewlyRevealed.Count / Simulation.Grid.PlayableCellCount;
-        if (closedPercent >= 25.0)
+        if (closedPercent >= ScoreCalculator.GrandSweepPercent)
         {
             GrandSweeps++;
             GrandSwept?.Invoke(result, closedPercent);
@@ -335,7 +335,7 @@ public sealed class UniverseSession : ISpellWorld
         // The win is checked before the echo bonus, so a winning close adds no time and fires no
         // Echoed; spells react to the reveal only if the round goes on.
         CheckWin();
-        if (_echoSeconds > 0 && closedPercent >= 20.0 && !State.IsOver())
+        if (_echoSeconds > 0 && closedPercent >= Runes.RuneRules.EchoPercent && !State.IsOver())
         {
             Timer.AddSeconds(_echoSeconds);
             Echoed?.Invoke(_echoSeconds);
