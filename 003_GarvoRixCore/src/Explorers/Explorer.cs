@@ -1,7 +1,7 @@
 namespace GarvoRix.Core.Explorers;
 
 /// <summary>
-/// One explorer on this device (spec: high-scores § Explorers and Exploration Save Files).
+/// One explorer on this device.
 /// Yours alone - two explorers on the one device each keep their own exploration save and their
 /// own progress.
 /// </summary>

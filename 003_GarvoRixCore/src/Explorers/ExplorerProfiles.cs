@@ -15,7 +15,7 @@ namespace GarvoRix.Core.Explorers;
 
 /// <summary>
 /// The explorers on this device, their saved runs, and what each has earned, kept in a save
-/// store (spec).
+/// store.
 /// </summary>
 public sealed class ExplorerProfiles
 {
@@ -74,17 +74,17 @@ public sealed class ExplorerProfiles
     }
 
     /// <summary>Remove one explorer's saved run. The explorer keeps their progress and their place
-    /// on any list (spec).</summary>
+    /// on any list.</summary>
     public void DeleteContinueSave(Explorer explorer)
     {
         _store.Delete(RunAutosave.SlotFor(explorer.Id));
     }
 
-    /// <summary>Begin playing under a name - the name is all a new explorer brings with them (spec).</summary>
+    /// <summary>Begin playing under a name - the name is all a new explorer brings with them.</summary>
     public Explorer Add(string name)
     {
         Explorer explorer = Roster.Add(name);
-        // Every one begins fresh (spec).
+        // Every one begins fresh.
         Progress = ExplorerProgress.None;
         // The roster is written at once, so the new explorer survives a restart.
         SaveRoster();
@@ -174,7 +174,7 @@ public sealed class ExplorerProfiles
     }
 
     /// <summary>Starts every explorer again - an explorer's roster, saved exploration, and progress
-    /// all belong together (spec) - and records it for the next invocation of the game.
+    /// all belong together - and records it for the next invocation of the game.
     /// The high-score book is not touched.</summary>
     private void ResetExplorers(string reason)
     {

@@ -14,7 +14,7 @@ using GarvoRix.Core.Saving;
 namespace GarvoRix.Core.HighScores;
 
 /// <summary>
-/// Every list the player has a score on (spec: High-Scores and Exploration List). Each standing is
+/// Every list the player has a score on. Each standing is
 /// kept separately, since the lists measure different things.
 /// </summary>
 public sealed class HighScoreBook
@@ -72,7 +72,7 @@ public sealed class HighScoreBook
 
     /// <summary>
     /// The same, but saying so when the stored lists were discarded - so the game can tell the
-    /// player rather than have them vanish without a word (spec: save-migration § Failure Rules).
+    /// player rather than have them vanish without a word.
     /// </summary>
     public static Loaded<HighScoreBook> Read(string? json)
     {

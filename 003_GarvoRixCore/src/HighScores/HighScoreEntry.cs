@@ -1,7 +1,7 @@
 namespace GarvoRix.Core.HighScores;
 
 /// <summary>
-/// A name and a score - what one place on a list shows (spec: high-scores).
+/// A name and a score - what one place on a list shows.
 /// Not an explorer: the name is whoever was at the game when it was put there, and it stays even if
 /// the explorer is removed afterwards.
 /// </summary>

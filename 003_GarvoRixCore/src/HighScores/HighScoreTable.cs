@@ -5,8 +5,7 @@
 namespace GarvoRix.Core.HighScores;
 
 /// <summary>
-/// One list's standings - up to <see cref="Capacity" /> entries, highest score first
-/// (spec: high-scores § High-Scores and Exploration List).
+/// One list's standings - up to <see cref="Capacity" /> entries, highest score first.
 /// </summary>
 public sealed class HighScoreTable
 {

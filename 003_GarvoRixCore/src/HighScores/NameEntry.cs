@@ -6,16 +6,16 @@
 namespace GarvoRix.Core.HighScores;
 
 /// <summary>
-/// The name being written at the high-scores prompt (spec: high-scores § Naming an Exploration):
+/// The name being written at the high-scores prompt:
 /// the plain letters from the typing panel, digits, spaces, and accented letters - but never two
 /// spaces together, never a space first, and never more than <see cref="MaxLength" /> characters.
 /// </summary>
 public sealed class NameEntry
 {
-    /// <summary>The longest name the game keeps (spec).</summary>
+    /// <summary>The longest name the game keeps.</summary>
     public const int MaxLength = 20;
 
-    /// <summary>What an explorer with no name is written as (spec).</summary>
+    /// <summary>What an explorer with no name is written as.</summary>
     public const string DefaultName = "Wizard";
 
     /// <summary>

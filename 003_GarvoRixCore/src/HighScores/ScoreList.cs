@@ -6,8 +6,7 @@ using GarvoRix.Core.Difficulty;
 namespace GarvoRix.Core.HighScores;
 
 /// <summary>
-/// Three separate standings, one per explorer rank, since each measures a harder job (spec:
-/// high-scores § High-Scores and Exploration List).
+/// Three separate standings, one per explorer rank, since each measures a harder job.
 /// </summary>
 public enum ScoreList
 {
@@ -40,6 +39,6 @@ public static class ScoreListExtensions
         _ => ScoreList.Apprentice,
     };
 
-    /// <summary>How a list reads on screen (spec).</summary>
+    /// <summary>How a list reads on screen.</summary>
     public static string Title(this ScoreList list) => $"{list} Exploration";
 }

@@ -11,7 +11,7 @@ using GarvoRix.Core.Presentation;
 namespace GarvoRix.Core.Run;
 
 /// <summary>
-/// When a universe's clock has run out and the finished picture is on its own (reference &#xA7;17-28): the short reveal
+/// When a universe's clock has run out and the finished picture is on its own: the short reveal
 /// happens first, with no skip and no early input, and only then does the picture appear with the Continue/Retry panels.
 /// Applies to the final universe as well. The reveal lives only here and in the viewer, never saved.
 /// </summary>
@@ -48,12 +48,12 @@ public sealed class RunFlow(ExplorationRun run)
     }
 
     /// <summary>
-    /// Whether the player may already press Continue or Retry (reference &#xA7;27): right away while the reveal is held,
+    /// Whether the player may already press Continue or Retry: right away while the reveal is held,
     /// otherwise only once the grace window has opened.
     /// </summary>
     private bool CanContinue => RevealHeld || RevealTimeline.CanContinue(RevealSeconds);
 
-    /// <summary>Whether the reveal must wait before showing the picture (reference &#xA7;28).</summary>
+    /// <summary>Whether the reveal must wait before showing the picture.</summary>
     private static bool RevealHeld => false;
 
     /// <summary>

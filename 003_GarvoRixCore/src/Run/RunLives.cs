@@ -10,7 +10,7 @@ using GarvoRix.Core.Universes;
 namespace GarvoRix.Core.Run;
 
 /// <summary>
-/// The three lives of a run (reference &#xA7;38) and the streak that earns them back. The streak is the number of universes
+/// The three lives of a run and the streak that earns them back. The streak is the number of universes
 /// won in a row; <see cref="LostInUniverse"/> is the per-universe fail detector that resets it. A timed-out universe is
 /// driven through <see cref="LoseToTimeout"/> rather than through <see cref="Lives"/> directly, so its death is not
 /// reported twice.

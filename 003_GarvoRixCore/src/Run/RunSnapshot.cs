@@ -34,9 +34,9 @@ public sealed record RunSnapshot(
     int RerollsLeft = RuneRules.RerollsPerRun,
     PendingRuneChoice PendingRuneChoice = PendingRuneChoice.None,
     bool PendingOfferRerolled = false,
-    /// <summary>Victories in a row so far (reference &#xA7;38); zero is what restarting mid-universe counts as.</summary>
+    /// <summary>Victories in a row so far; zero is what restarting mid-universe counts as.</summary>
     int Streak = 0,
-    /// <summary>The rank reached this run (reference &#xA7;47), which rides on the saved state rather than on its own.</summary>
+    /// <summary>The rank reached this run, which rides on the saved state rather than on its own.</summary>
     ExplorerRank Rank = ExplorerRank.Apprentice,
     /// <summary>Where in the run's sequence the player stands; <see langword="null"/> for a save written before the run could be rebuilt.</summary>
     UniverseProgress? InUniverse = null)

@@ -1,7 +1,7 @@
 namespace GarvoRix.Core.Run;
 
 /// <summary>
-/// Which independent randomness stream SpellRun draws from. Universe puzzle data and
+/// Which independent randomness stream ExplorationRun draws from. Universe puzzle data and
 /// rune choice use separate streams, so different rune choices that reach the same
 /// universe produce the same puzzle layout.
 /// </summary>

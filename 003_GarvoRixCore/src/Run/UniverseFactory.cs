@@ -26,7 +26,7 @@ internal sealed class UniverseFactory(
     {
         var settings = difficulty.ForUniverse(universeNumber);
         // The runes bend the universe here, so the support-score readout, the wisps, the clock and the reward all see the
-        // same numbers (reference &#xA7;80): Wild Arcana's slow, Ancient Sea's insight, Eternal Chronos's patience and
+        // same numbers: Wild Arcana's slow, Ancient Sea's insight, Eternal Chronos's patience and
         // Blessing of Mages's head start.
         settings = settings with
         {
@@ -38,7 +38,7 @@ internal sealed class UniverseFactory(
         // Reordering the draws would change every universe built from a given seed, including
         // those rebuilt from saves.
         var random = new CountingRandomSource(randomFor(universeNumber, RunStream.Universe));
-        // The playfield geometry is fixed across all universes (reference &#xA7;6, &#xA7;16).
+        // The playfield geometry is fixed across all universes.
         var grid = new PlayfieldGrid(PlayfieldDefaults.Width, PlayfieldDefaults.Height);
         var wisps = new WispSpawner(random)
             .Spawn(grid, settings.WispCount, settings.WispCellsPerSecond);

@@ -8,9 +8,9 @@ namespace GarvoRix.Core.Run;
 
 /// <summary>
 /// A universe's picture may not be ready the instant its clock runs out: it is prepared in the background. While it is
-/// not yet ready the playfield stays up, and a slow preparation gives the player a notice that asks them to wait
-/// (reference &#xA7;33). When a finished picture turns out to be unusable, up to three replacement pictures are painted
-/// before the universe gives up on showing one (reference &#xA7;32).
+/// not yet ready the playfield stays up, and a slow preparation gives the player a notice that asks them to wait.
+/// When a finished picture turns out to be unusable, up to three replacement pictures are painted
+/// before the universe gives up on showing one.
 /// One instance belongs to one run; the screen keeps it between universes.
 /// </summary>
 public sealed class UniversePictureState
@@ -25,13 +25,13 @@ public sealed class UniversePictureState
     private int? _universe;
     public int Failures { get; private set; }
 
-    /// <summary>Whether the picture is on screen; while it is not, the screen keeps the playfield running (reference &#xA7;22pt3&#x2013;4).</summary>
+    /// <summary>Whether the picture is on screen; while it is not, the screen keeps the playfield running.</summary>
     public bool IsReady { get; private set; }
 
-    /// <summary>How long the finished picture has had to wait, which picks between an overlay and a panel notice (reference &#xA7;33).</summary>
+    /// <summary>How long the finished picture has had to wait, which picks between an overlay and a panel notice.</summary>
     public double WaitingSeconds { get; private set; }
 
-    /// <summary>Whether the wait is long enough to deserve the rounded notice panel rather than a small overlay (reference &#xA7;33).</summary>
+    /// <summary>Whether the wait is long enough to deserve the rounded notice panel rather than a small overlay.</summary>
     public bool ShowsPaintingNotice => !IsReady && WaitingSeconds > NoticeDelaySeconds;
 
     /// <summary>
@@ -77,8 +77,8 @@ public sealed class UniversePictureState
 
     /// <summary>
     /// The later universe, if any, whose own picture should already be painted while this one is still being played:
-    /// once some universe has been prepared, the next one's can run underneath it rather than waiting for it (reference
-    /// &#xA7;26pt3). The final universe, if there is one, has nothing beyond it.
+    /// once some universe has been prepared, the next one's can run underneath it rather than waiting for it.
+    /// The final universe, if there is one, has nothing beyond it.
     /// </summary>
     public static int? PaintAheadFor(int universe, int? finalUniverse)
     {

@@ -12,7 +12,7 @@ namespace GarvoRix.Core.Saving;
 /// <see cref="Value"/> is always safe to act on — it's what a controller needs.
 /// Whether it came off disk or off <c>default</c> is a separate question, and
 /// only the transition window should hear <em>yes</em>: it's where the player
-/// learns their settings were reset. T5.7's "no silent resetting policies" is
+/// learns their settings were reset. The rule of "no silent resetting policies" is
 /// about the <em>policy</em> being visible, not unsolicited popups — months of
 /// play just vanished and this was the only place the game could say so.
 /// </remarks>

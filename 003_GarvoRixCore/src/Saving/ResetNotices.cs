@@ -14,7 +14,7 @@ namespace GarvoRix.Core.Saving;
 /// </summary>
 /// <remarks>
 /// A true path must hear these <em>synchronously</em>, off the <c>Loaded</c>
-/// each reader returns. SAV004 ties the seam — and so everything over it — to
+/// each reader returns. The seam — and so everything over it — is tied to
 /// the start option firing, so a subscription announced at the window doesn't
 /// exist yet; a noise machine wants them sooner than the player's first
 /// keypress anyway.
@@ -47,7 +47,7 @@ public sealed class ResetNotices
     /// <summary>
     /// Unwrap a reader's result and pass it through: a reset is reported,
     /// everything else is returned as-is. True paths use this on what
-    /// <c>RunSession.Load*</c> gives them.
+    /// each reader's <c>Read</c> gives them.
     /// </summary>
     public T Note<T>(Loaded<T> loaded, SavedData data, string slot)
     {

@@ -17,11 +17,11 @@ namespace GarvoRix.Core.Saving;
 /// </summary>
 /// <remarks>
 /// <para>
-/// Owned by CORE rather than PLUMBING's godot-filesystem backend, which is where
-/// the convention started. Every save chain eventually needs this — SAV003's
+/// Owned by Core rather than the Godot file-system backend, which is where
+/// the convention started. Every save chain eventually needs this — the
 /// version-mismatch policy can only act on data that says what wrote it — and
 /// none of that is Godot-specific: the seam is <see cref="ISaveStore"/> and the
-/// field is six characters of JSON. Leaving it to the backend makes it L4 glue
+/// field is six characters of JSON. Leaving it to the backend makes it glue
 /// in a notification the CLI never sees.
 /// </para>
 /// <para>

@@ -10,7 +10,7 @@ using GarvoRix.Core.Universes;
 namespace GarvoRix.Core.Scoring;
 
 /// <summary>
-/// How points are counted: the line in design/mvp.md -> Scoring, as numbers. One rule: no
+/// How points are counted, as numbers. One rule: no
 /// wall-clock time anywhere: finishing faster scores more because it leaves more time on the
 /// clock, and the multiplier is set by which universe number it is.
 /// </summary>
@@ -81,8 +81,7 @@ public static class ScoreCalculator
         => 1 + StreakStep * Math.Clamp(streak - 1, 0, StreakMaxSteps);
 
     /// <summary>
-    /// The universe-number multiplier: universe 1 is 1.1, universe 18 is 2.8
-    /// (design/mvp.md -> Scoring -> Multiplier).
+    /// The universe-number multiplier: universe 1 is 1.1, universe 18 is 2.8.
     /// </summary>
     /// <param name="universeNumber">1 or more.</param>
     public static double Multiplier(int universeNumber)

@@ -18,8 +18,7 @@ namespace GarvoRix.Core.Settings;
 /// running program, reads it when it starts, and writes it down again each time it changes.
 ///
 /// The window size is the heart of this record: window plus scaling is how this game's
-/// resolution is chosen, where a conventional game chooses a screen resolution (see docs/MVP.md
-/// -> Screen resolution).
+/// resolution is chosen, where a conventional game chooses a screen resolution.
 ///
 /// Every change comes back as another record.
 /// </summary>
@@ -50,7 +49,7 @@ public sealed record GameSettings(
 
     /// <summary>
     /// Full screen at the biggest catalog resolution the monitor holds, not the monitor's own
-    /// size (docs/MVP.md -> Screen resolution).
+    /// size.
     /// </summary>
     /// <param name="screen">The monitor, in screen pixels.</param>
     public static GameSettings FirstRun(Resolution screen)
