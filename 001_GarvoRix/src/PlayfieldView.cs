@@ -449,7 +449,7 @@ public partial class PlayfieldView : Node2D
         // Hidden while tutorial cards are showing, which already cover the field.
         if (_picture.ShowsPaintingNotice && !CardsShowing)
         {
-            MessagePanel.DrawAt(this, 200f, "Opening portal to an unknown universe...");
+            MessagePanel.DrawAt(this, 200f, RunPanels.PaintingNotice);
         }
 
         // Drawn last among this node's own drawing, over field, HUD and panels.
@@ -585,7 +585,7 @@ public partial class PlayfieldView : Node2D
     private void OnWispWarded(Wisp wisp)
     {
         // The callout sits at the wisp's position rather than the player's.
-        _callouts.ShowSpell("Warded!", false, CellPoint.At(wisp.Position), _run.Universe.Simulation.Grid);
+        _callouts.ShowSpell(SpellTexts.Warded, false, CellPoint.At(wisp.Position), _run.Universe.Simulation.Grid);
         PlaySpellCast();
     }
 

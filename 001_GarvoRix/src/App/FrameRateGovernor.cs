@@ -11,7 +11,7 @@ using GodotDisplayServer = Godot.DisplayServer;
 namespace GarvoRix.App;
 
 /// <summary>
-/// Applies the 0007 frame-rate policy as events occur (Godot code is untestable —
+/// Applies the frame-rate policy as events occur (Godot code is untestable —
 /// the <c>FrameRateCap</c> decision is tested in Core): Engine.MaxFps per phase. The one
 /// math decision it uses is proven in Core (<c>FrameRateCap.EngineMaxFps</c>).
 /// </summary>
@@ -23,7 +23,7 @@ public sealed partial class FrameRateGovernor : Node
     /// null.
     /// </summary>
     private bool? _applied;
-    private int _chosenFps = 30;
+    private int _chosenFps = GameSettings.DefaultFrameRate;
 
     /// <summary>For the editor/engine to instantiate; play is always considered active.</summary>
     public FrameRateGovernor() : this(() => true)
@@ -47,7 +47,7 @@ public sealed partial class FrameRateGovernor : Node
 
     public override void _Process(double delta)
     {
-        // Paused counts as not-in-play (0007: pause yields battery too).
+        // Paused counts as not-in-play (pause yields battery too).
         var inPlay = _inPlay() && !GetTree().Paused;
         if (inPlay != _applied) Apply(inPlay);
     }

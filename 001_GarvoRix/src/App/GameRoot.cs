@@ -19,6 +19,7 @@ using GarvoRix.Core.Settings;
 using GarvoRix.Rendering;
 using GarvoRix.Scripts.App;
 using GarvoRix.Scripts.Input;
+using GarvoRix.Scripts.Rendering;
 using GarvoRix.Scripts.Saving;
 using GarvoRix.Screens;
 
@@ -113,13 +114,13 @@ public partial class GameRoot : Node
         notices.Logged += line => GD.Print(line);
 
         // Kept raw so NeedsVersion can look at the text as stored, not at the parsed settings.
-        string? rawSettings = store.Read("settings");
-        var saved = notices.Note(GameSettings.Read(rawSettings), SavedData.Options, slot: "settings");
+        string? rawSettings = store.Read(GameSettings.Slot);
+        var saved = notices.Note(GameSettings.Read(rawSettings), SavedData.Options, slot: GameSettings.Slot);
         if (saved is not null && GameSettings.NeedsVersion(rawSettings))
         {
             // Settings that parsed but call for the version are written back at once in the
             // current form.
-            store.Write("settings", saved.ToJson());
+            store.Write(GameSettings.Slot, saved.ToJson());
         }
 
         // The real size answers first run.
@@ -129,7 +130,7 @@ public partial class GameRoot : Node
         // A first run is written back only when the display can hold the base resolution.
         if (saved is null && Resolution.Base.FitsIn(size))
         {
-            store.Write("settings", current.ToJson());
+            store.Write(GameSettings.Slot, current.ToJson());
         }
 
         // Applied before the first screen exists, so the game always opens in the chosen mode.
@@ -275,8 +276,8 @@ public partial class GameRoot : Node
         if (screen is not PlayfieldView)
         {
             // A null value clears the key, so a menu crash does not carry a stale run or picture.
-            CrashReporter.Context.Set("Run", null);
-            CrashReporter.Context.Set("Picture", null);
+            CrashReporter.Context.Set(UniversePictureSlot.RunContextKey, null);
+            CrashReporter.Context.Set(UniversePictureSlot.PictureContextKey, null);
         }
 
         // QueueFree, never Free: the outgoing screen's signal call is still on the stack.

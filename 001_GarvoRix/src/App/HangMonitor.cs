@@ -41,7 +41,7 @@ namespace GarvoRix.App
 
 
 
-        private readonly HangWatchdog _watchdog = new(Now(), 10, 5);
+        private readonly HangWatchdog _watchdog = new(Now(), HangWatchdog.DefaultLimitSeconds, HangWatchdog.DefaultSuspendGapSeconds);
 
         private readonly object _checkGate = new();
 

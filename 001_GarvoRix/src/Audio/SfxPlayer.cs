@@ -105,7 +105,7 @@ public partial class SfxPlayer : Node
         return new AudioStreamWav
         {
             Format = AudioStreamWav.FormatEnum.Format16Bits,
-            MixRate = 22050,
+            MixRate = SfxSynth.SampleRate,
             Stereo = false,
             Data = pcm,
         };

@@ -7,6 +7,7 @@
  */
 using Godot;
 using GarvoRix.Scripts.Hud;
+using GarvoRix.Scripts.Rendering;
 
 namespace GarvoRix.Rendering;
 
@@ -22,7 +23,7 @@ public partial class ScreenFiller : Node2D
   private Kind _style = Kind.Black;
   private Vector2 _offset = Vector2.Zero;
   // The game's natural 640x400 until the viewport is known.
-  private Vector2 _visible = new Vector2(640, 400);
+  private Vector2 _visible = new Vector2(PlayfieldLayout.BaseWidth, PlayfieldLayout.BaseHeight);
 
   private const float PlankHeight = 22;
   private const int Seed = 1994;
@@ -44,7 +45,7 @@ public partial class ScreenFiller : Node2D
     if (!IsInsideTree()) return;
     _visible = GetViewport().GetVisibleRect().Size;
     // Centred on and whole-pixel, like all the rest.
-    _offset = ((_visible - new Vector2(640, 400)) / 2).Floor().Max(Vector2.Zero);
+    _offset = ((_visible - new Vector2(PlayfieldLayout.BaseWidth, PlayfieldLayout.BaseHeight)) / 2).Floor().Max(Vector2.Zero);
     // This moves everything drawn in the viewport, which is why _Draw starts its area at -_offset
     // to reach the window's top-left corner.
     GetViewport().CanvasTransform = Transform2D.Identity.Translated(_offset);
@@ -57,7 +58,7 @@ public partial class ScreenFiller : Node2D
     // unless it is wider than 640 or taller than 400.
     var area = new Rect2(-_offset, _visible);
     // The area's size is the visible size, so a window that fits within 640x400 gets no fill.
-    if (area.Size.X <= 640 && area.Size.Y <= 400) return;
+    if (area.Size.X <= PlayfieldLayout.BaseWidth && area.Size.Y <= PlayfieldLayout.BaseHeight) return;
 
     switch (_style)
     {
@@ -96,9 +97,9 @@ public partial class ScreenFiller : Node2D
       // Next(17) returns 0 to 16, placing streaks between plankTop+3 and plankTop+19 inside the
       // 22-pixel plank.
       float y = plankTop + 3 + random.Next((int)PlankHeight - 5);
-      float head = 20 + (float)(random.NextDouble() * 90);
+      float length = 20 + (float)(random.NextDouble() * 90);
       var grain = random.Next(2) == 0 ? plank.Darkened(0.18f) : plank.Lightened(0.07f);
-      DrawRect(new Rect2(x, y, head, 1), grain);
+      DrawRect(new Rect2(x, y, length, 1), grain);
     }
 
     // Now and then a knot, with a streak of grain on either side.

@@ -81,7 +81,7 @@ public partial class HighScoresScreen : Node2D
         // Receives the flag that only the parameterless constructor sets.
         CodeBuiltNode.RequireRealConstructor(this, _builtByGodot);
         TextureFilter = TextureFilterEnum.LinearWithMipmaps;
-        _background = SmoothTexture.Load("res://Assets/menu.png");
+        _background = SmoothTexture.Load(SmoothTexture.MenuBackgroundPath);
     }
 
     public override void _Process(double delta)
@@ -151,9 +151,8 @@ public partial class HighScoresScreen : Node2D
     {
         // When no explorer is selected, no personal-best line is drawn.
         if (_services.Explorers.Selected is not { } explorer) return;
-        var selected = Shown;
         // A null result from BestFor selects the fallback sentence.
-        var line = _services.Progress.BestFor(selected) is { } best
+        var line = _services.Progress.BestFor(Shown) is { } best
             ? $"Best of {explorer.Name}: {ScoreText.Of(best.Score)} (Universe {best.Universe})"
             : explorer.Name + " has no finished exploration here yet.";
         PixelFont.DrawCentered(this, line, center, top, 1f, Text, true);

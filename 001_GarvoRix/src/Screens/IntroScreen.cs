@@ -39,14 +39,14 @@ public partial class IntroScreen : Node2D
     private static readonly Vector2 WandOffstage = new(700, 40);
 
     private readonly bool _sfxMuted;
-    private readonly VideoStreamPlayer _video = new() { Size = new Vector2(640, 400), Expand = true };
+    private readonly VideoStreamPlayer _video = new() { Size = new Vector2(PlayfieldLayout.BaseWidth, PlayfieldLayout.BaseHeight), Expand = true };
     private readonly SparkField _sparks = new();
     private readonly bool _builtByGodot;
     private IntroVideoWatch? _watch;
     private double _clipLength;
     private Texture2D? _logo, _title;
     /// <summary>Seconds on the card's clock, from the moment the clip was over; null while it plays.</summary>
-    private double? _card;
+    private double? _cardSeconds;
 
     /// <summary>The clip's sound is an effect, so it follows the effects' mute.</summary>
     public IntroScreen(bool sfxMuted) => _sfxMuted = sfxMuted;
@@ -75,7 +75,7 @@ public partial class IntroScreen : Node2D
 
     public override void _Process(double delta)
     {
-        if (_card is not { } t)
+        if (_cardSeconds is not { } t)
         {
             double position = _video.GetStreamPosition();
             _video.Modulate = new Color(Colors.White, (float)IntroTimeline.VideoAlpha(position));
@@ -84,12 +84,12 @@ public partial class IntroScreen : Node2D
             {
                 // The last frame stays up, paused, to fade out on the card's clock.
                 _video.Paused = true;
-                _card = 0;
+                _cardSeconds = 0;
             }
         }
         else
         {
-            _card = t += delta;
+            _cardSeconds = t += delta;
             _video.Modulate = new Color(Colors.White, (float)IntroTimeline.LastFrameAlpha(t));
             // Sparks stream off the tip while it casts and while it is held.
             if (IntroTimeline.IsCasting(t) || IntroTimeline.IsSummoning(t))
@@ -114,7 +114,7 @@ public partial class IntroScreen : Node2D
     {
         // The intro owns the whole screen; the clip, a child, is drawn over this.
         DrawRect(PlayfieldLayout.BaseRect, Colors.Black);
-        if (_card is not { } t)
+        if (_cardSeconds is not { } t)
             return;
 
         DrawPicture(_logo, 200, 150, IntroTimeline.Alpha(t));

@@ -44,7 +44,7 @@ public partial class MainMenuScreen : Node2D
     private const float BottomBarHeight = 34;
     private const float LogoHeight = 11;
 
-    private const float CornerMargin = 10;
+    private const float WandBelowItemTop = 10;
 
     private static readonly Color Background = UiColors.Night, PanelFill = UiColors.Menu.PanelFill,
         PanelBorder = new Color(UiColors.Frame, 0.8f),
@@ -108,8 +108,8 @@ public partial class MainMenuScreen : Node2D
     {
         CodeBuiltNode.RequireRealConstructor(this, _builtByGodot);
         TextureFilter = TextureFilterEnum.LinearWithMipmaps;
-        _background = SmoothTexture.Load("res://Assets/menu.png");
-        _logo = SmoothTexture.Load("res://Assets/Branding/selroza_logo.png");
+        _background = SmoothTexture.Load(SmoothTexture.MenuBackgroundPath);
+        _logo = SmoothTexture.Load(SmoothTexture.LogoPath);
     }
 
     public override void _Process(double delta)
@@ -245,7 +245,7 @@ public partial class MainMenuScreen : Node2D
     /// </summary>
     private float DrawBottomBar()
     {
-        DrawRect(new Rect2(0, 366, 640, BottomBarHeight), UiColors.Menu.BottomBar);
+        DrawRect(new Rect2(0, 366, PlayfieldLayout.BaseWidth, BottomBarHeight), UiColors.Menu.BottomBar);
         // Without a logo, logoLeft stays at 630 and the version is centered so its right edge
         // lands on 630.
         var logoLeft = 630f;
@@ -304,11 +304,11 @@ public partial class MainMenuScreen : Node2D
 
     /// <summary>
     /// When the picker gives no anchor, the wand sits 22 left of the selected label and
-    /// CornerMargin below the item's top: a 60-wide label at index 2 gives x = PanelCenterX - 52, y
-    /// = 186.
+    /// WandBelowItemTop below the item's top: a 60-wide label at index 2 gives x = PanelCenterX - 52,
+    /// y = 186.
     /// </summary>
     private Vector2 WandAnchor() => _picker!.WandAnchor()
-        ?? new Vector2(PanelCenterX - PixelFont.Measure(_menu.Selected.Label, ItemPixel) / 2 - 22, ItemTop(_menu.SelectedIndex) + CornerMargin);
+        ?? new Vector2(PanelCenterX - PixelFont.Measure(_menu.Selected.Label, ItemPixel) / 2 - 22, ItemTop(_menu.SelectedIndex) + WandBelowItemTop);
 
     private MenuModel CreateMainMenu()
     {
@@ -317,7 +317,7 @@ public partial class MainMenuScreen : Node2D
         _save = _services!.ContinueSave();
         var explorers = _services.Explorers;
         var menu = MainMenuItems.Create(explorers.Roster.Explorers.Any(explorer => explorers.ContinueSave(explorer) != null), true);
-        menu.Select(_save != null ? "continue" : "new");
+        menu.Select(_save != null ? MainMenuItems.Continue : MainMenuItems.NewExploration);
         return menu;
     }
 
@@ -365,26 +365,26 @@ public partial class MainMenuScreen : Node2D
         if (MainMenuItems.RankOf(id) is { } rank) { NewExploration?.Invoke(rank); return; }
         switch (id)
         {
-            case "new":
+            case MainMenuItems.NewExploration:
                 _picker!.Open(ExplorerMenuPurpose.NewExploration);
                 break;
-            case "continue":
+            case MainMenuItems.Continue:
                 _picker!.Open(ExplorerMenuPurpose.Continue);
                 break;
-            case "back":
+            case MainMenuItems.Back:
                 _menu = _mainMenu;
                 break;
-            case "howtoplay":
+            case MainMenuItems.HowToPlay:
                 // A fresh card set each time, given the first difficulty step's win percentage.
                 _howToPlay = new TutorialCards(DifficultyCurve.First.WinPercent, true);
                 break;
-            case "highscores":
+            case MainMenuItems.HighScores:
                 ShowHighScores?.Invoke();
                 break;
-            case "options":
+            case MainMenuItems.Options:
                 _options!.Open();
                 break;
-            case "exit":
+            case MainMenuItems.Exit:
                 ExitGame?.Invoke();
                 break;
         }

@@ -44,13 +44,13 @@ public sealed class AppServices
 
     private static HighScoreBook LoadHighScores(ISaveStore store, ResetNotices notices)
     {
-        var loaded = HighScoreBook.Read(store.Read("highscores"));
+        var loaded = HighScoreBook.Read(store.Read(HighScoreBook.Slot));
         // The unreadable entry is removed before the notice is filed, so the same bad data is not
         // read again; Value is what the book holds after the reset.
         if (loaded.WasReset)
         {
-            store.Delete("highscores");
-            notices.Report(SavedData.HighScores, "highscores", loaded.Reason);
+            store.Delete(HighScoreBook.Slot);
+            notices.Report(SavedData.HighScores, HighScoreBook.Slot, loaded.Reason);
         }
 
         return loaded.Value;
@@ -111,7 +111,7 @@ public sealed class AppServices
                              || settings.WindowSize != Settings.WindowSize;
         Settings = settings;
         // Written on every call, even when nothing changed.
-        Store.Write("settings", settings.ToJson());
+        Store.Write(GameSettings.Slot, settings.ToJson());
         if (displayChanged)
         {
             _applyDisplay(settings);

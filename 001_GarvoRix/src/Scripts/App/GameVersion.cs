@@ -15,8 +15,7 @@ public static class GameVersion
     {
         get
         {
-            const string path = SettingPath;
-            return ProjectSettings.GetSetting(path).AsString();
+            return ProjectSettings.GetSetting(SettingPath).AsString();
         }
     }
 }

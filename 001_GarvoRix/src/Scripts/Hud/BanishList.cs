@@ -14,7 +14,7 @@ using Godot;
 
 namespace GarvoRix.Scripts.Hud;
 
-/// <summary>The scrolling banish list of curses and its carried wand (FLOW 1.1).</summary>
+/// <summary>The scrolling banish list of curses and its carried wand.</summary>
 public static class BanishList
 {
     const float Pixel = 2;

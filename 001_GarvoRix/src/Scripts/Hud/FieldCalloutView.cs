@@ -14,7 +14,7 @@ using Godot;
 
 namespace GarvoRix.Scripts.Hud;
 
-/// <summary>Translucent callouts that drift across the playfield and fade (ANIMATION 2.1).</summary>
+/// <summary>Translucent callouts that drift across the playfield and fade.</summary>
 public sealed class FieldCalloutView
 {
     const float DriftDistance = 28;

@@ -9,7 +9,7 @@ using Godot;
 
 namespace GarvoRix.Scripts.Hud;
 
-/// <summary>The 640×400 workshop frame (FLOW 0): 2 px bevels on pixel boundaries.</summary>
+/// <summary>The 640×400 workshop frame: 2 px bevels on pixel boundaries.</summary>
 public static class GameFrame
 {
     public static readonly Color Wood = UiColors.Board.Wood;
@@ -25,12 +25,12 @@ public static class GameFrame
     {
         // The top and bottom strips span the full width, while the side strips cover only the
         // playfield's height, so no two strips overlap.
-        canvas.DrawRect(new Rect2(0, 0, 640, playfield.Position.Y), Wood);
-        canvas.DrawRect(new Rect2(0, playfield.End.Y, 640, 400 - playfield.End.Y), Wood);
+        canvas.DrawRect(new Rect2(0, 0, PlayfieldLayout.BaseWidth, playfield.Position.Y), Wood);
+        canvas.DrawRect(new Rect2(0, playfield.End.Y, PlayfieldLayout.BaseWidth, PlayfieldLayout.BaseHeight - playfield.End.Y), Wood);
         canvas.DrawRect(new Rect2(0, playfield.Position.Y, playfield.Position.X, playfield.Size.Y), Wood);
         canvas.DrawRect(new Rect2(playfield.End.X, playfield.Position.Y,
-            640 - playfield.End.X, playfield.Size.Y), Wood);
-        Raised(canvas, new Rect2(0, 0, 640, 400));
+            PlayfieldLayout.BaseWidth - playfield.End.X, playfield.Size.Y), Wood);
+        Raised(canvas, PlayfieldLayout.BaseRect);
         // Growing by 1 makes the 2 px sunken rim straddle the playfield edge, with one pixel
         // outside and one inside.
         Sunken(canvas, playfield.Grow(RimOverlap));
@@ -41,7 +41,7 @@ public static class GameFrame
         canvas.DrawRect(box, Inset);
         // Growing by the bevel width puts the rim wholly outside the box, so the fill stays
         // uncovered.
-        Sunken(canvas, box.Grow(2));
+        Sunken(canvas, box.Grow(Bevel));
     }
 
     public static void WoodPanel(CanvasItem canvas, Rect2 panel)

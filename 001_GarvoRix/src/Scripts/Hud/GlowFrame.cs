@@ -11,7 +11,7 @@ using Godot;
 namespace GarvoRix.Scripts.Hud;
 
 /// <summary>
-/// The layered glow frame of the main-menu LOAD card (ANIMATION 5.1.1),
+/// The layered glow frame of the main-menu LOAD card,
 /// restated in pixels: four offset layers each the window outline, pulsing
 /// together, and a comet of divergent light — white at its head — circling
 /// every layer in step.
@@ -45,15 +45,16 @@ public static class GlowFrame
             // comets in step across layers.
             var head = (float)(time / LapSeconds % 1) * path;
             var colors = new Color[points.Length];
-            var distanceFromHead = 0f;
+            var distanceAlong = 0f;
             for (var index = 0; index < points.Length; index++)
             {
                 // Arc length along the polyline from the top-left, measured clockwise in the same
                 // way as head.
-                if (index > 0) distanceFromHead += points[index].DistanceTo(points[index - 1]);
-                // d is the distance behind the nearest head, wrapped to the spacing between heads.
+                if (index > 0) distanceAlong += points[index].DistanceTo(points[index - 1]);
+                // head - distanceAlong, wrapped to the spacing between heads, is the distance
+                // behind the nearest head.
                 // spark is 1 at a head, about 0.37 when 30 px behind, and near 0 just ahead of it.
-                var spark = Mathf.Exp(-Mathf.PosMod(head - distanceFromHead, path / heads) / 30);
+                var spark = Mathf.Exp(-Mathf.PosMod(head - distanceAlong, path / heads) / 30);
                 var opacity = alpha * Mathf.Clamp(pulse + spark, 0, 1);
                 // A head point is mixed halfway toward white.
                 colors[index] = new Color(accent.Lerp(Colors.White, 0.5f * spark), opacity);

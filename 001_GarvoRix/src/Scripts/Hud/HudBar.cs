@@ -12,7 +12,7 @@ using Godot;
 
 namespace GarvoRix.Scripts.Hud;
 
-/// <summary>The universe HUD (FLOW 1.1): revealed, score, lives, universe, time.</summary>
+/// <summary>The universe HUD: revealed, score, lives, universe, time.</summary>
 public static partial class HudBar
 {
     const float Pixel = 1;

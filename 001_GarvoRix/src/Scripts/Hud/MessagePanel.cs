@@ -7,6 +7,7 @@
  * coordinate becomes the panel's centre.
  */
 using Godot;
+using GarvoRix.Core.HighScores;
 using GarvoRix.Scripts.Rendering;
 
 namespace GarvoRix.Scripts.Hud;
@@ -111,12 +112,12 @@ public static class MessagePanel
     /// centered together.</summary>
     private static void DrawInput(CanvasItem canvas, MessageLine line, float center, float top)
     {
-        float labelWidth = PixelFont.Measure(line.Text, 2);
+        float labelWidth = PixelFont.Measure(line.Text, InputPixel);
         float boxWidth = InputBoxWidth;
         // The label, the gap and the box are centred as one group: a label 100 wide with a box 300
         // wide makes 408, so around centre 320 the group starts at 116.
         float left = Mathf.Round(center - (labelWidth + InputLabelGap + boxWidth) / 2);
-        PixelFont.Draw(canvas, line.Text, new Vector2(left, top + InputPaddingY), 2, Colors.White, true);
+        PixelFont.Draw(canvas, line.Text, new Vector2(left, top + InputPaddingY), InputPixel, Colors.White, true);
 
         // ShakeX moves only the box, so the label stays still while it shakes.
         Rect2 box = new(left + labelWidth + InputLabelGap + line.ShakeX, top, boxWidth, InputHeight);
@@ -132,18 +133,18 @@ public static class MessagePanel
         canvas.DrawRect(new Rect2(box.Position.X, box.End.Y - 1, box.Size.X, 1), border.Darkened(0.3f));
         canvas.DrawRect(new Rect2(box.End.X - 1, box.Position.Y, 1, box.Size.Y), border.Darkened(0.3f));
         canvas.DrawRect(box.Grow(1), border, false);
-        PixelFont.Draw(canvas, line.Field, box.Position + new Vector2(InputPaddingX, InputPaddingY), 2, InputText, true);
+        PixelFont.Draw(canvas, line.Field, box.Position + new Vector2(InputPaddingX, InputPaddingY), InputPixel, InputText, true);
     }
 
     /// <summary>Wide enough for the name entry's twenty characters and cursor both.</summary>
     private static float InputBoxWidth =>
-        PixelFont.Measure(new string('W', 20) + "_", 2) + InputPaddingX * 2;
+        PixelFont.Measure(new string('W', NameEntry.MaxLength) + "_", InputPixel) + InputPaddingX * 2;
 
     /// <summary>
     /// TitleGap doubles as the box's vertical padding: ten extra units, which with InputPaddingY of
     /// 5 centres the text vertically.
     /// </summary>
-    private static float InputHeight => PixelFont.LineHeight(2) + TitleGap;
+    private static float InputHeight => PixelFont.LineHeight(InputPixel) + TitleGap;
 
     /// <summary>The title's pixel size, each line's, and the panel's height. The title and each line are
     /// fitted to the panel's inner width, at most their style's pixel size; an input line always uses

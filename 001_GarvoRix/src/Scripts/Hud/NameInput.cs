@@ -40,7 +40,7 @@ public sealed class NameInput
         cancelled = false;
         // A non-key event returns false here, so it reaches the game behind.
         if (@event is not InputEventKey key)
-            return @event is InputEventKey;
+            return false;
         // Releases are consumed as well, so a key let go over the box never reaches the game.
         if (!key.Pressed) return true;
         // A press in the box's first moment is ignored.

@@ -81,11 +81,10 @@ internal static class PactCard
         // Width example: with a mark width m and a label width L, left is Round(center - (m + 4 +
         // L) / 2), so the mark starts there and the name starts 4 pixels past the mark.
         const float Pixel = 1f;
-        const float Gap = 4f;
 
         var label = CurseName(curse);
         // The mark and its word together are one line, and they are centred together.
-        var left = Mathf.Round(center - (RuneMarks.Width(Pixel) + Gap
+        var left = Mathf.Round(center - (RuneMarks.Width(Pixel) + CurseMarkGap
             + PixelFont.Measure(label, Pixel, false)) / 2f);
 
         // Row height is at least the mark width, so the vertical offset computed here is never
@@ -93,7 +92,7 @@ internal static class PactCard
         RuneMarks.DrawOne(canvas, true,
             new Vector2(left, rowTop + Mathf.Round((rowHeight - RuneMarks.Width(Pixel)) / 2f)), Pixel);
         PixelFont.Draw(canvas, label,
-            new Vector2(left + RuneMarks.Width(Pixel) + Gap,
+            new Vector2(left + RuneMarks.Width(Pixel) + CurseMarkGap,
                 rowTop + Mathf.Round((rowHeight - PixelFont.LineHeight(Pixel)) / 2f)),
             Pixel, RuneCard.CurseColor, true, false);
     }

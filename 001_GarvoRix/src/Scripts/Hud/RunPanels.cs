@@ -73,16 +73,16 @@ public static class RunPanels
     internal static string[] CompletedFooter(bool gainedLife, bool masterful, bool runeChoice)
     {
         // The list always ends with exactly one prompt line, after any optional notices.
-        var shocks = new List<string>();
+        var lines = new List<string>();
         if (gainedLife)
-            shocks.Add(GainedLifeLine);
+            lines.Add(GainedLifeLine);
         if (masterful)
-            shocks.Add("Masterful reveal!");
+            lines.Add("Masterful reveal!");
         string next = runeChoice ? "Press {Enter} or {Space} to choose a rune" : "Press {Enter} or {Space} to continue";
         // A masterful reveal overrides the prompt regardless of runeChoice: with gainedLife and
         // masterful both true, the lines are "+♥", "Masterful reveal!", then the boon prompt.
-        shocks.Add(masterful ? "Press {Enter} or {Space} to choose a boon" : next);
-        return shocks.ToArray();
+        lines.Add(masterful ? "Press {Enter} or {Space} to choose a boon" : next);
+        return lines.ToArray();
     }
 
     /// <summary>

@@ -39,12 +39,9 @@ public static class RuneChoicePanel
     private const float Gap = 10f;
     private const float CardsTop = 78f;
     private const float KeysTop = 316f;
-    private const float CardWidth = 190f;
-    private const float CardHeight = 224f;
-    private const float PlayfieldWidth = 640f;
     private const float KeyScale = 2f;
 
-    private static float Center => PlayfieldWidth / 2f;
+    private static float Center => PixelFont.GameWidth / 2f;
 
     public static void DrawOffers(
         CanvasItem canvas,
@@ -58,15 +55,15 @@ public static class RuneChoicePanel
         PixelFont.DrawCentered(canvas, boon ? "Choose a boon" : "Choose a rune", Center, 44f, 3f, Selected, shadow: true);
         // Cards are centred as one row: three offers give 3 × 190 + 2 × 10 = 590, so the first
         // card starts at (640 − 590) / 2 = 25. With no offers the loop draws nothing.
-        float totalWidth = offers.Count * CardWidth + (offers.Count - 1) * Gap;
-        float x = (PlayfieldWidth - totalWidth) / 2f;
+        float totalWidth = offers.Count * RuneCard.Width + (offers.Count - 1) * Gap;
+        float x = (PixelFont.GameWidth - totalWidth) / 2f;
         // The text pixel size is computed once from all offers and passed to every card, so all
         // cards share one text size.
         float textPixel = RuneCard.TextPixel(offers);
         for (int i = 0; i < offers.Count; i++)
         {
-            RuneCard.Draw(canvas, new Rect2(x, CardsTop, CardWidth, CardHeight), offers[i], i == selected, time, textPixel);
-            x += CardWidth + Gap;
+            RuneCard.Draw(canvas, new Rect2(x, CardsTop, RuneCard.Width, RuneCard.Height), offers[i], i == selected, time, textPixel);
+            x += RuneCard.Width + Gap;
         }
         DrawKeys(canvas, rerollsLeft);
     }

@@ -110,15 +110,14 @@ public static class RuneMarks
     /// </summary>
     public static void DrawCentered(CanvasItem canvas, Rune rune, float centerX, float top)
     {
-        const float pixel = 2f;
         int count = Count(rune.Rarity);
-        float width = Width(pixel);
+        float width = Width(CardPixel);
         float total = count * width + (count - 1) * Spacing;
-        // Snaps the row's start to a multiple of pixel: one mark (width 26) centred on 100.6
+        // Snaps the row's start to a multiple of CardPixel: one mark (width 26) centred on 100.6
         // starts at 87.6, and 87.6 / 2 = 43.8 rounds to 44, giving x = 88.
-        float x = Mathf.Round((centerX - total / 2f) / pixel) * pixel;
+        float x = Mathf.Round((centerX - total / 2f) / CardPixel) * CardPixel;
         for (int i = 0; i < count; i++, x += width + Spacing)
-            DrawOne(canvas, rune.IsCurse, new Vector2(x, top), pixel);
+            DrawOne(canvas, rune.IsCurse, new Vector2(x, top), CardPixel);
     }
 
     /// <summary>Whether a cell lies within the disc, whose centre sits half a cell low.</summary>

@@ -107,10 +107,10 @@ public static class ScoreReceiptPanel
         // and spacing below repeat this same choice.
         float contentHeight = Height(Spacings.FirstOrDefault(s => bottomY - Height(s) >= MinTop, Spacings[^1]));
         float step = Spacings.FirstOrDefault(s => bottomY - Height(s) >= MinTop, Spacings[^1]).Step;
-        // Despite its name, this is the panel's top Y. When even the chosen height doesn't fit, it
-        // clamps to MinTop and the panel reaches below bottomY.
-        float panelHeight = Mathf.Max(Mathf.Round(bottomY - contentHeight), MinTop);
-        Rect2 rect = new Rect2(40.0f, panelHeight, Width, contentHeight);
+        // When even the chosen height doesn't fit, the panel's top clamps to MinTop and the panel
+        // reaches below bottomY.
+        float panelTop = Mathf.Max(Mathf.Round(bottomY - contentHeight), MinTop);
+        Rect2 rect = new Rect2(40.0f, panelTop, Width, contentHeight);
         canvas.DrawRect(rect, Fill);
         canvas.DrawRect(rect, Border, false, 2.0f);
 
@@ -148,7 +148,7 @@ public static class ScoreReceiptPanel
         {
             string line = footer[index];
             // This exact marker string draws the extra-life label and heart instead of text.
-            if (line == "+♥")
+            if (line == RunPanels.GainedLifeLine)
             {
                 DrawGainedLife(canvas, centerX, top);
                 top += FooterLineHeight(index, line);

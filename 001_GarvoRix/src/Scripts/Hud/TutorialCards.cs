@@ -340,7 +340,7 @@ public sealed partial class TutorialCards
         // Both boxes and the gap are centred as one row, floored to a whole pixel.
         float left = Mathf.Floor(center - total / 2);
         // The wood panel wraps the 14-pixel-tall row with 7 pixels on every side.
-        GameFrame.WoodPanel(canvas, new Rect2(left, top, total, 14).Grow(7));
+        GameFrame.WoodPanel(canvas, new Rect2(left, top, total, HudBar.BoxHeight).Grow(7));
         HudBar.DrawRevealedBox(canvas, new Vector2(left, top), percent, _winPercent);
         HudBar.DrawTimeBox(canvas, new Vector2(left + HudBar.RevealedBoxWidth + gap, top), secondsLeft);
     }

@@ -102,11 +102,11 @@ public sealed class TutorialHintBar
 
     private static float FadeAlpha(double secondsLeft)
     {
-        // Assumes a 5-second hint. With 4.85 s left, min(0.15, 4.85) / 0.3 gives 0.5 while fading
-        // in; anything from 0.3 s in to 0.3 s before the end clamps to 1, and a negative time left
-        // gives 0.
+        // A hint lasts TutorialCoach.HintSeconds (5 s). With 4.85 s left, min(0.15, 4.85) / 0.3
+        // gives 0.5 while fading in; anything from 0.3 s in to 0.3 s before the end clamps to 1,
+        // and a negative time left gives 0.
         return Mathf.Clamp(
-            Mathf.Min((float)(5 - secondsLeft), (float)secondsLeft) / FadeSeconds,
+            Mathf.Min((float)(TutorialCoach.HintSeconds - secondsLeft), (float)secondsLeft) / FadeSeconds,
             0,
             1);
     }

@@ -18,7 +18,7 @@ public static class TutorialRuleCards
         const float side = 40;
         float centerX = card.Position.X + card.Size.X / 2;
         float width = card.Size.X - side;
-        PixelFont.DrawCentered(canvas, "Lives", centerX, card.Position.Y + 16, 3, UiColors.Gold, true);
+        PixelFont.DrawCentered(canvas, TutorialTexts.LivesTitle, centerX, card.Position.Y + 16, 3, UiColors.Gold, true);
         // LivesIntro starts 56 pixels below the card's top, leaving room for the scale-3 title.
         float y = TutorialWriting.Centered(canvas, TutorialTexts.LivesIntro, centerX,
             card.Position.Y + 56, width) + 12;

@@ -8,9 +8,9 @@ using Godot;
 namespace GarvoRix.Scripts.Input;
 
 /// <summary>
-/// The moves of the game's move grammar (CONVENTIONS §1) as Godot input
-/// action names. The mapping itself is Godot's — configured once in the
-/// project file (KEYBOARD.md); this holds no key codes.
+/// The moves of the game's move grammar as Godot input action names. The
+/// mapping itself is Godot's — configured once in the project file; this
+/// holds no key codes.
 /// </summary>
 public static class UiActions
 {

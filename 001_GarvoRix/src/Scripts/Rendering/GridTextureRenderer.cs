@@ -66,7 +66,7 @@ public sealed class GridTextureRenderer : IDisposable
         _grid.CellChanged -= OnCellChanged;
     }
 
-    /// <summary>Marks one line cell as held back (issue #17); null restores it.</summary>
+    /// <summary>Marks one line cell as held back; null restores it.</summary>
     public void HoldBack(GridPosition? cell)
     {
         // Holding back the same cell again is a no-op and repaints nothing.
@@ -78,7 +78,7 @@ public sealed class GridTextureRenderer : IDisposable
         if (cell is { } lifted) Paint(lifted);
     }
 
-    /// <summary>Sets which cells draw wider where two legs meet at an angle (issue #42) — derived, so repaintable.</summary>
+    /// <summary>Sets which cells draw wider where two legs meet at an angle — derived, so repaintable.</summary>
     public void ShowLine(IReadOnlyList<GridPosition> cells, GridPosition start)
     {
         ArgumentNullException.ThrowIfNull(cells);
@@ -102,9 +102,9 @@ public sealed class GridTextureRenderer : IDisposable
     {
         var state = _grid.Get(position);
         var colour = _palette.ColorFor(state);
-        // The join's width is carried in the blue channel (issue #42).
+        // The join's width is carried in the blue channel.
         if (state == CellState.Line && _joins.TryGetValue(position, out var join)) colour.B = (int)join / 15f;
-        // The held-back cell's rim draws as a hairline instead of a full line (issue #17).
+        // The held-back cell's rim draws as a hairline instead of a full line.
         if (state == CellState.Line && position == _heldBack) colour.A = 0f;
         _image.SetPixel(position.X, position.Y, colour);
         // The image is marked dirty on every paint, even when the colour is unchanged.

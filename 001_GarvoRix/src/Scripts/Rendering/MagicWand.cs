@@ -13,7 +13,7 @@ using Color = Godot.Color;
 namespace GarvoRix.Scripts.Rendering;
 
 /// <summary>
-/// A wand cursor (issue #28): a pixel-art sprite with a sparkling tip that streams off as the cursor
+/// A wand cursor: a pixel-art sprite with a sparkling tip that streams off as the cursor
 /// moves. Drawn on a CanvasItem.
 /// </summary>
 public sealed class MagicWand

@@ -9,7 +9,7 @@ using Godot;
 
 namespace GarvoRix.Scripts.Rendering;
 
-/// <summary>The gas-orb field baked into an ImageTexture (issue #49). Every texel is repainted on each
+/// <summary>The gas-orb field baked into an ImageTexture. Every texel is repainted on each
 /// <see cref="Paint"/>; the disc edge is supersampled, a faint halo bulges with the field, and one texel
 /// carries a glint.</summary>
 public sealed class OrbGasImage

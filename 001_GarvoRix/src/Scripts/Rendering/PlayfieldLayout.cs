@@ -39,7 +39,7 @@ public static class PlayfieldLayout
     /// 154x88 cells are 616x352 pixels. With the frame, 12 + 616 + 12 = 640 across and 32 + 352 +
     /// 16 = 400 down, exactly the base picture.
     /// </summary>
-    public static Rect2 DefaultPlayfieldRect => new(Origin, new Vector2(154, 88) * CellSize);
+    public static Rect2 DefaultPlayfieldRect => new(Origin, new Vector2(PlayfieldDefaults.Width, PlayfieldDefaults.Height) * CellSize);
 
     public static Vector2 CellToPixel(GridPosition cell) =>
         Origin + new Vector2(cell.X, cell.Y) * CellSize;

@@ -156,7 +156,7 @@ namespace GarvoRix.Scripts.Screens
 
             // On an empty roster, with the new-explorer entry selected, naming starts at once
             // instead of showing a list with that single choice.
-            if (_menu?.Selected.Id == "new-explorer" && _services.Explorers.Roster.Explorers.Count == 0)
+            if (_menu?.Selected.Id == ExplorerMenu.NewExplorer && _services.Explorers.Roster.Explorers.Count == 0)
 
                 _naming = new NameInput();
 
@@ -397,7 +397,7 @@ namespace GarvoRix.Scripts.Screens
 
             // The new-explorer entry opens naming instead of choosing; the list stays open beneath
             // it.
-            if (id == "new-explorer")
+            if (id == ExplorerMenu.NewExplorer)
 
             {
 

@@ -16,7 +16,7 @@ using GarvoRix.Scripts.App;
 
 namespace GarvoRix.Scripts.Screens;
 
-/// <summary>The options panel (issue #15): display mode, window size, scaling, frame rate, both mutes.
+/// <summary>The options panel: display mode, window size, scaling, frame rate, both mutes.
 /// Display and size changes are conditional — they ask before keeping (<see cref="DisplayChangeConfirmation"/>).</summary>
 public sealed class OptionsPanel
 {
