@@ -39,8 +39,7 @@ public static class Ambience
     /// <summary>The colour a higher sea of cloud is — air where it has thickened.</summary>
     public static Rgb CloudColour(UniverseScene scene)
     {
-        var haze = scene.Palette.Haze;
-        return haze.Lighten(scene.IsNight ? 0.1 : 0.4);
+        return scene.Palette.Haze.Lighten(scene.IsNight ? 0.1 : 0.4);
     }
 
     /// <summary>

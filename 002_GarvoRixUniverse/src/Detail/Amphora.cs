@@ -145,9 +145,9 @@ public sealed class Amphora
                 // The two axes are orthonormal, so projecting onto them undoes Offset's rotation.
                 var x = (pu * _aspect - _originX) / _size;
                 var y = (pv - _originY) / _size;
-                var depth = x * _axis.X + y * _axis.Y;
+                var along = x * _axis.X + y * _axis.Y;
                 var across = x * _across.X + y * _across.Y;
-                return Pixel(across, depth, pu, pv);
+                return Pixel(across, along, pu, pv);
             });
     }
 
@@ -185,9 +185,9 @@ public sealed class Amphora
         // and 0.30 of that tall. Only its part on the kept side of the break, plus 0.4 of its half
         // height past it, is returned.
         var r = Radius(_break) * 0.88;
-        var across = r * 0.30;
+        var halfHeight = r * 0.30;
         var u = x / r;
-        var v = (y - _break) / across;
+        var v = (y - _break) / halfHeight;
         var w = u * u + v * v;
         if (w > 1) return null;
 

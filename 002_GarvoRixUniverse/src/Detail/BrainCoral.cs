@@ -39,8 +39,7 @@ public sealed class BrainCoral
 
     void Shadow()
     {
-        Rgb shadow = Swatches.Abyss;
-        _canvas.FillPolygon(Shapes.Oval(_u, _baseV + _foot * 0.3, _half * 0.95, _foot * 1.1), shadow, 0.2);
+        _canvas.FillPolygon(Shapes.Oval(_u, _baseV + _foot * 0.3, _half * 0.95, _foot * 1.1), Swatches.Abyss, 0.2);
     }
 
     /// <summary>Top first, across uneven ridges, then the flat foot back down.</summary>
@@ -90,8 +89,8 @@ public sealed class BrainCoral
         var tierAngle = Math.Asin(ny);
         var lobed = Math.Abs(Math.Sin((_scene.Noise.Fbm(lobeAngle * 1.3 + _offset, tierAngle * 1.3 + _offset * 0.37, 2) * 5 + lobeAngle * 1.6 + tierAngle * 0.5) * Math.PI));
         var grooves = -0.5 * (1 - Math.Clamp(lobed / 0.45, 0.0, 1.0));
-        var pits = Math.Pow(lobed, 4) * 0.12;
+        var crests = Math.Pow(lobed, 4) * 0.12;
 
-        return _scene.Shade(_color, Math.Clamp(lit * 0.75 - 0.20 + grooves + pits, -1.0, 1.0));
+        return _scene.Shade(_color, Math.Clamp(lit * 0.75 - 0.20 + grooves + crests, -1.0, 1.0));
     }
 }

@@ -76,9 +76,9 @@ public static class Bridges
         var left = u - half;
         var right = u + half;
 
-        // Cu is the arch centre, Radius is its half width in u, and Width is how high it rises in
+        // Cu is the arch centre, Radius is its half width in u, and Rise is how high it rises in
         // v, scaled by aspect.
-        var arches = new (double Cu, double Radius, double Width)[]
+        var arches = new (double Cu, double Radius, double Rise)[]
         {
             (u, riverHalf * 0.5, riverHalf * aspect * 0.42),
             (u - riverHalf * 0.82, riverHalf * 0.22, riverHalf * aspect * 0.24),
@@ -101,14 +101,14 @@ public static class Bridges
         canvas.Shade((pu, pv, current) =>
         {
             // The middle arch is the tallest, so rows outside its height skip the arch tests.
-            if (pv > waterV || pv < waterV - arches[0].Width) return null;
-            foreach (var (cu, halfWidth, thickness) in arches)
+            if (pv > waterV || pv < waterV - arches[0].Rise) return null;
+            foreach (var (cu, halfWidth, rise) in arches)
             {
                 var x = (pu - cu) / halfWidth;
                 // A pixel is inside an arch when it lies within the arch's half width and below
                 // its curve. The darkening is 0.9 at the crown and eases to 0.4 at the waterline.
-                if (Math.Abs(x) >= 1 || pv <= waterV - thickness * Math.Sqrt(1 - x * x)) continue;
-                var depth = (pv - (waterV - thickness)) / thickness;
+                if (Math.Abs(x) >= 1 || pv <= waterV - rise * Math.Sqrt(1 - x * x)) continue;
+                var depth = (pv - (waterV - rise)) / rise;
                 return current.Lerp(vault, 0.9 - Math.Clamp(depth, 0.0, 1.0) * 0.5);
             }
             return null;
@@ -135,12 +135,12 @@ public static class Bridges
             };
             // Arches go right to left and each is traced from angle 0 to π, so the outline keeps
             // one direction. Their feet meet the water line, leaving piers between them.
-            foreach (var (cu, radius, width) in arches.OrderByDescending(a => a.Cu))
+            foreach (var (cu, radius, rise) in arches.OrderByDescending(a => a.Cu))
             {
                 for (var i = 0; i <= 12; i++)
                 {
                     var angle = Math.PI * i / 12;
-                    points.Add(new Vec(cu + Math.Cos(angle) * radius, Mirror(waterV - Math.Sin(angle) * width)));
+                    points.Add(new Vec(cu + Math.Cos(angle) * radius, Mirror(waterV - Math.Sin(angle) * rise)));
                 }
             }
             return points;
@@ -156,11 +156,11 @@ public static class Bridges
     /// the leaves and vines; in winter there are none.</summary>
     public static void Hanging(Canvas canvas, UniverseScene scene, Vec from, Vec to, double sag, Rgb leaves)
     {
-        // The sag term 4v(1 − v) is 0 at both ends and 1 at v 0.5, so the middle hangs down by
+        // The sag term 4t(1 − t) is 0 at both ends and 1 at t 0.5, so the middle hangs down by
         // exactly sag.
-        Vec At(double v, double lift) => new(
-            from.U + (to.U - from.U) * v,
-            from.V + (to.V - from.V) * v + sag * 4 * v * (1 - v) - lift);
+        Vec At(double t, double lift) => new(
+            from.U + (to.U - from.U) * t,
+            from.V + (to.V - from.V) * t + sag * 4 * t * (1 - t) - lift);
 
         var random = scene.Random;
         var aspect = canvas.Aspect;
@@ -210,13 +210,13 @@ public static class Bridges
 
         // Each vine hangs from a random point between 10% and 90% of the span, with a length of 4%
         // to 16% of the run.
-        var handed = 3 + random.Next(5);
-        for (var i = 0; i < handed; i++)
+        var vines = 3 + random.Next(5);
+        for (var i = 0; i < vines; i++)
         {
-            var v = random.Range(0.1, 0.9);
-            var wing = At(v, 0);
+            var t = random.Range(0.1, 0.9);
+            var anchor = At(t, 0);
 
-            JunglePlants.HangingVine(canvas, scene, wing.U, wing.V,
+            JunglePlants.HangingVine(canvas, scene, anchor.U, anchor.V,
                 run * random.Range(0.04, 0.16), leaves);
         }
     }

@@ -164,14 +164,14 @@ public static class Buildings
                 // The half of the gable lying toward -LightSide from the centre gets +0.3 and the
                 // other half -0.35, giving two flat roof planes.
                 canvas.FillPolygon(Shapes.Triangle(center, top, width * 1.05, gable),
-                    (pu, _) => scene.Shade(roof, ((pu - center) * -scene.LightSide > 0 ? 0.3 : -0.35) + Texture.Tiles(pu, _, aspect, 0.007) * 0.6));
+                    (pu, pv) => scene.Shade(roof, ((pu - center) * -scene.LightSide > 0 ? 0.3 : -0.35) + Texture.Tiles(pu, pv, aspect, 0.007) * 0.6));
                 return top - gable;
             }
             case 4: // Industrial pitched roof with ventilator stack.
             {
                 double pitched = height * random.Range(0.18, 0.3);
                 canvas.FillPolygon(Shapes.Triangle(center, top, width * 1.02, pitched),
-                    (pu, _) => scene.Shade(roof, ((pu - center) * -scene.LightSide > 0 ? 0.3 : -0.35) + Texture.Tiles(pu, _, aspect, 0.006) * 0.6));
+                    (pu, pv) => scene.Shade(roof, ((pu - center) * -scene.LightSide > 0 ? 0.3 : -0.35) + Texture.Tiles(pu, pv, aspect, 0.006) * 0.6));
                 // The stack stands within ±55% of the half width and reaches 55% to 85% of the
                 // roof's pitch, so it stays inside the roof triangle; a wider, lighter cap 0.003
                 // tall sits on it.
@@ -322,9 +322,9 @@ public static class Buildings
             // The row height, roughly the exp derivative doubled and divided by aspect, sets the
             // cell width in u, so stones keep their proportions as they grow; odd rows, including
             // negative ones where % yields -1, shift by half a cell.
-            double cellHeightU = Math.Exp(row * 0.045) * 0.045 * 2 / aspect;
-            double cellWidthU = pu / cellHeightU + (row % 2 == 0 ? 0 : 0.5);
-            double localU = (cellWidthU - Math.Floor(cellWidthU) - 0.5) * 2; // -1..1
+            double cellWidthU = Math.Exp(row * 0.045) * 0.045 * 2 / aspect;
+            double columnU = pu / cellWidthU + (row % 2 == 0 ? 0 : 0.5);
+            double localU = (columnU - Math.Floor(columnU) - 0.5) * 2; // -1..1
             double localV = (f - 0.5) * 2;
             // An L4 norm of the local coordinates gives rounded-square stones; values above 0.92
             // are mortar, darker nearer the viewer with a floor of 25% strength.
@@ -334,7 +334,7 @@ public static class Buildings
             // zero at the stone's rim.
             double bevel = -localV * 0.35 * Math.Sqrt(Math.Max(0, 1 - r4 * r4));
             // The hash of the cell column and row gives each stone a fixed tone within ±0.225.
-            double tone = (Texture.Hash((int)Math.Floor(cellWidthU), row) - 0.5) * 0.45;
+            double tone = (Texture.Hash((int)Math.Floor(columnU), row) - 0.5) * 0.45;
             Rgb value = scene.Shade(stone, mortar + bevel + tone - depth * 0.15);
             return scene.LightsOn ? value.Lerp(warm, 0.08 * depth) : value;
         });

@@ -61,12 +61,12 @@ public static class Castles
         }
         canvas.FillRect(left, top - 0.002, right, top + 0.003, scene.Shade(stone, -0.5));
         // Darker plinth along the foot of the wall.
-        double nearTop = baseV - height * 0.16;
+        double plinthTop = baseV - height * 0.16;
         // The plinth covers the bottom 16% of the height and sticks out 0.004 past each end of the
         // wall.
-        canvas.FillRect(left - 0.004, nearTop, right + 0.004, baseV,
+        canvas.FillRect(left - 0.004, plinthTop, right + 0.004, baseV,
             (u, v) => scene.Shade(face, Texture.Bricks(u, v, aspect, 0.011) * 0.5 - 0.3));
-        canvas.FillRect(left - 0.004, nearTop, right + 0.004, nearTop + 0.003, scene.Shade(stone, -0.45));
+        canvas.FillRect(left - 0.004, plinthTop, right + 0.004, plinthTop + 0.003, scene.Shade(stone, -0.45));
         // Arrow slits.
         Rgb slit = scene.Shade(stone, -0.85);
         // Slits sit at 18% and 34% of the width either side of the gate, from 30% to 55% down the
@@ -81,18 +81,18 @@ public static class Castles
         double archBase = baseV - height * 0.75;
         // The arc points go between two foot points on baseV, which closes the arch outline. The
         // surround repeats this at 1.3 times the width and rise.
-        var outer = new List<Vec> { new(center - 0.022, baseV) };
-        outer.AddRange(Shapes.ArcTop(center, archBase + 0.022 * aspect * 0.8, 0.022, 0.022 * aspect * 0.8));
-        outer.Add(new Vec(center + 0.022, baseV));
+        var opening = new List<Vec> { new(center - 0.022, baseV) };
+        opening.AddRange(Shapes.ArcTop(center, archBase + 0.022 * aspect * 0.8, 0.022, 0.022 * aspect * 0.8));
+        opening.Add(new Vec(center + 0.022, baseV));
         var surround = new List<Vec> { new(center - 0.0286, baseV) };
         surround.AddRange(Shapes.ArcTop(center, archBase + 0.022 * aspect * 0.8 * 1.3, 0.0286, 0.022 * aspect * 0.8 * 1.3));
         surround.Add(new Vec(center + 0.0286, baseV));
         // The light surround must be filled before the dark opening and then the inset doorway,
         // because each one paints over the one before.
         canvas.FillPolygon(surround, scene.Shade(stone, 0.2));
-        canvas.FillPolygon(outer, scene.Shade(stone, -0.9));
+        canvas.FillPolygon(opening, scene.Shade(stone, -0.9));
         Rgb doorway = scene.LightsOn ? Swatches.Firelight : Swatches.DarkWood;
-        canvas.FillPolygon(Shapes.Inset(outer, center, baseV, 0.8), doorway.Darken(scene.LightsOn ? 0.1 : 0.2));
+        canvas.FillPolygon(Shapes.Inset(opening, center, baseV, 0.8), doorway.Darken(scene.LightsOn ? 0.1 : 0.2));
         for (int bar = -2; bar <= 2; bar++)
         {
             // The bars are spaced 0.0077 apart, so the outer ones at ±0.0154 stay inside the 0.022
@@ -198,7 +198,7 @@ public static class Castles
         double aspect = canvas.Aspect;
         // The window half-width is capped at 0.006. Count is one per 0.045 of height, and never
         // less than one: height 0.1 gives two windows, at topV and topV + 0.045.
-        double wWidth = Math.Min(towerWidth * 0.14, 0.006);
+        double windowHalf = Math.Min(towerWidth * 0.14, 0.006);
         int count = Math.Max(1, (int)(height / 0.045));
         Rgb glow = Swatches.Castles.WindowGlow;
         for (int i = 0; i < count; i++)
@@ -213,9 +213,9 @@ public static class Castles
             {
                 continue;
             }
-            List<Vec> arch = new() { new Vec(u - wWidth, v + 0.022) };
-            arch.AddRange(Shapes.ArcTop(u, v + wWidth * aspect, wWidth, wWidth * aspect, 8));
-            arch.Add(new Vec(u + wWidth, v + 0.022));
+            List<Vec> arch = new() { new Vec(u - windowHalf, v + 0.022) };
+            arch.AddRange(Shapes.ArcTop(u, v + windowHalf * aspect, windowHalf, windowHalf * aspect, 8));
+            arch.Add(new Vec(u + windowHalf, v + 0.022));
             // The frame is the arch outline scaled by 1.35 about its midpoint v + 0.011, and it is
             // filled before the opening.
             canvas.FillPolygon(Shapes.Outline(arch, u, v + 0.011, 1.35), scene.Shade(stone, -0.35));
@@ -223,7 +223,7 @@ public static class Castles
             if (lit)
             {
                 // A thin darker bar down the middle of a lit window reads as a mullion.
-                canvas.FillRect(u - wWidth * 0.12, v, u + wWidth * 0.12, v + 0.022, glow.Darken(0.4));
+                canvas.FillRect(u - windowHalf * 0.12, v, u + windowHalf * 0.12, v + 0.022, glow.Darken(0.4));
                 canvas.AddGlow(new Vec(u, v + 0.011), 0.03, glow, 0.18);
             }
         }
@@ -272,15 +272,15 @@ public static class Castles
             // The end towers (t = ±1) are 0.75 of the height, the left inner tower is the full
             // height, and the right inner tower is 0.85.
             double towerHeight = height * (t is > 0.9 or < -0.9 ? 0.75 : t < 0 ? 1.0 : 0.85);
-            double towerWidth = height * 0.13 / aspect;
+            double towerHalf = height * 0.13 / aspect;
             double tu = u + t * span;
-            canvas.FillRect(tu - towerWidth, baseV - towerHeight, tu + towerWidth, baseV,
+            canvas.FillRect(tu - towerHalf, baseV - towerHeight, tu + towerHalf, baseV,
                 scene.Shade(silhouette, scene.LightSide * t > 0 ? 0.1 : -0.15));
-            canvas.FillPolygon(Shapes.Triangle(tu, baseV - towerHeight, towerWidth * 2.6, height * 0.3),
+            canvas.FillPolygon(Shapes.Triangle(tu, baseV - towerHeight, towerHalf * 2.6, height * 0.3),
                 scene.Shade(silhouette.Lerp(Swatches.Castles.DistantRoof, 0.3), 0));
             if (scene.LightsOn)
             {
-                canvas.FillRect(tu - towerWidth * 0.3, baseV - towerHeight * 0.7, tu + towerWidth * 0.3, baseV - towerHeight * 0.62, Swatches.WindowLight);
+                canvas.FillRect(tu - towerHalf * 0.3, baseV - towerHeight * 0.7, tu + towerHalf * 0.3, baseV - towerHeight * 0.62, Swatches.WindowLight);
             }
         }
     }

@@ -51,10 +51,10 @@ public static class Classical
             var u = center - width / 2 + width * (c + 0.5) / count;
             // The breach pair stands at full height and is always passed as intact. Every other
             // column is cut to 30–95% height and is broken 85% of the time.
-            var broken = c == breach || c == breach + 1;
-            var colHeight = broken ? height : height * rng.Range(0.3, 0.95);
+            var carriesLintel = c == breach || c == breach + 1;
+            var colHeight = carriesLintel ? height : height * rng.Range(0.3, 0.95);
             columnTops[c] = Column(canvas, scene, u, entablatureV, radius, colHeight,
-                !broken && rng.Chance(0.85), stone);
+                !carriesLintel && rng.Chance(0.85), stone);
         }
 
         // The lintel's ends reach radius·0.9 past the two column centres. That is beyond the
@@ -115,8 +115,8 @@ public static class Classical
 
         // the dome: an arched cap rising domeHeight * 0.85 above the drum's cornice
         var domeHeight = height - drumHeight;
-        List<Vec> apex = [.. Shapes.ArcTop(u, drumTop - 0.004, half, domeHeight * 0.85, 20)];
-        canvas.FillPolygon(apex, (pu, pv) =>
+        List<Vec> cap = [.. Shapes.ArcTop(u, drumTop - 0.004, half, domeHeight * 0.85, 20)];
+        canvas.FillPolygon(cap, (pu, pv) =>
         {
             // Recovers the angle around the dome from the horizontal offset. The clamp keeps Asin
             // defined at the rim.
@@ -125,8 +125,8 @@ public static class Classical
             // angle.
             var rib = Math.Abs(Math.Sin(t * 6)) < 0.08 ? -0.25 : 0;
             // 0 at the cap's base and 1 at its crown, so shading brightens toward the top.
-            var rim = Math.Clamp((drumTop - pv) / (domeHeight * 0.85), 0, 1);
-            return scene.Shade(roof, scene.Round(pu, u, half) * 0.8 + rim * 0.25 + rib);
+            var rise = Math.Clamp((drumTop - pv) / (domeHeight * 0.85), 0, 1);
+            return scene.Shade(roof, scene.Round(pu, u, half) * 0.8 + rise * 0.25 + rib);
         });
 
         // lantern on top, with a finial
@@ -207,7 +207,7 @@ public static class Classical
 
         // columns spaced around the front half of the circle
         const int Shafts = 8;
-        var secondWidth = half * 0.11;
+        var columnWidth = half * 0.11;
         for (var i = 0; i < Shafts; i++)
         {
             // Eight evenly spaced angles across half a turn. Projecting them with cos bunches the
@@ -216,7 +216,7 @@ public static class Classical
             var cu = u - Math.Cos(angle) * half * 0.92;
             // The columns are 0.012 short so their capitals sit inside the entablature band drawn
             // next, which covers them.
-            Column(canvas, scene, cu, baseV, secondWidth, drumHeight - 0.012, false, stone);
+            Column(canvas, scene, cu, baseV, columnWidth, drumHeight - 0.012, false, stone);
         }
         canvas.FillRect(u - half * 1.02, drumTop - 0.012, u + half * 1.02, drumTop, (pu, _) =>
             scene.Shade(stone, scene.Round(pu, u, half) * 0.6 + 0.1));
@@ -278,9 +278,9 @@ public static class Classical
             // The angle around the shaft from the horizontal offset; cos(8t) adds regular fluting
             // bands across it.
             var t = Math.Asin(Math.Clamp((pu - u) / half, -1, 1));
-            var entasis = Math.Cos(t * 8) * 0.12;
+            var fluting = Math.Cos(t * 8) * 0.12;
             var grain = (scene.Noise.Fbm(pu * canvas.Aspect * 90, pv * 40, 2) - 0.5) * 0.3;
-            return scene.Shade(stone, scene.Round(pu, u, half) + entasis + grain);
+            return scene.Shade(stone, scene.Round(pu, u, half) + fluting + grain);
         });
 
         // base plinth
@@ -318,8 +318,8 @@ public static class Classical
         var inner = rng.Range(0.05, 0.07);
         var pier = inner * 0.4;
         // Height of the piers; the arch ring springs from their top.
-        var outableV = rng.Range(0.17, 0.22);
-        var topV = baseV - outableV;
+        var pierHeight = rng.Range(0.17, 0.22);
+        var topV = baseV - pierHeight;
 
         // Vertical radii are scaled by canvas.Aspect, the same correction StoneBlock makes by
         // dividing its horizontal size by aspect.
@@ -368,9 +368,9 @@ public static class Classical
         }
 
         // The left pier always gets ivy; the right one gets it 60% of the time, shorter.
-        GroundPlants.DenseIvy(canvas, scene, u - horizontalOuter + pier * 0.5, baseV - 0.01, outableV * 0.8);
+        GroundPlants.DenseIvy(canvas, scene, u - horizontalOuter + pier * 0.5, baseV - 0.01, pierHeight * 0.8);
         if (rng.Chance(0.6))
-            GroundPlants.DenseIvy(canvas, scene, u + inner + pier * 0.5, baseV - 0.01, outableV * 0.5);
+            GroundPlants.DenseIvy(canvas, scene, u + inner + pier * 0.5, baseV - 0.01, pierHeight * 0.5);
     }
 
     public static void StoneBlock(Canvas canvas, UniverseScene scene, double u, double baseV, double size,
@@ -378,7 +378,7 @@ public static class Classical
     {
         var aspect = canvas.Aspect;
         // Half-width in u is size/aspect; the height in v is size.
-        var halfV = size / aspect;
+        var halfU = size / aspect;
         var topV = baseV - size;
         // The sign that picks which side shows the oblique face, opposite to scene.LightSide.
         var light = -scene.LightSide;
@@ -386,19 +386,19 @@ public static class Classical
         // with the same offset. The front face is drawn last, over their overlap.
         canvas.FillPolygon(
         [
-            new Vec(u + light * halfV, baseV),
-            new Vec(u + light * halfV, topV),
-            new Vec(u + light * (halfV + size * 0.4 / aspect), topV - size * 0.2),
-            new Vec(u + light * (halfV + size * 0.4 / aspect), baseV - size * 0.2),
+            new Vec(u + light * halfU, baseV),
+            new Vec(u + light * halfU, topV),
+            new Vec(u + light * (halfU + size * 0.4 / aspect), topV - size * 0.2),
+            new Vec(u + light * (halfU + size * 0.4 / aspect), baseV - size * 0.2),
         ], scene.Shade(stone, -0.6));
         canvas.FillPolygon(
         [
-            new Vec(u - halfV, topV),
-            new Vec(u + halfV, topV),
-            new Vec(u + halfV + light * size * 0.4 / aspect, topV - size * 0.2),
-            new Vec(u - halfV + light * size * 0.4 / aspect, topV - size * 0.2),
+            new Vec(u - halfU, topV),
+            new Vec(u + halfU, topV),
+            new Vec(u + halfU + light * size * 0.4 / aspect, topV - size * 0.2),
+            new Vec(u - halfU + light * size * 0.4 / aspect, topV - size * 0.2),
         ], scene.Shade(stone, 0.5));
-        canvas.FillRect(u - halfV, topV, u + halfV, baseV, (pu, pv) =>
+        canvas.FillRect(u - halfU, topV, u + halfU, baseV, (pu, pv) =>
             scene.Shade(stone, 0.05 + (scene.Noise.Fbm(pu * aspect * 70, pv * 70, 2) - 0.5) * 0.4));
     }
 

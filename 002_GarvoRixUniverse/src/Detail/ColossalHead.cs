@@ -97,16 +97,16 @@ public static class ColossalHead
         for (int step = 0; step <= steps; step++)
         {
             double span = (double)step / steps;
-            double y = -0.42 + 0.84 * span;
+            double x = -0.42 + 0.84 * span;
             double arc = Math.Sin(Math.PI * span);
-            path.Add(head.ToCanvas(y + sweep * Math.Sin(Math.PI * span), Head.TopY(y) - 0.08 - 0.34 * arc));
+            path.Add(head.ToCanvas(x + sweep * Math.Sin(Math.PI * span), Head.TopY(x) - 0.08 - 0.34 * arc));
         }
         // The return path runs back along the skull, just under its top, so the polygon closes
         // without crossing itself and its base is hidden in the head.
         for (int step = steps; step >= 0; step--)
         {
-            double y = -0.42 + 0.84 * step / steps;
-            path.Add(head.ToCanvas(y, Head.TopY(y) + 0.03));
+            double x = -0.42 + 0.84 * step / steps;
+            path.Add(head.ToCanvas(x, Head.TopY(x) + 0.03));
         }
 
         canvas.FillPolygon(path, (pu, pv) =>
@@ -117,8 +117,8 @@ public static class ColossalHead
             double ridge = Math.Sin(Math.Atan2(cheek * 1.6, Head.TopY(0) + 0.3 - depth) * 22);
             // The 1e-9 makes the sign +1 on the midline instead of 0. Where |ridge| exceeds 0.93,
             // an extra -0.25 cuts a dark groove.
-            double angle = -scene.LightSide * cheek * 0.8 + ridge * 0.22 * scene.LightSide * -Math.Sign(cheek + 1e-9) + 0.05;
-            return scene.Shade(stone, Math.Clamp(angle + (Math.Abs(ridge) > 0.93 ? -0.25 : 0), -1, 1));
+            double tone = -scene.LightSide * cheek * 0.8 + ridge * 0.22 * scene.LightSide * -Math.Sign(cheek + 1e-9) + 0.05;
+            return scene.Shade(stone, Math.Clamp(tone + (Math.Abs(ridge) > 0.93 ? -0.25 : 0), -1, 1));
         });
     }
 
@@ -234,7 +234,7 @@ public static class ColossalHead
                 cheek /= 0.78;
             }
 
-            double inline = Math.Abs(cheek);
+            double fromMidline = Math.Abs(cheek);
             // c sums signed Gaussian bumps and dips: positive values stand proud and negative
             // values are recessed.
             double c = 0;
@@ -244,18 +244,18 @@ public static class ColossalHead
             {
                 // A wide brow band runs at y = -0.22. At 0.33 either side of the midline sits a
                 // deep socket at y = -0.07, with a smaller raised ball inside it.
-                c += 0.45 * Gauss(0, y + 0.22, 1, 0.07) * Gauss(inline, 0, 0.62, 1);
-                c -= 0.75 * Gauss(inline - 0.33, y + 0.07, 0.17, 0.10);
-                c += 0.4 * Gauss(inline - 0.33, y + 0.07, 0.12, 0.05);
+                c += 0.45 * Gauss(0, y + 0.22, 1, 0.07) * Gauss(fromMidline, 0, 0.62, 1);
+                c -= 0.75 * Gauss(fromMidline - 0.33, y + 0.07, 0.17, 0.10);
+                c += 0.4 * Gauss(fromMidline - 0.33, y + 0.07, 0.12, 0.05);
                 if (openEyes)
                 {
                     // The 0.02 offset moves both pupils toward the facing direction: outward on
                     // the near side and inward on the far side.
-                    c -= 0.45 * Gauss(inline - 0.33 - (Facing * cheek > 0 ? 0.02 : -0.02), y + 0.07, 0.035, 0.035);
+                    c -= 0.45 * Gauss(fromMidline - 0.33 - (Facing * cheek > 0 ? 0.02 : -0.02), y + 0.07, 0.035, 0.035);
                 }
                 else
                 {
-                    c -= 0.35 * Gauss(inline - 0.33, y + 0.05, 0.12, 0.012);
+                    c -= 0.35 * Gauss(fromMidline - 0.33, y + 0.05, 0.12, 0.012);
                 }
 
                 // Glabella swelling below it, so the brow reads as a mass rather than a seam.
@@ -263,8 +263,8 @@ public static class ColossalHead
                 double noseTop = brokenNose ? 0.22 : 0.33;
                 // The bridge is full strength from y = -0.18 to noseTop and falls off outside that
                 // with a 0.04 Gaussian. A broken nose ends it at 0.22 instead of 0.33.
-                double enseal = y < -0.18 ? y + 0.18 : y - noseTop;
-                double bridge = y > -0.18 && y < noseTop ? 1 : Gauss(0, enseal, 1, 0.04);
+                double beyond = y < -0.18 ? y + 0.18 : y - noseTop;
+                double bridge = y > -0.18 && y < noseTop ? 1 : Gauss(0, beyond, 1, 0.04);
 
                 // The bridge widens from 0.06 at y = -0.15 to 0.14 at y = 0.30, following swell.
                 c += 0.65 * bridge * Gauss(cheek, 0, 0.06 + 0.08 * swell, 1);
@@ -273,7 +273,7 @@ public static class ColossalHead
                     // An intact nose gets a tip at y = 0.29 and two bumps 0.13 either side. A
                     // broken one gets a shallow dent instead.
                     c += 0.45 * Gauss(cheek, y - 0.29, 0.12, 0.07);
-                    c += 0.28 * Gauss(inline - 0.13, y - 0.31, 0.07, 0.05);
+                    c += 0.28 * Gauss(fromMidline - 0.13, y - 0.31, 0.07, 0.05);
                 }
                 else
                 {
@@ -282,8 +282,8 @@ public static class ColossalHead
 
                 // Then come cheek masses, creases beside the nose, two lip bands with a narrow
                 // dark line between them at 0.522, a dip under them, and the chin at 0.8.
-                c += 0.22 * Gauss(inline - 0.47, y - 0.2, 0.2, 0.2);
-                c -= 0.18 * Gauss(inline - 0.27, y - 0.42, 0.06, 0.12);
+                c += 0.22 * Gauss(fromMidline - 0.47, y - 0.2, 0.2, 0.2);
+                c -= 0.18 * Gauss(fromMidline - 0.27, y - 0.42, 0.06, 0.12);
                 c += 0.35 * Gauss(cheek, y - 0.475, 0.23, 0.035);
                 c += 0.40 * Gauss(cheek, y - 0.575, 0.19, 0.045);
                 c -= 0.55 * Gauss(cheek, y - 0.522, 0.25, 0.012);
@@ -353,10 +353,10 @@ public static class ColossalHead
 
             double local = (cell - 0.5) * 2;
             double vertical = (y / Size - row - 0.5) * 2;
-            double across = Math.Sqrt(local * local + vertical * vertical);
+            double radius = Math.Sqrt(local * local + vertical * vertical);
             // Inside the unit disc is a dome with a central dimple: 0.14 - 0.1 = 0.04 at the
             // centre and about 0.115 at radius 0.5. Outside the disc a -0.05 gap separates curls.
-            return across > 1 ? -0.05 : 0.14 * Math.Sqrt(1 - across * across) - 0.1 * Gauss(across, 0, 0.3, 1);
+            return radius > 1 ? -0.05 : 0.14 * Math.Sqrt(1 - radius * radius) - 0.1 * Gauss(radius, 0, 0.3, 1);
         }
 
         /// <summary>
@@ -405,9 +405,9 @@ public static class ColossalHead
             Rgb colour = scene.Shade(stone, Math.Clamp(lighting + shading + cavity + ground + bandMark + chisel + grain, -1, 1));
 
             // Moss gathers toward the ground and on the crown.
-            double crown = Math.Clamp((pv - (groundV - Ry * 0.5)) / (Ry * 0.5), 0, 1);
-            double shade = Math.Clamp((-0.55 - height) / 0.4, 0, 1);
-            double patch = scene.Noise.Fbm(pu * aspect * 11, pv * 11, 3) + crown * 0.22 + shade * 0.12
+            double nearGround = Math.Clamp((pv - (groundV - Ry * 0.5)) / (Ry * 0.5), 0, 1);
+            double onCrown = Math.Clamp((-0.55 - height) / 0.4, 0, 1);
+            double patch = scene.Noise.Fbm(pu * aspect * 11, pv * 11, 3) + nearGround * 0.22 + onCrown * 0.12
                            - (Math.Abs(height + 0.07) < 0.18 ? 0.3 : 0); // clear eyes
 
             // Moss appears only where patch exceeds 0.74, blending in at most 0.8; for example,

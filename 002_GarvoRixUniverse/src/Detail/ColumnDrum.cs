@@ -65,14 +65,14 @@ public static class ColumnDrum
         // The end face is an ellipse centred at s = half and squashed horizontally by EndSquash.
         // Its rim is scalloped by 20 lobes up to 0.07 deep, plus chips. Example: s = half, y = 0
         // is its centre.
-        double v = (s - half) / EndSquash;
-        double radial = Math.Sqrt(v * v + y * y);
-        double polar = Math.Atan2(y, v);
+        double x = (s - half) / EndSquash;
+        double radial = Math.Sqrt(x * x + y * y);
+        double polar = Math.Atan2(y, x);
         double undulation = 0.07 * (0.5 + 0.5 * Math.Cos(polar * 20));
         double edge = 1 - undulation - angular;
         if (radial <= edge)
         {
-            return EndFace(scene, stone, v, y, radial / edge, grain);
+            return EndFace(scene, stone, x, y, radial / edge, grain);
         }
 
         if (s > half)
@@ -108,10 +108,10 @@ public static class ColumnDrum
         double flute = (frac - 0.5) * 0.3;
         // Each flute is a ±0.15 sawtooth with a 0.16 crease at its edges.
         double crease = frac is < 0.08 or > 0.94 ? 0.16 : 0;
-        double v = -y * 0.55 - along * 0.12 + flute + crease + grain * 0.35;
+        double lit = -y * 0.55 - along * 0.12 + flute + crease + grain * 0.35;
 
         // The underside darkens and takes on the ground's colour.
-        double light = v - Math.Max(0, y - 0.4) * 0.6;
+        double light = lit - Math.Max(0, y - 0.4) * 0.6;
         // Below y = 0.3 the stone tints toward GroundBottom, up to 35% at the bottom.
         Rgb bed = y > 0.3 ? stone.Lerp(scene.Palette.GroundBottom, (y - 0.3) * 0.5) : stone;
         return scene.Shade(bed.Darken(Math.Max(0, grain) * 0.15), light);

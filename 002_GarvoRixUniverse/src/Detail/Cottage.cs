@@ -39,15 +39,15 @@ public static class Cottage
         IRandomSource r = new SeededRandomSource(scene.Random.Next(int.MaxValue));
         double aspect = canvas.Aspect;
 
-        // baseWidth is a half width, since the front wall spans u ± baseWidth. stilts is the full
+        // wallHalf is a half width, since the front wall spans u ± wallHalf. wallHeight is the full
         // wall height: 1.65 storeys when there are two.
         int storeys = r.Chance(0.25) ? 2 : 1;
-        double baseWidth = size * 0.8 * r.Range(0.75, 1.15) / aspect;
+        double wallHalf = size * 0.8 * r.Range(0.75, 1.15) / aspect;
         double height = size * 0.7 * r.Range(0.9, 1.1);
-        double stilts = height * (storeys == 2 ? 1.65 : 1);
-        double top = baseV - stilts;
+        double wallHeight = height * (storeys == 2 ? 1.65 : 1);
+        double top = baseV - wallHeight;
         double gable = size * r.Range(0.32, 0.6);
-        double eave = baseWidth * r.Range(0.45, 0.75);
+        double eave = wallHalf * r.Range(0.45, 0.75);
         // side picks where the gable end shows. When it matches the light side, the gable gets
         // +0.3 and the front -0.15; otherwise the front gets +0.2 and the gable -0.55, so the two
         // faces always contrast.
@@ -65,30 +65,30 @@ public static class Cottage
         Rgb roofColour = roofing switch { Roofing.Thatch => Swatches.Cottage.Thatch, Roofing.Slate => Swatches.Cottage.Slate, _ => roof };
 
         // The gable end, seen from one side.
-        double eaveOnLit = u + side * baseWidth;
+        double gableNear = u + side * wallHalf;
         // The gable wall runs outward from the near corner by eave, peaking midway at gableTop.
-        double eaveOnShade = u + side * (baseWidth + eave);
-        double middle = (eaveOnLit + eaveOnShade) / 2;
+        double gableFar = u + side * (wallHalf + eave);
+        double middle = (gableNear + gableFar) / 2;
         double gableTop = top - gable;
 
-        canvas.FillPolygon([new(eaveOnLit, baseV), new(eaveOnLit, top), new(middle, gableTop), new(eaveOnShade, top), new(eaveOnShade, baseV)], scene.Shade(plaster, gableLight));
+        canvas.FillPolygon([new(gableNear, baseV), new(gableNear, top), new(middle, gableTop), new(gableFar, top), new(gableFar, baseV)], scene.Shade(plaster, gableLight));
 
         // A mottled wall rather than a flat fill.
-        canvas.FillRect(u - baseWidth, top, u + baseWidth, baseV, (pu, pv) => scene.Shade(plaster, frontLight + (scene.Noise.Fbm(pu * aspect * 80, pv * 80, 2) - 0.5) * 0.25));
+        canvas.FillRect(u - wallHalf, top, u + wallHalf, baseV, (pu, pv) => scene.Shade(plaster, frontLight + (scene.Noise.Fbm(pu * aspect * 80, pv * 80, 2) - 0.5) * 0.25));
 
         Rgb beam = scene.Shade(Swatches.Cottage.Beam, frontLight - 0.2);
         if (timbered)
         {
-            Timbering(canvas, u, baseWidth, top, baseV, storeys, height, beam);
+            Timbering(canvas, u, wallHalf, top, baseV, storeys, height, beam);
         }
 
-        double farEaveU = u - side * baseWidth;
-        // rows is how far the roof's lower edge reaches past the walls; it is larger for thatch.
-        double rows = roofing == Roofing.Thatch ? 0.007 : 0.004;
+        double farEaveU = u - side * wallHalf;
+        // overhang is how far the roof's lower edge reaches past the walls; it is larger for thatch.
+        double overhang = roofing == Roofing.Thatch ? 0.007 : 0.004;
         bool tiled = roofing != Roofing.Thatch;
         // The roof is a parallelogram: its lower edge spans the front wall, and its ridge is the
         // same width shifted to end at the gable apex.
-        canvas.FillPolygon([new(farEaveU - side * rows, top + 0.003), new(eaveOnLit + side * rows * 0.5, top + 0.003), new(middle, gableTop), new(middle - (eaveOnLit - farEaveU), gableTop)],
+        canvas.FillPolygon([new(farEaveU - side * overhang, top + 0.003), new(gableNear + side * overhang * 0.5, top + 0.003), new(middle, gableTop), new(middle - (gableNear - farEaveU), gableTop)],
             tiled
                 ? (pu, pv) => scene.Shade(roofColour, 0.1 + Texture.Tiles(pu, pv, aspect, roofing == Roofing.Slate ? 0.005 : 0.007))
                 : (pu, pv) => scene.Shade(roofColour, 0.05 + (scene.Noise.Fbm(pu * aspect * 400, pv * 30, 2) - 0.5) * 0.5));
@@ -97,37 +97,37 @@ public static class Cottage
         double eaveV = top + 0.003 + size * 0.08;
         // The blend factor is 1 at the eave and 0 at the bottom of the band, so the shadow is
         // darkest right under the roof.
-        canvas.FillRect(u - baseWidth, top + 0.003, u + baseWidth, eaveV, (_, pv) =>
+        canvas.FillRect(u - wallHalf, top + 0.003, u + wallHalf, eaveV, (_, pv) =>
             scene.Shade(plaster, frontLight).Lerp(scene.Shade(plaster, frontLight - 0.6), 1 - (pv - top - 0.003) / (eaveV - top - 0.003)), 0.75);
 
         Rgb paint = Swatches.Cottage.Woodwork;
-        int onLit = r.Next(3) - 1;
-        // windowU is the door's centre, in slot -1, 0 or 1 at 0.55 half widths apart. ground is
-        // the door top, 55–65% of a storey above the base.
-        double windowU = u + onLit * baseWidth * 0.55, halfWidth = baseWidth * r.Range(0.16, 0.22);
-        double ground = baseV - height * r.Range(0.55, 0.65);
+        int doorSlot = r.Next(3) - 1;
+        // doorU is the door's centre, in slot -1, 0 or 1 at 0.55 half widths apart. doorTop is
+        // the door's top edge, 55–65% of a storey above the base.
+        double doorU = u + doorSlot * wallHalf * 0.55, doorHalf = wallHalf * r.Range(0.16, 0.22);
+        double doorTop = baseV - height * r.Range(0.55, 0.65);
 
         // The door, sometimes with a rounded top.
-        Rgb shutterColour = scene.Shade(r.Chance(0.3) ? Swatches.Cottage.ShutterColours[r.Next(Swatches.Cottage.ShutterColours.Length)] : paint, -0.2);
-        canvas.FillRect(windowU - halfWidth, ground, windowU + halfWidth, baseV, shutterColour);
+        Rgb doorColour = scene.Shade(r.Chance(0.3) ? Swatches.Cottage.ShutterColours[r.Next(Swatches.Cottage.ShutterColours.Length)] : paint, -0.2);
+        canvas.FillRect(doorU - doorHalf, doorTop, doorU + doorHalf, baseV, doorColour);
         if (r.Chance(0.4))
         {
             // The rounded top is a circle centred on the door's top edge. Its radius is the half
             // width times aspect, as with the other circles here.
-            canvas.FillCircle(new(windowU, ground), halfWidth * aspect, shutterColour, 1, 0);
+            canvas.FillCircle(new(doorU, doorTop), doorHalf * aspect, doorColour, 1, 0);
         }
 
         // One window shape and shutter colour for the whole house.
         WindowShape shape = (WindowShape)r.Next(4);
-        Rgb? shuttername = r.Chance(0.3) ? scene.Shade(Swatches.Cottage.ShutterColours[r.Next(Swatches.Cottage.ShutterColours.Length)], frontLight) : null;
-        double storeyWidth = baseWidth * r.Range(0.13, 0.18);
+        Rgb? shutters = r.Chance(0.3) ? scene.Shade(Swatches.Cottage.ShutterColours[r.Next(Swatches.Cottage.ShutterColours.Length)], frontLight) : null;
+        double windowHalf = wallHalf * r.Range(0.13, 0.18);
 
         // Windows take the slots the door leaves. With a central door, or on 40% of other houses,
         // one more slot is dropped. Example: door at 0 leaves -1 and 1, then one goes, leaving a
         // single window.
         List<int> spots = [-1, 0, 1];
-        spots.Remove(onLit);
-        if (onLit == 0 || r.Chance(0.4))
+        spots.Remove(doorSlot);
+        if (doorSlot == 0 || r.Chance(0.4))
         {
             spots.RemoveAt(r.Next(spots.Count));
         }
@@ -135,20 +135,20 @@ public static class Cottage
         double lowerFloor = baseV - height * 0.6;
         foreach (int slot in spots)
         {
-            Window(canvas, scene, r, u + slot * baseWidth * 0.55, lowerFloor, storeyWidth, shape, shuttername, aspect);
+            Window(canvas, scene, r, u + slot * wallHalf * 0.55, lowerFloor, windowHalf, shape, shutters, aspect);
         }
 
         if (storeys == 2)
         {
             // Upper windows sit at top plus half of the extra 0.65 storey, midway through the
             // upper band. Three go at -0.55, 0 and 0.55 half widths; two go at -0.4 and 0.4.
-            double upper = top + (stilts - height) * 0.5;
+            double upper = top + (wallHeight - height) * 0.5;
             int upstairs = r.Chance(0.5) ? 3 : 2;
             for (int i = 0; i < upstairs; i++)
             {
                 double spot = i == 0 ? -0.4 : 0.4;
                 double slot = upstairs == 3 ? (i - 1) * 0.55 : spot;
-                Window(canvas, scene, r, u + slot * baseWidth, upper, storeyWidth, shape, shuttername, aspect);
+                Window(canvas, scene, r, u + slot * wallHalf, upper, windowHalf, shape, shutters, aspect);
             }
         }
 
@@ -157,7 +157,7 @@ public static class Cottage
         {
             // Centred on the gable end, 45% of the wall height below the eave, always square and
             // without shutters.
-            Window(canvas, scene, r, middle, top + stilts * 0.45, storeyWidth * 0.6, WindowShape.Square, null, aspect);
+            Window(canvas, scene, r, middle, top + wallHeight * 0.45, windowHalf * 0.6, WindowShape.Square, null, aspect);
         }
 
         // A flue with a little smoke.
@@ -166,7 +166,7 @@ public static class Cottage
             // The flue stands on the ridge, 20–80% of the way back from the apex. Its shaft runs
             // from flueTop down to 0.55 gable below gableTop and is painted over the roof, with a
             // wider cap on top.
-            double flueU = middle - (eaveOnLit - farEaveU) * r.Range(0.2, 0.8), flueBase = gableTop + gable * 0.1;
+            double flueU = middle - (gableNear - farEaveU) * r.Range(0.2, 0.8), flueBase = gableTop + gable * 0.1;
             Rgb stone = scene.Shade(scene.Palette.Stone, -0.2);
             double flueTop = flueBase - size * 0.12;
             canvas.FillRect(flueU - 0.003, flueTop, flueU + 0.003, gableTop + gable * 0.55, stone);
@@ -183,7 +183,7 @@ public static class Cottage
     }
 
     /// <summary>
-    /// Paint's widest reach from u is baseWidth + eave ≤ 0.92 × 1.75 ≈ 1.61 size/aspect. Its
+    /// Paint's widest reach from u is wallHalf + eave ≤ 0.92 × 1.75 ≈ 1.61 size/aspect. Its
     /// highest point is the flue cap at about 1.27 + 0.54 + 0.12 ≈ 1.93 size. Both lie within the
     /// 1.7 and 2 factors here.
     /// </summary>
@@ -218,16 +218,16 @@ public static class Cottage
         bool lit = scene.LightsOn && r.Chance(0.7);
         Rgb glass = lit ? Swatches.WindowLight : scene.Shade(Swatches.BlueGlass, -0.4);
         Rgb frame = Swatches.Cottage.Frame;
-        // depth is the half height in v units; tall windows get 1.6 times that.
-        double depth = halfWidth * aspect * (shape == WindowShape.Tall ? 1.6 : 1);
+        // halfHeight is the pane's half height in v units; tall windows get 1.6 times as much.
+        double halfHeight = halfWidth * aspect * (shape == WindowShape.Tall ? 1.6 : 1);
 
         if (shutters is { } colour)
         {
             if (shape != WindowShape.Round)
             {
                 // Shutters 0.8 half widths wide flank the pane; round windows get none.
-                canvas.FillRect(cu - halfWidth * 1.8, cv - depth, cu - halfWidth, cv + depth, colour);
-                canvas.FillRect(cu + halfWidth, cv - depth, cu + halfWidth * 1.8, cv + depth, colour);
+                canvas.FillRect(cu - halfWidth * 1.8, cv - halfHeight, cu - halfWidth, cv + halfHeight, colour);
+                canvas.FillRect(cu + halfWidth, cv - halfHeight, cu + halfWidth * 1.8, cv + halfHeight, colour);
             }
         }
 
@@ -242,18 +242,18 @@ public static class Cottage
                 break;
 
             case WindowShape.Arched:
-                // The arch's glass runs from 0.3 depth above the centre down to the sill, topped
+                // The arch's glass runs from 0.3 halfHeight above the centre down to the sill, topped
                 // by a circle centred on that line.
-                canvas.FillRect(cu - halfWidth, cv - depth * 0.3, cu + halfWidth, cv + depth, glass);
-                canvas.FillCircle(new(cu, cv - depth * 0.3), halfWidth * aspect, glass);
+                canvas.FillRect(cu - halfWidth, cv - halfHeight * 0.3, cu + halfWidth, cv + halfHeight, glass);
+                canvas.FillCircle(new(cu, cv - halfHeight * 0.3), halfWidth * aspect, glass);
                 break;
 
             default:
-                canvas.FillRect(cu - halfWidth, cv - depth, cu + halfWidth, cv + depth, glass);
+                canvas.FillRect(cu - halfWidth, cv - halfHeight, cu + halfWidth, cv + halfHeight, glass);
                 // Half of the square and tall windows get a cross of glazing bars.
                 if (r.Chance(0.5))
                 {
-                    canvas.FillRect(cu - 0.0008, cv - depth, cu + 0.0008, cv + depth, frame);
+                    canvas.FillRect(cu - 0.0008, cv - halfHeight, cu + 0.0008, cv + halfHeight, frame);
                     canvas.FillRect(cu - halfWidth, cv - 0.0012, cu + halfWidth, cv + 0.0012, frame);
                 }
 

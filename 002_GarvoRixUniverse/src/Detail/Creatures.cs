@@ -30,7 +30,7 @@ public static class Creatures
         {
             // Horizontal scatter is divided by aspect and vertical scatter is halved, so the
             // flight spreads wider than it is tall.
-            var center_ = new Vec(center.U + random.Range(-spread, spread) / aspect,
+            var body = new Vec(center.U + random.Range(-spread, spread) / aspect,
                 center.V + random.Range(-spread, spread) * 0.5);
             var width = wing * random.Range(0.7, 1.2);
             var drop = width * random.Range(0.25, 0.6);
@@ -38,15 +38,15 @@ public static class Creatures
             // Each bird is a four-segment M: tip, crest, body, mirrored crest, tip. For example,
             // width 0.02 and drop 0.008 put the tips 0.008 and the crests 0.0032 (plus rise) above
             // the body point, so the wings read as raised.
-            var crest = new Vec(center_.U - width * 0.4 / aspect, center_.V - drop * 0.4 + rise);
-            var wingTip = new Vec(center_.U - width / aspect, center_.V - drop);
-            var wingTip2 = new Vec(center_.U + width / aspect, center_.V - drop);
+            var crest = new Vec(body.U - width * 0.4 / aspect, body.V - drop * 0.4 + rise);
+            var wingTip = new Vec(body.U - width / aspect, body.V - drop);
+            var rightTip = new Vec(body.U + width / aspect, body.V - drop);
             canvas.DrawLine(wingTip, crest, 0.0016, color);
-            canvas.DrawLine(crest, center_, 0.0016, color);
+            canvas.DrawLine(crest, body, 0.0016, color);
             // The right crest mirrors the left crest about the body point, so both wings share the
             // same rise.
-            canvas.DrawLine(center_, new Vec(center_.U + width * 0.4 / aspect, center_.V - drop * 0.4 + rise), 0.0016, color);
-            canvas.DrawLine(new Vec(center_.U + width * 0.4 / aspect, center_.V - drop * 0.4 + rise), wingTip2, 0.0016, color);
+            canvas.DrawLine(body, new Vec(body.U + width * 0.4 / aspect, body.V - drop * 0.4 + rise), 0.0016, color);
+            canvas.DrawLine(new Vec(body.U + width * 0.4 / aspect, body.V - drop * 0.4 + rise), rightTip, 0.0016, color);
         }
     }
 
@@ -144,14 +144,14 @@ public static class Creatures
         var aspect = canvas.Aspect;
         // Tint strength rises with depth, from about 0.63 to 0.72 over the depth range Flock uses.
         var wool = Tint.Field(scene, Swatches.Creatures.Wool, 0.6 + depth * 0.4);
-        var shadowC = Tint.Field(scene, Swatches.Soot, 0.6 + depth * 0.4);
+        var dark = Tint.Field(scene, Swatches.Soot, 0.6 + depth * 0.4);
         // The parts are painted back to front: a faint black ground shadow, the legs, the wool
         // circles over the leg tops, then the head.
         canvas.FillRect(u - size * 0.9 / aspect, v - size * 0.12, u + size * 0.9 / aspect, v + size * 0.08, Rgb.Black, 0.2);
         foreach (var legOffset in new[] { -0.45, -0.2, 0.25, 0.5 })
         {
             canvas.DrawLine(new Vec(u + legOffset * size / aspect, v - size * 0.4),
-                new Vec(u + legOffset * size / aspect, v), size * 0.12, shadowC);
+                new Vec(u + legOffset * size / aspect, v), size * 0.12, dark);
         }
         for (var i = 0; i < 4; i++)
         {
@@ -165,7 +165,7 @@ public static class Creatures
                 scene.Round(pu, at.U, radius / aspect) * 0.5 + (at.V - pv) / radius * 0.3));
         }
         var head = new Vec(u + facing * size * 0.75 / aspect, v - size * 0.4);
-        canvas.FillCircle(head, size * 0.2, shadowC);
+        canvas.FillCircle(head, size * 0.2, dark);
     }
 
     /// <summary>A cephalopod arm curling from <paramref name="root"/>: heading at the root, a
@@ -192,19 +192,19 @@ public static class Creatures
             var t = s / (double)steps;
             // The heading at fraction t adds a linear bend and a cubic curl, so the curl acts
             // mostly near the tip, plus the wobble scaled by 1 - t.
-            var travelled = heading + bend * t + curl * Math.Pow(t, 3) + waveAmp * Math.Sin(t * Math.PI * 2 + wavePhase) * (1 - t);
+            var direction = heading + bend * t + curl * Math.Pow(t, 3) + waveAmp * Math.Sin(t * Math.PI * 2 + wavePhase) * (1 - t);
             // start pointing straight up and ease into the heading over the opening stretch,
             // so the tentacle reads as one smooth stem before it swings — a little smoothstep ramp
             var hold = Math.Min(1, t / 0.10);
             // For t ≥ 0.1, hold is 1 and the heading is unchanged. At t = 0.05, hold is 0.5, the
             // smoothstep gives 0.5, and the heading lies halfway between straight up (-π/2) and
             // the computed heading.
-            travelled = -Math.PI / 2 + (travelled - -Math.PI / 2) * hold * hold * (3 - 2 * hold);
-            var length_ = length * (1 - 0.6 * t) / lengthTotal;
+            direction = -Math.PI / 2 + (direction - -Math.PI / 2) * hold * hold * (3 - 2 * hold);
+            var stepLength = length * (1 - 0.6 * t) / lengthTotal;
             // Each point is built from the previous one, so changing an early step shifts every
             // point after it.
-            points[s] = new Vec(points[s - 1].U + Math.Cos(travelled) * length_ / aspect,
-                points[s - 1].V + Math.Sin(travelled) * length_);
+            points[s] = new Vec(points[s - 1].U + Math.Cos(direction) * stepLength / aspect,
+                points[s - 1].V + Math.Sin(direction) * stepLength);
         }
         var suckerSkin = skin.Lerp(Swatches.Creatures.Belly, 0.45);
         // Width tapers as thickness·(1 - 0.92t)^0.85 with a floor of 0.0015, which is about 12% of
@@ -294,7 +294,7 @@ public static class Creatures
                 // rim of the lower lid
                 return scene.Shade(lid, -0.05 - (vE - lower) / (0.14 * Math.Max(0.05, curve)) * 0.2);
             }
-            var light_ = lobe - lobeFall;
+            var shade = lobe - lobeFall;
             var du = (pu - center.U) * aspect;
             var dv = pv - irisV;
             // d is the distance from the iris centre in iris radii, measured in aspect-corrected
@@ -314,11 +314,11 @@ public static class Creatures
                 var ray = scene.Noise.Fbm(Math.Cos(angle) * 5 + 40, Math.Sin(angle) * 5 + d * 1.5, 3);
                 var c = d < 0.6 ? iris.Lighten(0.45 * (1 - (d - 0.38) / 0.22)) : iris.Darken((d - 0.6) * 1.1);
                 c = c.Lerp(c.Lighten(0.3), Math.Clamp((ray - 0.4) * 2, 0, 1));
-                return scene.Shade(c, light_ * 0.8);
+                return scene.Shade(c, shade * 0.8);
             }
             // Outside the iris lies the white of the eye, with a darker ring out to 1.08 iris
             // radii.
-            return scene.Shade(white, light_ * 0.9 - (d < 1.08 ? 0.25 : 0.0));
+            return scene.Shade(white, shade * 0.9 - (d < 1.08 ? 0.25 : 0.0));
         });
     }
 

@@ -72,7 +72,7 @@ public static class Crystals
         )).OrderBy(shard => -Math.Abs(shard.lean)).ToList();
         // The bright point goes to a randomly drawn index in the sorted list, not chosen by
         // height.
-        var tallest = random.Next(shards.Count);
+        var brightIndex = random.Next(shards.Count);
         // The shadow and bed widths cover the widest shard base plus a margin of 0.012·scale.
         var halfWidth = shards.Max(shard => Math.Abs(shard.offset) + shard.width / 2)
             + 0.012 * scale;
@@ -107,7 +107,7 @@ public static class Crystals
             canvas.FillPolygon(new Vec[] { west, rootTop, tip }, crystal.Lighten(scene.LightSide > 0 ? 0.6 : 0.1), 0.95);
             canvas.FillPolygon(new Vec[] { rootTop, east, tip }, crystal.Lighten(scene.LightSide > 0 ? 0.1 : 0.6), 0.95);
             canvas.DrawLine(root, rootTop, 0.0015, Rgb.White, 0.55);
-            if (i == tallest) canvas.FillCircle(tip, 0.004, Rgb.White, 0.9);
+            if (i == brightIndex) canvas.FillCircle(tip, 0.004, Rgb.White, 0.9);
         }
 
         // The bed is painted last, so its rock edge covers the prisms' roots.

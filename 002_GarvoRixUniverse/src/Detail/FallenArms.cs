@@ -46,32 +46,32 @@ public static class FallenArms
         // Paint always takes one draw here for direction, then a number that depends on the relic:
         // one for SwordAndShield, Sword or Shield, two for Helm, and none for Spear.
         var dir = r.Chance(0.5) ? -1.0 : 1.0;
-        var iron = stone.Lerp(Swatches.FallenArms.Marble, 0.45);
+        var marble = stone.Lerp(Swatches.FallenArms.Marble, 0.45);
         if (relic != Relic.Spear) // the spear's point lies out in the grass, not under it
             canvas.FillCircle(new Vec(baseU, baseV), size * 0.18 / aspect,
                 scene.Shade(stone, -0.8), 0.3, 0.8);
         switch (relic)
         {
             case Relic.SwordAndShield:
-                GiantSword.Paint(canvas, scene, iron, baseU, baseV, size, dir * r.Range(0.14, 0.3));
+                GiantSword.Paint(canvas, scene, marble, baseU, baseV, size, dir * r.Range(0.14, 0.3));
                 // The shield is set just behind the sword on the side opposite dir, slightly
                 // lower.
-                GiantShield.Paint(canvas, scene, iron, baseU - dir * size * 0.13 / aspect,
+                GiantShield.Paint(canvas, scene, marble, baseU - dir * size * 0.13 / aspect,
                     baseV + size * 0.01, size * 0.23);
                 break;
             case Relic.Sword:
-                GiantSword.Paint(canvas, scene, iron, baseU, baseV, size, dir * r.Range(0.05, 0.35));
+                GiantSword.Paint(canvas, scene, marble, baseU, baseV, size, dir * r.Range(0.05, 0.35));
                 break;
             case Relic.Shield:
-                GiantShield.Paint(canvas, scene, iron, baseU, baseV, size * r.Range(0.20, 0.25));
+                GiantShield.Paint(canvas, scene, marble, baseU, baseV, size * r.Range(0.20, 0.25));
                 break;
             case Relic.Helm:
-                var crestIron = iron.Lerp(Swatches.FallenArms.Crest, r.Range(0.3, 0.6));
-                GiantHelm.Paint(canvas, scene, iron, crestIron, baseU, baseV,
+                var crest = marble.Lerp(Swatches.FallenArms.Crest, r.Range(0.3, 0.6));
+                GiantHelm.Paint(canvas, scene, marble, crest, baseU, baseV,
                     size * r.Range(0.95, 1.15), dir * r.Range(0.1, 0.45));
                 break;
             case Relic.Spear:
-                GiantSpear.Paint(canvas, scene, iron, baseU, baseV, size, dir);
+                GiantSpear.Paint(canvas, scene, marble, baseU, baseV, size, dir);
                 break;
         }
     }

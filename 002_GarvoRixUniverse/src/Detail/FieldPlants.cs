@@ -48,10 +48,10 @@ public static class FieldPlants
                 // The 0.12 bias gives a lean range of -0.13 to 0.37 of the blade length, so most
                 // blades tip to the right.
                 double lean = (0.12 + random.Range(-0.25, 0.25)) * leaf / aspect;
-                var sheath = new Vec(u + lean, v - leaf);
+                var tip = new Vec(u + lean, v - leaf);
                 // A thin triangle with a base 2 × half wide at the root and its apex at the
                 // leaning tip.
-                canvas.FillPolygon([ new Vec(u - half, v), new Vec(u + half, v), sheath ],
+                canvas.FillPolygon([ new Vec(u - half, v), new Vec(u + half, v), tip ],
                     scene.Shade(bladeColour, random.Range(-0.35, 0.25)));
                 break;
             }
@@ -76,9 +76,9 @@ public static class FieldPlants
                     // Fourteen evenly spaced petals with up to a fifth of a step of jitter;
                     // squashing their vertical reach by 0.45–0.8 turns the ring into a tilted
                     // ellipse.
-                    for (int petal2 = 0; petal2 < 14; petal2++)
+                    for (int i = 0; i < 14; i++)
                     {
-                        double angle = (petal2 + random.Range(-0.2, 0.2)) * (2 * Math.PI / 14);
+                        double angle = (i + random.Range(-0.2, 0.2)) * (2 * Math.PI / 14);
                         var end = new Vec(top.U + Math.Cos(angle) * head / aspect,
                                           top.V + Math.Sin(angle) * head * petalSquash);
                         // Since v grows downward, petals pointing down have a positive sine and

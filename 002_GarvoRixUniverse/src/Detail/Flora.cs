@@ -55,9 +55,9 @@ public static class Flora
         // The crown centre is 64% of the height above the base, with a half-size of 36%.
         double crownV = baseV - height * 0.64;
         double crownHalf = height * 0.36;
-        int dome = 9 + random.Next(4);
-        var clumps = new List<(Vec At, double Radius, bool Blossoms)>();
-        for (int i = 0; i < dome; i++)
+        int clumpCount = 9 + random.Next(4);
+        var clumps = new List<(Vec At, double Radius, bool Back)>();
+        for (int i = 0; i < clumpCount; i++)
         {
             double angle = random.Range(0, 2 * Math.PI);
             double reach = crownHalf * Math.Sqrt(random.NextDouble()) * 0.8;      // even fill
@@ -67,7 +67,7 @@ public static class Flora
             clumps.Add((at, crownHalf * random.Range(0.45, 0.62), random.Chance(0.4)));
         }
         // Three fixed clumps always cover the top and the lower left and right of the crown,
-        // whatever the random draw; only the top one carries the Blossoms flag.
+        // whatever the random draw; only the top one carries the Back flag.
         clumps.Add((new Vec(u, crownV - crownHalf * 0.25), crownHalf * 0.5, true));               // domed crown
         clumps.Add((new Vec(u - crownHalf * 0.3 / aspect, crownV + crownHalf * 0.3), crownHalf * 0.5, false));
         clumps.Add((new Vec(u + crownHalf * 0.3 / aspect, crownV + crownHalf * 0.25), crownHalf * 0.5, false));
@@ -75,9 +75,9 @@ public static class Flora
         // A dark shadow mass behind the whole crown.
         Clump(canvas, scene, new Vec(u, crownV), crownHalf * 0.75, scene.Shade(leaves, -0.5));
 
-        // Clumps flagged Blossoms are drawn here as the back layer, before the branches and shaded
+        // Clumps flagged Back are drawn here as the back layer, before the branches and shaded
         // 0.3 darker; sorting by V paints higher clumps first so lower ones overlap them.
-        foreach (var (at, radius, _) in clumps.Where(c => c.Blossoms).OrderBy(c => c.At.V))
+        foreach (var (at, radius, _) in clumps.Where(c => c.Back).OrderBy(c => c.At.V))
         {
             Clump(canvas, scene, at, radius, scene.Shade(ClumpColor(), -0.3));
         }
@@ -91,15 +91,15 @@ public static class Flora
             double lean = (i / (double)(stems - 1) - 0.5) * 2;
             var tip = new Vec(u + lean * crownHalf * 0.45 / aspect + random.Range(-0.1, 0.1) * crownHalf / aspect, crownV + random.Range(0.05, 0.35) * crownHalf);
             // The elbow lies 35% of the way across and 45% of the way up from the fork to the tip.
-            var fork2 = new Vec(u + (tip.U - u) * 0.35, fork - (fork - tip.V) * 0.45);
+            var elbow = new Vec(u + (tip.U - u) * 0.35, fork - (fork - tip.V) * 0.45);
             double thick = trunkHalf * aspect * 1.1;
-            canvas.DrawLine(new Vec(u, fork + height * 0.03), fork2, thick, scene.Shade(bark, -0.15));
-            canvas.DrawLine(fork2, tip, thick * 0.6, scene.Shade(bark, -0.25));
+            canvas.DrawLine(new Vec(u, fork + height * 0.03), elbow, thick, scene.Shade(bark, -0.15));
+            canvas.DrawLine(elbow, tip, thick * 0.6, scene.Shade(bark, -0.25));
         }
 
         // Unflagged clumps form the front layer, drawn over the branches in the same top-to-bottom
         // order, each with its own colour in autumn.
-        foreach (var (at, radius, blossoms) in clumps.Where(c => !c.Blossoms).OrderBy(c => c.At.V))
+        foreach (var (at, radius, _) in clumps.Where(c => !c.Back).OrderBy(c => c.At.V))
         {
             var leafColor = ClumpColor();
             Clump(canvas, scene, at, radius, leafColor);
@@ -123,20 +123,20 @@ public static class Flora
         double flare = random.Range(1.7, 2.3), flareRight = random.Range(1.7, 2.3);
         for (int step = 0; step <= 10; step++)     // up the left side
         {
-            double height2 = step / 10.0;
+            double t = step / 10.0;
             // Width flares with the fourth power of the distance from the top: with flare 2 the
             // left side starts 2 half-widths out at the base and, after the 0.35 taper, ends 0.65
             // half-widths out at the fork.
-            double width = 1 + (flare - 1) * Math.Pow(1 - height2, 4);
-            column.Add(new Vec(u - half * width * (1 - height2 * 0.35), baseV - height2 * height));
+            double width = 1 + (flare - 1) * Math.Pow(1 - t, 4);
+            column.Add(new Vec(u - half * width * (1 - t * 0.35), baseV - t * height));
         }
         // The right side is walked top to bottom so the 22 points form one closed outline; its
         // separate flare makes the base uneven.
         for (int step = 10; step >= 0; step--)     // back down the right
         {
-            double height2 = step / 10.0;
-            double width = 1 + (flareRight - 1) * Math.Pow(1 - height2, 4);
-            column.Add(new Vec(u + half * width * (1 - height2 * 0.35), baseV - height2 * height));
+            double t = step / 10.0;
+            double width = 1 + (flareRight - 1) * Math.Pow(1 - t, 4);
+            column.Add(new Vec(u + half * width * (1 - t * 0.35), baseV - t * height));
         }
         // A random noise offset keeps the grain pattern different from trunk to trunk.
         int offset = random.Next(1000);
@@ -345,7 +345,7 @@ public static class Flora
         }
 
         int blossoms = 7 + random.Next(4);
-        for (int blossom2 = 0; blossom2 < blossoms; blossom2++)
+        for (int i = 0; i < blossoms; i++)
         {
             // Smaller, lighter clumps follow the upper arc of the crown: side is the height of a
             // semicircle at span, which lifts the central clumps highest.

@@ -1,6 +1,6 @@
 /*
  * Paints a helmet from polygons and lines laid out in a local frame. In that frame x runs across
- * and y runs up from the ground point, and the local function Bme maps it to the canvas by
+ * and y runs up from the ground point, and the local function ToCanvas maps it to the canvas by
  * rotating through tilt and dividing the horizontal part by aspect. Every dimension derives from
  * hh, 30% of size. Parts are drawn back to front, crest, skull, shading and guards, each covering
  * what came before. The crest and skull fills are weathered through Classical.Weathered.
@@ -27,9 +27,9 @@ public static class GiantHelm
     {
         double aspect = canvas.Aspect;
         double cos = Math.Cos(tilt), sin = Math.Sin(tilt);
-        // With tilt 0, Bme(x, y) is (baseU + x / aspect, baseV - y), so positive y moves up the
+        // With tilt 0, ToCanvas(x, y) is (baseU + x / aspect, baseV - y), so positive y moves up the
         // canvas.
-        Vec Bme(double x, double y) =>
+        Vec ToCanvas(double x, double y) =>
             new(baseU + ((x * cos + y * sin) / aspect), baseV + x * sin - y * cos);
         // For example, size 1 gives hh 0.3, w 0.126 and skullCy 0.165.
         double hh = size * 0.3;      // the helm's height
@@ -37,7 +37,6 @@ public static class GiantHelm
         double skullCy = hh * 0.55;  // skull centre above the ground line
 
         Rgb shade = scene.Shade(marble, -0.75);     // the gap behind the cheek guards
-        Rgb plumeColor = crest;
 
         // The horsehair crest — a low arc over the dome, combed with a few strands.
         var plume = new List<Vec>();
@@ -47,17 +46,17 @@ public static class GiantHelm
         for (int i = 0; i <= 12; i++)
         {
             double t = Math.PI * i / 12;
-            plume.Add(Bme(-Math.Cos(t) * w * 0.38, skullCy + w * 0.75 + Math.Sin(t) * hh * 0.42));
+            plume.Add(ToCanvas(-Math.Cos(t) * w * 0.38, skullCy + w * 0.75 + Math.Sin(t) * hh * 0.42));
         }
         canvas.FillPolygon(plume, (pu, pv) =>
-            (Rgb?)Classical.Weathered(scene, pu, pv, crest, baseU, w * 0.38 / aspect, aspect, 0));
+            Classical.Weathered(scene, pu, pv, crest, baseU, w * 0.38 / aspect, aspect, 0));
         // Five strands sit at k = -2 to 2. Their tops are spaced 0.14w against 0.12w at the base,
         // so they fan out slightly.
         for (int k = -2; k <= 2; k++)
         {
-            canvas.DrawLine(Bme(k * w * 0.12, skullCy + w * 0.85),
-                Bme(k * w * 0.14, skullCy + w * 0.75 + hh * 0.36), size * 0.003,
-                scene.Shade(plumeColor, -0.5), 0.5);
+            canvas.DrawLine(ToCanvas(k * w * 0.12, skullCy + w * 0.85),
+                ToCanvas(k * w * 0.14, skullCy + w * 0.75 + hh * 0.36), size * 0.003,
+                scene.Shade(crest, -0.5), 0.5);
         }
 
         // The skull — a dome over a wall reaching down to the ground.
@@ -67,21 +66,21 @@ public static class GiantHelm
         for (int i = 0; i <= 16; i++)
         {
             double t = Math.PI * i / 16;
-            skull.Add(Bme(-Math.Cos(t) * w, skullCy + Math.Sin(t) * w));
+            skull.Add(ToCanvas(-Math.Cos(t) * w, skullCy + Math.Sin(t) * w));
         }
         // The ground points at -0.004 are a fixed offset, not scaled by size, that sets the base
         // just under baseV.
-        skull.AddRange(new[] { Bme(w * 1.04, hh * 0.12), Bme(w * 0.55, -0.004), Bme(-w * 0.55, -0.004),
-            Bme(-w * 1.04, hh * 0.12) });
+        skull.AddRange(new[] { ToCanvas(w * 1.04, hh * 0.12), ToCanvas(w * 0.55, -0.004), ToCanvas(-w * 0.55, -0.004),
+            ToCanvas(-w * 1.04, hh * 0.12) });
         canvas.FillPolygon(skull, (pu, pv) =>
-            (Rgb?)Classical.Weathered(scene, pu, pv, marble, baseU, w / aspect, aspect, 0.04));
+            Classical.Weathered(scene, pu, pv, marble, baseU, w / aspect, aspect, 0.04));
         // This covers the right half of the dome and wall, from the crown down to the ground
         // centre, with a darker tone.
-        canvas.FillPolygon(new[] { Bme(0, skullCy + w), Bme(w, skullCy), Bme(w * 1.04, hh * 0.12),
-            Bme(w * 0.55, -0.004), Bme(0, -0.004) }, scene.Shade(marble, -0.35), 0.4);
+        canvas.FillPolygon(new[] { ToCanvas(0, skullCy + w), ToCanvas(w, skullCy), ToCanvas(w * 1.04, hh * 0.12),
+            ToCanvas(w * 0.55, -0.004), ToCanvas(0, -0.004) }, scene.Shade(marble, -0.35), 0.4);
 
         // A light line runs across the dome just above skullCy, at 95% of its width.
-        canvas.DrawLine(Bme(-w * 0.95, skullCy + hh * 0.04), Bme(w * 0.95, skullCy + hh * 0.04),
+        canvas.DrawLine(ToCanvas(-w * 0.95, skullCy + hh * 0.04), ToCanvas(w * 0.95, skullCy + hh * 0.04),
             size * 0.005, scene.Shade(marble, 0.45), 0.6);
 
         // Cheek guards hanging at each side.
@@ -91,21 +90,21 @@ public static class GiantHelm
             // and 0.17hh below skullCy. All of them use the shade colour.
             canvas.FillPolygon(new[]
             {
-                Bme(side * w * 0.14, skullCy - hh * 0.02),
-                Bme(side * w * 0.8, skullCy - hh * 0.06),
-                Bme(side * w * 0.6, skullCy - hh * 0.17),
-                Bme(side * w * 0.14, skullCy - hh * 0.14),
+                ToCanvas(side * w * 0.14, skullCy - hh * 0.02),
+                ToCanvas(side * w * 0.8, skullCy - hh * 0.06),
+                ToCanvas(side * w * 0.6, skullCy - hh * 0.17),
+                ToCanvas(side * w * 0.14, skullCy - hh * 0.14),
             }, shade, 0.9);
         }
 
         // The brow guard dropping over the forehead, with its nasal bar.
         canvas.FillPolygon(new[]
         {
-            Bme(-w * 0.1, hh * 0.3), Bme(w * 0.1, hh * 0.3), Bme(w * 0.2, -0.004), Bme(-w * 0.2, -0.004),
+            ToCanvas(-w * 0.1, hh * 0.3), ToCanvas(w * 0.1, hh * 0.3), ToCanvas(w * 0.2, -0.004), ToCanvas(-w * 0.2, -0.004),
         }, shade, 0.9);
         // A short dark diagonal runs across the upper right of the dome, from 0.8w to 0.35w above
         // skullCy.
-        canvas.DrawLine(Bme(w * 0.3, skullCy + w * 0.8), Bme(w * 0.5, skullCy + w * 0.35),
+        canvas.DrawLine(ToCanvas(w * 0.3, skullCy + w * 0.8), ToCanvas(w * 0.5, skullCy + w * 0.35),
             size * 0.004, shade, 0.6);
     }
 }

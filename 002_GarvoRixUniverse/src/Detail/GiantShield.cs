@@ -26,33 +26,33 @@ public static class GiantShield
         const double Squeeze = 0.82;
         // The centre sits one radius above bottomV, so the outer disc's lowest point (sine 1)
         // lands on bottomV.
-        var rim = new Vec(cu, bottomV - radius);
+        var centre = new Vec(cu, bottomV - radius);
         Rgb band = scene.Shade(marble, -0.3);
         Rgb shade = scene.Shade(marble, -0.65);
 
         // The outer disc uses the darker band colour. The field at 84% radius covers all of it but
         // a 16% ring. Both pass the same half-width to Weathered.
-        canvas.FillPolygon(Disc(rim, radius, Squeeze, aspect), (pu, pv) =>
-            (Rgb?)Classical.Weathered(scene, pu, pv, band, cu, radius * Squeeze / aspect, aspect, 0));
-        canvas.FillPolygon(Disc(rim, radius * 0.84, Squeeze, aspect), (pu, pv) =>
-            (Rgb?)Classical.Weathered(scene, pu, pv, marble, cu, radius * Squeeze / aspect, aspect, 0.04));
+        canvas.FillPolygon(Disc(centre, radius, Squeeze, aspect), (pu, pv) =>
+            Classical.Weathered(scene, pu, pv, band, cu, radius * Squeeze / aspect, aspect, 0));
+        canvas.FillPolygon(Disc(centre, radius * 0.84, Squeeze, aspect), (pu, pv) =>
+            Classical.Weathered(scene, pu, pv, marble, cu, radius * Squeeze / aspect, aspect, 0.04));
         // Twelve ribs sit 30 degrees apart and run from 30% to 70% of the radius. Their direction
         // is squeezed like the discs, so they follow the ellipse.
         for (int i = 0; i < 12; i++)
         {
             double angle = Math.PI * 2 * i / 12;
             var dir = new Vec(Math.Cos(angle) * Squeeze / aspect, Math.Sin(angle));
-            canvas.DrawLine(new Vec(cu + dir.U * radius * 0.3, rim.V + dir.V * radius * 0.3),
-                new Vec(cu + dir.U * radius * 0.7, rim.V + dir.V * radius * 0.7), radius * 0.035, shade, 0.55);
+            canvas.DrawLine(new Vec(cu + dir.U * radius * 0.3, centre.V + dir.V * radius * 0.3),
+                new Vec(cu + dir.U * radius * 0.7, centre.V + dir.V * radius * 0.7), radius * 0.035, shade, 0.55);
         }
-        canvas.FillPolygon(Disc(rim, radius * 0.24, Squeeze, aspect), scene.Shade(marble, 0.1));
+        canvas.FillPolygon(Disc(centre, radius * 0.24, Squeeze, aspect), scene.Shade(marble, 0.1));
         // A highlight sits offset up and left by 0.07 of the radius from the boss centre.
-        canvas.FillCircle(new Vec(cu - radius * 0.07 / aspect, rim.V - radius * 0.07), radius * 0.08,
+        canvas.FillCircle(new Vec(cu - radius * 0.07 / aspect, centre.V - radius * 0.07), radius * 0.08,
             scene.Shade(marble, 0.6), 0.7, 0.6);   // a catch of sun on the boss crown
         // A dark stroke crosses the field's upper right, from 0.75 to 0.4 of the radius above the
         // centre.
-        canvas.DrawLine(new Vec(cu + radius * 0.35 / aspect, rim.V - radius * 0.75),
-            new Vec(cu + radius * 0.5 / aspect, rim.V - radius * 0.4), radius * 0.03, shade, 0.7);
+        canvas.DrawLine(new Vec(cu + radius * 0.35 / aspect, centre.V - radius * 0.75),
+            new Vec(cu + radius * 0.5 / aspect, centre.V - radius * 0.4), radius * 0.03, shade, 0.7);
     }
 
     /// <summary>

@@ -28,7 +28,7 @@ public static class GiantSpear
         double rise = size * 0.03;         // how far the throat sits above the butt
         var butt = new Vec(centerU - headSide * len / aspect, groundV);
         var neck = new Vec(centerU + headSide * len / aspect, groundV - rise);
-        Rgb shadow = scene.Shade(marble, -0.7);
+        Rgb groove = scene.Shade(marble, -0.7);
 
         // A soft shadow thrown just below the shaft.
         canvas.DrawLine(new Vec(butt.U, butt.V + shaftW * 0.5), new Vec(neck.U, neck.V + shaftW * 0.6),
@@ -63,13 +63,13 @@ public static class GiantSpear
         // and meets at the point. Weathered is centred on the head's midpoint.
         canvas.FillPolygon(new[] { At(-0.10, shaftW * 0.6), At(0.40, barbLen * 0.5), At(1, 0),
             At(0.40, -barbLen * 0.5), At(-0.10, -shaftW * 0.6) },
-            (pu, pv) => (Rgb?)Classical.Weathered(scene, pu, pv, marble,
+            (pu, pv) => Classical.Weathered(scene, pu, pv, marble,
                 neck.U + du * 0.5, spikeLen / aspect * 0.5, aspect, 0));
         // The lower half of the head, where across is negative, is darkened.
         canvas.FillPolygon(new[] { At(-0.10, 0), At(0.40, -barbLen * 0.5), At(1, 0) },
             scene.Shade(marble, -0.35), 0.45);   // the shadowed edge of the spike
         // The groove runs from the neck to 90% of the way to the point.
-        canvas.DrawLine(At(0, 0), At(0.9, 0), size * 0.004, shadow, 0.6);   // a groove down the centre line
+        canvas.DrawLine(At(0, 0), At(0.9, 0), size * 0.004, groove, 0.6);   // a groove down the centre line
         // The fillet ring where the head seats onto the neck.
         canvas.DrawLine(At(-0.15, shaftW * 0.7), At(-0.15, -shaftW * 0.7),
             shaftW * 0.5, scene.Shade(marble, -0.4), 1);

@@ -62,10 +62,10 @@ public static class GroundPlants
             if (slender)
             {
                 // A small blade: a single triangle in the colour midway from root to tip.
-                var lean = new Vec(bu + Math.Sin(spread) * h / aspect, baseV - Math.Cos(spread) * h);
+                var bladeTip = new Vec(bu + Math.Sin(spread) * h / aspect, baseV - Math.Cos(spread) * h);
                 canvas.FillPolygon(new[]
                 {
-                    new Vec(bu - halfBase, baseV), new Vec(bu + halfBase, baseV), lean,
+                    new Vec(bu - halfBase, baseV), new Vec(bu + halfBase, baseV), bladeTip,
                 }, root.Lerp(tipShade, 0.5));
                 continue;
             }
@@ -137,21 +137,21 @@ public static class GroundPlants
     {
         IRandomSource r = scene.Random;
         Rgb leaf = scene.Palette.Foliage.Lighten(0.05);
-        // left tracks the stem's u as it wanders up to ±0.004 per step.
-        double left = u;
+        // stemU tracks the stem's u as it wanders up to ±0.004 per step.
+        double stemU = u;
         for (int i = 0; i < steps; i++)
         {
             // Each step rises height / steps, so the last segment ends at bottomV - height.
             double v = bottomV - height * i / steps;
-            double nextLeft = left + r.Range(-0.004, 0.004);
-            canvas.DrawLine(new Vec(left, v), new Vec(nextLeft, v - height / steps),
+            double nextU = stemU + r.Range(-0.004, 0.004);
+            canvas.DrawLine(new Vec(stemU, v), new Vec(nextU, v - height / steps),
                 0.0018, scene.Shade(leaf, -0.6));
-            left = nextLeft;
+            stemU = nextU;
             // Leaves gather within ±0.006 of the new stem position. With leafJitterV 0, no random
             // value is drawn for v, so the random sequence differs from the jittered case.
             for (int j = 0; j < leaves; j++)
             {
-                double lu = left + r.Range(-0.006, 0.006);
+                double lu = stemU + r.Range(-0.006, 0.006);
                 double lv = leafJitterV > 0 ? v + r.Range(-leafJitterV, leafJitterV) : v;
                 canvas.FillCircle(new Vec(lu, lv), r.Range(0.003, 0.006),
                     scene.Shade(leaf, r.Range(-0.5, 0.4)));

@@ -29,13 +29,13 @@ public static class JunglePlants
         var leaf = Tint.Desert(scene, Swatches.JunglePlants.PalmLeaves);
 
         var half = height * 0.045;
-        var crown = At(0.05);
+        var wedgeTop = At(0.05);
         // Solid foot wedge from the base up to At(0.05), 1.5·half wide at the ground and 1.1·half
         // at its top, so the segmented strokes start on a filled base.
         canvas.FillPolygon(new[]
         {
             new Vec(u - half * 0.75 / aspect, baseV),   new Vec(u + half * 0.75 / aspect, baseV),
-            new Vec(crown.U + half * 0.55 / aspect, crown.V), new Vec(crown.U - half * 0.55 / aspect, crown.V)
+            new Vec(wedgeTop.U + half * 0.55 / aspect, wedgeTop.V), new Vec(wedgeTop.U - half * 0.55 / aspect, wedgeTop.V)
         }, scene.Shade(bark, -0.25 + scene.LightSide * -0.05), 1);
         for (var i = 0; i < 16; i++)
         {
@@ -90,20 +90,20 @@ public static class JunglePlants
                 // Unit tangent of this rachis segment, with U scaled by aspect so the
                 // perpendicular is a true right angle on the canvas. The 1e-6 floor avoids
                 // dividing by zero on a zero-length segment.
-                var nusU = (finish.U - start.U) * aspect;
-                var nusV = finish.V - start.V;
-                var magNus = Math.Max(1e-6, Math.Sqrt(nusU * nusU + nusV * nusV));
-                nusU /= magNus;
-                nusV /= magNus;
+                var tanU = (finish.U - start.U) * aspect;
+                var tanV = finish.V - start.V;
+                var tanLength = Math.Max(1e-6, Math.Sqrt(tanU * tanU + tanV * tanV));
+                tanU /= tanLength;
+                tanV /= tanLength;
                 foreach (var direction in new[] { -1.0, 1.0 })
                 {
                     // Leaflet direction mixes the perpendicular (weight 0.6, side chosen by
                     // direction), some forward tangent (0.35) and a constant +0.55 in V, so
                     // leaflets on both sides hang downward.
-                    var leaU = -nusV * direction * 0.6 + nusU * 0.35;
-                    var leaV = nusU * direction * 0.6 + nusV * 0.35 + 0.55;
-                    var magLea = Math.Sqrt(leaU * leaU + leaV * leaV);
-                    var tip = new Vec(start.U + (leaU / magLea * leafLength) / aspect, start.V + leaV / magLea * leafLength);
+                    var leafletU = -tanV * direction * 0.6 + tanU * 0.35;
+                    var leafletV = tanU * direction * 0.6 + tanV * 0.35 + 0.55;
+                    var leafletLength = Math.Sqrt(leafletU * leafletU + leafletV * leafletV);
+                    var tip = new Vec(start.U + (leafletU / leafletLength * leafLength) / aspect, start.V + leafletV / leafletLength * leafLength);
                     // Leaflets on the direction>0 side are blended 40% toward a darker fill so the
                     // two rows read apart.
                     canvas.DrawLine(start, tip, height * 0.006, fill.Lerp(fill.Darken(0.3), direction > 0 ? 0.4 : 0));
@@ -120,7 +120,7 @@ public static class JunglePlants
         // Sideways sway is 3–8% of the vine's length, converted to U units.
         var amplitude = length * rng.Range(0.03, 0.08) / aspect;
         var waves = rng.Range(0.8, 1.8);
-        var phase = rng.Range(0, 6.283185307179586);
+        var phase = rng.Range(0, Math.Tau);
 
         // Subtracting sin(phase) pins At(0) to exactly (u, topV), so the vine starts at its anchor
         // whatever the random phase.
@@ -403,7 +403,7 @@ public static class JunglePlants
             var rootHeight = height * rng.Range(0.07, 0.13);
             // Roots on the side whose sign is opposite LightSide get +0.1 shade; the rest get
             // −0.45.
-            var shadow = side * -scene.LightSide > 0;
+            var lit = side * -scene.LightSide > 0;
             var thread = new List<Vec>();
             for (var i = 0; i <= 8; i++)
             {
@@ -412,7 +412,7 @@ public static class JunglePlants
                                    baseV - rootHeight * Math.Pow(1 - t, 2.2) + 0.002));
             }
             thread.Add(new Vec(u + side * width * 0.2, baseV + 0.002));
-            canvas.FillPolygon(thread, scene.Shade(bark, shadow ? 0.1 : -0.45));
+            canvas.FillPolygon(thread, scene.Shade(bark, lit ? 0.1 : -0.45));
         }
 
         // Trunk outline: the left edge bottom-up, then the right edge top-down, 13 points each.

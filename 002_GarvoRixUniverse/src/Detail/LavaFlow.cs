@@ -78,12 +78,12 @@ public static class LavaFlow
             var r = Math.Sqrt(x * x + y * y) / radius;
             if (r > 1)
                 return null;
-            // heat is the distance from (0, −0.55), which is the point (u, topV) where the flow
-            // arrives. Crust grows from 0.35 there to thicker further away, and the outer 10%
+            // fromArrival is the distance from (0, −0.55), which is the point (u, topV) where the
+            // flow arrives. Crust grows from 0.35 there to thicker further away, and the outer 10%
             // becomes a dark rim.
-            var heat = Math.Sqrt(x * x + Math.Pow(y + 0.55, 2));
+            var fromArrival = Math.Sqrt(x * x + Math.Pow(y + 0.55, 2));
             return r > 0.9 ? Swatches.LavaCrust.Lerp(Swatches.Lava.Darken(0.5), (1 - r) * 2)
-                : Surface(scene, pu, pv, aspect, 0.35 + heat * 0.55, 14, 120);
+                : Surface(scene, pu, pv, aspect, 0.35 + fromArrival * 0.55, 14, 120);
         });
         canvas.AddGlow(new Vec(u, centerV), halfU * aspect * 0.9, Swatches.Lava, 0.22);
     }
@@ -103,16 +103,16 @@ public static class LavaFlow
         {
             var (distance, t) = Nearest(spine, pu, pv, aspect);
             var wobble = 1 + (scene.Noise.Fbm(pu * aspect * 60 + 5, pv * 60, 2) - 0.5) * 0.5;
-            var heat = distance / (width(t) * wobble);
+            var fromCentre = distance / (width(t) * wobble);
             // Pixels past the toe, which project to t=1 and lie lower than the last point, are
             // dropped so the stream ends where the apron lies.
-            if (heat > 1 || (t >= 1 && pv > spine[spine.Count - 1].V))
+            if (fromCentre > 1 || (t >= 1 && pv > spine[spine.Count - 1].V))
                 return null;
             // The outer 20% of the width is a dark rim. Inside it, crust thickens downstream
-            // (0.5·t) and sharply toward the banks (0.7·heat³). Streak frequencies of 140 across
-            // and 10 down stretch the streaks along the flow.
-            return heat > 0.8 ? Swatches.LavaCrust.Lerp(Swatches.Lava.Darken(0.5), (1 - heat) * 2.5)
-                : Surface(scene, pu, pv, aspect, 0.05 + t * 0.5 + Math.Pow(heat, 3) * 0.7, 140, 10);
+            // (0.5·t) and sharply toward the banks (0.7·fromCentre³). Streak frequencies of 140
+            // across and 10 down stretch the streaks along the flow.
+            return fromCentre > 0.8 ? Swatches.LavaCrust.Lerp(Swatches.Lava.Darken(0.5), (1 - fromCentre) * 2.5)
+                : Surface(scene, pu, pv, aspect, 0.05 + t * 0.5 + Math.Pow(fromCentre, 3) * 0.7, 140, 10);
         });
     }
 

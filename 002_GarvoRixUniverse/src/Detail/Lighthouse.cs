@@ -27,8 +27,8 @@ public static class Lighthouse
             double level = (baseV - pv) / (baseV - shaftTop);
             // level runs from 0 at the base to 1 at shaftTop. The odd sixths [1/6,2/6), [3/6,4/6)
             // and [5/6,1) take the trim colour, giving three bands unless the livery is White.
-            bool bandBand = livery != LighthouseLivery.White && (int)(level * 6) % 2 == 1;
-            return scene.Shade(bandBand ? band : white, scene.Round(pu, u, HalfWidth(pv)) * 0.85);
+            bool inBand = livery != LighthouseLivery.White && (int)(level * 6) % 2 == 1;
+            return scene.Shade(inBand ? band : white, scene.Round(pu, u, HalfWidth(pv)) * 0.85);
         }
 
         canvas.FillPolygon(new[]

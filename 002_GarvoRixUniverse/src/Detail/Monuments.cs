@@ -86,11 +86,11 @@ public static class Monuments
 
         double footTop = baseV - step * 1.8;
         double shoulder = footTop - height * 0.72, head = half * 0.9;
-        // tapHalf is the top's height, found by turning head from u units into v units with
+        // capHeight is the top's height, found by turning head from u units into v units with
         // aspect: 0.9 of that for rounded tops and 1.5 for pointed ones. For height 0.4 and aspect
-        // 1.5, head ≈ 0.0408 and tapHalf ≈ 0.055 (rounded) or 0.092 (pointed).
-        double tapHalf = top == SteleTop.Rounded ? head * aspect * 0.9 : head * aspect * 1.5;
-        double slabTop = shoulder - tapHalf;
+        // 1.5, head ≈ 0.0408 and capHeight ≈ 0.055 (rounded) or 0.092 (pointed).
+        double capHeight = top == SteleTop.Rounded ? head * aspect * 0.9 : head * aspect * 1.5;
+        double slabTop = shoulder - capHeight;
 
         var outline = new List<Vec>
         {
@@ -100,19 +100,19 @@ public static class Monuments
         {
             const int arcSegments = 12;
             // Angles π/12 to 11π/12 trace the upper half-ellipse from right to left, with
-            // horizontal radius head and vertical radius tapHalf. The end angles are left out
+            // horizontal radius head and vertical radius capHeight. The end angles are left out
             // because the shoulder points already supply them.
             for (var i = 1; i < arcSegments; i++)
             {
                 double angle = Math.PI * i / arcSegments;
-                outline.Add(new Vec(u + Math.Cos(angle) * head, shoulder - Math.Sin(angle) * tapHalf));
+                outline.Add(new Vec(u + Math.Cos(angle) * head, shoulder - Math.Sin(angle) * capHeight));
             }
         }
         else
         {
-            outline.Add(new Vec(u + head * 0.7, shoulder - tapHalf * 0.35));
-            outline.Add(new Vec(u, shoulder - tapHalf));
-            outline.Add(new Vec(u - head * 0.7, shoulder - tapHalf * 0.35));
+            outline.Add(new Vec(u + head * 0.7, shoulder - capHeight * 0.35));
+            outline.Add(new Vec(u, shoulder - capHeight));
+            outline.Add(new Vec(u - head * 0.7, shoulder - capHeight * 0.35));
         }
         outline.Add(new Vec(u - head, shoulder));
 
@@ -128,15 +128,15 @@ public static class Monuments
             (pu, pv) =>
             {
                 double ledge = (pu - u) / half;
-                double starboard = 0;
+                double bevel = 0;
                 // The outer 14% at each edge forms a bevel: the edge on the side half is lifted by
                 // 0.25 and the other edge is darkened by 0.3.
                 if (Math.Abs(ledge) > 0.86)
-                    starboard = ledge * -scene.LightSide > 0 ? 0.25 : -0.3;
+                    bevel = ledge * -scene.LightSide > 0 ? 0.25 : -0.3;
                 // depth runs from 0 at the foot to 1 at the top. The face therefore brightens by
                 // up to 0.1 upward while its moss bias falls from 0.25 to 0.
                 double depth = (footTop - pv) / (footTop - slabTop);
-                return Weathered(pu, pv, 0.1 + starboard + depth * 0.1, (1 - depth) * 0.25);
+                return Weathered(pu, pv, 0.1 + bevel + depth * 0.1, (1 - depth) * 0.25);
             });
 
         // The framed panel cut into the face for the inscription.
@@ -145,20 +145,20 @@ public static class Monuments
         var lip = scene.Shade(stone, 0.45);
         // Each panel edge is a dark groove with a thinner, lighter lip one line width lower, which
         // makes it read as cut in.
-        void Bolt(Vec a, Vec b)
+        void CutGroove(Vec a, Vec b)
         {
             canvas.DrawLine(a, b, line, groove, 0.85);
             canvas.DrawLine(new Vec(a.U, a.V + line), new Vec(b.U, b.V + line), line * 0.6, lip, 0.5);
         }
-        double slotHalf = half * 0.22;
+        double inset = half * 0.22;
         double slotTop = shoulder + height * 0.03, slotBottom = footTop - height * 0.06;
         // The panel is inset 0.22·half from the foot width, which still lies within the narrower
         // head (0.9·half) at the shoulder.
-        double slotLeft = u - half + slotHalf, slotRight = u + half - slotHalf;
-        Bolt(new Vec(slotLeft, slotTop), new Vec(slotRight, slotTop));
-        Bolt(new Vec(slotLeft, slotBottom), new Vec(slotRight, slotBottom));
-        Bolt(new Vec(slotLeft, slotTop), new Vec(slotLeft, slotBottom));
-        Bolt(new Vec(slotRight, slotTop), new Vec(slotRight, slotBottom));
+        double slotLeft = u - half + inset, slotRight = u + half - inset;
+        CutGroove(new Vec(slotLeft, slotTop), new Vec(slotRight, slotTop));
+        CutGroove(new Vec(slotLeft, slotBottom), new Vec(slotRight, slotBottom));
+        CutGroove(new Vec(slotLeft, slotTop), new Vec(slotLeft, slotBottom));
+        CutGroove(new Vec(slotRight, slotTop), new Vec(slotRight, slotBottom));
 
         // The inscription: short strokes down the panel's axis with branches off either
         // side, lit when the stele carries a glow.
@@ -173,8 +173,8 @@ public static class Monuments
             double v = slotTop + rowPitch * (i + 0.6);
             double reach = (slotRight - slotLeft) * 0.28; // Each arm spans 28% of the slot.
             var apex = new Vec(u, v);
-            var base_ = new Vec(u, v + rowPitch * 0.7);
-            canvas.DrawLine(apex, base_, line * 1.2, ink);
+            var strokeEnd = new Vec(u, v + rowPitch * 0.7);
+            canvas.DrawLine(apex, strokeEnd, line * 1.2, ink);
             int forks = 2 + random.Next(2);
             for (var f = 0; f < forks; f++) // Branches off either side of the stroke.
             {
@@ -227,9 +227,9 @@ public static class Monuments
             double halfWidth = height * 0.3 * (1 - i / (double)(blocks + 1) * 0.7) * random.Range(0.85, 1.1) / aspect;
             // The sideways drift accumulates from block to block, so the pile leans gradually.
             center += random.Range(-0.12, 0.12) * halfWidth;
-            // Despite its name, top is the block's vertical middle: the block spans from bottom up
-            // to bottom − slab.
-            double centreU = center, top = bottom - slab / 2;
+            // middleV is the block's vertical middle: the block spans from bottom up to bottom −
+            // slab.
+            double centreU = center, middleV = bottom - slab / 2;
 
             var polygon = new Vec[20];
             for (var k = 0; k < polygon.Length; k++)
@@ -239,7 +239,7 @@ public static class Monuments
                 // strongly at the left and right sides than at the top and bottom.
                 double du = Math.Sign(Math.Cos(angle)) * Math.Pow(Math.Abs(Math.Cos(angle)), 0.5) * halfWidth;
                 double dv = Math.Sign(Math.Sin(angle)) * Math.Pow(Math.Abs(Math.Sin(angle)), 0.8) * slab / 2;
-                polygon[k] = new Vec(centreU + du, top + dv);
+                polygon[k] = new Vec(centreU + du, middleV + dv);
             }
 
             Rgb tone = stone.Lerp(stone.Lighten(0.2), random.NextDouble());
@@ -248,9 +248,9 @@ public static class Monuments
             {
                 // litBias runs from +0.3 at the block's upper edge to −0.3 at its lower edge; the
                 // contact darkening covers the lowest 18%.
-                double litBias = (top - pv) / (slab / 2) * 0.3; // Tops catch the sun, sides fall away.
+                double litBias = (middleV - pv) / (slab / 2) * 0.3; // Tops catch the sun, sides fall away.
                 double grainShade = (scene.Noise.Fbm(pu * aspect * 300 + grain, pv * 300, 2) - 0.5) * 0.35;
-                double contact = pv > top + slab * 0.32 ? -0.35 : 0; // Shadowed underside where the block sits upon the next.
+                double contact = pv > middleV + slab * 0.32 ? -0.35 : 0; // Shadowed underside where the block sits upon the next.
                 return scene.Shade(tone, scene.Round(pu, centreU, halfWidth) * 0.7 + litBias + grainShade + contact);
             });
 

@@ -189,15 +189,15 @@ public static class Neon
 
             // A dim grid of "letters": mostly dark, bright where a cell happens on.
             var cell = (int)Math.Floor(along / 1.2);
-            // Each glyph cell is 1.2 units of along long and split into a 3×3 grid by rows across
+            // Each glyph cell is 1.2 units of along long and split into a 3×3 grid by row across
             // the board and inCell within the cell; each sub-cell is hashed on its own.
             var within = along / 1.2 - cell;
-            var rows = (int)Math.Floor(across * 3);
+            var row = (int)Math.Floor(across * 3);
             var inCell = (int)Math.Floor(within * 3);
             // A sub-cell lights when its hash passes 0.45, except in the outer 12% at each end of
             // a cell and the outer 15% at each edge of the board, which keep glyphs apart.
             var on = within is > 0.12 and < 0.88 && across is > 0.15 and < 0.85 &&
-                     Texture.Hash(cell * 9 + rows * 3 + inCell + seed, rows + inCell) > 0.45;
+                     Texture.Hash(cell * 9 + row * 3 + inCell + seed, row + inCell) > 0.45;
 
             // Unlit parts are the board swatch with 15% of the color; lit parts are the color
             // lightened by 0.5.
@@ -271,7 +271,7 @@ public static class Neon
         {
             // Cars land across 5–95% of the width, between minV and maxV; the Math.Max keeps that
             // range at least 0.01 tall even when maxV is not above minV.
-            var v = new Vec(
+            var car = new Vec(
                 random.Range(0.05, 0.95),
                 random.Range(minV, Math.Max(minV + 0.01, maxV)));
             // +1 faces right and -1 faces left; the trail goes behind and the head light in front.
@@ -283,19 +283,19 @@ public static class Neon
             // The trail runs from trail back to length back along the heading, 0.002 below the
             // car's centre line, so it ends at the body's rear.
             canvas.DrawLine(
-                new Vec(v.U - heading * trail, v.V + 0.002),
-                new Vec(v.U - heading * length, v.V + 0.002),
+                new Vec(car.U - heading * trail, car.V + 0.002),
+                new Vec(car.U - heading * length, car.V + 0.002),
                 0.002, Swatches.Neon.CarTrail, alpha: 0.5);
             // The body is 2 × length wide and 0.8 × length tall, centred on the car's point.
             canvas.FillRect(
-                v.U - length, v.V - length * 0.4, v.U + length, v.V + length * 0.4,
+                car.U - length, car.V - length * 0.4, car.U + length, car.V + length * 0.4,
                 Swatches.Neon.CarBody);
             // The window block sits on top of the body and is 0.8 × length wide.
             canvas.FillRect(
-                v.U - length * 0.4, v.V - length * 0.75,
-                v.U + length * 0.4, v.V - length * 0.4,
+                car.U - length * 0.4, car.V - length * 0.75,
+                car.U + length * 0.4, car.V - length * 0.4,
                 Swatches.Neon.CarWindow);
-            var light = new Vec(v.U + heading * length, v.V);
+            var light = new Vec(car.U + heading * length, car.V);
             // The head light sits on the front edge of the body and carries its own halo, scaled
             // by GlowStrength.
             canvas.FillCircle(light, 0.002, Swatches.Neon.StreetLamp);

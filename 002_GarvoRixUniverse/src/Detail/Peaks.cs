@@ -124,15 +124,15 @@ public static class Peaks
             // Spine bend — a slow jog along the ridge, breaking symmetry.
             t += (scene.Noise.Fbm(pu * aspect * 3 + seed, pv * 4, 3) - 0.5) * 0.5;
 
-            // Which vertical strip this row sits in.
-            var row = 0;
-            // The sentinels at ±3 guarantee feet[row + 1] exists and row stays within 0..ribs.
-            while (row < ribs && feet[row + 1] <= t)
+            // Which vertical strip this pixel sits in.
+            var strip = 0;
+            // The sentinels at ±3 guarantee feet[strip + 1] exists and strip stays within 0..ribs.
+            while (strip < ribs && feet[strip + 1] <= t)
             {
-                row++;
+                strip++;
             }
             var across = Math.Clamp(
-                (t - feet[row]) / (feet[row + 1] - feet[row]), 0, 1);
+                (t - feet[strip]) / (feet[strip + 1] - feet[strip]), 0, 1);
 
             // Which side of the spine this point is on, with a wobble.
             var wobble = (scene.Noise.Fbm1D(pv * 6 + seed + 500, 3) - 0.5) * 0.3 * depth;
@@ -143,21 +143,21 @@ public static class Peaks
 
             // Light along an interior rib sweeps across the flank face
             // as it rises, turning one slope into a stack of angled facets.
-            var sweep = -Math.Clamp((across - folds[row]) * 40, -1, 1) * scene.LightSide;
+            var sweep = -Math.Clamp((across - folds[strip]) * 40, -1, 1) * scene.LightSide;
 
             // The spine side gives ±0.45 and the fold ±0.18, plus the strip's tone, minus up to
             // 0.15 with depth.
             var brightness = (-wander * scene.LightSide * 0.45 + sweep * 0.18)
-                + tone[row] - depth * 0.15;
+                + tone[strip] - depth * 0.15;
 
             // Interior crease lines down each visible scarp face — only
             // deep enough to ridge a real scarp wall, not every fine sliver.
-            var rib = Math.Min(across, 1 - across) * (feet[row + 1] - feet[row]);
+            var rib = Math.Min(across, 1 - across) * (feet[strip + 1] - feet[strip]);
             // Creases widen with depth and noise, and the top 8% of the height stays uncreased so
             // the summit snow is unbroken.
-            var creaseNoise = 0.004 + depth * 0.035;
-            var creaseSeed = scene.Noise.Fbm(pu * aspect * 26 + seed, pv * 14, 3);
-            var creased = rib < creaseNoise * (0.3 + creaseSeed * 1.5) &&
+            var creaseWidth = 0.004 + depth * 0.035;
+            var creaseNoise = scene.Noise.Fbm(pu * aspect * 26 + seed, pv * 14, 3);
+            var creased = rib < creaseWidth * (0.3 + creaseNoise * 1.5) &&
                           pv > topV + height * 0.08;
 
             // Bare rock outcrops only where peak noise spikes.
@@ -171,7 +171,7 @@ public static class Peaks
 
             // 1 on the fold and 0 a third of a strip away; along folds the snow reaches up to a
             // further 25% of the height down.
-            var crest = 1 - Math.Min(1, Math.Abs(across - folds[row]) * 3);
+            var crest = 1 - Math.Min(1, Math.Abs(across - folds[strip]) * 3);
             var boundary = snowLine + height * (crest * 0.25 +
                 (scene.Noise.Fbm(pu * aspect * 30 + seed, pv * 8, 2) - 0.5) * 0.25);
 
@@ -187,7 +187,7 @@ public static class Peaks
             }
             else
             {
-                var texture = (creaseSeed - 0.5) * 0.3;
+                var texture = (creaseNoise - 0.5) * 0.3;
                 // Rock is 0.25 darker than the same light on snow, textured by the crease noise.
                 col = scene.Shade(rock, brightness - 0.25 + texture);
             }

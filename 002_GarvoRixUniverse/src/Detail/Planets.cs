@@ -39,22 +39,22 @@ public static class Planets
         // The drawn value is cast straight to PlanetKind, so 0, 1 and 2 map to Ringed, Banded and
         // Rocky in declared order.
         var    kind    = (PlanetKind)r.Next(3);
-        // Tilt, rim colour and band count are drawn for every kind, even when they go unused, so
-        // the random values that follow keep their positions; moving or removing any of these
+        // Tilt, ring colour and band frequency are drawn for every kind, even when they go unused,
+        // so the random values that follow keep their positions; moving or removing any of these
         // draws changes every planet drawn from the same source.
         double tilt    = RandomExtensions.Range(r, 0.12, 0.35);
-        Rgb    rim =
+        Rgb    ringColour =
             color.Lighten(0.4).Lerp(
                 Rgb.FromHsv(r.NextDouble(), 0.3, 0.9),
                 RandomExtensions.Range(r, 0.0, 0.5));
-        // The band count is in radians per unit of normalised height: with 12, nv going from -1 to
-        // 1 sweeps 24 radians, which is about four sine periods.
-        double bandCount = RandomExtensions.Range(r, 9, 18);
+        // The band frequency is in radians per unit of normalised height: with 12, nv going from -1
+        // to 1 sweeps 24 radians, which is about four sine periods.
+        double bandFrequency = RandomExtensions.Range(r, 9, 18);
 
         // The back half goes down first so the body fill below paints over the part of it behind
         // the planet.
         if (kind == PlanetKind.Ringed)
-            Ring(canvas, at, radius, rim, front: false, tilt);
+            Ring(canvas, at, radius, ringColour, front: false, tilt);
 
         canvas.AddGlow(at, radius * 1.5, color, 0.2);
 
@@ -64,7 +64,7 @@ public static class Planets
             kind == PlanetKind.Rocky
                 ? Enumerable
                     .Range(0, 7)
-                    .Select(_ => ((double CU, double CV, double CR))(
+                    .Select(_ => (
                         RandomExtensions.Range(r, -0.7, 0.7),
                         RandomExtensions.Range(r, -0.7, 0.7),
                         RandomExtensions.Range(r, 0.08, 0.2)))
@@ -104,7 +104,7 @@ public static class Planets
                 // Ringed and Banded worlds both take this branch. The noise term bends the bands
                 // so they wobble instead of running straight.
                 texture =
-                    Math.Sin(nv * bandCount + scene.Noise.Fbm(nu * 3, nv * 6, 3) * 4) * 0.18;
+                    Math.Sin(nv * bandFrequency + scene.Noise.Fbm(nu * 3, nv * 6, 3) * 4) * 0.18;
             }
 
             // Only the lighting is clamped to [-1, 1]. The texture is added afterwards, so craters
@@ -113,7 +113,7 @@ public static class Planets
         });
 
         if (kind == PlanetKind.Ringed)
-            Ring(canvas, at, radius, rim, front: true, tilt);
+            Ring(canvas, at, radius, ringColour, front: true, tilt);
 
         // Returns unless Chance(r, 0.4) holds, so no moon draws are taken from r on the early
         // path.

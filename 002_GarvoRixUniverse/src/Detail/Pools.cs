@@ -75,14 +75,14 @@ public static class Pools
     {
         double aspect = canvas.Aspect;
         // The vertical semi-axis is 0.18 of the horizontal one.
-        double width = half * 0.18;
+        double halfHeight = half * 0.18;
 
         // The outline of the pool.
         var path = new Vec[40];
         for (int i = 0; i < path.Length; i++)
         {
             double a = 2.0 * Math.PI * i / path.Length;
-            path[i] = new Vec(u + Math.Cos(a) * half, v + Math.Sin(a) * width);
+            path[i] = new Vec(u + Math.Cos(a) * half, v + Math.Sin(a) * halfHeight);
         }
 
         var water = scene.Palette.SkyTop.Darken(0.3).Lerp(scene.Palette.Accent, 0.15);
@@ -95,12 +95,12 @@ public static class Pools
 
             // A glassy level water: brightest on the band through
             // its middle, fading both ways away from it, with ripples.
-            double rim = Math.Sin((pv - v) * 900 + scene.Noise.Sample(pu * aspect * 30, pv * 5)* 6);
+            double ripple = Math.Sin((pv - v) * 900 + scene.Noise.Sample(pu * aspect * 30, pv * 5)* 6);
             // The shine band is vertical and centred on the pool. At dir = 0 it is 0.35; at dir =
             // 0.5 it is exp(-3) × 0.35, about 0.017, so it is nearly gone.
             double band = Math.Exp(-dir * dir * 12) * 0.35;
             var    lit  = water.Lerp(shine, band);
-            return rim > 0.85 ? lit.Lighten(0.2) : lit;
+            return ripple > 0.85 ? lit.Lighten(0.2) : lit;
         });
 
         // A thin bright ring all round, brightest along the top.

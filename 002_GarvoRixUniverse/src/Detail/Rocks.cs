@@ -22,7 +22,7 @@ public static class Rocks
     public static void Boulder(
         Canvas canvas, UniverseScene scene, double u, double baseV, double size, Rgb color, bool moss = true)
     {
-        const int seams = 11;
+        const int rays = 11;
 
         var random = scene.Random;
         var aspect = canvas.Aspect;
@@ -36,16 +36,16 @@ public static class Rocks
         var center = new Vec(u, baseV - size * 0.5);
 
         // the outline: eleven rays with a little ragged noise on each
-        var angles = new double[seams];
-        var radii = new double[seams];
-        var outline = new Vec[seams];
+        var angles = new double[rays];
+        var radii = new double[rays];
+        var outline = new Vec[rays];
 
-        for (var i = 0; i < seams; i++)
+        for (var i = 0; i < rays; i++)
         {
             // The base spacing is Tau/11 ≈ 0.571 and each ray moves at most 0.15, so neighbouring
             // angles always stay in increasing order, which RadiusAt relies on; the first angle
             // can fall slightly below zero.
-            angles[i] = Math.Tau * i / seams + random.Range(-0.15, 0.15);
+            angles[i] = Math.Tau * i / rays + random.Range(-0.15, 0.15);
             radii[i] = random.Range(0.85, 1.08);
 
             var dy = Math.Sin(angles[i]) * radius * radii[i];
@@ -59,7 +59,7 @@ public static class Rocks
         // and the facets inside it: jitter around the middle plus a light direction each,
         // so every panel shades differently
         var faces = 4 + random.Next(3);
-        var seeds = new (double U, double V, double Light, bool Ground)[faces];
+        var seeds = new (double U, double V, double Light, bool Upper)[faces];
 
         for (var i = 0; i < faces; i++)
         {
@@ -146,7 +146,7 @@ public static class Rocks
             var pixel = scene.Shade(color, shade);
 
             // a little moss creeps onto the upper faces, away from the seams
-            if (mossy && seeds[index].Ground && seam == 0)
+            if (mossy && seeds[index].Upper && seam == 0)
             {
                 var patch = scene.Noise.Fbm(pu * aspect * 35 + offset, pv * 35, 3);
 
@@ -260,20 +260,20 @@ public static class Rocks
         // each with its own tilt, so a cliff reads as quarried stone, not a sheet
         var cells = new (double U, double V, double Sign, double Grain)[20];
 
-        for (var column = 0; column < 4; column++)
+        for (var row = 0; row < 4; row++)
         {
-            for (var row = 0; row < 5; row++)
+            for (var column = 0; column < 5; column++)
             {
                 // The outer loop picks the band in height (cv in 0..1) and the inner loop the slot
-                // across (cu in -1..1), each jittered within its slot; the index column * 5 + row
+                // across (cu in -1..1), each jittered within its slot; the index row * 5 + column
                 // fills all 20 entries exactly once.
-                var cu = (row + random.Range(0.15, 0.85)) / 5 * 2 - 1;
-                var cv = (column + random.Range(0.15, 0.85)) / 4;
+                var cu = (column + random.Range(0.15, 0.85)) / 5 * 2 - 1;
+                var cv = (row + random.Range(0.15, 0.85)) / 4;
                 // The cu * 0.8 term pushes cells on the same side of the crag toward the same
                 // tilt, and multiplying by -scene.LightSide makes that tilt follow the light side.
                 var sign = Math.Clamp(random.Range(-1.0, 1.0) + cu * 0.8, -1, 1) * -scene.LightSide;
 
-                cells[column * 5 + row] = (cu, cv, sign, random.Range(0, 1.0));
+                cells[row * 5 + column] = (cu, cv, sign, random.Range(0, 1.0));
             }
         }
 
@@ -394,9 +394,9 @@ public static class Rocks
 
         double Ripple(double t) => Math.Sin(t * Math.PI * 2 * joints + phase);
 
-        // The width tapers straight from half at t 0 to half × topShare at t 1 and is scaled ±20%
-        // by the ripple. Below t 0.08 it flares, reaching ×1.32 at the foot.
-        double Width(double t) =>
+        // The half width tapers straight from half at t 0 to half × topShare at t 1 and is scaled
+        // ±20% by the ripple. Below t 0.08 it flares, reaching ×1.32 at the foot.
+        double HalfWidth(double t) =>
             half * (1 - (1 - topShare) * t) * (1 + 0.2 * Ripple(t)) * (t < 0.08 ? 1 + (0.08 - t) * 4 : 1);
 
         // the outline: up one edge, over the cap, and back down the other edge, in fine steps
@@ -408,20 +408,20 @@ public static class Rocks
         {
             var t = i / 40.0;
 
-            outline.Add(new Vec(Centre(t) - Width(t), baseV - t * height));
-            other.Add(new Vec(Centre(t) + Width(t), baseV - t * height));
+            outline.Add(new Vec(Centre(t) - HalfWidth(t), baseV - t * height));
+            other.Add(new Vec(Centre(t) + HalfWidth(t), baseV - t * height));
         }
 
         // the top of the spire: an arched cap over the last width closes the outline
         var top = baseV - height;
         // capHeight is in V units; multiplying the width by aspect makes the cap about 0.9 times
         // as tall as it is wide.
-        var capHeight = Width(1) * aspect * 0.9;
+        var capHeight = HalfWidth(1) * aspect * 0.9;
 
         var profile = new List<Vec>(outline);
         // Dropping the arc's first and last points, then reversing the right edge, makes the
         // points run up the left edge, over the cap and down the right edge as one closed loop.
-        profile.AddRange(Shapes.ArcTop(Centre(1), top, Width(1), capHeight, 12).Skip(1).SkipLast(1));
+        profile.AddRange(Shapes.ArcTop(Centre(1), top, HalfWidth(1), capHeight, 12).Skip(1).SkipLast(1));
         other.Reverse();
         profile.AddRange(other);
 
@@ -434,7 +434,7 @@ public static class Rocks
             var grain = (scene.Noise.Fbm(pu * aspect * 140 + seed, pv * 10, 2) - 0.5) * 0.25;
             // across runs from -1 to 1 within the width at that height; outside that range, the
             // clamp in the next step keeps Asin defined.
-            var across = (Centre(t) - pu) / Width(t);
+            var across = (Centre(t) - pu) / HalfWidth(t);
 
             // the lengthwise flutes across the width, and dark bands where the ripple narrows
             var hollow = Math.Cos(Math.Asin(Math.Clamp(across, -1.0, 1)) * 5) * 0.08;
@@ -448,7 +448,7 @@ public static class Rocks
             // the very foot.
             var lift = pv < top ? (top - pv) / capHeight * 0.2 : 0;
 
-            return scene.Shade(bone, scene.Round(pu, Centre(t), Width(t)) * 0.75 + grain + hollow - shadow - rim + lift);
+            return scene.Shade(bone, scene.Round(pu, Centre(t), HalfWidth(t)) * 0.75 + grain + hollow - shadow - rim + lift);
         });
 
         // often a hollow socket in the face: a dark bowl, lighter toward its lower rim
@@ -460,11 +460,11 @@ public static class Rocks
         for (var i = 0; i < sockets; i++)
         {
             var st = random.Range(0.3, 0.75);
-            var hu = Centre(st) + random.Range(-0.25, 0.25) * Width(st);
+            var hu = Centre(st) + random.Range(-0.25, 0.25) * HalfWidth(st);
             var hv = baseV - st * height;
             // radius is in V units, 28–45% of the local width, and tall stretches the socket
             // vertically by up to 1.6 times.
-            var radius = Width(st) * aspect * random.Range(0.28, 0.45);
+            var radius = HalfWidth(st) * aspect * random.Range(0.28, 0.45);
             var tall = random.Range(1.0, 1.6);
             var ellipse = new Vec[20];
 

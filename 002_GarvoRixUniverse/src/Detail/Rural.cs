@@ -110,10 +110,9 @@ public static class Rural
         canvas.FillRect(u - topHalf * 0.35, baseV - height * 0.22, u + topHalf * 0.35, baseV,
             scene.Shade(Swatches.DarkWood, -0.3));
 
-        var window = scene.LightsOn;
         // The window spans 25% to 35% of the height below the top.
         canvas.FillRect(u - topHalf * 0.3, top + height * 0.25, u + topHalf * 0.3, top + height * 0.35,
-            window ? Swatches.WindowLight : scene.Shade(plaster, -0.7));
+            scene.LightsOn ? Swatches.WindowLight : scene.Shade(plaster, -0.7));
 
         // the sails: four boards at right angles around the hub, each with crossing bars,
         // turned to a rolled angle

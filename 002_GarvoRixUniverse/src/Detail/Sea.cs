@@ -139,20 +139,20 @@ public static class Sea
                 center.V + Math.Sin(angle) * spread * 0.45 * reach);
             double length = size * random.Range(0.8, 1.2);
             double halfU = length / 2 / aspect;
-            double parts = length * 0.28;
+            double halfDepth = length * 0.28;
             // Facing multiplies every U offset, so its sign mirrors the fish. The outline runs
             // nose, back, tail notch, the two tail tips, notch, belly.
             Vec[] almond = [
                 new Vec(body.U + facing * halfU, body.V),
-                new Vec(body.U, body.V - parts),
-                new Vec(body.U - facing * halfU * 0.7, body.V - parts * 0.25),
-                new Vec(body.U - facing * halfU * 1.25, body.V - parts * 0.8),
-                new Vec(body.U - facing * halfU * 1.25, body.V + parts * 0.8),
-                new Vec(body.U - facing * halfU * 0.7, body.V + parts * 0.25),
-                new Vec(body.U, body.V + parts)];
+                new Vec(body.U, body.V - halfDepth),
+                new Vec(body.U - facing * halfU * 0.7, body.V - halfDepth * 0.25),
+                new Vec(body.U - facing * halfU * 1.25, body.V - halfDepth * 0.8),
+                new Vec(body.U - facing * halfU * 1.25, body.V + halfDepth * 0.8),
+                new Vec(body.U - facing * halfU * 0.7, body.V + halfDepth * 0.25),
+                new Vec(body.U, body.V + halfDepth)];
             canvas.FillPolygon(almond, (_, pv) => scene.Shade(color, pv < body.V ? 0.15 : -0.1));
-            canvas.FillCircle(new Vec(body.U + facing * halfU * 0.55, body.V - parts * 0.2),
-                parts * 0.22, scene.Shade(color, -0.8));
+            canvas.FillCircle(new Vec(body.U + facing * halfU * 0.55, body.V - halfDepth * 0.2),
+                halfDepth * 0.22, scene.Shade(color, -0.8));
         }
     }
 
@@ -203,16 +203,16 @@ public static class Sea
         for (int i = 0; i < count; i++)
         {
             // Tops may start just off either side. Each shaft widens to 2.2 times its top width
-            // and ends at V spread, shifted by slant times spread, away from LightSide. At night
-            // it is drawn at about a third of the day strength.
-            double top = random.Range(-0.1, 1.1);
+            // and ends at V bottomV, shifted by drift (slant times bottomV) away from LightSide. At
+            // night it is drawn at about a third of the day strength.
+            double topU = random.Range(-0.1, 1.1);
             double halfWidth = random.Range(0.02, 0.06);
-            double spread = random.Range(0.75, 1.0);
-            double bottomU = slant * spread;
+            double bottomV = random.Range(0.75, 1.0);
+            double drift = slant * bottomV;
             canvas.FillPolygon([
-                new Vec(top - halfWidth, 0), new Vec(top + halfWidth, 0),
-                new Vec(top + halfWidth * 2.2 + bottomU, spread),
-                new Vec(top - halfWidth * 2.2 + bottomU, spread)],
+                new Vec(topU - halfWidth, 0), new Vec(topU + halfWidth, 0),
+                new Vec(topU + halfWidth * 2.2 + drift, bottomV),
+                new Vec(topU - halfWidth * 2.2 + drift, bottomV)],
                 shaft, strength * random.Range(0.6, 1.2));
         }
     }

@@ -19,25 +19,25 @@ public static class Ships
         UniversePalette palette = scene.Palette;
         double aspect = canvas.Aspect;
         double half = length / 2 / aspect;
-        double sternward = facing < 0 ? -1 : 1;
+        double ahead = facing < 0 ? -1 : 1;
         Rgb hull = Tint.Field(scene, Swatches.Ships.Hull, 1).Lerp(palette.Haze, haze);
         Rgb sail = Tint.Field(scene, Swatches.Ships.Sail, 1).Lerp(palette.Haze, haze * 0.8);
         Rgb rigging = hull.Darken(0.2);
         double sheer = waterV - length * 0.1;
-        // A galleon's deck rises a further 8% of length above the sheer at the -sternward end, and
+        // A galleon's deck rises a further 8% of length above the sheer at the -ahead end, and
         // the lantern follows that height.
-        double deckU = rig == ShipRig.Galleon ? sheer - length * 0.08 : sheer;
+        double deckV = rig == ShipRig.Galleon ? sheer - length * 0.08 : sheer;
 
-        // The +sternward end reaches 1.1 half lengths out to a raised point, and the -sternward
+        // The +ahead end reaches 1.1 half lengths out to a raised point, and the -ahead
         // end carries the stepped deck.
         canvas.FillPolygon([
-            new Vec(u - sternward * half, deckU),
-            new Vec(u - sternward * half * 0.82, waterV),
-            new Vec(u + sternward * half * 0.7, waterV),
-            new Vec(u + sternward * half * 1.1, sheer - length * 0.04),
-            new Vec(u + sternward * half * 0.5, sheer),
-            new Vec(u - sternward * half * 0.6, sheer),
-            new Vec(u - sternward * half * 0.6, deckU)],
+            new Vec(u - ahead * half, deckV),
+            new Vec(u - ahead * half * 0.82, waterV),
+            new Vec(u + ahead * half * 0.7, waterV),
+            new Vec(u + ahead * half * 1.1, sheer - length * 0.04),
+            new Vec(u + ahead * half * 0.5, sheer),
+            new Vec(u - ahead * half * 0.6, sheer),
+            new Vec(u - ahead * half * 0.6, deckV)],
             (pu, _) => scene.Shade(hull, scene.Round(pu, u, half) * 0.3));
 
         // Masthead is a V value, so a larger fraction gives a taller mast: the sloop's 0.85
@@ -46,16 +46,16 @@ public static class Ships
         if (rig == ShipRig.Sloop)
         {
             Mast(canvas, u, sheer, masthead, rigging);
-            // The two triangles sit just either side of the mast line, one reaching -sternward and
-            // a slightly lower, darker one reaching +sternward.
+            // The two triangles sit just either side of the mast line, one reaching -ahead and
+            // a slightly lower, darker one reaching +ahead.
             canvas.FillPolygon([
-                new Vec(u + sternward * 0.001, masthead),
-                new Vec(u + sternward * 0.001, sheer - length * 0.06),
-                new Vec(u - sternward * half * 0.75, sheer - length * 0.06)], sail);
+                new Vec(u + ahead * 0.001, masthead),
+                new Vec(u + ahead * 0.001, sheer - length * 0.06),
+                new Vec(u - ahead * half * 0.75, sheer - length * 0.06)], sail);
             canvas.FillPolygon([
-                new Vec(u + sternward * 0.002, masthead + length * 0.05),
-                new Vec(u + sternward * half * 0.95, sheer - length * 0.06),
-                new Vec(u + sternward * 0.002, sheer - length * 0.06)], sail.Darken(0.08));
+                new Vec(u + ahead * 0.002, masthead + length * 0.05),
+                new Vec(u + ahead * half * 0.95, sheer - length * 0.06),
+                new Vec(u + ahead * 0.002, sheer - length * 0.06)], sail.Darken(0.08));
         }
         else
         {
@@ -63,21 +63,21 @@ public static class Ships
             for (int mast = 0; mast < masts; mast++)
             {
                 // Three masts stand at -0.45, 0 and 0.45 half lengths, and two at -0.3 and 0.3.
-                double masthouse = u + sternward * half * (masts == 3 ? -0.45 + mast * 0.45 : -0.3 + mast * 0.6);
+                double mastU = u + ahead * half * (masts == 3 ? -0.45 + mast * 0.45 : -0.3 + mast * 0.6);
                 // Only the mast at index masts - 2 reaches masthead; each other mast is 8% of
                 // length lower, since V grows downward.
                 double topMast = masthead + (mast == masts - 2 ? 0 : length * 0.08);
-                Mast(canvas, masthouse, sheer, topMast, rigging);
-                SquareSails(canvas, scene, masthouse, sheer - length * 0.08, topMast + length * 0.04,
+                Mast(canvas, mastU, sheer, topMast, rigging);
+                SquareSails(canvas, scene, mastU, sheer - length * 0.08, topMast + length * 0.04,
                     half * 0.32, sail);
             }
             // A short line from the raised hull point outward and up.
-            canvas.DrawLine(new Vec(u + sternward * half * 1.1, sheer - length * 0.04),
-                new Vec(u + sternward * half * 1.45, sheer - length * 0.16), 0.0012, rigging);
+            canvas.DrawLine(new Vec(u + ahead * half * 1.1, sheer - length * 0.04),
+                new Vec(u + ahead * half * 1.45, sheer - length * 0.16), 0.0012, rigging);
         }
         if (scene.LightsOn)
         {
-            var lantern = new Vec(u - sternward * half * 0.85, deckU - length * 0.05);
+            var lantern = new Vec(u - ahead * half * 0.85, deckV - length * 0.05);
             canvas.FillCircle(lantern, 0.0016, Swatches.Ships.LanternFlame);
             canvas.AddGlow(lantern, 0.01, Swatches.Flame, scene.IsNight ? 0.5 : 0.25);
         }

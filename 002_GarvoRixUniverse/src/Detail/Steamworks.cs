@@ -79,10 +79,10 @@ public static class Steamworks
         var cloth = Swatches.Steamworks.AirshipCloth.Lerp(Rgb.FromHsv(random.Range(0, 0.12), 0.5, 0.6), random.Range(0, 0.5)).Lerp(scene.Palette.Haze, far);
         // Sits 85% of the way out on the side opposite dir. The two fin triangles below are
         // mirrored above and below the centre line and pushed further out from there.
-        double nose = center.U - dir * half * 0.85;
-        canvas.FillPolygon(new Vec[] { new(nose, center.V - rise * 0.3), new(nose - dir * half * 0.25, center.V - rise * 1.3), new(nose - dir * half * 0.3, center.V - rise * 0.2) }, scene.Shade(cloth.Lerp(Swatches.Copper, 0.4), -0.1), 1);
+        double tailU = center.U - dir * half * 0.85;
+        canvas.FillPolygon(new Vec[] { new(tailU, center.V - rise * 0.3), new(tailU - dir * half * 0.25, center.V - rise * 1.3), new(tailU - dir * half * 0.3, center.V - rise * 0.2) }, scene.Shade(cloth.Lerp(Swatches.Copper, 0.4), -0.1), 1);
         // The lower fin is shaded 0.2 darker than the upper one.
-        canvas.FillPolygon(new Vec[] { new(nose, center.V + rise * 0.3), new(nose - dir * half * 0.25, center.V + rise * 1.3), new(nose - dir * half * 0.3, center.V + rise * 0.2) }, scene.Shade(cloth.Lerp(Swatches.Copper, 0.4), -0.3), 1);
+        canvas.FillPolygon(new Vec[] { new(tailU, center.V + rise * 0.3), new(tailU - dir * half * 0.25, center.V + rise * 1.3), new(tailU - dir * half * 0.3, center.V + rise * 0.2) }, scene.Shade(cloth.Lerp(Swatches.Copper, 0.4), -0.3), 1);
         // The hull reads as cloth: banded along the length with a hard seam along the middle and a lit top.
         canvas.FillRect(center.U - half, center.V - rise, center.U + half, center.V + rise, (pu, pv) =>
         {
@@ -160,8 +160,8 @@ public static class Steamworks
         canvas.DrawLine(new Vec(u - dir * length * 0.17, deckV - wheel), new Vec(u + dir * length * 0.4, deckV - wheel), 0.0025, scene.Shade(Swatches.Steamworks.ConnectingRod, 0.2));
 
         // Boiler.
-        double bl = front - dir * length * 0.05, bb = u - dir * length * 0.15;
-        canvas.FillRect(Math.Min(bl, bb), boilerTop, Math.Max(bl, bb), boilerBottom, (pu, pv) =>
+        double boilerFront = front - dir * length * 0.05, boilerBack = u - dir * length * 0.15;
+        canvas.FillRect(Math.Min(boilerFront, boilerBack), boilerTop, Math.Max(boilerFront, boilerBack), boilerBottom, (pu, pv) =>
         {
             // t is 0 at the boiler top and 1 at its bottom, so the paint shading falls from +0.5
             // to -0.4 down the barrel.
@@ -171,11 +171,11 @@ public static class Steamworks
             bool band = Math.Abs(Math.Sin((pu - u) * aspect * 70)) < 0.08;
             return band ? scene.Shade(Swatches.Brass, 0.3) : scene.Shade(paint, 0.5 - t * 0.9);
         });
-        // Fills the short front section between bl and front in iron, 0.002 taller than the
-        // boiler.
-        canvas.FillRect(Math.Min(front, bl), boilerTop - 0.002, Math.Max(front, bl), boilerBottom, scene.Shade(Swatches.Iron, 0.1));
+        // Fills the short front section between boilerFront and front in iron, 0.002 taller than
+        // the boiler.
+        canvas.FillRect(Math.Min(front, boilerFront), boilerTop - 0.002, Math.Max(front, boilerFront), boilerBottom, scene.Shade(Swatches.Iron, 0.1));
         double topTrim = boilerTop + 0.003;
-        canvas.DrawLine(new Vec(bb + dir * 0.004, topTrim), new Vec(bl - dir * 0.004, topTrim), 0.0013, scene.Shade(paint.Lighten(0.4), 0.35));
+        canvas.DrawLine(new Vec(boilerBack + dir * 0.004, topTrim), new Vec(boilerFront - dir * 0.004, topTrim), 0.0013, scene.Shade(paint.Lighten(0.4), 0.35));
         // A small square brass plate on the boiler side, 45% of the way down, just behind centre.
         canvas.FillRect(u - dir * length * 0.03 - 0.006, boilerTop + (boilerBottom - boilerTop) * 0.45, u - dir * length * 0.03 + 0.006, boilerTop + (boilerBottom - boilerTop) * 0.45 + 0.006, scene.Shade(Swatches.Brass, 0.35));
 
@@ -191,23 +191,23 @@ public static class Steamworks
         canvas.FillCircle(new Vec(u + dir * length * 0.26, boilerTop), size * 0.09, scene.Shade(Swatches.Brass, 0.2));
 
         double trim = boilerTop + (boilerBottom - boilerTop) * 0.3;
-        canvas.DrawLine(new Vec(bb + dir * length * 0.02, trim), new Vec(bl - dir * length * 0.06, trim), 0.0016, scene.Shade(Swatches.Brass, 0.45));
+        canvas.DrawLine(new Vec(boilerBack + dir * length * 0.02, trim), new Vec(boilerFront - dir * length * 0.06, trim), 0.0016, scene.Shade(Swatches.Brass, 0.45));
         canvas.DrawLine(new Vec(back + dir * length * 0.06, boilerBottom), new Vec(front - dir * length * 0.06, boilerBottom), 0.0016, scene.Shade(Swatches.Brass, 0.25));
 
         // Cab behind the boiler; its windows glow when the lamps are lit.
-        double cabL = bb, cabR = back, cabB = boilerTop - size * 0.3;
-        canvas.FillRect(Math.Min(cabL, cabR), cabB, Math.Max(cabL, cabR), boilerBottom, scene.Shade(paint, 0.2));
+        double cabL = boilerBack, cabR = back, cabTop = boilerTop - size * 0.3;
+        canvas.FillRect(Math.Min(cabL, cabR), cabTop, Math.Max(cabL, cabR), boilerBottom, scene.Shade(paint, 0.2));
         // The roof overhangs by 0.003 on both ends, plus 0.002 more on the boiler side. That side
         // is the Max edge when dir is positive and the Min edge when dir is negative.
-        canvas.FillRect(Math.Min(cabL, cabR) - 0.003 - (dir < 0 ? 0.002 : 0), cabB - 0.005, Math.Max(cabL, cabR) + 0.003 + (dir > 0 ? 0.002 : 0), cabB, scene.Shade(Swatches.Iron, 0.1));
-        double cabWindowBottom = cabB + (boilerBottom - cabB) * 0.8;
+        canvas.FillRect(Math.Min(cabL, cabR) - 0.003 - (dir < 0 ? 0.002 : 0), cabTop - 0.005, Math.Max(cabL, cabR) + 0.003 + (dir > 0 ? 0.002 : 0), cabTop, scene.Shade(Swatches.Iron, 0.1));
+        double cabWindowBottom = cabTop + (boilerBottom - cabTop) * 0.8;
         canvas.DrawLine(new Vec(cabR + dir * 0.003, cabWindowBottom), new Vec(cabL - dir * 0.003, cabWindowBottom), 0.001, scene.Shade(Swatches.Brass, 0.3));
         double cabCenter = (cabL + cabR) / 2;
-        canvas.FillRect(cabCenter - 0.0068, cabB + 0.005, cabCenter + 0.0068, cabB + 0.027, scene.Shade(Swatches.Brass, 0.3));
-        canvas.FillRect(cabCenter - 0.0055, cabB + 0.006, cabCenter + 0.0055, cabB + 0.026, scene.LightsOn ? Swatches.GasLight : Swatches.SlateGlass);
+        canvas.FillRect(cabCenter - 0.0068, cabTop + 0.005, cabCenter + 0.0068, cabTop + 0.027, scene.Shade(Swatches.Brass, 0.3));
+        canvas.FillRect(cabCenter - 0.0055, cabTop + 0.006, cabCenter + 0.0055, cabTop + 0.026, scene.LightsOn ? Swatches.GasLight : Swatches.SlateGlass);
         // A second, smaller pane sits 30% of the cab width from its centre toward the front.
         double cabCenterPane = cabCenter + dir * (Math.Abs(cabR - cabL) * 0.3);
-        canvas.FillRect(cabCenterPane - 0.0038, cabB + 0.008, cabCenterPane + 0.0038, cabB + 0.024, scene.LightsOn ? Swatches.GasLight : Swatches.SlateGlass);
+        canvas.FillRect(cabCenterPane - 0.0038, cabTop + 0.008, cabCenterPane + 0.0038, cabTop + 0.024, scene.LightsOn ? Swatches.GasLight : Swatches.SlateGlass);
 
         // Buffer beam and cowcatcher in front.
         canvas.FillRect(Math.Min(front, front + dir * 0.006), boilerBottom, Math.Max(front, front + dir * 0.006), deckV - wheel * 0.6, Swatches.Steamworks.BufferBeam);
@@ -255,14 +255,14 @@ public static class Steamworks
             canvas.DrawLine(new Vec(u + side * length, top + size * 0.05), new Vec(u + side * length, bottom - size * 0.05), 0.0009, scene.Shade(livery, -0.5));
 
         // Four framed windows; the panes glow with gas light when the lamps are on.
-        var night = scene.LightsOn ? Swatches.GasLight : Swatches.Steamworks.UnlitCarriageWindow;
+        var pane = scene.LightsOn ? Swatches.GasLight : Swatches.Steamworks.UnlitCarriageWindow;
         for (int window = 0; window < 4; window++)
         {
             // Window centres fall at -0.375, -0.125, 0.125 and 0.375 of length. Frames are
             // 0.2·length wide on a 0.25·length pitch, leaving 0.05·length of livery between them.
             double wu = u - length / 2 + (window + 0.5) * length / 4;
             canvas.FillRect(wu - length * 0.1, top + size * 0.09, wu + length * 0.1, top + size * 0.41, scene.Shade(livery, -0.45));
-            canvas.FillRect(wu - length * 0.08, top + size * 0.12, wu + length * 0.08, top + size * 0.38, night);
+            canvas.FillRect(wu - length * 0.08, top + size * 0.12, wu + length * 0.08, top + size * 0.38, pane);
             // Glazing bar across the pane.
             canvas.FillRect(wu - length * 0.08, top + size * 0.24, wu + length * 0.08, top + size * 0.255, scene.Shade(livery, -0.3));
         }
@@ -325,9 +325,9 @@ public static class Steamworks
 
         // Both hand angles are random draws from scene.Random; the hand drawn with the first is
         // 0.5 radius long and the one with the second 0.78.
-        double minute = scene.Random.Range(0, Math.Tau), hour2 = scene.Random.Range(0, Math.Tau);
-        canvas.DrawLine(face, new Vec(face.U + Math.Sin(minute) * faceR * 0.5 / aspect, face.V - Math.Cos(minute) * faceR * 0.5), 0.004, Swatches.Steamworks.ClockHand);
-        canvas.DrawLine(face, new Vec(face.U + Math.Sin(hour2) * faceR * 0.78 / aspect, face.V - Math.Cos(hour2) * faceR * 0.78), 0.0025, Swatches.Steamworks.ClockHand);
+        double shortHand = scene.Random.Range(0, Math.Tau), longHand = scene.Random.Range(0, Math.Tau);
+        canvas.DrawLine(face, new Vec(face.U + Math.Sin(shortHand) * faceR * 0.5 / aspect, face.V - Math.Cos(shortHand) * faceR * 0.5), 0.004, Swatches.Steamworks.ClockHand);
+        canvas.DrawLine(face, new Vec(face.U + Math.Sin(longHand) * faceR * 0.78 / aspect, face.V - Math.Cos(longHand) * faceR * 0.78), 0.0025, Swatches.Steamworks.ClockHand);
         canvas.FillCircle(face, 0.004, scene.Shade(Swatches.Brass, 0.3));
         if (scene.LightsOn)
             canvas.AddGlow(face, faceR * 2, Swatches.GasLight, 0.3);
@@ -342,11 +342,11 @@ public static class Steamworks
             canvas.FillRect(cu - half * 0.15, beltop + 0.012, cu + half * 0.15, top - 0.004, Swatches.Steamworks.BelfryOpening);
         }
         // Tiled spire cap with a finial.
-        double domeH = height * 0.35;
+        double spireHeight = height * 0.35;
         // The spire is split into two flat halves, +0.35 on the side facing away from LightSide's
         // sign and −0.35 on the other, plus a tile texture.
-        canvas.FillPolygon(Shapes.Triangle(u, beltop, half * 2.1, domeH), (pu, pv) => scene.Shade(Swatches.Verdigris.Lerp(Swatches.Copper, 0.25), ((pu - u) * -scene.LightSide > 0 ? 0.35 : -0.35) + Texture.Tiles(pu, pv, aspect, 0.008) * 0.4));
-        canvas.DrawLine(new Vec(u, beltop - domeH), new Vec(u, beltop - domeH - 0.03), 0.002, scene.Shade(Swatches.Brass, 0.3));
+        canvas.FillPolygon(Shapes.Triangle(u, beltop, half * 2.1, spireHeight), (pu, pv) => scene.Shade(Swatches.Verdigris.Lerp(Swatches.Copper, 0.25), ((pu - u) * -scene.LightSide > 0 ? 0.35 : -0.35) + Texture.Tiles(pu, pv, aspect, 0.008) * 0.4));
+        canvas.DrawLine(new Vec(u, beltop - spireHeight), new Vec(u, beltop - spireHeight - 0.03), 0.002, scene.Shade(Swatches.Brass, 0.3));
     }
 
     /// <summary>Tapered lattice mooring tower ending in a warm lamp — the skyline's only evidence of an airship harbour.</summary>
@@ -389,8 +389,8 @@ public static class Steamworks
         double aspect = canvas.Aspect;
         var brick = scene.Palette.Stone.Lerp(Swatches.Steamworks.FactoryBrick, 0.5).Lerp(scene.Palette.Haze, far);
         // The wall height is fixed at 0.05 whatever the width, so wider factories only get longer.
-        double factoryHeight = 0.05, right = u + width / 2, wallBottom = baseV, factoryBottom = wallBottom - factoryHeight;
-        canvas.FillRect(u - width / 2, factoryBottom, right, wallBottom, (pu, pv) => scene.Shade(brick, Texture.Bricks(pu, pv, aspect, 0.006) * 0.4));
+        double factoryHeight = 0.05, right = u + width / 2, wallBottom = baseV, wallTop = wallBottom - factoryHeight;
+        canvas.FillRect(u - width / 2, wallTop, right, wallBottom, (pu, pv) => scene.Shade(brick, Texture.Bricks(pu, pv, aspect, 0.006) * 0.4));
 
         // Roughly one bay per 0.025 of width, with at least three. For example, width 0.1 gives 4
         // bays, while width 0.05 would give 2 and is raised to 3.
@@ -399,7 +399,7 @@ public static class Steamworks
         {
             double left = u - width / 2 + bay * width / bays, pitchRight = left + width / bays;
             // One sawtooth per bay: a roof sheet sloping up to a vertical face.
-            canvas.FillPolygon(new Vec[] { new(left, factoryBottom), new(pitchRight, factoryBottom), new(pitchRight, factoryBottom - 0.02) }, scene.Shade(Swatches.Steamworks.FactoryRoof.Lerp(scene.Palette.Haze, far), 0.1));
+            canvas.FillPolygon(new Vec[] { new(left, wallTop), new(pitchRight, wallTop), new(pitchRight, wallTop - 0.02) }, scene.Shade(Swatches.Steamworks.FactoryRoof.Lerp(scene.Palette.Haze, far), 0.1));
         }
     }
 
@@ -409,7 +409,7 @@ public static class Steamworks
         // The separate source is derived from the recipe seed, so the same recipe gives the same
         // drift however many values the other parts took from scene.Random. The wind values are
         // drawn even when the source list is empty.
-        var drift = new SeededRandomSource(scene.Recipe.Seed ^ 0x5307E);
+        var drift = new SeededRandomSource(scene.Recipe.Seed ^ Salts.ChimneySmoke);
         // Wind strength is 0.4–1, with a 50% chance of either direction.
         double wind = drift.Range(0.4, 1) * (drift.Chance(0.5) ? 1 : -1);
         var colour = scene.IsNight ? Swatches.Steamworks.NightSmoke : Swatches.Steamworks.Smoke;

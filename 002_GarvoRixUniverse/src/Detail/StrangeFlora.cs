@@ -114,8 +114,8 @@ public static class StrangeFlora
             spine[index] = new Vec(u + off / aspect, baseV - t * height * 0.66);
         }
 
-        int branchCount = 3 + random.Next(3);
-        for (int p = 0; p < branchCount; p++)
+        int rootCount = 3 + random.Next(3);
+        for (int p = 0; p < rootCount; p++)
         {
             // Roots alternate sides by parity.
             double direction = p % 2 == 0 ? -1 : 1;
@@ -149,7 +149,7 @@ public static class StrangeFlora
         // Shading brightens by up to 0.1 toward the top of the trunk.
         Shapes.Tube(canvas, scene, spine, barkThickness, (t, light) => scene.Shade(bark, light + t * 0.1));
 
-        double lens = scene.LightsOn ? 0.95 : 0.6;
+        double veinAlpha = scene.LightsOn ? 0.95 : 0.6;
         for (int lane = 0; lane < 3; lane++)
         {
             double offset = random.Range(-0.5, 0.5);
@@ -157,7 +157,7 @@ public static class StrangeFlora
             // Each lane starts at a random index of at most 7 and stops at segment 33→34, leaving
             // the top of the spine without veins.
             for (int index = (int)(random.Range(0, 0.2) * 36); index < 34; index++)
-                canvas.DrawLine(at(index), at(index + 1), Math.Max(0.0012, height * 0.004), glow, lens);
+                canvas.DrawLine(at(index), at(index + 1), Math.Max(0.0012, height * 0.004), glow, veinAlpha);
             if (scene.LightsOn) canvas.AddGlow(at(18), height * 0.05, glow, 0.25);
 
             // The lateral offset is clamped to ±0.8 of the half thickness, so veins stay on the
@@ -277,32 +277,32 @@ public static class StrangeFlora
     {
         double aspect = canvas.Aspect;
         double tipU = root.U + wind * length / aspect;
-        double tipHalf = half(0.22);
+        double maxHalf = half(0.22);
         int offset = scene.Random.Next(1000);
-        canvas.FillRect(Math.Min(root.U, tipU), root.V - tipHalf * 1.6, Math.Max(root.U, tipU), axis(1).V + tipHalf * 1.3,
+        canvas.FillRect(Math.Min(root.U, tipU), root.V - maxHalf * 1.6, Math.Max(root.U, tipU), axis(1).V + maxHalf * 1.3,
             (pu, pv) =>
             {
                 // Inverts axis: pu = root.U + wind·s·length/aspect. Multiplying by wind (±1) is
                 // the same as dividing by it.
                 double s = (pu - root.U) * aspect * wind / length;
                 if (s < 0 || s > 1) return null;
-                // along is the vertical distance from the axis in half-widths. The Max guard
+                // across is the vertical distance from the axis in half-widths. The Max guard
                 // avoids dividing by the zero width at s = 0.
-                double halfAt = half(s), along = (pv - axis(s).V) / Math.Max(halfAt, 1e-6);
+                double halfAt = half(s), across = (pv - axis(s).V) / Math.Max(halfAt, 1e-6);
                 // Noise makes the edge ragged: coverage is 1 when Fbm is 0.35 and 0.8 when Fbm is
                 // 0.75.
                 double coverage = 1 - (scene.Noise.Fbm(pu * aspect * 40 + offset, pv * 70, 3) - 0.35) * 0.5;
-                if (Math.Abs(along) > coverage) return null;
+                if (Math.Abs(across) > coverage) return null;
                 double grain = scene.Noise.Fbm(pu * aspect * 55 + offset, pv * 190, 2) - 0.5;
                 double age = scene.Noise.Fbm(pu * aspect * 16 + offset + 50, pv * 38, 3) < 0.4 ? -0.28 : 0;
-                double eaves = Math.Max(0, along - 0.55) * 0.9;
-                // The upper side (negative along) is brighter, and points beyond 0.55 half-widths
+                double eaves = Math.Max(0, across - 0.55) * 0.9;
+                // The upper side (negative across) is brighter, and points beyond 0.55 half-widths
                 // below the axis darken. LightSide·wind brightens one end of the crown.
-                double light = -along * 0.45 + grain * 0.6 + age - eaves + scene.LightSide * wind * (s - 0.4) * 0.25;
+                double light = -across * 0.45 + grain * 0.6 + age - eaves + scene.LightSide * wind * (s - 0.4) * 0.25;
                 // Only bright points get a glow tint, capped at 0.15. For example, light 0.55
                 // gives a tint of 0.09.
                 Rgb color = light > 0.25 ? crown.Lerp(glow, Math.Min(0.15, (light - 0.25) * 0.3)) : crown;
-                return (Rgb?)scene.Shade(color, light);
+                return scene.Shade(color, light);
             });
     }
 }

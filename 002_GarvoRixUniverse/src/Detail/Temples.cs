@@ -77,10 +77,10 @@ public static class Temples
         // Half-width of the plinth (0.42 of the height), used as the span for Round's shading
         // across the whole front.
         double halfAt = 0.42 * height / aspect;
-        // bsx maps x (0 is the centre u) to canvas u; bsz maps a height fraction to canvas v,
-        // decreasing upward, so bsz(h1) is the top edge whenever h1 > h0.
-        double bsx(double x) => u + x * height / aspect;
-        double bsz(double h) => baseV - h * height;
+        // X maps x (0 is the centre u) to canvas u; Y maps a height fraction to canvas v,
+        // decreasing upward, so Y(h1) is the top edge whenever h1 > h0.
+        double X(double x) => u + x * height / aspect;
+        double Y(double h) => baseV - h * height;
         // Front-face stone: the base tone plus Round's shading over the full plinth width, plus a
         // brick pattern whose courses are 4.5% of the height.
         Rgb StoneAt(double pu, double pv, double tone, double mossBias) =>
@@ -90,26 +90,26 @@ public static class Temples
         // the front rectangle last so it covers the inner edges of both.
         void Box(double x0, double x1, double h0, double h1, double tone, double mossBias)
         {
-            double eu = side > 0 ? bsx(x1) : bsx(x0);
+            double eu = side > 0 ? X(x1) : X(x0);
             canvas.FillPolygon(
             [
-                new Vec(eu, bsz(h1)), new Vec(eu + backU, bsz(h1) - backV),
-                new Vec(eu + backU, bsz(h0) - backV), new Vec(eu, bsz(h0)),
+                new Vec(eu, Y(h1)), new Vec(eu + backU, Y(h1) - backV),
+                new Vec(eu + backU, Y(h0) - backV), new Vec(eu, Y(h0)),
             ], (pu, pv) => MossyStone(scene, pu, pv, aspect, stone, moss, -0.55, mossBias));
             canvas.FillPolygon(
             [
-                new Vec(bsx(x0), bsz(h1)), new Vec(bsx(x1), bsz(h1)),
-                new Vec(bsx(x1) + backU, bsz(h1) - backV), new Vec(bsx(x0) + backU, bsz(h1) - backV),
+                new Vec(X(x0), Y(h1)), new Vec(X(x1), Y(h1)),
+                new Vec(X(x1) + backU, Y(h1) - backV), new Vec(X(x0) + backU, Y(h1) - backV),
             ], (pu, pv) => MossyStone(scene, pu, pv, aspect, stone, moss, 0.35, mossBias - 0.05));
-            canvas.FillRect(bsx(x0), bsz(h1), bsx(x1), bsz(h0), (pu, pv) => StoneAt(pu, pv, tone, mossBias));
+            canvas.FillRect(X(x0), Y(h1), X(x1), Y(h0), (pu, pv) => StoneAt(pu, pv, tone, mossBias));
         }
         // Ledge is a flat band with no depth faces, followed by a shadow strip 0.008 of the height
         // tall painted just below it on screen.
         void Ledge(double x0, double x1, double h0, double h1)
         {
-            canvas.FillRect(bsx(x0), bsz(h1), bsx(x1), bsz(h0),
+            canvas.FillRect(X(x0), Y(h1), X(x1), Y(h0),
                 (pu, pv) => MossyStone(scene, pu, pv, aspect, stone, moss, 0.25 + scene.Round(pu, u, halfAt) * 0.2, 0.05));
-            canvas.FillRect(bsx(x0), bsz(h0), bsx(x1), bsz(h0) + height * 0.008, scene.Shade(stone, -0.7), 0.6);   // shadow under the ledge
+            canvas.FillRect(X(x0), Y(h0), X(x1), Y(h0) + height * 0.008, scene.Shade(stone, -0.7), 0.6);   // shadow under the ledge
         }
 
         // Blocks are painted bottom-up, so each higher block's front covers part of the top face
@@ -125,11 +125,11 @@ public static class Temples
             // Each step is 0.004 narrower per side: half-width 0.10 at the bottom, 0.08 on the
             // sixth.
             double far = k * 0.004;
-            canvas.FillRect(bsx(-0.1 + far), bsz(h1), bsx(0.1 - far), bsz(h0),
+            canvas.FillRect(X(-0.1 + far), Y(h1), X(0.1 - far), Y(h0),
                 (pu, pv) => MossyStone(scene, pu, pv, aspect, stone, MossOf(leaves),
                     0.1, 0), 1);
             // A light strip along the top 0.006 of each step's face forms the nosing highlight.
-            canvas.FillRect(bsx(-0.1 + far), bsz(h1), bsx(0.1 - far), bsz(h1) + height * 0.006,
+            canvas.FillRect(X(-0.1 + far), Y(h1), X(0.1 - far), Y(h1) + height * 0.006,
                 scene.Shade(stone, 0.5), 1);
         }
 
@@ -141,8 +141,8 @@ public static class Temples
             double x0 = cheek < 0 ? -0.13 : 0.10, x1 = x0 + 0.03;
             canvas.FillPolygon(
             [
-                new Vec(bsx(x0), bsz(-0.04)), new Vec(bsx(x1), bsz(-0.04)),
-                new Vec(bsx(x1), bsz(0.11)), new Vec(bsx(x0), bsz(0.11)),
+                new Vec(X(x0), Y(-0.04)), new Vec(X(x1), Y(-0.04)),
+                new Vec(X(x1), Y(0.11)), new Vec(X(x0), Y(0.11)),
             ], (pu, pv) => MossyStone(scene, pu, pv, aspect, stone, MossOf(leaves), cheek == side ? -0.35 : 0.15, 0.2));
         }
 
@@ -153,30 +153,30 @@ public static class Temples
             // Shafts stop at 0.53, and the capital spans 0.52..0.55 at 1.4 times the shaft
             // half-width, overlapping the shaft top.
             double half = 0.022 * height / aspect;
-            canvas.FillRect(bsx(x) - half, bsz(0.53), bsx(x) + half, bsz(0.10),
+            canvas.FillRect(X(x) - half, Y(0.53), X(x) + half, Y(0.10),
                 (pu, pv) => MossyStone(scene, pu, pv, aspect, stone, MossOf(leaves),
-                    scene.Round(pu, bsx(x), half) * 0.6, 0.05));
-            canvas.FillRect(bsx(x) - half * 1.4, bsz(0.55), bsx(x) + half * 1.4, bsz(0.52), scene.Shade(stone, 0.4));
+                    scene.Round(pu, X(x), half) * 0.6, 0.05));
+            canvas.FillRect(X(x) - half * 1.4, Y(0.55), X(x) + half * 1.4, Y(0.52), scene.Shade(stone, 0.4));
         }
 
         // central doorway (dark — or lit from inside at night)
-        canvas.FillRect(bsx(-0.085), bsz(0.44), bsx(0.085), bsz(0.10), scene.Shade(stone, 0.2));
+        canvas.FillRect(X(-0.085), Y(0.44), X(0.085), Y(0.10), scene.Shade(stone, 0.2));
         // At night the colour mixes the palette accent with the doorway-fire swatch; by day it is
         // near-black stone. The same colour feeds the window and the glow.
         Rgb doorway = scene.LightsOn ? scene.Palette.Accent.Lerp(Swatches.Temples.DoorwayFire, 0.6) : scene.Shade(stone, -0.92);
         // The opening is 0.02 narrower per side and 0.02 lower than the frame behind it, leaving a
         // light surround; when lit it darkens linearly from 0 at the top to 0.35 at the floor,
         // e.g. 0.175 halfway down.
-        canvas.FillRect(bsx(-0.065), bsz(0.42), bsx(0.065), bsz(0.10),
+        canvas.FillRect(X(-0.065), Y(0.42), X(0.065), Y(0.10),
             (pu, pv) => scene.LightsOn
-                ? doorway.Darken(Math.Clamp((pv - bsz(0.42)) / (bsz(0.1) - bsz(0.42)), 0, 1) * 0.35) : doorway);
+                ? doorway.Darken(Math.Clamp((pv - Y(0.42)) / (Y(0.1) - Y(0.42)), 0, 1) * 0.35) : doorway);
         // The sine argument is pu scaled by aspect/height, so the groove count stays the same
         // whatever the temple's size.
-        canvas.FillRect(bsx(-0.10), bsz(0.47), bsx(0.10), bsz(0.42),
+        canvas.FillRect(X(-0.10), Y(0.47), X(0.10), Y(0.42),
             (pu, pv) => scene.Shade(stone, 0.3 + Math.Sin(pu * aspect / height * 260) * 0.15));   // lintel
         if (scene.LightsOn)
         {
-            canvas.AddGlow(new Vec(u, bsz(0.25)), height * 0.25, doorway, 0.45);
+            canvas.AddGlow(new Vec(u, Y(0.25)), height * 0.25, doorway, 0.45);
         }
 
         // Wider than the hall (±0.38 against ±0.33), so it overhangs; its shadow strip falls
@@ -185,16 +185,16 @@ public static class Temples
 
         // upper story with a barred window, then the stepped crown
         Box(-0.25, 0.25, 0.59, 0.76, 0, 0.1);
-        canvas.FillRect(bsx(-0.08), bsz(0.73), bsx(0.08), bsz(0.62), scene.LightsOn ? doorway.Darken(0.3) : scene.Shade(stone, -0.85));
+        canvas.FillRect(X(-0.08), Y(0.73), X(0.08), Y(0.62), scene.LightsOn ? doorway.Darken(0.3) : scene.Shade(stone, -0.85));
         // Six bars at x -0.075..0.075, 0.03 apart, fill only the lower part of the window
         // (0.62..0.66) beneath a crossbar at 0.655..0.665.
         for (int k = 0; k <= 5; k++)
         {
             double x = -0.075 + k * 0.03;
-            canvas.FillRect(bsx(x) - 0.006 * height / aspect, bsz(0.66), bsx(x) + 0.006 * height / aspect, bsz(0.62),
+            canvas.FillRect(X(x) - 0.006 * height / aspect, Y(0.66), X(x) + 0.006 * height / aspect, Y(0.62),
                 scene.Shade(stone, 0.25));
         }
-        canvas.FillRect(bsx(-0.09), bsz(0.665), bsx(0.09), bsz(0.655), scene.Shade(stone, 0.45));
+        canvas.FillRect(X(-0.09), Y(0.665), X(0.09), Y(0.655), scene.Shade(stone, 0.45));
         Ledge(-0.29, 0.29, 0.76, 0.79);
         // c is the half-width and d the base height of the current crown tier.
         double c = 0.21, d = 0.79;
@@ -209,7 +209,7 @@ public static class Temples
         }
 
         // bud finial on the crown
-        var bud = new Vec(u, bsz(d + 0.045));
+        var bud = new Vec(u, Y(d + 0.045));
         // The bud's shading is Round across its width plus a vertical term running from +0.27 at
         // the top of the circle to -0.27 at the bottom.
         canvas.FillCircle(bud, height * 0.045,
@@ -218,10 +218,10 @@ public static class Temples
         canvas.FillPolygon(Shapes.Triangle(u, bud.V - height * 0.03, height * 0.03 / aspect, height * 0.06),
             scene.Shade(stone, 0.1));
         // The returned top is 0.12 above the last crown base, 1.135 of the height above baseV.
-        double wallV = bsz(d + 0.12);
+        double topV = Y(d + 0.12);
         // Winter or non-positive overgrowth returns here, without drawing plants or making any
         // scene.Random calls in this method.
-        if (overgrowth <= 0 || scene.IsWinter) return wallV;
+        if (overgrowth <= 0 || scene.IsWinter) return topV;
 
         // overgrowth: ivy climbing from the base, vines hanging from the entablature, foliage on the ledges and roof
         {
@@ -231,7 +231,7 @@ public static class Temples
             for (int k = 0; k < ivyClusters; k++)
             {
                 double x = scene.Random.Chance(0.5) ? scene.Random.Range(-0.4, -0.12) : scene.Random.Range(0.12, 0.4);
-                GroundPlants.DenseIvy(canvas, scene, bsx(x), bsz(0.02), height * scene.Random.Range(0.2, 0.5));
+                GroundPlants.DenseIvy(canvas, scene, X(x), Y(0.02), height * scene.Random.Range(0.2, 0.5));
             }
             int hangers = (int)Math.Round(7 * overgrowth);
             for (int k = 0; k < hangers; k++)
@@ -239,7 +239,7 @@ public static class Temples
                 // Vines start just below the entablature, at -0.38..-0.10 or 0.10..0.38, outside
                 // the doorway frame at ±0.085.
                 double x = scene.Random.Chance(0.5) ? -0.38 + scene.Random.Range(0, 0.28) : 0.10 + scene.Random.Range(0, 0.28);
-                JunglePlants.HangingVine(canvas, scene, bsx(x), bsz(0.56), height * scene.Random.Range(0.10, 0.38), leaves);
+                JunglePlants.HangingVine(canvas, scene, X(x), Y(0.56), height * scene.Random.Range(0.10, 0.38), leaves);
             }
             int canopy = (int)Math.Round(7 * overgrowth);
             for (int k = 0; k < canopy; k++)
@@ -259,18 +259,18 @@ public static class Temples
                     : scene.Random.Range(-xmax, xmax);
                 // The centre sits 0.02 of the height below the ledge line on screen, so the mass
                 // overlaps the stone it grows from.
-                JunglePlants.CanopyMass(canvas, scene, new Vec(bsx(x), bsz(layer) + height * 0.02),
+                JunglePlants.CanopyMass(canvas, scene, new Vec(X(x), Y(layer) + height * 0.02),
                     height * scene.Random.Range(0.05, 0.09) / aspect, height * scene.Random.Range(0.045, 0.07), leaves);
             }
             // A large roof mass appears with chance 0.75 at the default overgrowth and 0.9 at 1;
             // it sits among the crown tiers between 0.86 and d - 0.03 (0.985).
             if (scene.Random.Chance(0.4 + overgrowth * 0.5))
             {
-                JunglePlants.CanopyMass(canvas, scene, new Vec(bsx(scene.Random.Range(-0.08, 0.08)), bsz(scene.Random.Range(0.86, d - 0.03))),
+                JunglePlants.CanopyMass(canvas, scene, new Vec(X(scene.Random.Range(-0.08, 0.08)), Y(scene.Random.Range(0.86, d - 0.03))),
                     height * scene.Random.Range(0.14, 0.22) / aspect, height * scene.Random.Range(0.06, 0.1), leaves);
             }
         }
-        return wallV;
+        return topV;
     }
 
     #endregion
@@ -293,15 +293,15 @@ public static class Temples
         Rgb moss = MossOf(leaves);
         // Half-width falls linearly from 0.13 at the base to 0.09 at the summit height 0.70.
         double StairHalf(double fh) => 0.13 - fh / 0.70 * 0.04;            // stair half-width, narrowing toward the summit
-        double btx(double x) => u + x * height / aspect;
-        double bty(double h) => baseV - h * height;
+        double X(double x) => u + x * height / aspect;
+        double Y(double h) => baseV - h * height;
         // The tiers always fill heights 0..0.7 whatever their count; the shrine sits on top of
         // them.
         double tierHeight = 0.7 / tiers;
         double halfAt = 0.72 * height / aspect;
         // Moss bias goes from 0 at the summit to 0.2 at baseV and is clamped outside that band;
         // halfway up it gives 0.1.
-        double lighting(double pv) => Math.Clamp((pv - bty(0.7)) / (baseV - bty(0.7)), 0, 1) * 0.2; // more moss toward the base
+        double mossBias(double pv) => Math.Clamp((pv - Y(0.7)) / (baseV - Y(0.7)), 0, 1) * 0.2; // more moss toward the base
 
         // tiers: each one narrower and higher than the one below
         for (int k = 0; k < tiers; k++)
@@ -315,24 +315,24 @@ public static class Temples
             double d = side * 0.06 * height / aspect;
             // The depth of the side and tread faces is 35% of one tier's height.
             double dv = tierHeight * height * 0.35;                      // constant visual depth
-            double xb = btx(side * w0), xt = btx(side * w1);
+            double xb = X(side * w0), xt = X(side * w1);
             canvas.FillPolygon(
             [
-                new Vec(xt, bty(h1)), new Vec(xt + d, bty(h1) - dv), new Vec(xb + d, bty(h0) - dv), new Vec(xb, bty(h0)),
-            ], (pu, pv) => MossyStone(scene, pu, pv, aspect, stone, moss, -0.6 + Texture.Bricks(pu, pv, aspect, tierHeight * height / 3) * 0.3, lighting(pv)));
+                new Vec(xt, Y(h1)), new Vec(xt + d, Y(h1) - dv), new Vec(xb + d, Y(h0) - dv), new Vec(xb, Y(h0)),
+            ], (pu, pv) => MossyStone(scene, pu, pv, aspect, stone, moss, -0.6 + Texture.Bricks(pu, pv, aspect, tierHeight * height / 3) * 0.3, mossBias(pv)));
             // top of the tier (tread)
             canvas.FillPolygon(
             [
-                new Vec(btx(-w1), bty(h1)), new Vec(btx(w1), bty(h1)), new Vec(btx(w1) + d, bty(h1) - dv), new Vec(btx(-w1) + d, bty(h1) - dv),
-            ], (pu, pv) => MossyStone(scene, pu, pv, aspect, stone, moss, 0.3, lighting(pv) + 0.15));
+                new Vec(X(-w1), Y(h1)), new Vec(X(w1), Y(h1)), new Vec(X(w1) + d, Y(h1) - dv), new Vec(X(-w1) + d, Y(h1) - dv),
+            ], (pu, pv) => MossyStone(scene, pu, pv, aspect, stone, moss, 0.3, mossBias(pv) + 0.15));
             // sloped front face of the tier
             canvas.FillPolygon(
             [
-                new Vec(btx(-w0), bty(h0)), new Vec(btx(w0), bty(h0)), new Vec(btx(w1), bty(h1)), new Vec(btx(-w1), bty(h1)),
+                new Vec(X(-w0), Y(h0)), new Vec(X(w0), Y(h0)), new Vec(X(w1), Y(h1)), new Vec(X(-w1), Y(h1)),
             ], (pu, pv) => MossyStone(scene, pu, pv, aspect, stone, moss, -0.1 + scene.Round(pu, u, halfAt) * 0.25
-                    + Texture.Bricks(pu, pv, aspect, tierHeight * height / 3) * 0.45, lighting(pv)));
+                    + Texture.Bricks(pu, pv, aspect, tierHeight * height / 3) * 0.45, mossBias(pv)));
             // edge line along the top of the tier
-            canvas.DrawLine(new Vec(btx(-w1), bty(h1)), new Vec(btx(w1), bty(h1)), 0.0015, scene.Shade(stone, 0.55));
+            canvas.DrawLine(new Vec(X(-w1), Y(h1)), new Vec(X(w1), Y(h1)), 0.0015, scene.Shade(stone, 0.55));
         }
 
         // central stairway: three steps per tier
@@ -345,11 +345,11 @@ public static class Temples
                 double fh0 = k * 0.7 / count, fh1 = (k + 1) * 0.7 / count;
                 // Each step uses the width at its lower edge, so the stair narrows in small jumps.
                 double s0 = StairHalf(fh0);
-                canvas.FillRect(btx(-s0), bty(fh1), btx(s0), bty(fh0),
-                    (pu, pv) => MossyStone(scene, pu, pv, aspect, stone, moss, 0.05, lighting(pv) - 0.1));   // tread
+                canvas.FillRect(X(-s0), Y(fh1), X(s0), Y(fh0),
+                    (pu, pv) => MossyStone(scene, pu, pv, aspect, stone, moss, 0.05, mossBias(pv) - 0.1));   // tread
                 // The step edge covers the top 30% of each step's face as a lighter band with less
                 // moss.
-                canvas.FillRect(btx(-s0), bty(fh1), btx(s0), bty(fh1) + height * 0.7 / count * 0.3,
+                canvas.FillRect(X(-s0), Y(fh1), X(s0), Y(fh1) + height * 0.7 / count * 0.3,
                     (pu, pv) => MossyStone(scene, pu, pv, aspect, stone, moss, 0.5, -0.2));                  // step edge
             }
         }
@@ -363,49 +363,49 @@ public static class Temples
             double x2 = s * (StairHalf(0) + 0.035), x3 = s * (StairHalf(0.70) + 0.030);
             canvas.FillPolygon(
             [
-                new Vec(btx(x0), bty(0)), new Vec(btx(x2), bty(0)), new Vec(btx(x3), bty(0.7)), new Vec(btx(x1), bty(0.7)),
-            ], (pu, pv) => MossyStone(scene, pu, pv, aspect, stone, moss, s == side ? -0.3 : 0.2, lighting(pv)));
+                new Vec(X(x0), Y(0)), new Vec(X(x2), Y(0)), new Vec(X(x3), Y(0.7)), new Vec(X(x1), Y(0.7)),
+            ], (pu, pv) => MossyStone(scene, pu, pv, aspect, stone, moss, s == side ? -0.3 : 0.2, mossBias(pv)));
         }
 
         // shrine on the summit: walls, doorway, side windows, lintel, roof with a pierced crest
-        canvas.FillRect(btx(-0.17), bty(0.85), btx(0.17), bty(0.7),
+        canvas.FillRect(X(-0.17), Y(0.85), X(0.17), Y(0.7),
             (pu, pv) => MossyStone(scene, pu, pv, aspect, stone, moss, scene.Round(pu, u, 0.17 * height / aspect) * 0.5
                 + Texture.Bricks(pu, pv, aspect, height * 0.03) * 0.4, 0.05));
         // As in Sanctum, but mixed with the firelight swatch; here the doorway is a flat fill
         // without a gradient.
         Rgb doorway = scene.LightsOn ? scene.Palette.Accent.Lerp(Swatches.Firelight, 0.6) : scene.Shade(stone, -0.92);
-        canvas.FillRect(btx(-0.05), bty(0.81), btx(0.05), bty(0.7), doorway);
+        canvas.FillRect(X(-0.05), Y(0.81), X(0.05), Y(0.7), doorway);
         foreach (var s in new[] { -1.0, 1.0 })
         {
-            canvas.FillRect(btx(s * 0.12) - 0.018 * height / aspect, bty(0.79), btx(s * 0.12) + 0.018 * height / aspect, bty(0.74),
+            canvas.FillRect(X(s * 0.12) - 0.018 * height / aspect, Y(0.79), X(s * 0.12) + 0.018 * height / aspect, Y(0.74),
                 scene.LightsOn ? doorway.Darken(0.3) : scene.Shade(stone, -0.85));
         }
-        canvas.FillRect(btx(-0.195), bty(0.875), btx(0.195), bty(0.85),
+        canvas.FillRect(X(-0.195), Y(0.875), X(0.195), Y(0.85),
             (pu, pv) => MossyStone(scene, pu, pv, aspect, stone, moss, 0.35, 0.1));           // lintel
         // The roof is a trapezoid narrowing from ±0.10 to ±0.08 between 0.875 and the summit at
         // 1.0.
         canvas.FillPolygon(
         [
-            new Vec(btx(-0.1), bty(0.875)), new Vec(btx(0.1), bty(0.875)), new Vec(btx(0.08), bty(1.00)), new Vec(btx(-0.08), bty(1.00)),
+            new Vec(X(-0.1), Y(0.875)), new Vec(X(0.1), Y(0.875)), new Vec(X(0.08), Y(1.00)), new Vec(X(-0.08), Y(1.00)),
         ], (pu, pv) => MossyStone(scene, pu, pv, aspect, stone, moss, scene.Round(pu, u, 0.10 * height / aspect) * 0.5, 0));
         // Openings at x -0.05, 0 and 0.05 use dark stone tinted 40% toward the sky horizon so they
         // read as gaps.
         for (int k = -1; k <= 1; k++)                                       // openings in the roof crest
         {
             double x = k * 0.05;
-            canvas.FillRect(btx(x - 0.012), bty(0.97), btx(x + 0.012), bty(0.90),
+            canvas.FillRect(X(x - 0.012), Y(0.97), X(x + 0.012), Y(0.90),
                 scene.Shade(stone, -0.8).Lerp(scene.Palette.SkyHorizon, 0.4));
         }
         if (scene.LightsOn)
         {
             // Smaller than Sanctum's glow: radius 0.14 of the height, centred low in the shrine at
             // 0.75.
-            canvas.AddGlow(new Vec(u, bty(0.75)), height * 0.14, doorway, 0.45);
+            canvas.AddGlow(new Vec(u, Y(0.75)), height * 0.14, doorway, 0.45);
         }
 
         // The returned top is the roof top, exactly one height above baseV.
-        double wallV = bty(1.0);
-        if (scene.IsWinter) return wallV;
+        double topV = Y(1.0);
+        if (scene.IsWinter) return topV;
         // foliage on the tier treads, away from the stairway
         for (int k = 0; k < tiers * 2; k++)
         {
@@ -415,7 +415,7 @@ public static class Temples
             // never empty.
             double w0 = 0.72 - 0.52 * (tier + 1) / tiers;
             double xOff = (scene.Random.Chance(0.5) ? -1 : 1) * scene.Random.Range(StairHalf(0) + 0.06, w0);   // on the tiers, not on the stairway
-            JunglePlants.CanopyMass(canvas, scene, new Vec(btx(xOff), bty((tier + 1) * tierHeight) + height * 0.008),
+            JunglePlants.CanopyMass(canvas, scene, new Vec(X(xOff), Y((tier + 1) * tierHeight) + height * 0.008),
                 height * scene.Random.Range(0.04, 0.08) / aspect, height * scene.Random.Range(0.02, 0.035), leaves);
         }
         // ivy climbing from the base, vines hanging from the shrine's lintel
@@ -424,16 +424,16 @@ public static class Temples
             // Ivy roots at 0.20..0.65 to either side, outside the stair and balustrade, whose
             // outer edge reaches 0.165 at the base.
             double x = (scene.Random.Chance(0.5) ? -1 : 1) * scene.Random.Range(0.20, 0.65);
-            GroundPlants.DenseIvy(canvas, scene, btx(x), baseV, height * scene.Random.Range(0.15, 0.4));
+            GroundPlants.DenseIvy(canvas, scene, X(x), baseV, height * scene.Random.Range(0.15, 0.4));
         }
         for (int k = 0; k < 4; k++)
         {
             // Vines hang from the lintel's lower edge at 0.85 and are at most 0.14 of the height
             // long, so they end at or above 0.71, on the shrine wall.
-            JunglePlants.HangingVine(canvas, scene, btx(scene.Random.Range(-0.17, 0.17)), bty(0.85),
+            JunglePlants.HangingVine(canvas, scene, X(scene.Random.Range(-0.17, 0.17)), Y(0.85),
                 height * scene.Random.Range(0.05, 0.14), leaves);
         }
-        return wallV;
+        return topV;
     }
 
     #endregion

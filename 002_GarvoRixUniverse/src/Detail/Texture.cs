@@ -19,29 +19,29 @@ public static class Texture
     /// </summary>
     public static double Bricks(double u, double v, double aspect, double brickHeight)
     {
-        double pu = v / brickHeight;
-        int row = (int)Math.Floor(pu);
+        double rowPos = v / brickHeight;
+        int row = (int)Math.Floor(rowPos);
         double brickWidth = brickHeight * 2.0 / aspect;          // bricks twice as wide as tall, pixel space
         // Odd rows shift by half a brick for running bond; negative odd rows give -1 from %, which
         // still takes the offset, so the alternation holds below zero.
-        double pv = u / brickWidth + (row % 2 == 0 ? 0 : 0.5);
-        int col = (int)Math.Floor(pv);
-        double du = pu - row, dv = pv - col;
+        double colPos = u / brickWidth + (row % 2 == 0 ? 0 : 0.5);
+        int col = (int)Math.Floor(colPos);
+        double inRow = rowPos - row, inCol = colPos - col;
         // Mortar is the first 12% of each row and the first 6% of each brick's width.
-        if (du < 0.12 || dv < 0.06) return -0.6;                 // mortar joint
+        if (inRow < 0.12 || inCol < 0.06) return -0.6;           // mortar joint
         return (Hash(col, row) - 0.5) * 0.3;                     // per-brick pigment spread
     }
 
     /// <summary>Staggered tiles with grout and a pillow bevel.</summary>
     public static double Tiles(double u, double v, double aspect, double rowHeight)
     {
-        double pu = v / rowHeight;
-        int row = (int)Math.Floor(pu);
-        double pv = u / (rowHeight * 1.4 / aspect) + (row % 2 == 0 ? 0 : 0.5);
-        double du = pu - row, dv = pv - Math.Floor(pv);
-        if (dv < 0.08) return -0.5;                              // grout
-        // The bevel goes from 0.1 at du 0 to -0.35 as du nears 1, e.g. -0.0125 halfway.
-        return 0.1 - du * du * 0.45;                             // pillow bevel
+        double rowPos = v / rowHeight;
+        int row = (int)Math.Floor(rowPos);
+        double colPos = u / (rowHeight * 1.4 / aspect) + (row % 2 == 0 ? 0 : 0.5);
+        double inRow = rowPos - row, inCol = colPos - Math.Floor(colPos);
+        if (inCol < 0.08) return -0.5;                           // grout
+        // The bevel goes from 0.1 at inRow 0 to -0.35 as inRow nears 1, e.g. -0.0125 halfway.
+        return 0.1 - inRow * inRow * 0.45;                       // pillow bevel
     }
 
     /// <summary>Wood or foliage grain: flattened noise, non-repeating.</summary>

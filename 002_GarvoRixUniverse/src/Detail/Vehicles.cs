@@ -27,7 +27,7 @@ public static class Vehicles
         bool lit = scene.LightsOn;
         Rgb lamp = away ? Swatches.Vehicles.Tail : Swatches.Vehicles.Head;
         // With the lights off the glow strength drops to 40%, so the lamps still shine faintly.
-        double g = Neon.GlowStrength(scene) * (lit ? 1.0 : 0.4);
+        double glow = Neon.GlowStrength(scene) * (lit ? 1.0 : 0.4);
 
         // Shadow on the ground.
         canvas.FillRect(u - halfW * 1.25, baseV - tall * 0.05, u + halfW * 1.25,
@@ -74,15 +74,15 @@ public static class Vehicles
         // Lamps.
         foreach (double side in new[] { -1.0, 1.0 })
         {
-            double su = u + side * halfW * 0.7;
+            double lampU = u + side * halfW * 0.7;
             if (away)
             {
-                canvas.FillRect(su - halfW * 0.2, lampV - tall * 0.05, su + halfW * 0.2,
+                canvas.FillRect(lampU - halfW * 0.2, lampV - tall * 0.05, lampU + halfW * 0.2,
                     lampV + tall * 0.06, lamp, 1);
             }
             else
             {
-                canvas.FillCircle(new Vec(su, lampV), halfW * 0.15, lamp.Lighten(0.35), 1);
+                canvas.FillCircle(new Vec(lampU, lampV), halfW * 0.15, lamp.Lighten(0.35), 1);
             }
 
             if (away && side > 0)
@@ -97,15 +97,15 @@ public static class Vehicles
             {
                 // The beam runs from just under baseV to 1.4 car heights below it, darkening to
                 // full at its far end.
-                canvas.FillRect(su - halfW * 0.1, baseV + tall * 0.02, su + halfW * 0.1,
+                canvas.FillRect(lampU - halfW * 0.1, baseV + tall * 0.02, lampU + halfW * 0.1,
                     baseV + tall * 1.4, (_, pv) =>
                         lamp.Darken((pv - baseV) / (tall * 1.4)), 0.25);
             }
 
             // Head lamps throw a wider and stronger glow than tail lamps: a radius of 1.7
-            // half-widths against 1.1, and a strength of 0.45 against 0.3, both scaled by g.
-            canvas.AddGlow(new Vec(su, lampV), halfW * (away ? 1.1 : 1.7),
-                lamp, (away ? 0.3 : 0.45) * g);
+            // half-widths against 1.1, and a strength of 0.45 against 0.3, both scaled by glow.
+            canvas.AddGlow(new Vec(lampU, lampV), halfW * (away ? 1.1 : 1.7),
+                lamp, (away ? 0.3 : 0.45) * glow);
         }
     }
 }

@@ -123,13 +123,13 @@ public static class Volcanoes
                     }
 
                     // Top is lit from above, bottom warmed by the glow below.
-                    double top = Math.Clamp(y, -1, 1);
+                    double down = Math.Clamp(y, -1, 1);
                     double grain = (scene.Noise.Fbm(pu * aspect * 25, pv * 25, 3) - 0.5) * 0.6;
                     // The ragged lobes at the rim sit a bit open, like they're thinning out.
                     double lobes = Math.Max(0, distance / wobble - 0.8) * 0.4;
-                    Rgb shaded = scene.Shade(ash, -top * 0.3 + grain
+                    Rgb shaded = scene.Shade(ash, -down * 0.3 + grain
                         + scene.Round(pu, at.U, radius / aspect) * 0.3 - lobes);
-                    return (shaded.Lerp(Swatches.Lava.Darken(0.2), Math.Max(0, top) * fire * 0.8),
+                    return (shaded.Lerp(Swatches.Lava.Darken(0.2), Math.Max(0, down) * fire * 0.8),
                         0.96 * alpha);
                 });
         }

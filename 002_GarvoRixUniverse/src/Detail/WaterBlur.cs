@@ -83,7 +83,7 @@ public static class WaterBlur
 
                 mirror[j * width + x] = taken > 0
                     ? new Rgb(r / taken, g / taken, b / taken)
-                    : (Rgb?)null;
+                    : null;
             }
         });
 
@@ -111,7 +111,7 @@ public static class WaterBlur
                 }
                 softened[j * width + x] = taken > 0
                     ? new Rgb(r / taken, g / taken, b / taken)
-                    : (Rgb?)null;
+                    : null;
             }
         });
         return softened;
