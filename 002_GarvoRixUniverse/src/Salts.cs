@@ -11,11 +11,7 @@ namespace GarvoRix.Universe;
 /// </summary>
 internal static class Salts
 {
-    /// <summary>
-    /// The hex literal is larger than int.MaxValue, so it is typed uint; the unchecked cast wraps
-    /// it to the negative int with the same bits instead of failing to compile.
-    /// </summary>
-    public const int Scene = unchecked((int)0x5bd1e995);
+    public const int Scene = 0x5bd1e995;
 
     public const int GiantSky = 399911;
 

@@ -84,24 +84,24 @@ public sealed record UniverseLayout(
         {
             // This uses the same salt as the general path, so the script is drawn from an
             // identical stream position in both.
-            var p = new SeededRandomSource(seed ^ 0x51ED270B);
+            var random = new SeededRandomSource(seed ^ Salts.Layout);
             // Initialisers run in the written order. Because the && short-circuits, Chance is only
             // drawn when the profile allows an ocean, which shifts FocusU's draw.
-            UniverseLayout skyLayout = Classic with
+            UniverseLayout settingLayout = Classic with
             {
-                Script = PickScript(p, profile, time),
-                HorizonV = p.Range(0.55, 0.68),
-                Variant = p.Next(profile.LayoutCount),
-                OceanBelow = profile.CanHaveOceanBelow && p.Chance(0.4),
-                FocusU = p.Range(0.3, 0.7),
+                Script = PickScript(random, profile, time),
+                HorizonV = random.Range(0.55, 0.68),
+                Variant = random.Next(profile.LayoutCount),
+                OceanBelow = profile.CanHaveOceanBelow && random.Chance(0.4),
+                FocusU = random.Range(0.3, 0.7),
             };
             // Variant is always drawn and only afterwards replaced by the caller's, so the draws
             // after it keep their positions.
-            UniverseLayout skyConfigured = skyLayout with { Variant = variant ?? skyLayout.Variant };
+            UniverseLayout configured = settingLayout with { Variant = variant ?? settingLayout.Variant };
             // A separate salt keeps ridge and sky independent of how many draws the layout took.
-            return Compose(skyConfigured, profile, time, new SeededRandomSource(seed ^ 0x2C0F35));
+            return Compose(configured, profile, time, new SeededRandomSource(seed ^ Salts.LayoutSky));
         }
-        var r = new SeededRandomSource(seed ^ 0x51ED270B);
+        var r = new SeededRandomSource(seed ^ Salts.Layout);
         // A fixed variant narrows the terrain pool to what that variant offers.
         Terrain terrain = Pick(r, variant is { } v ? profile.TerrainsFor(v) : profile.Terrains);
         ColourScript script = PickScript(r, profile, time);
@@ -145,7 +145,7 @@ public sealed record UniverseLayout(
             return Choose(seed, theme, time, layout.Variant);
 
         UniverseLayout ready = layout with { Variant = variant ?? layout.Variant };
-        return Compose(ready, profile, time, new SeededRandomSource(seed ^ 0x2C0F35));
+        return Compose(ready, profile, time, new SeededRandomSource(seed ^ Salts.LayoutSky));
     }
 
     private static UniverseLayout Compose(

@@ -43,7 +43,7 @@ public sealed record UniversePalette(
         }
         var haze = HorizonHaze(skyHorizon, skyTop, recipe.Conditions);
         var celestial = SunOrMoon(recipe, skyHue);
-        // Themes without a sky always get Normal season colours, so their ground never shows snow,
+        // Themes without a sky always get Summer season colours, so their ground never shows snow,
         // spring or autumn tones.
         var (groundTop, groundBottom) = Ground(groundHue, light, profile.HasSky ? recipe.Conditions.Season : Season.Summer, hueShift);
         var foliage = FoliageColour(foliageHue, light, profile.HasSky ? recipe.Conditions.Season : Season.Summer, hueShift);
@@ -106,7 +106,7 @@ public sealed record UniversePalette(
     public static bool IsRedMoon(UniverseRecipe recipe) =>
         recipe.Time == TimeOfDay.Night
         && recipe.Profile.RedMoonChance > 0
-        && new GarvoRix.Core.Randomness.SeededRandomSource(recipe.Seed ^ 7019790).NextDouble()
+        && new GarvoRix.Core.Randomness.SeededRandomSource(recipe.Seed ^ Salts.RedMoon).NextDouble()
             < recipe.Profile.RedMoonChance;
 
     /// <summary>
@@ -219,7 +219,7 @@ public sealed record UniversePalette(
 
     /// <summary>
     /// Spring and autumn use fixed base hues plus the shift, and winter ignores the shift, so only
-    /// Normal follows the theme's foliage hue.
+    /// Summer follows the theme's foliage hue.
     /// </summary>
     private static Rgb FoliageColour(double hue, double light, Season season, double hueShift) => season switch
     {

@@ -77,8 +77,7 @@ public sealed record UniverseRecipe(
         // Night or Day with equal odds.
         if (ThemeCatalog.For(theme).MostlyNight && timeOfDay == TimeOfDay.Day)
         {
-            var nightSeed = seed ^ 188585;
-            timeOfDay = new SeededRandomSource(nightSeed).Next(2) == 0 ? TimeOfDay.Night : TimeOfDay.Day;
+            timeOfDay = new SeededRandomSource(seed ^ Salts.NeonNight).Next(2) == 0 ? TimeOfDay.Night : TimeOfDay.Day;
         }
 
         // If NextDouble returns values in [0, 1), the shift lies in [-0.06, 0.06).
@@ -115,7 +114,7 @@ public sealed record UniverseRecipe(
             // weather gives "Winter".
             var conditions = $"{season} {weather}".Trim();
             var place = $"{Profile.Title(Layout.Variant, Seed)} at {TitleWords.ForTime(Time)}";
-            // With Normal season and no named weather, the title is just the place, such as "… at
+            // With Summer season and no named weather, the title is just the place, such as "… at
             // Night".
             return conditions.Length == 0 ? place : $"{place}, {conditions}";
         }
@@ -137,7 +136,7 @@ public sealed record UniverseRecipe(
         };
 
         /// <summary>
-        /// Non-Normal seasons use their enum name as the title word.
+        /// Seasons other than Summer use their enum name as the title word.
         /// </summary>
         public static string ForSeason(Season season) =>
             season == Season.Summer ? string.Empty : season.ToString();

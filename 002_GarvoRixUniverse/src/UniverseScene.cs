@@ -34,7 +34,7 @@ public sealed class UniverseScene
         Palette = UniversePalette.For(recipe);
         _tones = new ShadeTones(Palette, recipe.Time == TimeOfDay.Night);
         Noise = new ValueNoise(recipe.Seed);
-        Random = new SeededRandomSource(recipe.Seed ^ 0x5BD1E995);
+        Random = new SeededRandomSource(recipe.Seed ^ Salts.Scene);
         Layout = recipe.Layout;
         HorizonV = recipe.LayoutChoice == null ? Random.Range(0.55, 0.68) : Layout.HorizonV;
         // Seeded apart from Noise, so the ground's roll differs from the painting noise of the
@@ -67,7 +67,7 @@ public sealed class UniverseScene
             // Keyed only on the seed, so the giant body doesn't depend on earlier draws. Its
             // center sits 35 to 70 percent of a radius above the horizon: radius 0.16 with factor
             // 0.5 puts it 0.08 above, so the disc's lower half dips below the horizon line.
-            var giant = new SeededRandomSource(Recipe.Seed ^ 0x61A27);
+            var giant = new SeededRandomSource(Recipe.Seed ^ Salts.GiantSky);
             radius = giant.Range(0.14, 0.2);
             position = new Vec(position.U, HorizonV - radius * giant.Range(0.35, 0.7));
         }

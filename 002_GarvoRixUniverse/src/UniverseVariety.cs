@@ -82,7 +82,7 @@ public static class UniverseVariety
         // The seed is mixed with a fixed constant, and the same seed always gives the same
         // conditions. Adding, removing or reordering any draw below shifts every later result for
         // all seeds.
-        var random = new SeededRandomSource(seed ^ 0x2C9277B5);
+        var random = new SeededRandomSource(seed ^ Salts.Conditions);
         // v is (universe − 1) / 60, clamped to [0, 1]. Universe 1 gives 0, universe 16 gives 0.25
         // and so reaches RareFrom, and universe 61 and above give 1; zero or negative universes
         // also give 0.

@@ -68,7 +68,7 @@ internal static class Atmosphere
 
     /// <summary>
     /// A small lift in saturation, so the whole image holds one tonal family
-    /// (ADR-0003) without flattening the palette into mud.
+    /// without flattening the palette into mud.
     /// </summary>
     internal static Rgb Saturate(Rgb c)
     {

@@ -19,7 +19,7 @@ internal static class CaveWalls
         var ceilingV = scene.HorizonV;
         var shape = new ValueNoise(scene.Recipe.Seed + 11);
         var dirt = new ValueNoise(scene.Recipe.Seed + 12);
-        var sr = new SeededRandomSource(scene.Recipe.Seed + 13);
+        var random = new SeededRandomSource(scene.Recipe.Seed + 13);
 
         // Three bands of rock, the far ones hazier, the near one darker and in
         // front. Each is ragged stone filling everything below its noisy top edge.
@@ -31,14 +31,14 @@ internal static class CaveWalls
         ];
 
         // Columns of rock standing between the bands; there are always at least two.
-        var arches = 2 + sr.Next(2);
-        for (var i = 0; i < arches; i++)
+        var columns = 2 + random.Next(2);
+        for (var i = 0; i < columns; i++)
         {
             // Each column gets a centre across the width, a half-width, and a top 0.2 to 0.3 above
             // the ceiling line; every column ends 0.08 below it.
-            var cu = sr.Range(0.08, 0.92);
-            var half = sr.Range(0.01, 0.022);
-            var top = ceilingV - sr.Range(0.2, 0.3);
+            var cu = random.Range(0.08, 0.92);
+            var half = random.Range(0.01, 0.022);
+            var top = ceilingV - random.Range(0.2, 0.3);
             var bottom = ceilingV + 0.08;
             var column = palette.FarRidge.Darken(0.4).Lerp(palette.Haze, 0.2);
 
@@ -94,9 +94,9 @@ internal static class CaveWalls
                 var below = v - wall;
                 var grain = Math.Sin((v * 120) + (dirt.Fbm(u * aspect * 4, v * 5, 2) * 6)) * 0.09;
 
-                // Facets (PR-0021): a wall is not one plane of noise. Its faces
+                // Facets: a wall is not one plane of noise. Its faces
                 // are flat blocks broken by seams, each brighter or darker in
-                // its own right and lit or shaded from the one sun (ADR-0003).
+                // its own right and lit or shaded from the one sun.
                 var grid = Math.Floor((u * aspect * 7) + phase);
                 var row = Math.Floor(v * 9);
                 var facet = (Texture.Hash((int)grid, (int)row) - 0.5) * 0.16;
@@ -109,11 +109,11 @@ internal static class CaveWalls
                 var seepage = (dirt.Fbm((u * aspect * 24) + 60, v * 2.2, 2) - 0.5) * 0.14;
 
                 // A lighter rim just below the edge.
-                var shadow = Math.Clamp(1 - (below / 0.03), 0, 1) * 0.22;
+                var rim = Math.Clamp(1 - (below / 0.03), 0, 1) * 0.22;
                 // Below the edge the rock darkens by 1.1 per unit of depth, capped at 0.35. The
                 // rim term adds 0.22 right at the edge and fades out over 0.03, so at 0.01 below
                 // the edge the two give 0.147 and -0.011.
-                var c = scene.Shade(color, grain + facet + seam + strata + seepage + shadow
+                var c = scene.Shade(color, grain + facet + seam + strata + seepage + rim
                     - Math.Min(below * 1.1, 0.35));
 
                 // Farther walls fold towards the haze of the far horizon.

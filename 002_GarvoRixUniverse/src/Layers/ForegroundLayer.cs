@@ -13,7 +13,7 @@ using GarvoRix.Universe.Themes;
 namespace GarvoRix.Universe.Layers;
 
 /// <summary>
-/// Where there is ground between the camera and the sea (PR-0013): bushes and
+/// Where there is ground between the camera and the sea: bushes and
 /// boulders sitting on the surface, low and in the bottom corners, so the eye
 /// is kept down where a player's hand lives.
 /// </summary>
@@ -23,8 +23,8 @@ public static class ForegroundLayer
     {
         // Where the sea actually is, at this profile's waterline — not just
         // "below the sea's top", which excludes nothing when the sea is low.
-        // No plant stands in the water (PR-0014).
-        bool Land(double v) => !scene.IsSea(v, 0.97);
+        // No plant stands in the water.
+        bool Land(double u) => !scene.IsSea(u, 0.97);
 
         var profile = scene.Recipe.Profile;
         if (profile.Foreground == ForegroundKind.None)
@@ -36,7 +36,7 @@ public static class ForegroundLayer
         var r = scene.Random;
         var plants = profile.Foreground == ForegroundKind.Plants;
 
-        // The stone's own shade against the grass's own shade (PR-0017):
+        // The stone's own shade against the grass's own shade:
         // interleaving them as one mix made both read as two greys.
         var stone = profile.DarkRock
             ? palette.Stone.Darken(0.6)

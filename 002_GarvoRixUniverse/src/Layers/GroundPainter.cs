@@ -210,12 +210,12 @@ internal static class GroundPainter
 
     private static void ScatterGroundDetail(Canvas canvas, UniverseScene scene)
     {
-        var setting = scene.Recipe.Profile.Scatter;
-        if (setting == GroundScatter.None) return;
+        var scatter = scene.Recipe.Profile.Scatter;
+        if (scatter == GroundScatter.None) return;
 
         var p = scene.Palette;
         var rng = scene.Random;
-        bool flowers = setting == GroundScatter.Flowers;
+        bool flowers = scatter == GroundScatter.Flowers;
 
         // There are seventy attempts in all, and rejected attempts still use up random draws.
         for (int i = 0; i < 70; i++)
@@ -261,7 +261,7 @@ internal static class GroundPainter
             }
             else if (kind == 1)
                 Rocks.Boulder(canvas, scene, u, v + size * 0.2, size * 0.9, p.Stone.Lerp(p.GroundBottom, 0.4), moss: true);
-            else if (setting != GroundScatter.Stones)
+            else if (scatter != GroundScatter.Stones)
                 GroundPlants.GrassTuft(canvas, scene, u, v, size * 2.2, p.GroundTop.Lerp(p.Foliage, 0.4));
         }
     }
@@ -279,21 +279,21 @@ internal static class GroundPainter
             double ridge = scene.GroundV(u);
             if (v < ridge) return null;
             double depth = (v - ridge) / (1 - ridge);
-            double phase = 8 + depth * 20;
-            double scallop = scene.Noise.Fbm((u * aspect) * phase + 500, v * phase * 2.2, 3);
+            double frequency = 8 + depth * 20;
+            double scallop = scene.Noise.Fbm((u * aspect) * frequency + 500, v * frequency * 2.2, 3);
             // A thin contour within 0.02 of 0.5 darkens by 0.45, which draws the scallop seams.
-            double ridged = Math.Abs(scallop - 0.5) < 0.02 ? -0.45 : 0;
+            double seam = Math.Abs(scallop - 0.5) < 0.02 ? -0.45 : 0;
             double fines = (scene.Noise.Fbm((u * aspect) * 160 + 70, v * 160, 2) - 0.5) * 0.3;
             double puddle = Math.Clamp((scene.Noise.Fbm((u * aspect) * 3 + 90, v * 7, 3) - 0.6) * 2, 0, 0.35);
             // The floor is split into 90 cells per unit, and cells whose hash exceeds 0.93 get a
             // 0.3 bright fleck.
             int cellX = (int)Math.Floor(u * aspect * 90), cellY = (int)Math.Floor(v * 90);
-            double puddleTop = Texture.Hash(cellX, cellY) > 0.93 ? 0.3 : 0;
+            double fleck = Texture.Hash(cellX, cellY) > 0.93 ? 0.3 : 0;
             // Darkening toward the near edge.
             var ground = rock.Lerp(p.GroundBottom, depth * 0.6);
             // Seams, grit, flecks, puddles, the depth falloff and the scallop relief add into one
             // shade offset.
-            return scene.Shade(ground, ridged + fines + puddleTop + puddle - depth * 0.15 + (scallop - 0.5) * 0.3);
+            return scene.Shade(ground, seam + fines + fleck + puddle - depth * 0.15 + (scallop - 0.5) * 0.3);
         });
     }
 }

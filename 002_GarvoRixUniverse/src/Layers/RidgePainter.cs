@@ -42,9 +42,9 @@ internal static class RidgePainter
         // the default style.
         bool hasSnow = scene.Recipe.Profile.SnowyPeaks && scene.Random.Chance(0.6);
         bool winter = scene.IsWinter;
-        // far lies halfway between the far and near ridge colours. It is used only for the middle
-        // band of the non-forest branch.
-        Rgb far = p.FarRidge.Lerp(p.NearRidge, 0.5);
+        // middle lies halfway between the far and near ridge colours. It is used only for the
+        // middle band of the non-forest branch.
+        Rgb middle = p.FarRidge.Lerp(p.NearRidge, 0.5);
         bool snowOnPeaks = scene.Recipe.Profile.SnowOnPeaks;
         bool greens = scene.Recipe.Profile.GreenPeaks;
         // With green peaks the main silhouette becomes darkened foliage mixed half into the
@@ -123,10 +123,10 @@ internal static class RidgePainter
         if (forestedHills)
         {
             // темные лесистые холмы вместо горных цепей
-            var d = scene.Palette.Foliage.Darken(0.25).Lerp(p.FarRidge, 0.25);
+            var forestColour = scene.Palette.Foliage.Darken(0.25).Lerp(p.FarRidge, 0.25);
             // Each forest band is followed by a mist band laid just above its base line, so haze
             // separates the two tree lines.
-            Ridge(canvas, scene, scene.HorizonV - 0.05 * recess, 0.14 * recess, 2.2, d, 17,
+            Ridge(canvas, scene, scene.HorizonV - 0.05 * recess, 0.14 * recess, 2.2, forestColour, 17,
                   false, 0.10, forest: true);
             Mist(canvas, scene, scene.HorizonV - 0.05 * recess, 0.022);
             Ridge(canvas, scene, scene.HorizonV - 0.015, 0.06, 3.4, scene.Palette.Foliage.Lerp(scene.Palette.NearRidge, 0.4), 23,
@@ -137,7 +137,7 @@ internal static class RidgePainter
         {
             // The middle band is scaled down and pushed back by recess. Rolling gets rounded hills
             // (peaks 0); other styles blend 60% toward Summits.
-            Ridge(canvas, scene, scene.HorizonV - 0.06 * recess, 0.11 * recess, 3.5 * chainWide, far,
+            Ridge(canvas, scene, scene.HorizonV - 0.06 * recess, 0.11 * recess, 3.5 * chainWide, middle,
                   17, false, 0.18, winterCover: winter, peaks: scene.Layout.Ridges == RidgeStyle.Rolling ? 0.0 : 0.6);
             // The nearest band sits just above the horizon. Math.Min keeps the Alpine recess of
             // 1.25 from making it taller than 0.07.
@@ -271,13 +271,13 @@ internal static class RidgePainter
                 if (m < 1) top = Math.Max(top, heights[i] * Math.Pow(1 - m, 1.5));
             }
 
-            // base2 fills the gaps between peaks with low-frequency hills up to 0.4 high.
-            double base2 = noise.Fbm1D(u * frequency * 1.5 + 31, 3) * 0.4;
+            // foothills fill the gaps between peaks with low-frequency hills up to 0.4 high.
+            double foothills = noise.Fbm1D(u * frequency * 1.5 + 31, 3) * 0.4;
             // The detail amplitude grows with top, so summits are rugged and low ground stays
             // smoother.
             double detail = (noise.Fbm1D(u * frequency * 10 + 77, 4) - 0.5) * (0.06 + top * 0.16)
                           + (noise.Fbm1D(u * frequency * 40 + 13, 2) - 0.5) * top * 0.06;
-            return Math.Max(top, base2) + detail;
+            return Math.Max(top, foothills) + detail;
         };
     }
 
@@ -519,9 +519,9 @@ internal static class RidgePainter
                 albedo = 1 - Math.Abs(texture.Fbm(xw, yw, 3) * 2 - 1);
                 double left = 1 - Math.Abs(texture.Fbm(xw - step, yw, 3) * 2 - 1);
                 double right = 1 - Math.Abs(texture.Fbm(xw + step, yw, 3) * 2 - 1);
-                double lp = Math.Pow(1 - depth, 1.5);
-                sceneLighting = Math.Tanh((right - left) * (canvas.Width / 6.0) * 0.12) * scene.LightSide * diffuse * lp;
-                grain += (sceneLighting * 0.4 + (albedo - 0.5) * 0.12 * lp) * ridgeWeight;
+                double depthFade = Math.Pow(1 - depth, 1.5);
+                sceneLighting = Math.Tanh((right - left) * (canvas.Width / 6.0) * 0.12) * scene.LightSide * diffuse * depthFade;
+                grain += (sceneLighting * 0.4 + (albedo - 0.5) * 0.12 * depthFade) * ridgeWeight;
             }
 
             if (mesa)

@@ -24,7 +24,7 @@ public static class RockLayer
 
         // XOR with a constant gives this layer its own stream, which repeats for the same seed.
         // The coast draws come first, so they shift the lake results.
-        var random = new SeededRandomSource(scene.Recipe.Seed ^ 442565);
+        var random = new SeededRandomSource(scene.Recipe.Seed ^ Salts.Rocks);
         UniversePalette palette = scene.Palette;
         Rgb stone = profile.DarkRock ? palette.Stone.Darken(0.55) : palette.Stone.Lerp(Swatches.Rock.Stone, 0.4);
 

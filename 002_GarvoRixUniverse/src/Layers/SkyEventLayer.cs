@@ -85,7 +85,7 @@ public static class SkyEventLayer
             // How far above the curtain's lower edge the pixel sits.
             double into = bottom - v;
             // The curtain is painted only from 0.05 below its edge to 0.22 above it.
-            if (into < -0.05 || into > 0.22 + 0.0)
+            if (into < -0.05 || into > 0.22)
             {
                 return null;
             }
@@ -247,12 +247,12 @@ public static class SkyEventLayer
             // ratio.
             Vec left = new(bird.U - (size / canvas.Aspect * 1.6), bird.V - (size * droop));
             Vec right = new(bird.U + (size / canvas.Aspect * 1.6), bird.V - (size * droop));
-            Vec dip = new(bird.U - (size / canvas.Aspect * 0.5), bird.V - (size * 0.25));
-            Vec dip2 = new(bird.U + (size / canvas.Aspect * 0.5), bird.V - (size * 0.25));
-            canvas.DrawLine(left, dip, 0.0022, color);
-            canvas.DrawLine(dip, bird, 0.0022, color);
-            canvas.DrawLine(bird, dip2, 0.0022, color);
-            canvas.DrawLine(dip2, right, 0.0022, color);
+            Vec leftDip = new(bird.U - (size / canvas.Aspect * 0.5), bird.V - (size * 0.25));
+            Vec rightDip = new(bird.U + (size / canvas.Aspect * 0.5), bird.V - (size * 0.25));
+            canvas.DrawLine(left, leftDip, 0.0022, color);
+            canvas.DrawLine(leftDip, bird, 0.0022, color);
+            canvas.DrawLine(bird, rightDip, 0.0022, color);
+            canvas.DrawLine(rightDip, right, 0.0022, color);
         }
     }
 

@@ -132,7 +132,7 @@ public static class SkyLayer
     {
         // The generator is derived from the recipe seed rather than scene.Random, so the nebula
         // does not depend on how many earlier draws were made.
-        SeededRandomSource random = new(scene.Recipe.Seed ^ 0x4EB01A);
+        SeededRandomSource random = new(scene.Recipe.Seed ^ Salts.Nebula);
         ValueNoise noise = new(unchecked(scene.Recipe.Seed + 505));
         double hue = random.NextDouble();
         Rgb c1 = Rgb.FromHsv(hue, 0.65, 1);
@@ -179,7 +179,7 @@ public static class SkyLayer
 
     private static void PaintPlanet(Canvas canvas, UniverseScene scene)
     {
-        SeededRandomSource random = new(scene.Recipe.Seed ^ 0x91A4E7);
+        SeededRandomSource random = new(scene.Recipe.Seed ^ Salts.Planet);
         double size = random.Range(0.06, 0.1);
         // The planet goes on the side away from the light.
         double u = scene.Light.U < 0.5
@@ -364,8 +364,8 @@ public static class SkyLayer
             ? pal.Celestial.Lerp(cloud, 0.6)
             : pal.Celestial.Lerp(Rgb.White, 0.5);
         Rgb belly = cloud.Lerp(pal.SkyTop, 0.55).Darken(0.15);
-        // Coverage is the noise threshold for cloud: lower values mean more sky is covered.
-        double coverage = scene.Random.Range(0.45, 0.62);
+        // The noise threshold for cloud: lower values mean more sky is covered.
+        double cloudThreshold = scene.Random.Range(0.45, 0.62);
         double opacity = 0.85;
         // In a sky setting with no ocean below, the clouds reach further down.
         double horizon = scene.HorizonV + (scene.Recipe.Profile.Setting == ThemeSetting.Sky
@@ -378,7 +378,7 @@ public static class SkyLayer
             case CloudStyle.Deck: // The overcast sky: essentially one cloud.
                 // Lowering the threshold by 0.2, or 0.28 in a storm, fills nearly the whole sky,
                 // and the storm also darkens the cloud and its underside.
-                coverage -= scene.Weather == Weather.Storm ? 0.28 : 0.2;
+                cloudThreshold -= scene.Weather == Weather.Storm ? 0.28 : 0.2;
                 opacity = scene.Weather == Weather.Storm ? 0.97 : 0.95;
                 if (scene.Weather == Weather.Storm)
                 {
@@ -390,7 +390,7 @@ public static class SkyLayer
             case CloudStyle.Streaks: // Mare's tails across the high sky.
                 scaleU = 0.9;
                 scaleV = 30;
-                coverage += 0.02;
+                cloudThreshold += 0.02;
                 opacity = 0.6;
                 // Streaks stay at full strength down to a quarter of the way to the horizon and
                 // then fade out by 0.875 of it.
@@ -399,7 +399,7 @@ public static class SkyLayer
             case CloudStyle.Towers: // Cumulus standing on a valley deck.
                 scaleU = 2.4;
                 scaleV = 3.4;
-                coverage -= 0.1;
+                cloudThreshold -= 0.1;
                 sharpness = 6;
                 // Towers live in a band. They ramp up from 0.12 to 0.32 of the horizon height and
                 // fade out between 0.6 and 0.72 of it.
@@ -409,13 +409,13 @@ public static class SkyLayer
             case CloudStyle.Dappled: // Alien heavens: small ragged clouds.
                 scaleU = 9;
                 scaleV = 24;
-                coverage += 0.02;
+                cloudThreshold += 0.02;
                 opacity = 0.7;
                 sharpness = 6;
                 band = v => Math.Clamp(1.3 - (v / horizon * 1.5), 0, 1);
                 break;
             case CloudStyle.Clear: // A bright sky with a few wisps.
-                coverage += 0.18;
+                cloudThreshold += 0.18;
                 opacity = 0.7;
                 break;
         }
@@ -438,9 +438,9 @@ public static class SkyLayer
             }
 
             double field = scene.Noise.Fbm(u * aspect * scaleU, v * scaleV, 5);
-            // Sharpness sets how quickly the noise above coverage turns into solid cloud: at 4,
-            // the full shape is reached 0.25 above the threshold.
-            double shape = Math.Clamp((field - coverage) * sharpness, 0, 1) * weight;
+            // Sharpness sets how quickly the noise above cloudThreshold turns into solid cloud: at
+            // 4, the full shape is reached 0.25 above the threshold.
+            double shape = Math.Clamp((field - cloudThreshold) * sharpness, 0, 1) * weight;
             if (shape <= 0)
             {
                 return null;

@@ -27,7 +27,7 @@ public static class WaterLayer
             return;
         }
 
-        var theme = scene.Palette;
+        var palette = scene.Palette;
         var aspect = canvas.Aspect;
         var waterV = scene.HorizonV + 0.002;
         var center = scene.LakeCenter;
@@ -37,10 +37,10 @@ public static class WaterLayer
 
         // A blurred copy of the picture above the waterline, sampled as the reflection.
         var tint = strange
-            ? theme.Accent.Lerp(theme.SkyHorizon, 0.4)
-            : theme.SkyHorizon.Lerp(theme.SkyTop, 0.4);
-        var iceColor = Swatches.Ice.Lerp(theme.GroundBottom, 0.3);
-        var glitter = theme.Celestial.Lerp(Rgb.White, 0.3);
+            ? palette.Accent.Lerp(palette.SkyHorizon, 0.4)
+            : palette.SkyHorizon.Lerp(palette.SkyTop, 0.4);
+        var iceColor = Swatches.Ice.Lerp(palette.GroundBottom, 0.3);
+        var glitter = palette.Celestial.Lerp(Rgb.White, 0.3);
         var width = canvas.Width;
         var height = canvas.Height;
         // Built before the shading pass starts, so it is taken from the canvas before any lake
@@ -62,8 +62,8 @@ public static class WaterLayer
             var ripple = (scene.Noise.Fbm(u * aspect * 8, v * 160, 2) - 0.5) * 0.012;
             // The pixel-row distance below the waterline, clamped at zero, goes to the sampler
             // together with the ripple offset.
-            var age = Math.Max(0, (int)(v * height) - (int)(waterV * height));
-            var surface = WaterBlur.Sample(mirror, width, u, age, ripple);
+            var row = Math.Max(0, (int)(v * height) - (int)(waterV * height));
+            var surface = WaterBlur.Sample(mirror, width, u, row, ripple);
             var color = ice
                 ? iceColor.Lerp(surface, 0.3)
                 : surface.Lerp(tint, 0.3).Darken(0.12 + depth * 1.5);

@@ -9,7 +9,7 @@ namespace GarvoRix.Universe.Pixels;
 /// Nearest palette colour per pixel, with an optional ordered dither:
 /// a 4x4 Bayer pattern.
 /// The threshold is position only — no seed — which is what keeps a
-/// dithered mosaic byte stable across runs (ADR-0010).
+/// dithered mosaic byte stable across runs.
 /// </summary>
 public static class PaletteMapper
 {

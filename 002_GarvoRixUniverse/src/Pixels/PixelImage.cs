@@ -7,7 +7,7 @@ namespace GarvoRix.Universe.Pixels;
 
 /// <summary>
 /// An in-memory pixel image, row major, sampled 0..1 when read back.
-/// Holds a mosaic (77x44, PR-0008) or a reveal (308x176, PR-0009).
+/// Holds a mosaic (77x44) or a reveal (308x176).
 /// </summary>
 public sealed class PixelImage
 {

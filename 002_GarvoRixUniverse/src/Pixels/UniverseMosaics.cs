@@ -8,7 +8,7 @@ using GarvoRix.Universe.Layers;
 
 namespace GarvoRix.Universe.Pixels;
 
-/// <summary>Styles of the two mosaics (PR-0008, ADR-0010).</summary>
+/// <summary>Styles of the two mosaics.</summary>
 public sealed record MosaicStyle(int BlocksX, int BlocksY, int Colours, double Dither,
     MosaicSampling Sampling = MosaicSampling.Average);
 
@@ -21,7 +21,7 @@ public sealed record UniverseMosaics(PixelImage InPlay, PixelImage Revealed)
     /// <summary>77 x 44 blocks, averaged and reduced to 32 colours.</summary>
     public static readonly MosaicStyle InPlayStyle = new(77, 44, Colours: 32, Dither: 0, MosaicSampling.Average);
 
-    /// <summary>308 x 176: the same image at four times the detail (PR-0009).</summary>
+    /// <summary>308 x 176: the same image at four times the detail.</summary>
     public static readonly MosaicStyle RevealedStyle = new(308, 176, Colours: 0, Dither: 0, MosaicSampling.Centre);
 
     public static UniverseMosaics From(Canvas picture) => new(

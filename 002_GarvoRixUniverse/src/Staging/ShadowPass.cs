@@ -102,7 +102,7 @@ public sealed class ShadowPass
     {
         // The canvas's current recorder is saved and put back in finally, so an exception thrown
         // by paint still leaves the canvas with its own recorder.
-        var inner = _canvas.Recorder;
+        var previous = _canvas.Recorder;
         _recorder.Begin(owner);
         _canvas.Recorder = _recorder;
         try
@@ -111,7 +111,7 @@ public sealed class ShadowPass
         }
         finally
         {
-            _canvas.Recorder = inner;
+            _canvas.Recorder = previous;
         }
 
         return _recorder.End();
@@ -123,7 +123,7 @@ public sealed class ShadowPass
         var receiver = _recorder.OwnerAt((y * _canvas.Width) + x);
         var sampleX = x + 0.5;
         var sampleY = y + 0.5;
-        double depthWorld = 0;
+        double heightAboveFoot = 0;
 
         // Under a prop, the shadow is looked up on the floor below the pixel, along
         // the light's ray from the prop's foot.
@@ -143,11 +143,11 @@ public sealed class ShadowPass
             else
             {
                 // The sample point moves along the light's ray from the foot by the pixel's height
-                // above it, and depthWorld carries that height into the map's height test.
+                // above it, and heightAboveFoot carries that height into the map's height test.
                 var (offsetX, depth) = _light.Stretch(sampleX, footY);
                 sampleX += offsetX * length;
                 sampleY = footY + (depth * length);
-                depthWorld = _light.World(length, footY);
+                heightAboveFoot = _light.World(length, footY);
             }
         }
 
@@ -162,7 +162,7 @@ public sealed class ShadowPass
             {
                 // Overlapping shadows take the darker of the two instead of adding, so where they
                 // cross the result is no darker than the strongest.
-                darkness = Math.Max(darkness, maps[i].DarknessAt(pixelX, pixelY, depthWorld));
+                darkness = Math.Max(darkness, maps[i].DarknessAt(pixelX, pixelY, heightAboveFoot));
             }
         }
 

@@ -27,7 +27,7 @@ public sealed class Stage
     /// The next order number. Every placement attempt takes one, including rejected ones, and Paint
     /// does not reset it.
     /// </summary>
-    private int _placed;
+    private int _nextOrder;
 
     public Stage(
         Canvas canvas,
@@ -40,7 +40,7 @@ public sealed class Stage
         _raisedFloor = raisedFloor;
         _shadows = shadows;
         // Combines a fixed offset with what scene.OpenStage returns into the stage's stream.
-        _stream = 359022 + scene.OpenStage();
+        _stream = Salts.StageProps + scene.OpenStage();
         Floor = new PerspectiveFloor(scene);
     }
 
@@ -103,7 +103,7 @@ public sealed class Stage
     {
         // The order is taken before Fits runs, so a rejected attempt still uses a number. Later
         // props' orders, and so their seeds, depend on every attempt made.
-        var order = _placed++;
+        var order = _nextOrder++;
 
         if (!Fits(kind, footprint))
         {
@@ -119,7 +119,7 @@ public sealed class Stage
     /// in the order, and props placed later are kept off its footprint.
     /// </summary>
     public void PlaceFixed(PropKind kind, Footprint footprint, Action<Canvas, UniverseScene> paint, ShadowCast? shadow = null)
-        => _props.Add(new Prop(kind, footprint, paint, _placed++, shadow));
+        => _props.Add(new Prop(kind, footprint, paint, _nextOrder++, shadow));
 
     /// <summary>
     /// Claim a piece of the ground for <paramref name="kind"/> without painting anything there:
@@ -127,7 +127,7 @@ public sealed class Stage
     /// across. Nothing of a kind placed afterwards may stand on it.
     /// </summary>
     public void Reserve(PropKind kind, Footprint footprint)
-        => _props.Add(new Prop(kind, footprint, null, _placed++));
+        => _props.Add(new Prop(kind, footprint, null, _nextOrder++));
 
     /// <summary>
     /// Keep the ground inside a shape clear for a kind, without writing that shape down as
@@ -144,7 +144,7 @@ public sealed class Stage
     /// so it is not painted over by the things behind it.
     /// </summary>
     public void Effect(double v, Action<Canvas, UniverseScene> paint)
-        => _props.Add(new Prop(PropKind.Effect, Footprint.Point(0.5, v), paint, _placed++));
+        => _props.Add(new Prop(PropKind.Effect, Footprint.Point(0.5, v), paint, _nextOrder++));
 
     /// <summary>
     /// Paint draws every prop once and then clears the list. Reserved areas stay, and order numbers

@@ -54,23 +54,23 @@ public sealed record ThemeProfile(UniverseTheme Theme, Func<IUniverseFeature> Cr
 
     // ---- ridge profiles -----------------------------------------------------
     /// <summary>The profiles a theme stacks into its ranged backdrop.</summary>
-    public IReadOnlyList<(RidgeStyle Style, int Count)> Ridges { get; init; }
+    public IReadOnlyList<(RidgeStyle Style, int Weight)> Ridges { get; init; }
 
     /// <summary>Per-variant stacks a ranged theme's variants differ in; empty or unmatched = <see cref="Ridges"/>.</summary>
-    public IReadOnlyList<IReadOnlyList<(RidgeStyle Style, int Count)>>? LayoutRidges { get; init; }
+    public IReadOnlyList<IReadOnlyList<(RidgeStyle Style, int Weight)>>? LayoutRidges { get; init; }
 
     /// <summary>PER-VARIANT profile stack, falling back to <see cref="Ridges"/> when none pins the variant.</summary>
-    public IReadOnlyList<(RidgeStyle Style, int Count)> RidgesFor(int variant)
+    public IReadOnlyList<(RidgeStyle Style, int Weight)> RidgesFor(int variant)
     {
         // Reads the property once, so the null test, the bounds test and the indexing below all
         // work on the same list reference.
-        var layouted = LayoutRidges;
+        var perVariant = LayoutRidges;
 
         // The checks short-circuit in order: no override list, a negative variant, a variant past
         // the end, then a null entry, which the `is { } own` pattern rejects. Any failure returns
         // the theme-wide Ridges. For example, with LayoutRidges = [stackA, null], variant 0 gives
         // stackA, while variant 1 (null entry) and variant 5 (out of range) both give Ridges.
-        return layouted is not null && variant >= 0 && variant < layouted.Count && layouted[variant] is { } own ? own : Ridges;
+        return perVariant is not null && variant >= 0 && variant < perVariant.Count && perVariant[variant] is { } own ? own : Ridges;
     }
 
     /// <summary>Far-ridge silhouettes grow forest - forested hills.</summary>
@@ -86,27 +86,27 @@ public sealed record ThemeProfile(UniverseTheme Theme, Func<IUniverseFeature> Cr
     /// the view from below the surface, every other setting the standard sky.</summary>
     public ThemeSetting Setting { get; init; }
 
-    // ---- terrain pass (Core.Terrain.*) ----
+    // ---- terrain pass (GarvoRix.Universe.Terrain) ----
     /// <summary>The DEFAULT layout's terrain passes ('which forms, how many of each'); a variant may draw them from
     /// <see cref="LayoutTerrains"/> instead.</summary>
-    public IReadOnlyList<(Terrain Kind, int Count)> Terrains { get; init; } =
+    public IReadOnlyList<(Terrain Kind, int Weight)> Terrains { get; init; } =
         [(Terrain.Mesas, 3), (Terrain.Plains, 2), (Terrain.Coast, 2), (Terrain.Valley, 1)];
 
     /// <summary>PER-VARIANT terrain sets, so a themed layout draws a different landform world from this theme's other layouts. Unset =
     /// <see cref="Terrains"/> for every variant.</summary>
-    public IReadOnlyList<IReadOnlyList<(Terrain Kind, int Count)>>? LayoutTerrains { get; init; }
+    public IReadOnlyList<IReadOnlyList<(Terrain Kind, int Weight)>>? LayoutTerrains { get; init; }
 
     /// <summary>The terrain passes a variant draws - its override, else the default set.</summary>
-    public IReadOnlyList<(Terrain Kind, int Count)> TerrainsFor(int variant)
+    public IReadOnlyList<(Terrain Kind, int Weight)> TerrainsFor(int variant)
     {
         // Same single read as in RidgesFor, so every test below sees one list.
-        var layouted = LayoutTerrains;
+        var perVariant = LayoutTerrains;
 
         // Mirrors RidgesFor: a missing list, an out-of-range variant or a null entry all yield
         // Terrains. With LayoutTerrains left unset, every variant gets the default of three mesas,
         // two plains, two coasts and one valley. With LayoutTerrains = [setA], variant 0 draws
         // setA and variant 1 draws that default.
-        return layouted is not null && variant >= 0 && variant < layouted.Count && layouted[variant] is { } own ? own : Terrains;
+        return perVariant is not null && variant >= 0 && variant < perVariant.Count && perVariant[variant] is { } own ? own : Terrains;
     }
 
     /// <summary>Allow the rare triptych whose middle is a shore band.</summary>

@@ -73,10 +73,10 @@ public static class RunPlanner
         var universe = shown.Count + 1;
         // The concept is a pure function of the run and the universe number; the engine
         // stream only decides the order in which themes and variants are tried.
-        var concepts = RunRandom.Mix(runSeed, universe, 2);
+        var conceptSeed = RunRandom.Mix(runSeed, universe, 2);
 
-        // Tag 0x5EED keeps this stream apart from the concept seed, which uses tag 2.
-        var engine = new SeededRandomSource(RunRandom.Mix(runSeed, universe, 0x5EED));
+        // The PlannerOrder tag keeps this stream apart from the concept seed, which uses tag 2.
+        var engine = new SeededRandomSource(RunRandom.Mix(runSeed, universe, Salts.PlannerOrder));
 
         (UniverseRecipe Recipe, UniverseSignature Signature)? best = null;
         var bestScore = double.MaxValue;
@@ -87,15 +87,15 @@ public static class RunPlanner
         {
             var variants = Shuffled(OpenLayouts(theme, shown), engine);
             foreach (var variant in variants)
-            for (var draw = 0; draw < SeedsPerTheme; draw++)
+            for (var draw = 0; draw < SeedsPerVariant; draw++)
             {
                 // Seeds depend on concept, variant and draw, not on theme. Variant 2, draw 3 mixes
                 // index 15.
                 var seed = draw == 0
-                    ? concepts
-                    : RunRandom.Mix(concepts, variant * SeedsPerTheme + draw, 0xCA4D);
+                    ? conceptSeed
+                    : RunRandom.Mix(conceptSeed, variant * SeedsPerVariant + draw, Salts.PlannerCandidates);
 
-                var recipe = UniverseRecipe.Candidate(seed, concepts, universe, theme, variant);
+                var recipe = UniverseRecipe.Candidate(seed, conceptSeed, universe, theme, variant);
 
                 var signature = UniverseSignature.Of(recipe);
                 var score = Penalty(signature, shown) + AccentCost(recipe.Layout);
@@ -124,10 +124,10 @@ public static class RunPlanner
         var count = UniverseLayout.VariantCount(theme);
         var used = shown.Where(s => s.Recipe.Theme == theme).Select(s => s.Recipe.Layout.Variant).ToList();
         // The variants already used in the current round.
-        var leftThisRound = used.Skip(used.Count / count * count).ToList();
-        var open = Enumerable.Range(0, count).Where(variant => !leftThisRound.Contains(variant)).ToList();
+        var usedThisRound = used.Skip(used.Count / count * count).ToList();
+        var open = Enumerable.Range(0, count).Where(variant => !usedThisRound.Contains(variant)).ToList();
         // A fresh round does not open on the variant that closed the last one.
-        if (leftThisRound.Count == 0 && used.Count > 0 && count > 1)
+        if (usedThisRound.Count == 0 && used.Count > 0 && count > 1)
             open.Remove(used[^1]);
         return open;
     }
@@ -229,5 +229,5 @@ public static class RunPlanner
     /// <summary>
     /// Seeds tried for each open variant of a theme; the first comes straight from the concept.
     /// </summary>
-    public const int SeedsPerTheme = 6;
+    public const int SeedsPerVariant = 6;
 }

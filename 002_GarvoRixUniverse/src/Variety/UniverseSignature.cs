@@ -40,7 +40,7 @@ public sealed record UniverseSignature(UniverseTheme Theme, Medium Medium, Backd
         // Open ridges over water read as a sea horizon, whatever the setting.
         var seaHorizon = profile.Ground == Ground.Water && layout.Ridges == RidgeStyle.Open;
         // The sea-horizon check wins over BackdropOf, even for a Sky setting whose layout would
-        // give SkyOverSea or AirySky. Weather is copied unchanged; only Similarity treats Calm
+        // give SeaHorizon or CloudSea. Weather is copied unchanged; only Similarity treats Clear
         // specially.
         return new UniverseSignature(recipe.Theme, MediumOf(profile.Setting),
             seaHorizon ? Backdrop.SeaHorizon : BackdropOf(profile.Setting, layout), HueFamilyOf(overall),
@@ -50,17 +50,17 @@ public sealed record UniverseSignature(UniverseTheme Theme, Medium Medium, Backd
 
     /// <summary>The weighted sum of the fields two signatures agree on, up to <see cref="MaxSimilarity"/>.</summary>
     /// <remarks>
-    /// The theme itself is not scored. Calm weather never counts as an agreement.
+    /// The theme itself is not scored. Clear weather never counts as an agreement.
     /// </remarks>
     public double Similarity(UniverseSignature other)
     {
         ArgumentNullException.ThrowIfNull(other);
 
         // The weights add to MaxSimilarity, 13. For example, matching medium, backdrop and subject
-        // and nothing else scores 2 + 2 + 2 = 6. Two Calm signatures that agree on everything else
-        // score 12.5, because the weather term needs a non-Calm match. Swapping the two signatures
+        // and nothing else scores 2 + 2 + 2 = 6. Two Clear signatures that agree on everything else
+        // score 12.5, because the weather term needs a non-Clear match. Swapping the two signatures
         // gives the same score.
-        double score = (Medium == other.Medium ? 2 : 0)
+        return (Medium == other.Medium ? 2 : 0)
             + (Backdrop == other.Backdrop ? 2 : 0)
             + (HueFamily == other.HueFamily ? 2.5 : 0)
             + (Brightness == other.Brightness ? 1.5 : 0)
@@ -68,7 +68,6 @@ public sealed record UniverseSignature(UniverseTheme Theme, Medium Medium, Backd
             + (Subject == other.Subject ? 2 : 0)
             + (Ground == other.Ground ? 1.5 : 0)
             + (Weather is not Weather.Clear && Weather == other.Weather ? 0.5 : 0);
-        return score;
     }
 
     /// <returns>SKY, CAVERN or UNDERWATER for those settings, else LAND.</returns>
