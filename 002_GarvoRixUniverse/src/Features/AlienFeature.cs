@@ -69,7 +69,7 @@ public sealed class AlienFeature : IUniverseFeature
     {
         // The XOR with a fixed constant gives a random stream separate from the scene's shared
         // source.
-        var random = new SeededRandomSource(scene.Recipe.Seed ^ 0x51A7E7);
+        var random = new SeededRandomSource(scene.Recipe.Seed ^ Salts.AlienPlanets);
         // Other variants leave the sky without a planet.
         switch (scene.Layout.Variant)
         {
@@ -234,10 +234,10 @@ public sealed class AlienFeature : IUniverseFeature
         // The other five are placed at random in the sky between 0.12 and the horizon.
         for (var i = 0; i < 6; i++)
         {
-            var flier = i == 0;
-            var at = new Vec(flier ? scene.FocusU : random.Range(0.08, 0.92),
-                flier ? scene.HorizonV - 0.15 : random.Range(0.12, scene.HorizonV));
-            list.Add((at, (flier ? 0.15 : random.Range(0.05, 0.09)) * scene.Scale));
+            var isCentrepiece = i == 0;
+            var at = new Vec(isCentrepiece ? scene.FocusU : random.Range(0.08, 0.92),
+                isCentrepiece ? scene.HorizonV - 0.15 : random.Range(0.12, scene.HorizonV));
+            list.Add((at, (isCentrepiece ? 0.15 : random.Range(0.05, 0.09)) * scene.Scale));
         }
 
         // Depth cues first: a grid on the floor, lines between them.

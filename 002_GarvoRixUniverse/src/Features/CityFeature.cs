@@ -29,7 +29,7 @@ public sealed class CityFeature : IUniverseFeature
         {
             // Each tuple fills every ThemeHues slot except foliage. The first row equals the
             // profile's default hues, so a seed that lands on it gives the unvaried city.
-            var schemes = new (double bright, double mid, double shadow, double accent, double saturation)[]
+            var schemes = new (double sky, double ground, double stone, double accent, double stoneSaturation)[]
             {
                 (0.74, 0.70, 0.75, 0.13, 0.18),    // the classic
                 (0.56, 0.10, 0.09, 0.50, 0.35),    // red roofs
@@ -44,7 +44,7 @@ public sealed class CityFeature : IUniverseFeature
             // a row reshuffles every seed's palette.
             var pick = (uint)(seed * unchecked((int)0x9E3779B1)); pick = (pick >> 16) % (uint)schemes.Length;
             var s = schemes[pick];
-            return new Themes.ThemeHues(s.bright, s.mid, s.shadow, Profile.Hues.Foliage, s.accent, s.saturation);
+            return new Themes.ThemeHues(s.sky, s.ground, s.stone, Profile.Hues.Foliage, s.accent, s.stoneSaturation);
         },
         HasSeasons = true,
         Scatter = Themes.GroundScatter.None,

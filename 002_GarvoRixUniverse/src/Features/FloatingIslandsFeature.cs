@@ -75,10 +75,10 @@ public sealed class FloatingIslandsFeature : IUniverseFeature
         // The main island goes on the side away from the focus, and the ship hangs between it and
         // the focus. With focus 0.7 the island sits at u 0.12 to 0.25 and the ship to its right.
         bool onRight = scene.FocusU > 0.5;
-        double iw = r.Range(0.13, 0.17) * scene.Scale;
-        double iu = onRight ? r.Range(0.12, 0.25) : r.Range(0.75, 0.88);
-        double iv = r.Range(0.50, 0.58);
-        Island(canvas, scene, iu, iv, iw, 0, tower: r.Chance(0.6));
+        double islandHalf = r.Range(0.13, 0.17) * scene.Scale;
+        double islandU = onRight ? r.Range(0.12, 0.25) : r.Range(0.75, 0.88);
+        double islandV = r.Range(0.50, 0.58);
+        Island(canvas, scene, islandU, islandV, islandHalf, 0, tower: r.Chance(0.6));
 
         // The ship, moored off the island's edge.
         var h = r.Range(0.3, 0.38) * scene.Scale;
@@ -86,16 +86,16 @@ public sealed class FloatingIslandsFeature : IUniverseFeature
         // units. With h 0.34 and aspect 1.5, hHalf is about 0.113.
         double hHalf = h * 0.5 / aspect;
         // Offsets the hull centre by the island's half-width, the hull's half-length and a 0.04
-        // gap. With iu 0.2, iw 0.15 and hHalf 0.113, u is about 0.503, so the hull clears the
+        // gap. With islandU 0.2, islandHalf 0.15 and hHalf 0.113, u is about 0.503, so the hull clears the
         // island's edge by 0.04.
-        double u = iu + (onRight ? 1 : -1) * (iw + hHalf + 0.04);
-        double v = iv + r.Range(0.0, 0.03);
+        double u = islandU + (onRight ? 1 : -1) * (islandHalf + hHalf + 0.04);
+        double v = islandV + r.Range(0.0, 0.03);
         double depth = h * 0.22;
         double bow = onRight ? 1 : -1;
         // A separate stream seeded by the recipe seed XORed with a fixed constant. Every look draw
         // below happens in a fixed order, so adding, removing or reordering one changes every
         // later choice for the same seed.
-        var look = new SeededRandomSource(scene.Recipe.Seed ^ 1511108775);
+        var look = new SeededRandomSource(scene.Recipe.Seed ^ Salts.SkyShipLook);
         Rgb wood = Swatches.FloatingIslands.Hull.Lerp(p.Stone, 0.15)
             .Lerp(Swatches.FloatingIslands.DarkHull, look.Range(0.0, 0.6));
         Rgb[] sails = Swatches.FloatingIslands.SailColours;
@@ -223,26 +223,25 @@ public sealed class FloatingIslandsFeature : IUniverseFeature
 
         // The deck line, raked up at both ends.
         var hull = new List<Vec>();
-        // Seventeen deck points, with the ends lifted by how far s2*bow passes -0.6 at the stern
+        // Seventeen deck points, with the ends lifted by how far along*bow passes -0.6 at the stern
         // or 0.75 at the bow. With h 0.34 the stern end rises 0.4*0.12h, about 0.016, and the bow
         // end 0.25*0.1h, about 0.0085.
         for (int i = 0; i <= 16; i++)
         {
-            double at = i / 16.0;
-            double s2 = -1 + 2 * at;
-            double rake = (s2 * bow < -0.6 ? (-s2 * bow - 0.6) * h * 0.12 : 0) +
-                (s2 * bow > 0.75 ? (s2 * bow - 0.75) * h * 0.1 : 0);
-            hull.Add(new Vec(u + s2 * hHalf, v - rake));
+            double along = -1 + 2 * (i / 16.0);
+            double rake = (along * bow < -0.6 ? (-along * bow - 0.6) * h * 0.12 : 0) +
+                (along * bow > 0.75 ? (along * bow - 0.75) * h * 0.1 : 0);
+            hull.Add(new Vec(u + along * hHalf, v - rake));
         }
         // Back along the keel, rounded underneath.
         for (int i = 16; i >= 0; i--)
         {
-            // The keel returns right to left at 0.92 of the deck width. sqrt(1 - s2^6) keeps the
-            // bottom nearly flat and rounds it only near the ends: s2 0.9 gives 0.685 of full
+            // The keel returns right to left at 0.92 of the deck width. sqrt(1 - along^6) keeps the
+            // bottom nearly flat and rounds it only near the ends: along 0.9 gives 0.685 of full
             // depth.
-            double s2 = -1 + 2 * (i / 16.0);
-            hull.Add(new Vec(u + s2 * hHalf * 0.92,
-                v + depth * Math.Sqrt(Math.Max(0, 1 - Math.Pow(s2, 6)))));
+            double along = -1 + 2 * (i / 16.0);
+            hull.Add(new Vec(u + along * hHalf * 0.92,
+                v + depth * Math.Sqrt(Math.Max(0, 1 - Math.Pow(along, 6)))));
         }
         // Planking, with a painted band below the rail on most hulls.
         double bandTop = v + depth * look.Range(0.18, 0.30);
@@ -275,18 +274,18 @@ public sealed class FloatingIslandsFeature : IUniverseFeature
         if (look.Chance(0.6))
         {
             // Aft, 0.75 hHalf from the hull centre on the side away from the bow.
-            double mastX = u - bow * hHalf * 0.75;
-            double mastHalf = hHalf * 0.18;
-            double yardV = v - h * 0.13;
+            double houseU = u - bow * hHalf * 0.75;
+            double houseHalf = hHalf * 0.18;
+            double houseTopV = v - h * 0.13;
             // Its walls.
-            canvas.FillRect(mastX - mastHalf, yardV, mastX + mastHalf, v - h * 0.04,
+            canvas.FillRect(houseU - houseHalf, houseTopV, houseU + houseHalf, v - h * 0.04,
                 scene.Shade(wood, 0.15));
             // Its roof.
-            canvas.FillRect(mastX - mastHalf * 1.2, yardV - 0.004, mastX + mastHalf * 1.2, yardV,
+            canvas.FillRect(houseU - houseHalf * 1.2, houseTopV - 0.004, houseU + houseHalf * 1.2, houseTopV,
                 scene.Shade(paint, 0.1));
             // Its window.
-            canvas.FillRect(mastX - mastHalf * 0.4, yardV + h * 0.025, mastX + mastHalf * 0.4,
-                yardV + h * 0.055, scene.LightsOn ? Swatches.LampGlass : scene.Shade(Swatches.BlueGlass, -0.2));
+            canvas.FillRect(houseU - houseHalf * 0.4, houseTopV + h * 0.025, houseU + houseHalf * 0.4,
+                houseTopV + h * 0.055, scene.LightsOn ? Swatches.LampGlass : scene.Shade(Swatches.BlueGlass, -0.2));
         }
 
         // A gilded figurehead at the prow.
@@ -309,9 +308,9 @@ public sealed class FloatingIslandsFeature : IUniverseFeature
             {
                 // Three blades 120 degrees apart, turned by 0.4 radians. They are short in u and
                 // long in v, so the screw reads as seen from the side.
-                double fa = i * 2 * Math.PI / 3 + 0.4;
-                canvas.DrawLine(hub, new Vec(hub.U + Math.Cos(fa) * h * 0.012,
-                    hub.V + Math.Sin(fa) * h * 0.07), h * 0.018, scene.Shade(Swatches.FloatingIslands.PropellerBlade, 0.1));
+                double bladeAngle = i * 2 * Math.PI / 3 + 0.4;
+                canvas.DrawLine(hub, new Vec(hub.U + Math.Cos(bladeAngle) * h * 0.012,
+                    hub.V + Math.Sin(bladeAngle) * h * 0.07), h * 0.018, scene.Shade(Swatches.FloatingIslands.PropellerBlade, 0.1));
             }
             canvas.FillCircle(hub, h * 0.014, scene.Shade(Swatches.FloatingIslands.PropellerHub, 0.2));
         }
@@ -327,12 +326,12 @@ public sealed class FloatingIslandsFeature : IUniverseFeature
         }
 
         // And its moorings.
-        double halyard = iu + (onRight ? 1 : -1) * iw * 0.95;
+        double halyard = islandU + (onRight ? 1 : -1) * islandHalf * 0.95;
         // The halyard sits on the island edge that faces the ship. A thick line runs from just
         // below the island top to the deck, and a thin one from above it to the stern end.
-        canvas.DrawLine(new Vec(halyard, iv + 0.004), new Vec(u - bow * hHalf * 0.8, v),
+        canvas.DrawLine(new Vec(halyard, islandV + 0.004), new Vec(u - bow * hHalf * 0.8, v),
             0.004, wood.Lighten(0.1));
-        canvas.DrawLine(new Vec(halyard, iv - 0.010), new Vec(u - bow * hHalf, v - h * 0.1),
+        canvas.DrawLine(new Vec(halyard, islandV - 0.010), new Vec(u - bow * hHalf, v - h * 0.1),
             0.0015, wood.Darken(0.4));
     }
 
@@ -369,7 +368,7 @@ public sealed class FloatingIslandsFeature : IUniverseFeature
             // The footprint's half-width covers the wall plus one round tower's radius of
             // width*0.11.
             top.PlaceFixed(PropKind.Structure, new Footprint(center, baseV,
-                width / 2 + width * 0.11, 0.02), (a, s) =>
+                width / 2 + width * 0.11, 0.02), (c, s) =>
             {
                 double battTop = baseV - 0.06 - 0.016;
                 for (int i = 0; i < 3; i++)
@@ -378,11 +377,11 @@ public sealed class FloatingIslandsFeature : IUniverseFeature
                     // at the wall ends and the keep in the middle.
                     double tu = center - width / 2 + width * i / 2;
                     if (i == 1)
-                        Castles.Keep(a, s, tu, baseV, width * 0.22, 0.18, p.Stone, battTop);
+                        Castles.Keep(c, s, tu, baseV, width * 0.22, 0.18, p.Stone, battTop);
                     else
-                        Castles.RoundTower(a, s, tu, baseV, width * 0.11, 0.12, p.Stone, roof, battTop);
+                        Castles.RoundTower(c, s, tu, baseV, width * 0.11, 0.12, p.Stone, roof, battTop);
                 }
-                Castles.Wall(a, s, center, width, baseV, 0.06, p.Stone);
+                Castles.Wall(c, s, center, width, baseV, 0.06, p.Stone);
             });
             // Trees around the walls.
             for (int i = 0; i < 4; i++)
@@ -392,8 +391,8 @@ public sealed class FloatingIslandsFeature : IUniverseFeature
                 double tu = center + (r.Chance(0.5) ? -1 : 1) *
                     r.Range(width * 0.55, half * 0.95);
                 double size = r.Range(0.05, 0.07);
-                top.Place(PropKind.Standing, Footprint.Round(tu, v, size * 0.07 / canvas.Aspect, canvas.Aspect), (m, n) =>
-                    Flora.RoundTree(m, n, tu, v, size, p.Foliage));
+                top.Place(PropKind.Standing, Footprint.Round(tu, v, size * 0.07 / canvas.Aspect, canvas.Aspect), (c, s) =>
+                    Flora.RoundTree(c, s, tu, v, size, p.Foliage));
             }
         }
 
@@ -435,8 +434,8 @@ public sealed class FloatingIslandsFeature : IUniverseFeature
             double size = r.Range(0.035, 0.045);
             Rgb roof = Rgb.FromHsv(r.Range(0, 0.08), 0.55, 0.55);
             Island(canvas, scene, u, v, half, 0, tower: false, decorate: top => top.PlaceFixed(
-                PropKind.Standing, Cottage.FootprintOf(hu, v - 0.003, size, canvas.Aspect), (m, n) =>
-                Kingdom.KingdomScenery.House(m, n, hu, v - 0.003, size, roof)));
+                PropKind.Standing, Cottage.FootprintOf(hu, v - 0.003, size, canvas.Aspect), (c, s) =>
+                Kingdom.KingdomScenery.House(c, s, hu, v - 0.003, size, roof)));
         }
 
         // Lamps on the bridge ends.
@@ -527,8 +526,8 @@ public sealed class FloatingIslandsFeature : IUniverseFeature
             double towerSize = half * 0.5;
             // A round footprint under the tower.
             stage.PlaceFixed(PropKind.Structure, Footprint.Round(
-                towerU, v - 0.004, towerSize * 0.3, aspect), (a, s) =>
-                Castles.WizardTower(a, s, towerU, v - 0.004, towerSize, far));
+                towerU, v - 0.004, towerSize * 0.3, aspect), (c, s) =>
+                Castles.WizardTower(c, s, towerU, v - 0.004, towerSize, far));
         }
 
         // decorate runs after the tower and before the trees, so its placements come first among
@@ -544,10 +543,10 @@ public sealed class FloatingIslandsFeature : IUniverseFeature
             Rgb leaves = p.Foliage.Lerp(p.Haze, far);
             // A conifer on occasion.
             bool round = r.Chance(0.6);
-            stage.Place(PropKind.Standing, Footprint.Round(tu, v, size * 0.07 / aspect, aspect), (a, s) =>
+            stage.Place(PropKind.Standing, Footprint.Round(tu, v, size * 0.07 / aspect, aspect), (c, s) =>
             {
-                if (round) Flora.RoundTree(a, s, tu, v, size, leaves);
-                else NorthernTrees.Conifer(a, s, tu, v, size * 1.2, leaves.Darken(0.1));
+                if (round) Flora.RoundTree(c, s, tu, v, size, leaves);
+                else NorthernTrees.Conifer(c, s, tu, v, size * 1.2, leaves.Darken(0.1));
             });
         }
 

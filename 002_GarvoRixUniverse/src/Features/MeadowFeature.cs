@@ -89,18 +89,18 @@ public sealed class MeadowFeature : IUniverseFeature
         var palette = scene.Palette;
         double aspect = canvas.Aspect;
 
-        // Keeps hills out of the lake. den is the horizontal distance from the lake centre in
-        // half-widths. A point counts as lake when den is at most 1 and the point lies below a lip
+        // Keeps hills out of the lake. across is the horizontal distance from the lake centre in
+        // half-widths. A point counts as lake when across is at most 1 and the point lies below a lip
         // that curves down from the horizon. The sixth power keeps the lip flat until near the
-        // ends: den 0.5 adds only 0.06/64 ≈ 0.001, while den 1 adds the full 0.06.
+        // ends: across 0.5 adds only 0.06/64 ≈ 0.001, while across 1 adds the full 0.06.
         bool InLake(double pu, double pv)
         {
             if (!scene.HasLake)
                 return false;
 
-            double den = Math.Abs(pu - scene.LakeCenter) / scene.LakeHalf;
+            double across = Math.Abs(pu - scene.LakeCenter) / scene.LakeHalf;
 
-            return den <= 1.0 && pv >= scene.HorizonV + 0.002 + Math.Pow(den, 6) * 0.06;
+            return across <= 1.0 && pv >= scene.HorizonV + 0.002 + Math.Pow(across, 6) * 0.06;
         }
 
         // The colour right behind the treeline drives how deep the hills read.
@@ -120,12 +120,12 @@ public sealed class MeadowFeature : IUniverseFeature
         var horizonColor = new Rgb(hr, hg, hb);
         double fieldV = scene.GroundV(0.5);
 
-        for (int h = 0; h < 3; h++)
+        for (int layer = 0; layer < 3; layer++)
         {
             // back takes the values 0, 0.5 and 1 over the three layers. baseV steps from the
             // horizon toward 80% of the way to the centre ground line. Height grows through 0.025,
             // 0.04 and 0.055, and the hump factor falls from 1.4 to 1.0.
-            double back = h / (float)(3 - 1);
+            double back = layer / (float)(3 - 1);
             double baseV = scene.HorizonV + back * (fieldV - scene.HorizonV) * 0.8;
             double height = 0.025 + back * 0.03;
             double humps = random.Range(1.2, 2.5) * (1.4 - back * 0.4);
@@ -200,17 +200,17 @@ public sealed class MeadowFeature : IUniverseFeature
 
         canvas.Shade((u, v, current) =>
         {
-            double left = scene.GroundV(u);
+            double groundV = scene.GroundV(u);
 
             // Returning null leaves pixels above the ground line, or in the sea, untouched, so
             // only the grass is recoloured from its current colour.
-            if (v < left || scene.IsSea(u, v))
+            if (v < groundV || scene.IsSea(u, v))
                 return null;
 
             // depth is 0 at the ground line and 1 at the bottom edge. far is the log of the
             // distance below a point 0.02 above the horizon, floored at 0.002 so the log stays
             // finite. The log packs the sway bands tighter toward the horizon.
-            double depth = (v - left) / (1 - left);
+            double depth = (v - groundV) / (1 - groundV);
             double far = Math.Log(Math.Max(0.002, v - (scene.HorizonV - 0.02)));
 
             double sway = Math.Sin(far * 6 + (scene.Noise.Fbm(u * aspect * 1.2 + 40, 7.7) - 0.5) * 6);
@@ -306,7 +306,7 @@ public sealed class MeadowFeature : IUniverseFeature
     }
 
     /// <summary>Blades, daisies, spikes, clover, buttercups and seed-heads — a noticeable wash over the whole field.</summary>
-    private static void Wildflowers(Stage stage, double density, double nearest)
+    private static void Wildflowers(Stage stage, double density, double minDepth)
     {
         var scene = stage.Scene;
         var random = scene.Random;
@@ -330,8 +330,8 @@ public sealed class MeadowFeature : IUniverseFeature
 
         for (int i = 0; i < plantCount; i++)
         {
-            // Depth falls between nearest and 1. The 0.75 power pushes it toward 1, the front.
-            double depth = nearest + (1 - nearest) * Math.Pow(random.NextDouble(), 0.75);
+            // Depth falls between minDepth and 1. The 0.75 power pushes it toward 1, the front.
+            double depth = minDepth + (1 - minDepth) * Math.Pow(random.NextDouble(), 0.75);
             int pick = random.Next(weightSum);
             var kind = flowers[^1].Item1;
 
@@ -343,12 +343,12 @@ public sealed class MeadowFeature : IUniverseFeature
 
         // Plain grass blades, reaching a little nearer than the flowers.
         {
-            // Gives 2400 blades at nearest 0 and 1800 at 0.5, cut to 20% in winter. With nearest
+            // Gives 2400 blades at minDepth 0 and 1800 at 0.5, cut to 20% in winter. With minDepth
             // 0.5, blades start from depth 0.3.
-            int blades = (int)(2400 * (1 - nearest * 0.5) * (scene.IsWinter ? 0.2 : 1.0));
+            int blades = (int)(2400 * (1 - minDepth * 0.5) * (scene.IsWinter ? 0.2 : 1.0));
 
             for (int i = 0; i < blades; i++)
-                plants.Add((random.Range(-0.02, 1.02), nearest * 0.6 + (1 - nearest * 0.6) * Math.Pow(random.NextDouble(), 0.75), Wildflower.Blade));
+                plants.Add((random.Range(-0.02, 1.02), minDepth * 0.6 + (1 - minDepth * 0.6) * Math.Pow(random.NextDouble(), 0.75), Wildflower.Blade));
         }
 
         // Plants are placed from the farthest to the nearest.

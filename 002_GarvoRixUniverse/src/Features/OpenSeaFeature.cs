@@ -70,7 +70,7 @@ public sealed class OpenSeaFeature : IUniverseFeature
         if (scene.IsNight || !rng.Chance(0.6)) return;
         // By day the bird colour is pulled 15% toward the sky top; at any other time the birds are
         // dark silhouettes taken from the sky top.
-        var bright = scene.Recipe.Time == TimeOfDay.Day
+        var birdColour = scene.Recipe.Time == TimeOfDay.Day
             ? Swatches.Seabird.Lerp(scene.Palette.SkyTop, 0.15)
             : scene.Palette.SkyTop.Darken(0.55);
         // A subject left of centre (avoidU 0.3) sends the flock to u 0.62–0.85, and one at or
@@ -81,7 +81,7 @@ public sealed class OpenSeaFeature : IUniverseFeature
             rng.Range(0.12, scene.HorizonV - 0.25));
         // rng.Next(4) gives 0–3, so a flock holds two to five birds.
         Creatures.Birds(canvas, scene, centre,
-            2 + rng.Next(4), 0.06, rng.Range(0.008, 0.012), bright);
+            2 + rng.Next(4), 0.06, rng.Range(0.008, 0.012), birdColour);
     }
 
     /// <summary>
@@ -367,12 +367,12 @@ public sealed class OpenSeaFeature : IUniverseFeature
         double[][] triads = [[0.45, 0.02, 0.47], [0.95, 0.47, 0.47], [0.12, 0.97, 0.5], [0.75, 0.08, 0.45]];
         // Each triad gives the hues for lit, shadow and deep, passed in that order as the first
         // argument of FromHsv.
-        var hue = triads[rng.Next(triads.Length)];
-        Rgb Colour(double hueShift, double saturation, double value)
-            => Tint.Field(scene, Rgb.FromHsv(hueShift, saturation, value));
-        var lit = Colour(hue[0], 0.18, 0.9);
-        var shadow = Colour(hue[1], 0.45, 0.85);
-        var deep = Colour(hue[2], 0.35, 0.75);
+        var triad = triads[rng.Next(triads.Length)];
+        Rgb Colour(double hue, double saturation, double value)
+            => Tint.Field(scene, Rgb.FromHsv(hue, saturation, value));
+        var lit = Colour(triad[0], 0.18, 0.9);
+        var shadow = Colour(triad[1], 0.45, 0.85);
+        var deep = Colour(triad[2], 0.35, 0.75);
         var rock = Tint.Field(scene, Swatches.OpenSea.CitadelRock);
         var green = Tint.Field(scene, palette.Foliage.Lerp(Swatches.OpenSea.CitadelGreen, 0.5));
         var seed = rng.Next(1000);
@@ -525,24 +525,24 @@ public sealed class OpenSeaFeature : IUniverseFeature
         var columned = stone.Lerp(palette.Haze, 0.3);
         var focus = scene.FocusU;
         var scale = scene.Scale;
-        // partners is the pavilion's half-width, and it also sets the gap kept clear for it.
-        var partners = rng.Range(0.11, 0.14) * scale;
+        // pavilionHalf is the pavilion's half-width, and it also sets the gap kept clear for it.
+        var pavilionHalf = rng.Range(0.11, 0.14) * scale;
         // A row of colonnades, leaving the middle bare for the pavilion.
         for (var u = rng.Range(0.02, 0.08); u < 1;
              u += rng.Range(0.13, 0.2))
         {
-            // With partners 0.12, no colonnade centre falls within 0.096 of the focus.
-            if (Math.Abs(u - focus) < partners * 0.8) continue;
-            var halfWidth = rng.Range(0.03, 0.045);
-            var height = rng.Range(0.035, 0.05);
+            // With pavilionHalf 0.12, no colonnade centre falls within 0.096 of the focus.
+            if (Math.Abs(u - focus) < pavilionHalf * 0.8) continue;
+            var height = rng.Range(0.03, 0.045);
+            var halfWidth = rng.Range(0.035, 0.05);
             // Each colonnade gets its own mask, so it is reflected about its own base line.
             canvas.BeginMask();
             // Colonnade returns the top edge it reached, which is where the optional dome is
             // seated.
             var top = Classical.Colonnade(canvas, scene, u, reflectionV,
-                height, halfWidth, 5, columned);
+                halfWidth, height, 5, columned);
             if (rng.Chance(0.6))
-                Classical.Dome(canvas, scene, u, top, height * 0.45,
+                Classical.Dome(canvas, scene, u, top, halfWidth * 0.45,
                     rng.Range(0.04, 0.06), columned, copper);
             Shore.Reflect(canvas, scene, canvas.EndMask(), reflectionV, 0.6,
                 (_, v) => v > horizonV);
@@ -550,45 +550,45 @@ public sealed class OpenSeaFeature : IUniverseFeature
 
         // The pavilion stands 0.11–0.15 under the horizon, nearer than the colonnades at
         // 0.045–0.06.
-        var fv = horizonV + rng.Range(0.11, 0.15);
-        var fHeight = rng.Range(0.09, 0.11) * scale;
+        var pavilionV = horizonV + rng.Range(0.11, 0.15);
+        var pavilionHeight = rng.Range(0.09, 0.11) * scale;
 
         // The pavilion takes the clear ground in the middle.
         canvas.BeginMask();
-        // The plinth reaches 1.06·partners each side and is 0.012 tall, and the colonnade stands
+        // The plinth reaches 1.06·pavilionHalf each side and is 0.012 tall, and the colonnade stands
         // on its top.
-        Classical.Step(canvas, scene, focus - partners * 1.06, focus + partners * 1.06,
-            fv - 0.012, fv, stone);
+        Classical.Step(canvas, scene, focus - pavilionHalf * 1.06, focus + pavilionHalf * 1.06,
+            pavilionV - 0.012, pavilionV, stone);
         var crown = Classical.Colonnade(canvas, scene, focus,
-            fv - 0.012, partners, fHeight, 8, stone);
-        // Two small domes sit at ±0.78·partners, and a large central dome of 0.42·partners is
+            pavilionV - 0.012, pavilionHalf, pavilionHeight, 8, stone);
+        // Two small domes sit at ±0.78·pavilionHalf, and a large central dome of 0.42·pavilionHalf is
         // drawn after them.
         foreach (var side in new[] { -1.0, 1.0 })
-            Classical.Dome(canvas, scene, focus + side * partners * 0.78, crown,
-                partners * 0.14, 0.05 * scale, stone, copper);
-        Classical.Dome(canvas, scene, focus, crown, partners * 0.42,
+            Classical.Dome(canvas, scene, focus + side * pavilionHalf * 0.78, crown,
+                pavilionHalf * 0.14, 0.05 * scale, stone, copper);
+        Classical.Dome(canvas, scene, focus, crown, pavilionHalf * 0.42,
             rng.Range(0.15, 0.19) * scale, stone, copper);
-        Shore.Reflect(canvas, scene, canvas.EndMask(), fv, 0.65, (_, v) => v > horizonV);
+        Shore.Reflect(canvas, scene, canvas.EndMask(), pavilionV, 0.65, (_, v) => v > horizonV);
 
         // A rotunda on steps near at hand, on the side away from the
         // pavilion.
-        var ground = (focus < 0.5 ? 1 : -1) > 0
+        var rotundaU = focus < 0.5
             ? rng.Range(0.84, 0.92) : rng.Range(0.08, 0.16);
-        // ground is 0.84–0.92 when the focus lies left of centre and 0.08–0.16 otherwise; the
+        // rotundaU is 0.84–0.92 when the focus lies left of centre and 0.08–0.16 otherwise; the
         // rotunda stands low, at 0.86–0.92.
-        var singleV = rng.Range(0.86, 0.92);
-        var singleWide = rng.Range(0.07, 0.09);
+        var rotundaV = rng.Range(0.86, 0.92);
+        var rotundaHalf = rng.Range(0.07, 0.09);
         canvas.BeginMask();
         // Two stacked steps, each 0.014 tall, with the lower one wider (1.15 against 1.05 of
-        // singleWide); the rotunda rests on the upper one at singleV − 0.028.
-        Classical.Step(canvas, scene, ground - singleWide * 1.15,
-            ground + singleWide * 1.15, singleV - 0.014, singleV, stone);
-        Classical.Step(canvas, scene, ground - singleWide * 1.05,
-            ground + singleWide * 1.05, singleV - 0.028,
-            singleV - 0.014, stone);
-        Classical.Rotunda(canvas, scene, ground, singleV - 0.028, singleWide,
+        // rotundaHalf); the rotunda rests on the upper one at rotundaV − 0.028.
+        Classical.Step(canvas, scene, rotundaU - rotundaHalf * 1.15,
+            rotundaU + rotundaHalf * 1.15, rotundaV - 0.014, rotundaV, stone);
+        Classical.Step(canvas, scene, rotundaU - rotundaHalf * 1.05,
+            rotundaU + rotundaHalf * 1.05, rotundaV - 0.028,
+            rotundaV - 0.014, stone);
+        Classical.Rotunda(canvas, scene, rotundaU, rotundaV - 0.028, rotundaHalf,
             rng.Range(0.34, 0.4), stone, copper);
-        Shore.Reflect(canvas, scene, canvas.EndMask(), singleV, 0.6,
+        Shore.Reflect(canvas, scene, canvas.EndMask(), rotundaV, 0.6,
             (_, v) => v > horizonV);
 
         // With the focus at 0.4 the rotunda goes right of 0.84 and the gulls to 0.62–0.85, so the

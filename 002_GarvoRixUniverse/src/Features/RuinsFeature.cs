@@ -153,13 +153,13 @@ public sealed class RuinsFeature : IUniverseFeature
 
         for (var t = 0; t < tiers; t++)
         {
-            // v grows downward, so `bottom` holds the smaller v and is the tier's upper edge;
-            // FillRect takes it as the first v bound.
-            var top = baseV - t * tierHeight;
-            var bottom = top - tierHeight;
+            // v grows downward, so `top`, the tier's upper edge, holds the smaller v; FillRect
+            // takes it as the first v bound.
+            var bottom = baseV - t * tierHeight;
+            var top = bottom - tierHeight;
             var tierHalf = half * (1 - t * 0.14);
             canvas.FillRect(
-                baseU - tierHalf, bottom, baseU + tierHalf, top,
+                baseU - tierHalf, top, baseU + tierHalf, bottom,
                 (pu, pv) => scene.Shade(stone, -0.05 + Texture.Bricks(pu, pv, aspect, tierHeight / 3) * 0.6));
 
             // The notch and shelf shift the side face and tread by 12% of the tier's half-width
@@ -169,37 +169,37 @@ public sealed class RuinsFeature : IUniverseFeature
             var edge = baseU + side * tierHalf;
             canvas.FillPolygon(
             [
-                new Vec(edge, bottom),
-                new Vec(edge + notch, bottom - shelf),
-                new Vec(edge + notch, top - shelf),
                 new Vec(edge, top),
+                new Vec(edge + notch, top - shelf),
+                new Vec(edge + notch, bottom - shelf),
+                new Vec(edge, bottom),
             ], scene.Shade(stone, -0.6));
             canvas.FillPolygon(
             [
-                new Vec(baseU - tierHalf, bottom),
-                new Vec(baseU + tierHalf, bottom),
-                new Vec(baseU + tierHalf + notch, bottom - shelf),
-                new Vec(baseU - tierHalf + notch, bottom - shelf),
+                new Vec(baseU - tierHalf, top),
+                new Vec(baseU + tierHalf, top),
+                new Vec(baseU + tierHalf + notch, top - shelf),
+                new Vec(baseU - tierHalf + notch, top - shelf),
             ], scene.Shade(stone, 0.35));
             // A thin highlight line marks each tier's upper edge over the tread.
             canvas.DrawLine(
-                new Vec(baseU - tierHalf, bottom),
-                new Vec(baseU + tierHalf, bottom),
+                new Vec(baseU - tierHalf, top),
+                new Vec(baseU + tierHalf, top),
                 0.0015, scene.Shade(stone, 0.6));
         }
 
         // The stair is 0.24 half-widths wide. It climbs in quarter-tier steps from the base to the
         // chamber floor, so six tiers give 24 steps, each with a 0.002-tall highlight on its upper
         // edge.
-        var landing = half * 0.12;
+        var stairHalf = half * 0.12;
         var chamberTop = baseV - tiers * tierHeight;
 
         for (var v = baseV; v > chamberTop; v -= tierHeight / 4)
         {
-            canvas.FillRect(baseU - landing, v - tierHeight / 4,
-                baseU + landing, v, scene.Shade(stone, 0.2));
-            canvas.FillRect(baseU - landing, v - tierHeight / 4,
-                baseU + landing, v - tierHeight / 4 + 0.002, scene.Shade(stone, 0.55));
+            canvas.FillRect(baseU - stairHalf, v - tierHeight / 4,
+                baseU + stairHalf, v, scene.Shade(stone, 0.2));
+            canvas.FillRect(baseU - stairHalf, v - tierHeight / 4,
+                baseU + stairHalf, v - tierHeight / 4 + 0.002, scene.Shade(stone, 0.55));
         }
 
         // The chamber is 0.44 half-widths wide and one tier tall, set on the top tier. Its cap is
@@ -312,7 +312,7 @@ public sealed class RuinsFeature : IUniverseFeature
                 PropKind.Structure,
                 Footprint.Round(u, baseV, half * 1.8, aspect),
                 (c, s) => Obelisk(c, s, stone, u, baseV, height, half, shaftTop, topHalf, isBroken, scale),
-                new ShadowCast(0.26));
+                new ShadowCast(ShadowCast.DefaultAlpha));
         }
 
         // The fallen obelisk lies 0.2–0.3 below the ground line at a random u, capped at v 0.93.
@@ -345,7 +345,7 @@ public sealed class RuinsFeature : IUniverseFeature
                             s.Shade(stone, 0.35));
                     }
                 },
-                new ShadowCast(0.26));
+                new ShadowCast(ShadowCast.DefaultAlpha));
         }
 
         // Rubble is registered on the same stage before painting, so the stage orders it along
@@ -389,14 +389,14 @@ public sealed class RuinsFeature : IUniverseFeature
         ];
         canvas.FillPolygon(shaft, (pu, pv) => Classical.Weathered(scene, pu, pv, stone, u, half, aspect, 0.15));
 
-        Vec[] lit =
+        Vec[] shadedFace =
         [
             new(u + side * half, shaftBase),
             new(u + side * half * 1.45, shaftBase - 0.004),
             new(u + side * topHalf * 1.4, shaftTop - 0.003),
             new(u + side * topHalf, shaftTop),
         ];
-        canvas.FillPolygon(lit, (pu, pv) => Classical.Weathered(scene, pu, pv, stone, u, half, aspect, -0.5));
+        canvas.FillPolygon(shadedFace, (pu, pv) => Classical.Weathered(scene, pu, pv, stone, u, half, aspect, -0.5));
 
         // Bands are spaced 0.018 × scale apart and kept 0.02 clear of both ends. Each band's width
         // follows the taper: full at the base and 0.7 of it at the top, so a band halfway up is
@@ -516,7 +516,7 @@ public sealed class RuinsFeature : IUniverseFeature
             PropKind.Structure,
             Footprint.Round(ru, rv, half, aspect),
             (canvas, scene2) => FallenArms.Paint(canvas, scene2, stone, relic, ru, rv, size),
-            new ShadowCast(0.26));
+            new ShadowCast(ShadowCast.DefaultAlpha));
     }
 
     /// <summary>
@@ -549,7 +549,7 @@ public sealed class RuinsFeature : IUniverseFeature
             var kneeV = plinthTop - size * 0.5;
             // The break sits 12–30% of size above the knee. It is drawn per leg, so the two legs
             // break at different heights.
-            var legKnee = kneeV - size * random.Range(0.12, 0.3);
+            var breakV = kneeV - size * random.Range(0.12, 0.3);
             var ankleHalf = size * 0.045 / aspect;
             var kneeHalf = size * 0.06 / aspect;
             var thigh = size * 0.075 / aspect;
@@ -559,10 +559,10 @@ public sealed class RuinsFeature : IUniverseFeature
                 new(legU - ankleHalf, plinthTop - size * 0.04),
                 new(legU + ankleHalf, plinthTop - size * 0.04),
                 new(legU + kneeHalf, kneeV),
-                new(legU + thigh, legKnee + 0.008),
-                new(legU + thigh * 0.3, legKnee - 0.006),
-                new(legU - thigh * 0.2, legKnee + 0.004),
-                new(legU - thigh, legKnee - 0.01),
+                new(legU + thigh, breakV + 0.008),
+                new(legU + thigh * 0.3, breakV - 0.006),
+                new(legU - thigh * 0.2, breakV + 0.004),
+                new(legU - thigh, breakV - 0.01),
                 new(legU - kneeHalf, kneeV),
             ];
             canvas.FillPolygon(shin, (pu, pv) => Classical.Weathered(scene, pu, pv, stone, legU, thigh, aspect, 0.05));
@@ -585,7 +585,7 @@ public sealed class RuinsFeature : IUniverseFeature
             PropKind.Standing,
             Footprint.Round(u, baseV, width * 0.65, stage.Aspect),
             (c, s) => Classical.Column(c, s, u, baseV, width, height, broken: false, stone),
-            new ShadowCast(0.26));
+            new ShadowCast(ShadowCast.DefaultAlpha));
     }
 
     /// <summary>
@@ -646,19 +646,19 @@ public sealed class RuinsFeature : IUniverseFeature
                 });
 
                 // Runes use the rune colour when lights are on, otherwise a dark shade.
-                var sign = s.LightsOn ? Swatches.Ruins.Rune : s.Shade(stone, -0.5);
+                var runeColour = s.LightsOn ? Swatches.Ruins.Rune : s.Shade(stone, -0.5);
                 // Sixteen runes sit evenly on the band's middle radius, starting at 0.1 radians.
                 // The u offset is divided by the aspect so they follow the ring.
                 var runeR = (outer + inner) / 2;
                 for (var i = 0; i < 16; i++)
                 {
                     var a = i / 16d * Math.PI * 2 + 0.1;
-                    var rv = new Vec(center.U + Math.Cos(a) * runeR / aspect,
+                    var runeAt = new Vec(center.U + Math.Cos(a) * runeR / aspect,
                         center.V + Math.Sin(a) * runeR);
-                    c.FillCircle(rv, (outer - inner) * 0.16, sign, 0.85);
+                    c.FillCircle(runeAt, (outer - inner) * 0.16, runeColour, 0.85);
                     if (s.LightsOn)
                     {
-                        c.AddGlow(rv, 0.02, sign, 0.2);
+                        c.AddGlow(runeAt, 0.02, runeColour, 0.2);
                     }
                 }
             },
@@ -689,7 +689,7 @@ public sealed class RuinsFeature : IUniverseFeature
                     new Vec(sideU + w * 0.8 + lean, sideV - h),
                     new Vec(sideU - w * 0.7 + lean, sideV - h * 0.95),
                 ], (pu, pv) => Classical.Weathered(s, pu, pv, stone, sideU, w, aspect)),
-                new ShadowCast(0.26));
+                new ShadowCast(ShadowCast.DefaultAlpha));
         }
 
         Classical.Rubble(stage, stone, 6, shadow: true);
@@ -775,7 +775,7 @@ public sealed class RuinsFeature : IUniverseFeature
     {
         // The head uses its own random source, seeded from the recipe seed XOR a constant. Its
         // shape then depends only on the seed and uses none of scene.Random's draws.
-        ColossalHead.Paint(canvas, scene, stone, moss, u, groundV, size, facing, new SeededRandomSource(scene.Recipe.Seed ^ 7281211));
+        ColossalHead.Paint(canvas, scene, stone, moss, u, groundV, size, facing, new SeededRandomSource(scene.Recipe.Seed ^ Salts.ColossusHead));
     }
 
     private static void TempleAndArch(Canvas canvas, UniverseScene scene)
@@ -791,8 +791,8 @@ public sealed class RuinsFeature : IUniverseFeature
         var templeU = scene.FocusU;
         // A temple in the left half puts the arch at u 0.66–0.8, otherwise at 0.2–0.34. The arch
         // is only placed when there is land and no lake within 0.08.
-        var temple = templeU < 0.5;
-        var archU = temple ? random.Range(0.66, 0.8) : random.Range(0.2, 0.34);
+        var templeOnLeft = templeU < 0.5;
+        var archU = templeOnLeft ? random.Range(0.66, 0.8) : random.Range(0.2, 0.34);
         var aspect = canvas.Aspect;
 
         var stage = new Stage(canvas, scene);
@@ -804,7 +804,7 @@ public sealed class RuinsFeature : IUniverseFeature
                 PropKind.Structure,
                 new Footprint(archU, archV, 0.1, 0.03),
                 (c, s) => Classical.Arch(c, s, archU, archV, stone),
-                new ShadowCast(0.26, Deepest: 0.03));
+                new ShadowCast(ShadowCast.DefaultAlpha, Deepest: 0.03));
         }
 
         var templeV = scene.GroundV(templeU) + 0.035;

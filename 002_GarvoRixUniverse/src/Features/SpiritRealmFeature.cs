@@ -251,10 +251,10 @@ public sealed class SpiritRealmFeature : IUniverseFeature
         var rock = p.Stone.Darken(0.30);
         for (int i = 0; i < 4; i++)
         {
-            double pu = random.Range(0.05, 0.95);
+            double peakU = random.Range(0.05, 0.95);
             // Peaks within 0.18 of the tower are skipped and not redrawn, so fewer than four may
             // appear.
-            if (Math.Abs(pu - u) < 0.18)
+            if (Math.Abs(peakU - u) < 0.18)
             {
                 continue;
             }
@@ -262,12 +262,12 @@ public sealed class SpiritRealmFeature : IUniverseFeature
             double peakHeight = random.Range(0.10, 0.18);
             // Peaks and their trees are painted before the cloud sea, so the sea covers their
             // bases at seaV + 0.04.
-            Rocks.Crag(canvas, scene, pu, seaV + 0.04, random.Range(0.05, 0.09),
+            Rocks.Crag(canvas, scene, peakU, seaV + 0.04, random.Range(0.05, 0.09),
                 peakHeight, rock.Lerp(p.Haze, 0.45), null, scene.Recipe.Seed + i);
             for (int t = 0; t < 3; t++)
             {
                 // Trees stand between 60% and 85% of the way up their peak.
-                NorthernTrees.Conifer(canvas, scene, pu + random.Range(-0.02, 0.02),
+                NorthernTrees.Conifer(canvas, scene, peakU + random.Range(-0.02, 0.02),
                     seaV + 0.04 - (peakHeight * random.Range(0.6, 0.85)),
                     random.Range(0.03, 0.05), Pine(scene, 0.30));
             }
@@ -351,10 +351,10 @@ public sealed class SpiritRealmFeature : IUniverseFeature
         {
             // Each pine stands 70% to 85% of the top half-width out from the centre, on the top
             // line.
-            double pu = u + (side * topHalf * random.Range(0.7, 0.85) / aspect);
+            double pineU = u + (side * topHalf * random.Range(0.7, 0.85) / aspect);
             double height = random.Range(0.06, 0.09);
-            double pv = topV + 0.008;
-            NorthernTrees.Conifer(canvas, scene, pu, pv, height, Pine(scene, 1.0));
+            double pineV = topV + 0.008;
+            NorthernTrees.Conifer(canvas, scene, pineU, pineV, height, Pine(scene, 1.0));
         }
 
         // This mist is painted last in the layout, at 0.88, so it lies over the crag and the sea.
@@ -517,10 +517,10 @@ public sealed class SpiritRealmFeature : IUniverseFeature
         }
 
         // A single blossom tree beside the path.
-        double side2 = random.Chance(0.5) ? 1.0 : -1.0;
+        double treeSide = random.Chance(0.5) ? 1.0 : -1.0;
         double bv = farV + ((1.02 - farV) * random.Range(0.25, 0.4));
         // The tree stands 0.2 to 0.28 to one side of the path, clamped inside [0.05, 0.95].
-        double bu = Math.Clamp(pathAt(bv) + (side2 * random.Range(0.2, 0.28)), 0.05, 0.95);
+        double bu = Math.Clamp(pathAt(bv) + (treeSide * random.Range(0.2, 0.28)), 0.05, 0.95);
         double bh = 0.45 * stage.Floor.Scale(bv);
         var pink = Blossom(scene, 0.9);
         stage.Place(PropKind.Standing,

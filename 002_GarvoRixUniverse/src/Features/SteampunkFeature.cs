@@ -131,10 +131,10 @@ public sealed class SteampunkFeature : IUniverseFeature
                 Steamworks.Factory(canvas, scene, u, ground, factoryWidth, 0.6);
                 // A smokestack beside the factory
                 double stackU = u + random.Range(-factoryWidth / 2, factoryWidth / 2);
-                double stackTop = random.Range(0.12, 0.22);
-                canvas.FillRect(stackU - 0.005, ground - stackTop, stackU + 0.005, ground, (pu, pv) => scene.Shade(scene.Palette.Stone.Lerp(Swatches.Copper, 0.3).Lerp(scene.Palette.Haze, 0.4), Texture.Bricks(pu, pv, aspect, 0.006) * 0.4));
+                double stackHeight = random.Range(0.12, 0.22);
+                canvas.FillRect(stackU - 0.005, ground - stackHeight, stackU + 0.005, ground, (pu, pv) => scene.Shade(scene.Palette.Stone.Lerp(Swatches.Copper, 0.3).Lerp(scene.Palette.Haze, 0.4), Texture.Bricks(pu, pv, aspect, 0.006) * 0.4));
                 // The stack top goes into the list so Smoke rises from it.
-                chimneys.Add(new Vec(stackU, ground - stackTop));
+                chimneys.Add(new Vec(stackU, ground - stackHeight));
             }
         }
 

@@ -23,7 +23,7 @@ public sealed class StrangeFeature : IUniverseFeature
     /// <summary>
     /// Candidate iris hues; EyeOf picks one uniformly with its seeded source.
     /// </summary>
-    private static readonly double[] hue = [0.12, 0.47, 0.78, 0.33];
+    private static readonly double[] IrisHues = [0.12, 0.47, 0.78, 0.33];
 
     /// <summary>
     /// The order of LayoutTitles and LayoutSubjects matches the variant numbers in Paint: 0 ruins,
@@ -79,7 +79,7 @@ public sealed class StrangeFeature : IUniverseFeature
                 }
             case 3:
                 {
-                    var r = new SeededRandomSource(scene.Recipe.Seed ^ 0x57A4E);
+                    var r = new SeededRandomSource(scene.Recipe.Seed ^ Salts.StrangePlanet);
                     // The planet goes to the side away from the focus: with FocusU 0.4, side is +1
                     // and U lands between 0.62 and 0.72, then is clamped to 0.12 to 0.88 and
                     // pushed off the sun or moon.
@@ -102,11 +102,11 @@ public sealed class StrangeFeature : IUniverseFeature
         // Both callers get the same eye because the source is rebuilt from the same seed each
         // time. The draw order (radius, U offset, V, hue index, gaze) is part of that: reordering
         // it moves every eye.
-        var r = new SeededRandomSource(scene.Recipe.Seed ^ 0xE7E);
+        var r = new SeededRandomSource(scene.Recipe.Seed ^ Salts.StrangeEye);
         var radius = r.Range(0.100, 0.125);
         var at = new Vec(Math.Clamp(scene.FocusU + r.Range(-0.08, 0.08), 0.25, 0.75),
             r.Range(0.22, 0.27));
-        var iris = Rgb.FromHsv(hue[r.Next(hue.Length)], 0.7, 0.9);
+        var iris = Rgb.FromHsv(IrisHues[r.Next(IrisHues.Length)], 0.7, 0.9);
         // Clear of the moon's halo: a drawn eye is what you look at, and the
         // theme can be keyed to the seed rather than to this scene's hour.
         return (ClearOfTheLight(canvas, scene, at, radius * 1.7), radius, iris,
@@ -124,7 +124,7 @@ public sealed class StrangeFeature : IUniverseFeature
         // grows from 2.1 to about 4.3 eye radii. U is stretched by 1.5/aspect and V squashed by
         // 0.55, so the swirl reads as a flat ellipse. Dots shrink from 0.55 to about 0.26 radii
         // and fade from 0.18 opacity toward zero.
-        var r = new SeededRandomSource(scene.Recipe.Seed ^ 0xC10D);
+        var r = new SeededRandomSource(scene.Recipe.Seed ^ Salts.StrangeCloudSwirl);
         var aspect = canvas.Aspect;
         var cloud = Ambience.CloudColour(scene);
         var sign = r.Chance(0.5) ? 1.0 : -1.0;
@@ -184,7 +184,7 @@ public sealed class StrangeFeature : IUniverseFeature
     {
         var hues = new[] { 0.96, 0.96, 0.80, 0.48 };
         return Tint.Field(scene,
-            Rgb.FromHsv(hues[new SeededRandomSource(scene.Recipe.Seed ^ 0x5C1).Next(hues.Length)],
+            Rgb.FromHsv(hues[new SeededRandomSource(scene.Recipe.Seed ^ Salts.StrangeSkin).Next(hues.Length)],
                 0.62, 0.7));
     }
 
@@ -221,12 +221,12 @@ public sealed class StrangeFeature : IUniverseFeature
         var stone = Stone(scene);
         var skin = Skin(scene);
         var stage = new Stage(canvas, scene);
-        var capital = skin.Lerp(palette.Haze, 0.4);
+        var hazedSkin = skin.Lerp(palette.Haze, 0.4);
 
         // A standing chorus around the palace, each a full film-set tentacle.
         var ring = 2 + r.Next(3);
         // Candidates that land within half + 0.06 of the centre are skipped, not retried, so fewer
-        // than ring tentacles may appear. These use the hazed capital colour rather than skin.
+        // than ring tentacles may appear. These use hazedSkin rather than skin.
         for (var i = 0; i < ring; i++)
         {
             var tu = r.Range(0.04, 0.96);
@@ -235,25 +235,25 @@ public sealed class StrangeFeature : IUniverseFeature
             var length = height * r.Range(0.7, 1.1) * stage.Floor.ScaleRelativeTo(tv, baseV);
             stage.Place(PropKind.Standing, Footprint.Round(tu, tv, length * 0.05 / aspect, aspect),
                 RisingTentacle(r, new Vec(tu, tv), length,
-                    length * 0.12, away: tu < u ? -1 : 1, capital),
+                    length * 0.12, away: tu < u ? -1 : 1, hazedSkin),
                 Creatures.TentacleShadow);
         }
 
         // The ruined organ-palace behind them, with tentacles knotting the
         // fallen columns — the grasping.
-        var pillars = 3 + r.Next(2);
-        for (var p = 0; p < pillars; p++)
+        var knotTentacles = 3 + r.Next(2);
+        for (var p = 0; p < knotTentacles; p++)
         {
-            // The pillars are spread evenly across 85% of the colonnade width. For 3 pillars, the
-            // offsets are -1/3, 0 and 1/3 of 2·half·0.85, plus a small jitter.
-            var px = u + ((p + 0.5) / pillars - 0.5) * 2 * half * 0.85
+            // The knotting tentacles are spread evenly across 85% of the colonnade width. For 3 of
+            // them, the offsets are -1/3, 0 and 1/3 of 2·half·0.85, plus a small jitter.
+            var tu = u + ((p + 0.5) / knotTentacles - 0.5) * 2 * half * 0.85
                 + r.Range(-0.015, 0.015);
-            var pv = baseV - 0.012 - r.Range(0.0, 0.008);
-            var ph = height * r.Range(1.2, 1.7);
-            stage.PlaceFixed(PropKind.Standing, Footprint.Point(px, pv),
-                RisingTentacle(r, new Vec(px, pv), ph,
+            var tv = baseV - 0.012 - r.Range(0.0, 0.008);
+            var length = height * r.Range(1.2, 1.7);
+            stage.PlaceFixed(PropKind.Standing, Footprint.Point(tu, tv),
+                RisingTentacle(r, new Vec(tu, tv), length,
                     height * r.Range(0.16, 0.20),
-                    away: px < u ? -1 : 1, skin),
+                    away: tu < u ? -1 : 1, skin),
                 Creatures.TentacleShadow);
         }
 
@@ -321,7 +321,7 @@ public sealed class StrangeFeature : IUniverseFeature
         Classical.Step(canvas, scene, u - half * 0.92, u + half * 0.92,
             baseV - 2 * stepHeight, baseV - stepHeight, stone);
         // The columns stand on the upper of the two steps, each step 5% of the height tall.
-        var capitalAt = baseV - 2 * stepHeight;
+        var columnBaseV = baseV - 2 * stepHeight;
 
         var count = 4 + r.Next(2);
         // Next(count - 1) keeps keystone + 1 a valid column, so the two tall columns are always
@@ -329,19 +329,19 @@ public sealed class StrangeFeature : IUniverseFeature
         var keystone = r.Next(count - 1);
         var radius = half * 0.18;
         var spacing = 1.6 * half / (count - 1);
-        var keystoneTop = capitalAt;
+        var keystoneTop = columnBaseV;
         for (var i = 0; i < count; i++)
         {
             var cu = u - half * 0.8 + i * spacing;
             var tall = i == keystone || i == keystone + 1;
-            var top = Classical.Column(canvas, scene, cu, capitalAt, radius,
+            var top = Classical.Column(canvas, scene, cu, columnBaseV, radius,
                 tall ? height * 0.85 : height * r.Range(0.3, 0.7), broken: !tall, stone);
             if (tall) keystoneTop = top;
         }
         // The lintel runs from just left of the keystone column to just right of its neighbour:
         // one spacing plus 0.9 radius of overhang on each side.
-        var lc = u - half * 0.8 + keystone * spacing - radius * 0.9;
-        Classical.Step(canvas, scene, lc, lc + spacing + radius * 1.8,
+        var lintelLeft = u - half * 0.8 + keystone * spacing - radius * 0.9;
+        Classical.Step(canvas, scene, lintelLeft, lintelLeft + spacing + radius * 1.8,
             keystoneTop - height * 0.08, keystoneTop, stone);
 
         // A fallen drum beside the steps.
@@ -370,16 +370,16 @@ public sealed class StrangeFeature : IUniverseFeature
 
         // The beam: a long ease along the gaze's line, with its own light.
         var topV = eye.V + radius * 0.8;
-        var shaftTop = radius * 0.5 / aspect;
+        var topHalf = radius * 0.5 / aspect;
         // F runs 0 at just below the eye to 1 at baseV. The beam centre slides from the eye's U to
-        // u, and its half-width grows from shaftTop to ring. Blend strength is (1 - d²)·0.2·(0.4 +
+        // u, and its half-width grows from topHalf to ring. Blend strength is (1 - d²)·0.2·(0.4 +
         // 0.6f): on the axis, 0.08 at the top, 0.14 halfway and 0.2 at the floor.
         canvas.Shade((pu, pv, current) =>
         {
             if (pv < topV || pv > baseV) return null;
             var f = (pv - topV) / (baseV - topV);
             var cu = eye.U + (u - eye.U) * f;
-            var halfW = shaftTop + (ring - shaftTop) * f;
+            var halfW = topHalf + (ring - topHalf) * f;
             var d = Math.Abs(pu - cu) / halfW;
             return d >= 1 ? null : current.Lerp(glow, (1 - d * d) * 0.20 * (0.4 + f * 0.6));
         });
@@ -549,8 +549,8 @@ public sealed class StrangeFeature : IUniverseFeature
         // The streams are painted straight onto the canvas before the stage exists, so everything
         // placed afterwards covers them.
         var glow = Rgb.FromHsv(0.50 + r.Range(-0.03, 0.03), 0.6, 1.0);
-        var rain = Tint.Field(scene, Swatches.Strange.DeepViolet);
-        Pools.GlowStreams(canvas, scene, scene.HorizonV, glow, rain);
+        var deep = Tint.Field(scene, Swatches.Strange.DeepViolet);
+        Pools.GlowStreams(canvas, scene, scene.HorizonV, glow, deep);
 
         var u = Math.Clamp(scene.FocusU, 0.32, 0.68);
         // BaseV here is a fixed band near the frame foot, not GroundV, and height is capped at

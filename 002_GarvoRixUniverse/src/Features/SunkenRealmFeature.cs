@@ -105,8 +105,8 @@ public sealed class SunkenRealmFeature : IUniverseFeature
 
             // V grows downward, so subtracting three step heights lands on the top surface of the
             // stairs.
-            double doorTop = floor - 3 * 0.012; // on top of the top step
-            double eaves = doorTop - 0.16 * s;
+            double hallBaseV = floor - 3 * 0.012; // on top of the top step
+            double eaves = hallBaseV - 0.16 * s;
 
             // turrets: tapered rings with small domes
             foreach (double side in new[] { -1.0, 1.0 })
@@ -114,14 +114,14 @@ public sealed class SunkenRealmFeature : IUniverseFeature
                 // Turrets stand at 0.95 of the half-width and rise 0.26 × scale above the door
                 // line, which is higher than the hall's 0.16 × scale.
                 double tu = u + side * half * 0.95, tHalf = 0.035 * s;
-                double tTop = doorTop - 0.26 * s;
-                c.FillRect(tu - tHalf, tTop, tu + tHalf, doorTop, (pu, pv) =>
+                double tTop = hallBaseV - 0.26 * s;
+                c.FillRect(tu - tHalf, tTop, tu + tHalf, hallBaseV, (pu, pv) =>
                     scn.Shade(stone, scn.Round(pu, tu, tHalf) + Texture.Bricks(pu, pv, aspect, 0.009) * 0.3 - 0.05));
                 Classical.Dome(c, scn, tu, tTop, tHalf * 1.05, 0.08 * s, stone, roof);
             }
 
             // the hall, with a lit doorway
-            c.FillRect(u - half * 0.85, eaves, u + half * 0.85, doorTop, (pu, pv) =>
+            c.FillRect(u - half * 0.85, eaves, u + half * 0.85, hallBaseV, (pu, pv) =>
                 scn.Shade(stone, Texture.Bricks(pu, pv, aspect, 0.010) * 0.35 - 0.12));
             Rgb candle = Swatches.Candlelight;
             for (int i = 0; i < 5; i++)
@@ -133,11 +133,11 @@ public sealed class SunkenRealmFeature : IUniverseFeature
                 // The outline runs from the bottom-left corner, over an eight-segment arch, to the
                 // bottom-right corner. It is lit with candle colour, or a dark stone shade when
                 // the lights are off.
-                c.FillPolygon([new Vec(x - w, doorTop - 0.02), .. Shapes.ArcTop(x, eaves + 0.045 * s, w, 0.02 * s, 8), new Vec(x + w, doorTop - 0.02)],
+                c.FillPolygon([new Vec(x - w, hallBaseV - 0.02), .. Shapes.ArcTop(x, eaves + 0.045 * s, w, 0.02 * s, 8), new Vec(x + w, hallBaseV - 0.02)],
                     scn.LightsOn ? candle : scn.Shade(stone, -0.75));
                 if (scn.LightsOn)
                 {
-                    c.AddGlow(new Vec(x, doorTop - 0.05), 0.04, candle, 0.25);
+                    c.AddGlow(new Vec(x, hallBaseV - 0.05), 0.04, candle, 0.25);
                 }
             }
 
@@ -146,8 +146,8 @@ public sealed class SunkenRealmFeature : IUniverseFeature
             {
                 // Six columns run evenly from u − 0.8 × half to u + 0.8 × half, spaced 0.32 × half
                 // apart. Each reaches from the door line to 0.01 below the eaves.
-                double column = u - half * 0.80 + half * 1.6 * i / 5;
-                Classical.Column(c, scn, column, doorTop, 0.018 * s, doorTop - eaves - 0.01, broken: false, stone);
+                double columnU = u - half * 0.80 + half * 1.6 * i / 5;
+                Classical.Column(c, scn, columnU, hallBaseV, 0.018 * s, hallBaseV - eaves - 0.01, broken: false, stone);
             }
 
             // Going up from the eaves come a 0.012-tall crown band, then a 0.004 lighter cornice,
@@ -277,24 +277,24 @@ public sealed class SunkenRealmFeature : IUniverseFeature
         {
             // Each column steps 0.07 × scale further out and 0.025 further forward than the last,
             // so the row comes toward the viewer.
-            double column = u + side * (0.17 + i * 0.07) * s;
+            double columnU = u + side * (0.17 + i * 0.07) * s;
             double columnV = floor + 0.015 + i * 0.025;
             double prox = stage.Floor.ScaleRelativeTo(columnV, floor);
             double width = 0.034 * s * prox;
             double height = r.Range(0.08, 0.17) * s * prox;
             Rgb color = stone.Darken(r.Range(0.03, 0.12));
-            stage.Place(PropKind.Standing, Footprint.Round(column, columnV, width * 0.6, aspect), (c, scn) =>
-                Classical.Column(c, scn, column, columnV, width, height, broken: true, color));
+            stage.Place(PropKind.Standing, Footprint.Round(columnU, columnV, width * 0.6, aspect), (c, scn) =>
+                Classical.Column(c, scn, columnU, columnV, width, height, broken: true, color));
         }
 
         double drumV = floor + 0.05, radius = 0.018 * s * stage.Floor.ScaleRelativeTo(drumV, floor);
-        double drumU = radius * 2.2 / aspect;
+        double drumLength = radius * 2.2 / aspect;
         for (int i = 0; i < 3; i++)
         {
-            double dU = u - side * (0.17 * s + i * drumU * 1.1);
+            double drumU = u - side * (0.17 * s + i * drumLength * 1.1);
             Rgb color = stone.Darken(0.08 + i * 0.04);
-            stage.Place(PropKind.Standing, Footprint.Round(dU, drumV, drumU * 0.5, aspect), (c, scn) =>
-                ColumnDrum.Fallen(c, scn, dU, drumV, radius, color), ColumnDrum.CastShadow);
+            stage.Place(PropKind.Standing, Footprint.Round(drumU, drumV, drumLength * 0.5, aspect), (c, scn) =>
+                ColumnDrum.Fallen(c, scn, drumU, drumV, radius, color), ColumnDrum.CastShadow);
         }
 
         for (int i = 0; i < 6; i++)
@@ -395,10 +395,10 @@ public sealed class SunkenRealmFeature : IUniverseFeature
 
             for (int i = 0; i < 18; i++)
             {
-                double pu01 = r.Range(0.05, 0.95);
-                // With pu01 between 0.05 and 0.95, the index falls from 1 to 22, which keeps the
+                double along = r.Range(0.05, 0.95);
+                // With along between 0.05 and 0.95, the index falls from 1 to 22, which keeps the
                 // roots off the two end points.
-                Vec root = outline[(int)(pu01 * STEPS)];
+                Vec root = outline[(int)(along * STEPS)];
                 double height = r.Range(0.05, 0.10) * s;
                 Rgb color = corals[r.Next(corals.Length)];
                 // Roughly 55% of the roots grow branching coral. The rest get a brain coral at
@@ -456,7 +456,7 @@ public sealed class SunkenRealmFeature : IUniverseFeature
     {
         // The urns use their own source seeded from the recipe, so their draws do not depend on
         // how many scene.Random draws the layout used.
-        SeededRandomSource r = new(scene.Recipe.Seed ^ 0x000A_3F0A);
+        SeededRandomSource r = new(scene.Recipe.Seed ^ Salts.SunkenAmphorae);
         Rgb[] tones = Underwater(scene, Swatches.SunkenRealm.AmphoraTones);
         double lean = r.Chance(0.5) ? 1.0 : -1.0;
         // At most six attempts per urn are made, so with a count of 4 the loop stops after 24
@@ -513,7 +513,7 @@ public sealed class SunkenRealmFeature : IUniverseFeature
     {
         // The shells take a separate seeded stream, so they do not shift the scene's other random
         // draws.
-        SeededRandomSource r = new(scene.Recipe.Seed ^ 0x005C_A110);
+        SeededRandomSource r = new(scene.Recipe.Seed ^ Salts.SunkenShells);
         double aspect = stage.Aspect;
         Rgb[] tones = Underwater(scene, Swatches.SunkenRealm.ScallopTones);
         for (int i = 0; i < 10; i++)
@@ -536,12 +536,12 @@ public sealed class SunkenRealmFeature : IUniverseFeature
             double ku = r.Range(0.0, 1.0);
             // nearest caps how far forward kelp may grow, ranging from 0.6 in the coral garden to
             // 1.0 in the kelp forest.
-            double distance = r.Range(0.020, nearest);
-            double kv = FloorV(scene, ku, distance);
+            double depth = r.Range(0.020, nearest);
+            double kv = FloorV(scene, ku, depth);
             double height = 0.12 + stage.Floor.Scale(kv) * 0.45;
             // The haze blend uses the drawn depth, not the final V, so kelp near the ground line
             // is up to 50% haze.
-            Rgb color = p.Foliage.Lerp(p.Haze, (1 - distance) * 0.5);
+            Rgb color = p.Foliage.Lerp(p.Haze, (1 - depth) * 0.5);
             stage.Place(PropKind.Standing, Footprint.Point(ku, kv), (c, scn) => Sea.Kelp(c, scn, ku, kv, height, color));
         }
     }

@@ -99,8 +99,8 @@ namespace GarvoRix.Universe.Features
 
             // v grows downward, so the lake's top line sits just below the horizon, by 0.014 to
             // 0.022.
-            double waterV = scene.HorizonV + (double)random.Range(0.014, 0.022);
-            double nearV = (double)random.Range(0.86, 0.90);
+            double waterV = scene.HorizonV + random.Range(0.014, 0.022);
+            double nearV = random.Range(0.86, 0.90);
             int seed = random.Next(1000);
             // The near bank's line, drooping upward toward the sides. At u = 0.5 the cubed term is
             // 0, so the shore is at nearV. At u = 0 or 1 it is 1, so the shore rises by 0.1; for
@@ -130,7 +130,7 @@ namespace GarvoRix.Universe.Features
             {
                 double u = random.NextDouble();
                 NorthernTrees.Conifer(canvas, scene, u, waterV - 0.002,
-                    (double)random.Range(0.014, 0.030), Pine(scene, 0.3));
+                    random.Range(0.014, 0.030), Pine(scene, 0.3));
             }
 
             // Water fills from waterV down to the Shore curve, which the predicate enforces per
@@ -140,10 +140,10 @@ namespace GarvoRix.Universe.Features
             // between trees and lake.
             Ambience.Mist(canvas, scene, waterV + 0.006, 0.35);
 
-            var around = new Stage(canvas, scene);
+            var stage = new Stage(canvas, scene);
             // Registers the lake with the stage as a Water area, extended 0.004 past the shore so
             // the band reaches just below the drawn edge.
-            around.ReserveArea(PropKind.Water, (u, v) => v >= waterV && v < Shore(u) + 0.004);
+            stage.ReserveArea(PropKind.Water, (u, v) => v >= waterV && v < Shore(u) + 0.004);
 
             // Glacial stones strewn along the near bank.
             var stone = palette.Stone.Lerp(Swatches.MidGrey, 0.3);
@@ -152,13 +152,13 @@ namespace GarvoRix.Universe.Features
             int stones = 3 + random.Next(4);
             for (int i = 0; i < stones; i++)
             {
-                double u = (double)random.Range(0.03, 0.97);
+                double u = random.Range(0.03, 0.97);
                 // Each stone sits 0.006 below the shore at its own u, so it rests on the bank
                 // however the shore curves.
                 double v = Shore(u) + 0.006;
                 // Floor.Scale(v) grows the stone's size with its nearness to the viewer.
-                double size = (double)random.Range(0.04, 0.07) * around.Floor.Scale(v);
-                around.PlaceFixed(PropKind.Standing,
+                double size = random.Range(0.04, 0.07) * stage.Floor.Scale(v);
+                stage.PlaceFixed(PropKind.Standing,
                     Footprint.Round(u, v, size * 0.6 / aspect, aspect),
                     (canvas, scene) => Rocks.Boulder(canvas, scene, u, v, size, stone, true));
             }
@@ -175,25 +175,25 @@ namespace GarvoRix.Universe.Features
                     // The ranges run past the frame edges, so some trunks stand partly out of
                     // view.
                     double u = side < 0
-                        ? (double)random.Range(-0.04, 0.16)
-                        : (double)random.Range(0.84, 1.04);
+                        ? random.Range(-0.04, 0.16)
+                        : random.Range(0.84, 1.04);
                     // u is clamped before calling Shore because it may lie outside 0..1. Trees
                     // start 0.015 below the shore and may stand up to 1.02, below the bottom edge.
-                    double v = (double)random.Range(Shore(Math.Clamp(u, 0.0, 1.0)) + 0.015, 1.02);
+                    double v = random.Range(Shore(Math.Clamp(u, 0.0, 1.0)) + 0.015, 1.02);
                     // The 1.6 factor makes these bank spruce tower over the far fringe, which uses
                     // heights of only 0.014 to 0.030.
-                    double height = (double)random.Range(0.30, 0.42) * around.Floor.Scale(v) * 1.6;
+                    double height = random.Range(0.30, 0.42) * stage.Floor.Scale(v) * 1.6;
                     var needles = Pine(scene, 1.0);
-                    around.Place(PropKind.Standing,
+                    stage.Place(PropKind.Standing,
                         Footprint.Round(u, v, height * 0.08 / aspect, aspect),
                         (canvas, scene) => NorthernTrees.Conifer(canvas, scene, u, v, height, needles));
                 }
             }
 
             // Grass is queued last so it joins the other stage props before the single Paint call.
-            NearGrass(around, Shore, 40);
+            NearGrass(stage, Shore, 40);
             // Draws everything queued on the stage; nothing placed after this call would appear.
-            around.Paint();
+            stage.Paint();
         }
 
         // Grass tufts along the bottom edge, below the line fromV gives.
@@ -207,10 +207,10 @@ namespace GarvoRix.Universe.Features
 
             for (int i = 0; i < count; i++)
             {
-                double u = (double)random.Range(-0.02, 1.02);
+                double u = random.Range(-0.02, 1.02);
                 // The tuft's top limit is 0.01 below the given line, but never above 0.85. u is
                 // clamped because it ranges slightly past the edges.
-                double v = (double)random.Range(Math.Max(fromV(Math.Clamp(u, 0, 1)) + 0.01, 0.85), 1.03);
+                double v = random.Range(Math.Max(fromV(Math.Clamp(u, 0, 1)) + 0.01, 0.85), 1.03);
                 // Tufts grow with depth down the frame: 0.015 at v = 0.85, 0.035 at v = 0.95 and
                 // 0.051 at v = 1.03.
                 double size = 0.015 + (v - 0.85) * 0.20;
@@ -230,18 +230,18 @@ namespace GarvoRix.Universe.Features
 
             // The cloud sea sits above the horizon and the peak's foot reaches
             // down into it.
-            double seaV = scene.HorizonV - (double)random.Range(0.06, 0.09);
+            double seaV = scene.HorizonV - random.Range(0.06, 0.09);
 
             // The peak stays near the focus column, kept away from the edges.
             double u = Math.Clamp(scene.FocusU, 0.35, 0.65);
             // The peak's foot is placed 0.12 below the cloud line, so the cloud sea hides its
             // base.
-            double knotV = seaV + 0.12;
-            double saddleV = (double)random.Range(0.09, 0.15);
-            // Height is scaled by the scene scale but never by less than 0.9 of it.
-            double height = (double)random.Range(0.30, 0.40) * Math.Max(0.9, scene.Scale);
+            double footV = seaV + 0.12;
+            double summitV = random.Range(0.09, 0.15);
+            // The half-width is scaled by the scene scale but never by less than 0.9 of it.
+            double halfWidth = random.Range(0.30, 0.40) * Math.Max(0.9, scene.Scale);
             var rock = palette.Stone.Darken(0.25);
-            Peaks.Great(canvas, scene, u, knotV, knotV - saddleV, height, rock, SnowColour(scene));
+            Peaks.Great(canvas, scene, u, footV, footV - summitV, halfWidth, rock, SnowColour(scene));
 
             // Mist is laid just above the cloud line before the cloud sea itself, so the cloud sea
             // covers its lower part.
@@ -276,10 +276,10 @@ namespace GarvoRix.Universe.Features
             // edge.
             double edgeU = side < 0 ? -0.02 : 1.02;
             double innerU = side < 0
-                ? (double)random.Range(0.36, 0.46)
-                : 1.0 - (double)random.Range(0.36, 0.46);
+                ? random.Range(0.36, 0.46)
+                : 1.0 - random.Range(0.36, 0.46);
             // The ledge's height at the frame edge.
-            double ledgeV = (double)random.Range(0.76, 0.82);
+            double ledgeV = random.Range(0.76, 0.82);
             int seed = random.Next(1000);
             // Along the ledge, t runs from 0 at the outer edge to 1 at innerU. Because t is cubed,
             // the top stays near ledgeV for most of the way and then drops to 1.04, below the
@@ -308,12 +308,12 @@ namespace GarvoRix.Universe.Features
                 // ledge comes from. Each whole stratum gets one hashed brightness fleck. The first
                 // 5 percent of every stratum is darkened by 0.4 as a crack line, and rock darkens
                 // with its depth below the top edge.
-                double grain = pu * aspect * 14 * 1.0 + pv * 18 * side
+                double grain = pu * aspect * 14 + pv * 18 * side
                     + (scene.Noise.Fbm(pu * aspect * 6, pv * 6, 2) - 0.5) * 3;
                 double fleck = (Texture.Hash((int)Math.Floor(grain), 7) - 0.5) * 0.6;
-                double edgeV = grain - Math.Floor(grain) < 0.05 ? -0.4 : 0.0;
+                double crack = grain - Math.Floor(grain) < 0.05 ? -0.4 : 0.0;
                 double face = pv - PathV(pu);
-                double shade = fleck + edgeV - face * 2 + 0.1;
+                double shade = fleck + crack - face * 2 + 0.1;
                 // A summit is lit from above, so the upper edge of the path itself is
                 // what catches the snow - not just the massif's own top line.
                 return scene.Noise.Fbm(pu * aspect * 14 + seed, pv * 14, 3) > 0.58 - (face < 0.012 ? 0.15 : 0.0)
@@ -322,9 +322,9 @@ namespace GarvoRix.Universe.Features
             });
 
             // A cairn partway along the ledge.
-            double spawnU = edgeU + (innerU - edgeU) * (double)random.Range(0.35, 0.55);
+            double spawnU = edgeU + (innerU - edgeU) * random.Range(0.35, 0.55);
             Monuments.Cairn(canvas, scene, spawnU, PathV(spawnU) + 0.006,
-                (double)random.Range(0.13, 0.18), palette.Stone.Lerp(Swatches.WildPeaks.SummitStone, 0.4));
+                random.Range(0.13, 0.18), palette.Stone.Lerp(Swatches.WildPeaks.SummitStone, 0.4));
 
             // A long way above and away, so the eye has somewhere to go past the
             // cairn: a few gulls on the far side of the peak.
@@ -332,16 +332,16 @@ namespace GarvoRix.Universe.Features
             int birds = 2 + random.Next(4);
             // The flock is centred 0.20 to 0.30 across from the peak, on whichever side of the
             // frame centre the peak is not.
-            double centreU = u + (u < 0.5 ? 1 : -1) * (double)random.Range(0.20, 0.30);
-            // Used as the flock's vertical position, 0.16 to 0.30 down from the top of the frame.
-            double spread = (double)random.Range(0.16, 0.30);
+            double centreU = u + (u < 0.5 ? 1 : -1) * random.Range(0.20, 0.30);
+            // The flock's vertical position, 0.16 to 0.30 down from the top of the frame.
+            double flockV = random.Range(0.16, 0.30);
             for (int i = 0; i < birds; i++)
             {
                 var at = new Vec(
-                    centreU + (double)random.Range(-0.06, 0.06),
-                    spread + (double)random.Range(-0.04, 0.04));
-                double span = (double)random.Range(0.006, 0.010);
-                double dip = span * (double)random.Range(0.3, 0.6);
+                    centreU + random.Range(-0.06, 0.06),
+                    flockV + random.Range(-0.04, 0.04));
+                double span = random.Range(0.006, 0.010);
+                double dip = span * random.Range(0.3, 0.6);
                 // Each gull is two thin strokes meeting at a point, with wingtips raised by dip.
                 // Dividing the span by aspect keeps its on-screen width the same on any frame
                 // shape.
@@ -362,11 +362,11 @@ namespace GarvoRix.Universe.Features
             UniversePalette palette = scene.Palette;
 
             // The water starts above the horizon, so the fjord runs back into the hills.
-            double waterV = scene.HorizonV - (double)random.Range(0.03, 0.05);
-            double centre = 0.5 + (double)random.Range(-0.08, 0.08);
-            double farHalf = (double)random.Range(0.14, 0.22);
-            double nearV = scene.HorizonV + (double)random.Range(0.14, 0.19);
-            double bend = (double)random.Range(0.0, Math.PI * 2);
+            double waterV = scene.HorizonV - random.Range(0.03, 0.05);
+            double centre = 0.5 + random.Range(-0.08, 0.08);
+            double farHalf = random.Range(0.14, 0.22);
+            double nearV = scene.HorizonV + random.Range(0.14, 0.19);
+            double bend = random.Range(0.0, Math.PI * 2);
             // The water's centre line sways ±0.04 around centre over its length; bend sets the
             // phase of the sway.
             double PathU(double v) => centre + Math.Sin((v - waterV) / (nearV - waterV) * 2.2 + bend) * 0.04;
@@ -394,21 +394,21 @@ namespace GarvoRix.Universe.Features
             // dashes down the middle and darker edges.
             var floor = new PerspectiveFloor(scene);
             // Capped at 0.94 so the road stays inside the frame when the water runs far down.
-            double roadV = Math.Min(0.94, nearV + (double)random.Range(0.10, 0.16));
-            double tilt = (double)random.Range(-0.06, 0.06);
-            double amp = (double)random.Range(0.015, 0.030);
-            double freq = (double)random.Range(4.0, 7.0), phase = (double)random.Range(0, Math.PI * 2);
+            double roadV = Math.Min(0.94, nearV + random.Range(0.10, 0.16));
+            double tilt = random.Range(-0.06, 0.06);
+            double amp = random.Range(0.015, 0.030);
+            double freq = random.Range(4.0, 7.0), phase = random.Range(0, Math.PI * 2);
             // Takes a horizontal position and returns the road's centre height there. roadV sets
             // its mean, tilt its slope across the frame and the sine its winding.
-            double RoadU(double v) => roadV + (v - 0.5) * tilt + Math.Sin(v * freq + phase) * amp;
+            double RoadV(double u) => roadV + (u - 0.5) * tilt + Math.Sin(u * freq + phase) * amp;
             // Takes a height and returns the road's half width there: 0.003 at floor scale 0,
             // growing to 0.025 at scale 1.
             double HalfV(double v) => 0.003 + 0.022 * floor.Scale(v);
             var polygon = new List<Vec>();
             // The upper edge is traced left to right and the lower edge right to left, from -0.05
             // to 1.05. This closes a band that runs past both side edges.
-            for (int i = 0; i <= 40; i++) { double v = -0.05 + 1.1 * i / 40.0; polygon.Add(new Vec(v, RoadU(v) - HalfV(RoadU(v)))); }
-            for (int i = 40; i >= 0; i--) { double v = -0.05 + 1.1 * i / 40.0; polygon.Add(new Vec(v, RoadU(v) + HalfV(RoadU(v)))); }
+            for (int i = 0; i <= 40; i++) { double u = -0.05 + 1.1 * i / 40.0; polygon.Add(new Vec(u, RoadV(u) - HalfV(RoadV(u)))); }
+            for (int i = 40; i >= 0; i--) { double u = -0.05 + 1.1 * i / 40.0; polygon.Add(new Vec(u, RoadV(u) + HalfV(RoadV(u)))); }
 
             var asphalt = Tint.Field(scene, Swatches.WildPeaks.Road, 1.0);
             var paint = Tint.Field(scene, Swatches.Bone, 1.0);
@@ -416,11 +416,11 @@ namespace GarvoRix.Universe.Features
             {
                 // t is the pixel's position across the road, running from -1 at one edge to 1 at
                 // the other.
-                double ru = RoadU(pu), half = HalfV(ru), t = (pv - ru) / half;
+                double centreV = RoadV(pu), half = HalfV(centreV), t = (pv - centreV) / half;
                 // A centre stripe 7 percent of the half width paints dashes wherever the sine
                 // exceeds 0.2. Dividing by floor scale, floored at 0.3, lengthens the dashes
                 // nearer the viewer.
-                if (Math.Abs(t) < 0.07 && Math.Sin(pu * aspect * 90 / Math.Max(0.3, floor.Scale(ru))) > 0.2)
+                if (Math.Abs(t) < 0.07 && Math.Sin(pu * aspect * 90 / Math.Max(0.3, floor.Scale(centreV))) > 0.2)
                     return paint;
                 double grain = (scene.Noise.Fbm(pu * aspect * 200, pv * 200) - 0.5) * 0.2;
                 // The outer 15 percent on each side of the road is darkened by 0.15 to make the
@@ -431,17 +431,17 @@ namespace GarvoRix.Universe.Features
             var stage = new Stage(canvas, scene);
             stage.ReserveArea(PropKind.Water, (u, v) => Water(u, v));
             // The road band is reserved with an extra 0.008 on each side.
-            stage.ReserveArea(PropKind.Path, (u, v) => Math.Abs(v - RoadU(u)) < HalfV(RoadU(u)) + 0.008);
+            stage.ReserveArea(PropKind.Path, (u, v) => Math.Abs(v - RoadV(u)) < HalfV(RoadV(u)) + 0.008);
 
             // A stretch of fence just beyond the road's far edge.
             var wood = Tint.Field(scene, Swatches.WildPeaks.FjordWood, 1.0);
-            double fenceFrom = (double)random.Range(-0.05, 0.40);
-            double fenceTo = fenceFrom + (double)random.Range(0.35, 0.70);
+            double fenceFrom = random.Range(-0.05, 0.40);
+            double fenceTo = fenceFrom + random.Range(0.35, 0.70);
             (Vec End, double Height)? fenceTip = null;
             // A post every 0.030 across, each standing 0.006 above the road's far edge.
             for (double fu = fenceFrom; fu <= fenceTo; fu += 0.030)
             {
-                double foot = RoadU(fu) - HalfV(RoadU(fu)) - 0.006;
+                double foot = RoadV(fu) - HalfV(RoadV(fu)) - 0.006;
                 double height = 0.070 * floor.Scale(foot);
                 // previous is declared inside the loop, so each lambda captures that iteration's
                 // earlier tip. Capturing fenceTip directly would make every stretch see the final
@@ -457,18 +457,18 @@ namespace GarvoRix.Universe.Features
             // and clear of what the stage already holds.
             var roof = Tint.Field(scene, Swatches.WildPeaks.RedRoof, 1.0);
             int houses = 2 + random.Next(3);
-            // Up to 24 attempts are made to place the chosen number of houses; d counts only those
-            // actually placed.
-            for (int tries = 0, d = 0; tries < 24 && d < houses; tries++)
+            // Up to 24 attempts are made to place the chosen number of houses; placed counts only the
+            // houses actually placed.
+            for (int tries = 0, placed = 0; tries < 24 && placed < houses; tries++)
             {
-                double v = waterV + (nearV - waterV) * (double)random.Range(0.30, 0.85);
+                double v = waterV + (nearV - waterV) * random.Range(0.30, 0.85);
                 double side = random.Chance(0.5) ? -1.0 : 1.0;
-                double size = (double)random.Range(0.32, 0.42) * floor.Scale(v);
+                double size = random.Range(0.32, 0.42) * floor.Scale(v);
                 double half = size * 1.05 / aspect;
 
                 // The house centre is pushed out from the water's centre line past the half width.
                 // It clears the water by the house's half width plus a gap of 0.02 to 0.06.
-                double u = PathU(v) + side * (HalfU(v) + half + (double)random.Range(0.02, 0.06));
+                double u = PathU(v) + side * (HalfU(v) + half + random.Range(0.02, 0.06));
                 // The house is kept at or below the ground line at its column, with a 0.006
                 // margin.
                 double cv = Math.Max(v, scene.GroundV(Math.Clamp(u, 0, 1)) + 0.006);
@@ -482,14 +482,14 @@ namespace GarvoRix.Universe.Features
                 stage.PlaceFixed(PropKind.Standing,
                     Cottage.FootprintOf(u, cv, size, aspect),
                     (canvas, scene) => Cottage.Paint(canvas, scene, u, cv, size, roof));
-                d++;
+                placed++;
             }
 
             // Conifers and boulders scattered over the ground, denser toward the front.
             var stone = palette.Stone.Lerp(Swatches.MidGrey, 0.3);
             for (int i = 0; i < 12; i++)
             {
-                double u = (double)random.Range(-0.03, 1.03);
+                double u = random.Range(-0.03, 1.03);
                 // The position is biased toward the ground line by raising the random draw to 1.8;
                 // a draw of 0.5 lands about 0.29 of the way from the ground line to 1.02.
                 double v = scene.GroundV(Math.Clamp(u, 0, 1)) + 0.01
@@ -498,7 +498,7 @@ namespace GarvoRix.Universe.Features
                 // Each of the 12 props is a conifer with chance 0.6, otherwise a boulder.
                 if (random.Chance(0.6))
                 {
-                    double height = (double)random.Range(0.35, 0.50) * scale;
+                    double height = random.Range(0.35, 0.50) * scale;
                     // Nearer trees get a deeper tint, 1.4 times their floor scale, capped at 1.
                     var needles = Pine(scene, Math.Clamp(scale * 1.4, 0.0, 1.0));
                     stage.Place(PropKind.Standing,
@@ -507,7 +507,7 @@ namespace GarvoRix.Universe.Features
                 }
                 else
                 {
-                    double size = (double)random.Range(0.04, 0.07) * scale;
+                    double size = random.Range(0.04, 0.07) * scale;
                     stage.Place(PropKind.Standing,
                         Footprint.Round(u, v, size * 0.6 / aspect, aspect),
                         (canvas, scene) => Rocks.Boulder(canvas, scene, u, v, size, stone, true));
@@ -515,7 +515,7 @@ namespace GarvoRix.Universe.Features
             }
 
             // Grass is scattered below the road's near edge, not below the water.
-            NearGrass(stage, fromV: u => RoadU(u) + HalfV(RoadU(u)), 30);
+            NearGrass(stage, fromV: u => RoadV(u) + HalfV(RoadV(u)), 30);
             stage.Paint();
         }
 
@@ -562,27 +562,27 @@ namespace GarvoRix.Universe.Features
                 // Below the hills line the ground is washed with frost; above the
                 // ground line only green pixels take the tint.
                 double hills = scene.HorizonV - 0.12;
-                // Pixels above the hills line are left alone. height runs from 0 at the ground
+                // Pixels above the hills line are left alone. depth runs from 0 at the ground
                 // line to 1 at the bottom and picks the depth of the frost tint.
                 canvas.Shade((u, v, current) =>
                 {
                     double floorV = scene.GroundV(u);
                     if (v < hills) return null;
-                    double height = Math.Clamp((v - floorV) / (1.0 - floorV), 0.0, 1.0);
-                    var mackerel = Tint.Field(scene, Swatches.WildPeaks.GroveFrost, height);
+                    double depth = Math.Clamp((v - floorV) / (1.0 - floorV), 0.0, 1.0);
+                    var frost = Tint.Field(scene, Swatches.WildPeaks.GroveFrost, depth);
                     if (v < floorV)
                     {
                         // Above the ground line, only pixels whose green channel leads red and
                         // blue are tinted. The weight reaches 1 once green leads by 1/6, and the
                         // blend is never more than 0.6.
                         double rim = Math.Clamp((current.G - Math.Max(current.R, current.B)) * 6, 0.0, 1.0);
-                        return rim > 0 ? current.Lerp(mackerel.Lerp(scene.Palette.Haze, 0.30), rim * 0.6) : null;
+                        return rim > 0 ? current.Lerp(frost.Lerp(scene.Palette.Haze, 0.30), rim * 0.6) : null;
                     }
                     double slope = scene.Noise.Fbm(u * aspect * 6, v * 12, 3);
                     double ridge = (scene.Noise.Fbm(u * aspect * 260, v * 60, 2) - 0.5) * 0.15;
                     // At and below the ground line the frost takes over between 0.55 and 0.88 of
                     // the pixel, varied by slow noise. Fine streaky noise then shades the result.
-                    var back = current.Lerp(mackerel, Math.Clamp(0.55 + slope * 0.35, 0.0, 0.88));
+                    var back = current.Lerp(frost, Math.Clamp(0.55 + slope * 0.35, 0.0, 0.88));
                     return scene.Shade(back, ridge);
                 });
             }
@@ -595,18 +595,18 @@ namespace GarvoRix.Universe.Features
             // spaced evenly in depth.
             var wood = Tint.Field(scene, Swatches.WildPeaks.GroveWood, 1.0);
             double side = random.Chance(0.5) ? -1.0 : 1.0;
-            var farEnd = new Vec(side < 0 ? -0.02 : 1.02, (double)random.Range(0.9, 0.97));
-            double nearU = 0.5 + side * (double)random.Range(0.05, 0.30);
-            var nearEnd = new Vec(nearU, scene.GroundV(nearU) + (double)random.Range(0.03, 0.05));
+            var farEnd = new Vec(side < 0 ? -0.02 : 1.02, random.Range(0.9, 0.97));
+            double nearU = 0.5 + side * random.Range(0.05, 0.30);
+            var nearEnd = new Vec(nearU, scene.GroundV(nearU) + random.Range(0.03, 0.05));
             // Posts are spaced evenly in 1 / (v − horizon) between the two ends, not in v itself.
             // This bunches them toward the horizon the way equal depth steps would. For example,
-            // with horizon 0.5, farEnd.V 0.95 and nearEnd.V 0.6, step is 2.22, near is 10, and
-            // post 8 falls at v ≈ 0.664.
-            double far = scene.HorizonV, step = 1.0 / (farEnd.V - far), near = 1.0 / (nearEnd.V - far);
+            // with horizon 0.5, farEnd.V 0.95 and nearEnd.V 0.6, farInverse is 2.22, nearInverse is
+            // 10, and post 8 falls at v ≈ 0.664.
+            double horizonV = scene.HorizonV, farInverse = 1.0 / (farEnd.V - horizonV), nearInverse = 1.0 / (nearEnd.V - horizonV);
             (Vec End, double Height)? fenceTip = null;
             for (int i = 0; i <= 16; i++)
             {
-                double v = far + 1.0 / (step + (near - step) * i / 16.0);
+                double v = horizonV + 1.0 / (farInverse + (nearInverse - farInverse) * i / 16.0);
                 // u is interpolated linearly in v between the two ends, so the fence runs straight
                 // on the picture.
                 double u = farEnd.U + (nearEnd.U - farEnd.U) * (farEnd.V - v) / (farEnd.V - nearEnd.V);
@@ -621,19 +621,19 @@ namespace GarvoRix.Universe.Features
             // A clump of frosted birches near the focus column.
             var frostCrown = Tint.Field(scene, Swatches.WildPeaks.Frost, 1.0);
             // The clump is centred on the focus column, kept between 0.25 and 0.75.
-            double byU = Math.Clamp(scene.FocusU, 0.25, 0.75);
-            double byV = scene.GroundV(byU) + (double)random.Range(0.12, 0.18);
-            double byHeight = 0.5 * Math.Max(0.9, scene.Scale);
+            double clumpU = Math.Clamp(scene.FocusU, 0.25, 0.75);
+            double clumpV = scene.GroundV(clumpU) + random.Range(0.12, 0.18);
+            double clumpHeight = 0.5 * Math.Max(0.9, scene.Scale);
             int clump = 3 + random.Next(3);
             for (int i = 0; i < clump; i++)
             {
                 // The first tree stands exactly at the clump centre; the rest are scattered within
                 // ±0.09 across and slightly in front of or behind it.
-                double u = byU + (i == 0 ? 0 : (double)random.Range(-0.09, 0.09));
-                double v = byV + (i == 0 ? 0 : (double)random.Range(-0.04, 0.02));
+                double u = clumpU + (i == 0 ? 0 : random.Range(-0.09, 0.09));
+                double v = clumpV + (i == 0 ? 0 : random.Range(-0.04, 0.02));
                 // Height is scaled against the clump centre's depth, so trees behind the first
                 // come out smaller.
-                double height = byHeight * (i == 0 ? 1 : (double)random.Range(0.75, 0.95)) * floor.ScaleRelativeTo(v, byV);
+                double height = clumpHeight * (i == 0 ? 1 : random.Range(0.75, 0.95)) * floor.ScaleRelativeTo(v, clumpV);
                 // First of the clump is seen in full; the rest behind it.
                 if (i == 0)
                     stage.PlaceFixed(PropKind.Standing, Footprint.Round(u, v, height * 0.03 / aspect, aspect),
@@ -648,18 +648,18 @@ namespace GarvoRix.Universe.Features
             int scattered = 8 + random.Next(6);
             for (int n = 0; n < scattered; n++)
             {
-                double u = (double)random.Range(-0.03, 1.03);
+                double u = random.Range(-0.03, 1.03);
                 // Raising the draw to 1.5 biases the trees toward the ground line; they spread
                 // from 0.01 below it down to 0.98.
                 double v = scene.GroundV(Math.Clamp(u, 0, 1)) + 0.01 + Math.Pow(random.NextDouble(), 1.5) * (0.98 - scene.GroundV(Math.Clamp(u, 0, 1)));
                 double scale = floor.Scale(v);
-                double height = (double)random.Range(0.45, 0.60) * scale;
+                double height = random.Range(0.45, 0.60) * scale;
                 // Nearer birches get a stronger frost tint, 1.6 times their floor scale, capped at
                 // 1.
-                var needles = Tint.Field(scene, Swatches.WildPeaks.Frost, Math.Clamp(scale * 1.6, 0.0, 1.0));
+                var frost = Tint.Field(scene, Swatches.WildPeaks.Frost, Math.Clamp(scale * 1.6, 0.0, 1.0));
                 stage.Place(PropKind.Standing,
                     Footprint.Round(u, v, height * 0.03 / aspect, aspect),
-                    (canvas, scene) => NorthernTrees.Birch(canvas, scene, u, v, height, needles, frosted: true));
+                    (canvas, scene) => NorthernTrees.Birch(canvas, scene, u, v, height, frost, frosted: true));
             }
 
             // The fence, clump and scattered birches are all drawn by this one stage pass.
