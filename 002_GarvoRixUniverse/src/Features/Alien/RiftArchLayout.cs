@@ -87,7 +87,7 @@ internal sealed class RiftArchLayout
         // itself is drawn through PaintArch when the stage paints.
         stage.PlaceFixed(PropKind.Structure, new Footprint(mainU, mainV, mainWidth * 0.6, 0.04, 0.0),
                          (_, _) => PaintArch(mainU, mainV, mainHeight, mainWidth, blockShadows),
-                         new ShadowCast(0.26, Deepest: 0.05));
+                         new ShadowCast(ShadowCast.DefaultAlpha, Deepest: 0.05));
 
         var hoodoos = 3 + rng.Next(3);
         for (var i = 0; i < hoodoos; i++) // the hoodoos
@@ -328,8 +328,8 @@ internal sealed class RiftArchLayout
         // 0.4 at the rim, and never exceeds 0.75 where both meet.
         var band = Math.Abs(rv - Split(pu)) / (_height * 0.03);
         var rim = (Window(pu, rv) - 1.0) / 0.5;
-        var mine = (Math.Max(0.0, 1.0 - band) * 0.55) + (Math.Max(0.0, 1.0 - rim) * 0.4);
-        return rock.Lerp(_portal, Math.Clamp(mine, 0.0, 0.75));
+        var glow = (Math.Max(0.0, 1.0 - band) * 0.55) + (Math.Max(0.0, 1.0 - rim) * 0.4);
+        return rock.Lerp(_portal, Math.Clamp(glow, 0.0, 0.75));
     }
 
     // ---- the window, and the other sky behind it ----
@@ -346,8 +346,8 @@ internal sealed class RiftArchLayout
         _canvas.FillPolygon(Ellipse(_windowU, _windowV - Lift(_windowU), _windowA * 1.3, _windowB * 1.3), (pu, pv) =>
         {
             // Lift is added back because the window is cut in the stone frame.
-            var out_ = Window(pu, pv + Lift(pu));
-            if (out_ >= 1.0)
+            var rim = Window(pu, pv + Lift(pu));
+            if (rim >= 1.0)
                 return null;
             var grain = (_scene.Noise.Fbm(pu * _aspect * 30.0, pv * 30.0, 3) - 0.5) * 0.25;
             var colour = _otherSkyTop.Lerp(_otherSkyLow, Math.Clamp(((pv - far) / span) + grain, 0.0, 1.0));
@@ -360,7 +360,7 @@ internal sealed class RiftArchLayout
             else if (_scene.Noise.Fbm(pu * _aspect * 260.0, pv * 260.0, 1) > 0.84)
                 colour = colour.Lerp(Rgb.White, 0.8);
             // The portal tint rises sharply toward the rim: 0.52 at 0.9 and nothing at the centre.
-            return colour.Lerp(_portal, Math.Pow(out_, 4) * 0.8);
+            return colour.Lerp(_portal, Math.Pow(rim, 4) * 0.8);
         });
         _canvas.AddGlow(new Vec(_windowU, _windowV - Lift(_windowU)), _windowB * 2.0, _portal, 0.2);
         Motes();

@@ -130,11 +130,11 @@ internal sealed class CanalCityLayout
     private void PaintGondola()
     {
         // A black hull in the canal with a pole rising from its stern.
-        var left = _scene.FocusU;
+        var focus = _scene.FocusU;
         // The boat is put 0.2–0.3 away from the focus, on the side with more room: a focus of 0.3
         // places it at 0.5–0.6, and a focus of 0.7 places it at 0.4–0.5. This keeps it clear of
         // the bridge, which stands at the focus.
-        var u = left + (left < 0.5 ? 1 : -1) * _r.Range(0.2, 0.3);
+        var u = focus + (focus < 0.5 ? 1 : -1) * _r.Range(0.2, 0.3);
         var hull = Swatches.Soot;
         // The hull is 0.12 wide at its top edge (0.868) and narrows to 0.09 at its bottom edge
         // (0.880). These heights are fixed and do not follow the water top.
@@ -268,8 +268,8 @@ internal sealed class CanalCityLayout
                 var t = TAt(pv);
                 // Where |sin(pv·420)| is below 0.15, a dark course is drawn, about every 0.0075 of
                 // picture height. Brightness falls from 0.25 at mid-span to 0.10 at either end.
-                var lag = Math.Abs(Math.Sin(pv * 420)) < 0.15 ? -0.25 : 0;
-                return _scene.Shade(_stone, 0.25 + lag - Math.Abs(t - 0.5) * 0.3);
+                var course = Math.Abs(Math.Sin(pv * 420)) < 0.15 ? -0.25 : 0;
+                return _scene.Shade(_stone, 0.25 + course - Math.Abs(t - 0.5) * 0.3);
             });
         }
 

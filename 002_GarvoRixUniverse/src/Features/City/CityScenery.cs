@@ -50,8 +50,8 @@ internal static class CityScenery
         // edges 0.055 and 0.075 above the ground point.
         var half = 0.035 * scale;
         var counterTop = v - 0.030 * scale;
-        var awningBottom = v - 0.075 * scale;
-        var poleTop = v - 0.055 * scale;
+        var awningTop = v - 0.075 * scale;
+        var awningEdge = v - 0.055 * scale;
         // One awning colour is chosen per stall.
         var awning = Swatches.City.Awnings[r.Next(Swatches.City.Awnings.Length)];
 
@@ -70,9 +70,9 @@ internal static class CityScenery
             }, alpha: 0.3);
 
         // Two legs.
-        canvas.DrawLine(new Vec(u - half, v), new Vec(u - half, awningBottom),
+        canvas.DrawLine(new Vec(u - half, v), new Vec(u - half, awningTop),
             0.0025 * scale, scene.Shade(wood, -0.2));
-        canvas.DrawLine(new Vec(u + half, v), new Vec(u + half, awningBottom),
+        canvas.DrawLine(new Vec(u + half, v), new Vec(u + half, awningTop),
             0.0025 * scale, scene.Shade(wood, -0.2));
 
         // Counter with a row of goods on it.
@@ -87,8 +87,8 @@ internal static class CityScenery
             CrateOrBarrel(canvas, scene, u + (r.Chance(0.5) ? -1 : 1) * half * 1.4, v, scale);
         if (scene.LightsOn)
         {
-            // The lantern hangs 0.008·scale below the pole top.
-            var lantern = new Vec(u, poleTop + 0.008 * scale);
+            // The lantern hangs 0.008·scale below the awning edge.
+            var lantern = new Vec(u, awningEdge + 0.008 * scale);
             canvas.FillCircle(lantern, 0.004 * scale, Swatches.WindowLight, 1, 0);
             canvas.AddGlow(lantern, 0.03 * scale, Swatches.City.LanternGlow, 0.3);
         }
@@ -118,13 +118,13 @@ internal static class CityScenery
     private static void Awning(Canvas canvas, UniverseScene scene, double u, double v,
         double half, Rgb awning, double scale)
     {
-        var awningBottom = v - 0.075 * scale;
-        var poleTop = v - 0.055 * scale;
-        // The edge at poleTop reaches 1.15 half-widths out and lies lower than the awningBottom
+        var awningTop = v - 0.075 * scale;
+        var awningEdge = v - 0.055 * scale;
+        // The edge at awningEdge reaches 1.15 half-widths out and lies lower than the awningTop
         // edge, so the awning flares outward as it comes down.
         canvas.FillPolygon(
-            [new Vec(u - half * 1.15, poleTop), new Vec(u + half * 1.15, poleTop),
-                new Vec(u + half, awningBottom), new Vec(u - half, awningBottom)],
+            [new Vec(u - half * 1.15, awningEdge), new Vec(u + half * 1.15, awningEdge),
+                new Vec(u + half, awningTop), new Vec(u - half, awningTop)],
             (pu, _) =>
             {
                 // Each stripe is a third of a half-width wide, and alternate stripes are nearly
@@ -132,11 +132,11 @@ internal static class CityScenery
                 var stripe = (int)Math.Floor((pu - u + half) / (half * 0.33)) % 2 == 0;
                 return scene.Shade(stripe ? awning : Rgb.White.Lerp(awning, 0.15), 0.15);
             });
-        // Six circles spaced evenly along the poleTop edge form the scallops.
+        // Six circles spaced evenly along awningEdge form the scallops.
         for (var i = 0; i < 6; i++)
         {
             canvas.FillCircle(
-                new Vec(u - half * 1.15 + (i + 0.5) * half * 2.3 / 6, poleTop), 0.0045 * scale,
+                new Vec(u - half * 1.15 + (i + 0.5) * half * 2.3 / 6, awningEdge), 0.0045 * scale,
                 scene.Shade(awning, -0.1), 1, 0);
         }
     }

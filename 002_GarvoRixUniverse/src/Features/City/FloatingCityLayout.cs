@@ -141,15 +141,15 @@ internal sealed class FloatingCityLayout
             // The back row is painted first, shaded 0.20 and scaled to 0.75. The front row is
             // bright, at full 0.95 scale, and sits 0.008 lower.
             var shade = row == 0 ? 0.20 : 0.0;
-            var height = row == 0 ? 0.75 : 0.95;
+            var rowScale = row == 0 ? 0.75 : 0.95;
             for (var u = _u0 - _half * 0.9; u < _u0 + _half * 0.85;)
             {
-                var width = _r.Range(0.035, 0.065) * height * _scene.Scale;
+                var width = _r.Range(0.035, 0.065) * rowScale * _scene.Scale;
                 var centre = u + width / 2;
                 // Closeness to the centre, from 0 at the focus to about 1 at the rim. It scales
                 // height from 1.1 at the centre down to 0.5 at the rim.
                 var centerness = Math.Abs(centre - _u0) / _half;
-                var bh = _r.Range(0.10, 0.22) * height * _scene.Scale * (1.1 - centerness * 0.6);
+                var bh = _r.Range(0.10, 0.22) * rowScale * _scene.Scale * (1.1 - centerness * 0.6);
                 var top = Buildings.Paint(_canvas, _scene, centre, _topV + 0.002 + row * 0.008,
                     width, bh, shade, detailed: row == 1);
                 // Only the front row is recorded. A smaller v is higher on the picture, so MinBy
@@ -168,8 +168,8 @@ internal sealed class FloatingCityLayout
         // each side and from 0.10 down to the island's lowest point.
         for (var i = 0; i < (_scene.LightsOn ? 10 : 4); i++)
         {
-            var a = new Vec(_u0 + _r.Range(-1.6, 1.6) * _half, _r.Range(0.10, _topV + _depth));
-            Lights.Lantern(_canvas, _scene, a, _r.Range(0.007, 0.012));
+            var at = new Vec(_u0 + _r.Range(-1.6, 1.6) * _half, _r.Range(0.10, _topV + _depth));
+            Lights.Lantern(_canvas, _scene, at, _r.Range(0.007, 0.012));
         }
     }
 }

@@ -69,8 +69,8 @@ internal static class HillCitadelLayout
         var tHalf = half * (1.25 - t * 0.25);
         // Each terrace is a band of brick with a bright lip along its top
         // edge, so the stair reads as a stair and not a crease.
-        var depth = t == 0 ? footV + 0.02 : v + 0.025;
-        canvas.FillRect(u - tHalf, v, u + tHalf, depth, (pu, pv) => scene.Shade(
+        var bottomV = t == 0 ? footV + 0.02 : v + 0.025;
+        canvas.FillRect(u - tHalf, v, u + tHalf, bottomV, (pu, pv) => scene.Shade(
             p.Stone.Darken(0.10), Texture.Bricks(pu, pv, aspect, 0.009) * 0.7));
         canvas.FillRect(u - tHalf, v - 0.003, u + tHalf, v + 0.002, scene.Shade(p.Stone, 0.5));
         // The top terrace carries only the palace.
@@ -99,9 +99,9 @@ internal static class HillCitadelLayout
         foreach (var offset in new[] { -0.6, 0.6, 0.0 })
         {
             var big = Math.Abs(offset) < 0.3;
-            var rise = Buildings.Paint(canvas, scene, u + offset * terraceHalf * 0.6, terraceV,
+            var roofTop = Buildings.Paint(canvas, scene, u + offset * terraceHalf * 0.6, terraceV,
                 terraceHalf * (big ? 0.32 : 0.20), (big ? 0.13 : 0.08) * scene.Scale, far: 0, detailed: true);
-            top = Math.Min(top, rise);
+            top = Math.Min(top, roofTop);
         }
         Crystals.Finial(canvas, scene, u, top);
     }

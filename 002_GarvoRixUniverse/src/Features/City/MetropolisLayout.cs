@@ -70,30 +70,30 @@ internal sealed class MetropolisLayout
         var far = near ? 0.0 : 0.35;
         // Starts just off the left edge so the first tower may be cut, and walks right until the
         // left edge passes 1.02.
-        for (var center = _r.Range(-0.03, 0.0); center < 1.02;)
+        for (var left = _r.Range(-0.03, 0.0); left < 1.02;)
         {
             var width = _r.Range(0.035, 0.070) * (near ? 1.0 : 0.8);
             var height = _r.Range(0.15, 0.40) * (near ? 1.0 : 0.75) * _scene.Scale;
-            // center is the tower's left edge and c its middle.
-            var c = center + width / 2;
+            // left is the tower's left edge and c its middle.
+            var c = left + width / 2;
             // Far towers stand 0.035 above the water line, behind the embankment.
             var baseV = _waterV - (near ? 0.004 : 0.035);   // near towers stand on the embankment
             // Only near towers can get the accent strip, one in four.
             var top = Tower(c, baseV, width, height, far, near && _r.Chance(0.25));
             row.Add((c, top));
-            center += width + _r.Range(0.002, 0.015);
+            left += width + _r.Range(0.002, 0.015);
         }
         return row;
     }
 
     private void PaintLowBlocks()
     {
-        for (var center = _r.Range(-0.03, 0.0); center < 1.02;)
+        for (var left = _r.Range(-0.03, 0.0); left < 1.02;)
         {
             var width = _r.Range(0.06, 0.12);
             if (_r.Chance(0.7))
-                Tower(center + width / 2, _waterV - 0.002, width, _r.Range(0.04, 0.08) * _scene.Scale, 0, strip: false);
-            center += width + _r.Range(0.01, 0.05);
+                Tower(left + width / 2, _waterV - 0.002, width, _r.Range(0.04, 0.08) * _scene.Scale, 0, strip: false);
+            left += width + _r.Range(0.01, 0.05);
         }
     }
 

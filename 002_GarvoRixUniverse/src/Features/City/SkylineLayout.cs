@@ -53,11 +53,11 @@ internal static class SkylineLayout
         // Back ranks are paler and smaller: shades 0.6, 0.3, 0 and scales 0.7, 0.85, 1.0.
         var shade = row switch { 0 => 0.6, 1 => 0.3, _ => 0.0 };
         var scale = 0.7 + row * 0.15;
-        for (var center = r.Range(-0.04, 0.0); center < 1.02;)
+        for (var left = r.Range(-0.04, 0.0); left < 1.02;)
         {
             var width = r.Range(0.04, 0.08) * scale;
             var height = r.Range(0.12, 0.3) * scale * scene.Scale;
-            var c = center + width / 2;
+            var c = left + width / 2;
             // Buildings off land are skipped, but the cursor still advances.
             if (scene.IsLandAt(Math.Clamp(c, 0, 1), width / 2))
             {
@@ -67,7 +67,7 @@ internal static class SkylineLayout
                 if (row == 2)
                     front.Add((c, top, width / 2));
             }
-            center += width + r.Range(0.004, 0.02);
+            left += width + r.Range(0.004, 0.02);
         }
     }
 }

@@ -165,13 +165,13 @@ internal sealed class ArcologyLayout
     {
         _canvas.FillRect(u, railV - 0.022, u + length, railV, (pu, pv) =>
         {
-            const double radius = 0.022, windowTop = 0.01, windowBottom = 0.017, repeat = 900, slit = 0.2, trim = 0.004;
-            const double trimV = 0.006, trimW = 0.02;
+            const double bodyHeight = 0.022, windowTop = 0.01, windowBottom = 0.017, repeat = 900, slit = 0.2, trim = 0.004;
+            const double trimV = 0.006, endLength = 0.02;
             // across is the distance to the nearer end in units of 0.02. At an end, across = 0, so
             // pixels in the top 0.0183 of the 0.022-tall body get no colour. This slopes the
             // corners.
-            double across = Math.Min(pu - u, u + length - pu) / trimW;
-            if (across < 1 && (1 - across) * radius > (pv - (railV - radius)) * 1.2)
+            double across = Math.Min(pu - u, u + length - pu) / endLength;
+            if (across < 1 && (1 - across) * bodyHeight > (pv - (railV - bodyHeight)) * 1.2)
             {
                 return null; // the rounded ends
             }
@@ -185,7 +185,7 @@ internal sealed class ArcologyLayout
             // shade falls by 15 per unit down from the roof.
             return window
                 ? paint
-                : trimGlow ? _band : _scene.Shade(Swatches.Cyberpunk.TrainBody, 0.2 - (pv - (railV - radius)) * 15);
+                : trimGlow ? _band : _scene.Shade(Swatches.Cyberpunk.TrainBody, 0.2 - (pv - (railV - bodyHeight)) * 15);
         });
     }
 

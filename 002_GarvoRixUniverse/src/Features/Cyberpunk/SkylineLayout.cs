@@ -25,24 +25,24 @@ internal static class SkylineLayout
         Smog.Sky(canvas, scene, streetV);
         TowerRow(canvas, scene, streetV, row: 0);
         // The hologram hangs beside the tallest tower of the front row.
-        (double focusU, double passV, double hw) = TowerRow(canvas, scene, streetV, row: 1)
-            .MinBy(t => t.PassV);
+        (double towerU, double topV, double half) = TowerRow(canvas, scene, streetV, row: 1)
+            .MinBy(t => t.TopV);
 
         // The hologram is offset 1.6 half-widths toward the picture centre and 0.08 below the
-        // tower top. For example, a focus of 0.3 with a half-width of 0.03 puts it at 0.348.
-        Neon.Hologram(canvas, scene, focusU + hw * 1.6 * (focusU < 0.5 ? 1 : -1), passV + 0.08, 0.06 * scene.Scale);
+        // tower top. For example, a tower at 0.3 with a half-width of 0.03 puts it at 0.348.
+        Neon.Hologram(canvas, scene, towerU + half * 1.6 * (towerU < 0.5 ? 1 : -1), topV + 0.08, 0.06 * scene.Scale);
         Neon.FlyingCars(canvas, scene, 4 + r.Next(4), 0.15, streetV - 0.2);
         WetSurfaces.Street(canvas, scene, streetV);
     }
 
     /// <summary>Paints one row of towers across the picture and returns each tower's centre, top and half width.</summary>
-    private static List<(double U, double PassV, double HalfWidth)> TowerRow(Canvas canvas, UniverseScene scene, double streetV, int row)
+    private static List<(double U, double TopV, double HalfWidth)> TowerRow(Canvas canvas, UniverseScene scene, double streetV, int row)
     {
         IRandomSource r = scene.Random;
         var towers = new List<(double, double, double)>();
-        // The back row gets sunSide 0.45, sits 0.03 higher and is unlit. Its widths are 0.8 and
+        // The back row gets far 0.45, sits 0.03 higher and is unlit. Its widths are 0.8 and
         // its heights 0.7 of the front row's.
-        double sunSide = row == 0 ? 0.45 : 0.0;
+        double far = row == 0 ? 0.45 : 0.0;
         double u = r.Range(-0.03, 0.0);
         // Towers are laid edge to edge with gaps of 0.002 to 0.012, from just left of 0 to past
         // 1.02.
@@ -51,7 +51,7 @@ internal static class SkylineLayout
             double width = r.Range(0.04, 0.085) * (row == 0 ? 0.8 : 1.0);
             double height = r.Range(0.18, 0.50) * (row == 0 ? 0.7 : 1.0) * scene.Scale;
             double pu = u + width / 2;
-            double top = Neon.Tower(canvas, scene, pu, streetV - (row == 0 ? 0.03 : 0.0), width, height, sunSide, signs: row == 1);
+            double top = Neon.Tower(canvas, scene, pu, streetV - (row == 0 ? 0.03 : 0.0), width, height, far, signs: row == 1);
             towers.Add((pu, top, width / 2));
             u += width + r.Range(0.002, 0.012);
         }

@@ -86,9 +86,9 @@ internal sealed class StreetCanyonLayout
 		// t runs from 0 at the horizon to 1 at the frame bottom (v 1.02), and height shrinks with
 		// t like the spread; e.g. _vu 0.5, _vv 0.4, half-width 0.54, t 0.5, height 1 on side +1
 		// gives (0.774, 0.21).
-		var builds = _vu + side * (_streetHalfNear * t + 0.004);
-		var along = _vv + (1.02 - _vv) * t;
-		return new Vec(builds, along - height * t);
+		var u = _vu + side * (_streetHalfNear * t + 0.004);
+		var footV = _vv + (1.02 - _vv) * t;
+		return new Vec(u, footV - height * t);
 	}
 
 	/// <summary>
@@ -142,7 +142,7 @@ internal sealed class StreetCanyonLayout
 		// Distance down the street at this point on the wall, and how high up it sits.
 		var tt = Math.Clamp((pu - _vu) * f.Side / _streetHalfNear, 0.005, 1.4);
 		// Recovers the height that WallPoint would have been given.
-		var u = (_vv + (1.02 - _vv) * tt - pv) / tt;
+		var height = (_vv + (1.02 - _vv) * tt - pv) / tt;
 
 		var wall = _scene.Shade(f.Body, f.Side == _scene.LightSide ? 0 : -0.35);
 
@@ -152,31 +152,31 @@ internal sealed class StreetCanyonLayout
 			wall = wall.Darken(0.5);
 		Rgb base_;
 		// Height bands: shopfront below 0.075, awning up to 0.095, flats above.
-		if (u < 0.075)
-			base_ = Shopfront(in f, wall, tt, u);
-		else if (u < 0.095)
+		if (height < 0.075)
+			base_ = Shopfront(in f, wall, tt, height);
+		else if (height < 0.095)
 			base_ = Swatches.Cyberpunk.Awning.Lerp(f.Shop, 0.25);
 		else
-			base_ = Storeys(in f, wall, tt, u);
+			base_ = Storeys(in f, wall, tt, height);
 		return base_.Lerp(_smog, Fog(tt));
 	}
 
 	/// Glass front between dark pillars, blending into the wall higher up.
-	private Rgb Shopfront(in Facade f, Rgb wall, double tt, double u)
+	private Rgb Shopfront(in Facade f, Rgb wall, double tt, double height)
 	{
 		// Pillars repeat every 1/25 of log depth, so they crowd toward the horizon; a strip under
 		// 0.008 high forms the base.
 		var pillar = Math.Log(tt) * 25;
-		if (pillar - Math.Floor(pillar) < 0.08 || u < 0.008) return wall.Darken(0.4);
+		if (pillar - Math.Floor(pillar) < 0.08 || height < 0.008) return wall.Darken(0.4);
 		var glass = f.Shop.Darken(_scene.LightsOn ? 0.1 : 0.55);
-		return glass.Lerp(wall, u / 0.075 * 0.35);
+		return glass.Lerp(wall, height / 0.075 * 0.35);
 	}
 
-	private static Rgb Storeys(in Facade f, Rgb wall, double tt, double u)
+	private static Rgb Storeys(in Facade f, Rgb wall, double tt, double height)
 	{
 		// Only the part of each cell with row fraction above 0.35 and column fraction above 0.30
 		// is glass.
-		var row = u * f.Floors;
+		var row = height * f.Floors;
 		var col = Math.Log(tt) * 30;
 		int r = (int)Math.Floor(row), c = (int)Math.Floor(col);
 		if (r % 5 == 0 && row - r < 0.30) return wall.Lighten(0.04); // a concrete floor-slab line
@@ -185,8 +185,8 @@ internal sealed class StreetCanyonLayout
 		// otherwise shop light, dimming by up to 45% as the hash nears LitShare.
 		var h = Texture.Hash(r + f.Seed, c);
 		if (h >= f.LitShare) return wall.Darken(0.25);
-		var sign = h < f.LitShare * 0.12 ? Swatches.Neon.Colors[(int)(h * 1000) % Swatches.Neon.Colors.Length] : Swatches.Cyberpunk.ShopWindow;
-		return sign.Darken(h / f.LitShare * 0.45);
+		var lit = h < f.LitShare * 0.12 ? Swatches.Neon.Colors[(int)(h * 1000) % Swatches.Neon.Colors.Length] : Swatches.Cyberpunk.ShopWindow;
+		return lit.Darken(h / f.LitShare * 0.45);
 	}
 
 	/// Vertical neon signs hanging out from the facade.

@@ -47,7 +47,7 @@ internal static class WetSurfaces
 			// above the horizon.
 			var y = Math.Clamp(mirrorV - i * smear / (steps - 1), 0, Math.Max(0, horizon));
 			var c = canvas.Get(px, Math.Clamp((int)(y * canvas.Height), 0, canvas.Height - 1));
-			sum.r += c.R / (float)steps; sum.g += c.G / (float)steps; sum.b += c.B / (float)steps;
+			sum.r += c.R / steps; sum.g += c.G / steps; sum.b += c.B / steps;
 		}
 		var bright = new Rgb(sum.r, sum.g, sum.b);
 		// E.g. a mean of 0.475 gives level 0.5, halving the scaled result.
@@ -92,9 +92,9 @@ internal static class WetSurfaces
 
 			// The first value is the brightness-scaled light, the second the plain average; the
 			// axis is one fixed v at the band's top edge.
-			var (bright, soft) = MirrorLights(canvas, scene, u, v, _ => topV - 0.004, 0.03 + 0.12 * below);
+			var (dark, bright) = MirrorLights(canvas, scene, u, v, _ => topV - 0.004, 0.03 + 0.12 * below);
 			var amount = below < 0.115 ? 0.3 : (scene.Noise.Fbm(u * aspect * 5, v * 14, 3) > 0.52 ? 0.85 : 0.3) * RoadReflection;
-			colour = Add(colour.Lerp(soft, below < 0.115 ? 0.08 : 0.08 * RoadReflection), bright, amount);
+			colour = Add(colour.Lerp(bright, below < 0.115 ? 0.08 : 0.08 * RoadReflection), dark, amount);
 			// Smog is strongest, 0.3, at the line and fades with the fourth power of depth.
 			return colour.Lerp(smog, Math.Pow(1 - below, 4) * 0.3);
 		});

@@ -233,8 +233,8 @@ internal static class DesertDunes
         {
             // Light and shade fade with depth below the crest: 1 at the crest, exp(−1/0.9) ≈ 0.33
             // one row height down.
-            double depth = Math.Exp(-below / (heights[row] * 0.9));
-            Rgb color = sand.Lerp(face > 0.0 ? lit : shade, Math.Abs(face) * depth * 0.85);
+            double falloff = Math.Exp(-below / (heights[row] * 0.9));
+            Rgb color = sand.Lerp(face > 0.0 ? lit : shade, Math.Abs(face) * falloff * 0.85);
             // The row·5 offset gives each row its own grain pattern.
             double grain = (noise.Fbm(u * aspect * 3.0 + row * 5, v * 8.0, 3) - 0.5) * 0.25;
             return scene.Shade(color, grain);

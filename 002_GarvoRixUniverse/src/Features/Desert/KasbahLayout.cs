@@ -238,11 +238,11 @@ internal sealed class KasbahLayout
         int count = 3 + _r.Next(2);
         // Sets count teeth with count − 1 equal gaps: for 3 teeth the width splits into 5 slots,
         // and teeth fill slots 0, 2 and 4.
-        double teeth = (width - 2 * taper) / (count * 2 - 1);
+        double toothWidth = (width - 2 * taper) / (count * 2 - 1);
         for (int i = 0; i < count; i++)
         {
-            double x = left + taper + i * teeth * 2;
-            _canvas.FillRect(x, top - teeth * _aspect * 0.9, x + teeth, top + 0.001,
+            double x = left + taper + i * toothWidth * 2;
+            _canvas.FillRect(x, top - toothWidth * _aspect * 0.9, x + toothWidth, top + 0.001,
                 _scene.Shade(mud, 0.1));
         }
 

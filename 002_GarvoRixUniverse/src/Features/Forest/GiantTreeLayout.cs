@@ -246,25 +246,25 @@ internal sealed class GiantTreeLayout
         // Heart first: a cluster of overlapping pockets makes a continuous
         // shaded mass behind the lobes.
         CrownHeart(leaves);
-        // Despite its name, this value is a horizontal span; Round measures each lobe's offset
-        // from _u against it to lean the shade by side.
-        double aspect = _height * 0.45 / _aspect;
+        // A horizontal span; Round measures each lobe's offset from _u against it to lean the
+        // shade by side.
+        double crownSpan = _height * 0.45 / _aspect;
 
-        foreach ((Vec c, double r, double a, Rgb farbe) lobe in lobes.OrderBy(q => q.A))
+        foreach ((Vec c, double r, double a, Rgb colour) lobe in lobes.OrderBy(q => q.Alpha))
         {
             Vec c = lobe.c;
             double r = lobe.r;
             double alpha = lobe.a;
-            Rgb pocket = lobe.farbe;
-            double lean = _scene.Round(c.U, _u, aspect) * 0.25;
+            Rgb pocket = lobe.colour;
+            double lean = _scene.Round(c.U, _u, crownSpan) * 0.25;
             // Lower alpha sits darker and is painted first, deeper in the crown.
             Flora.LeafMass(_canvas, _scene, c, r, _scene.Shade(pocket, lean - (1 - alpha) * 0.35));
         }
     }
 
-    private List<(Vec C, double R, double A, Rgb Farbe)> Lobes(Rgb leaves)
+    private List<(Vec C, double R, double Alpha, Rgb Colour)> Lobes(Rgb leaves)
     {
-        var lobes = new List<(Vec C, double R, double A, Rgb Farbe)>();
+        var lobes = new List<(Vec C, double R, double Alpha, Rgb Colour)>();
         foreach (Vec t in _tips)
         {
             // Autumn tints each tip's lobes toward red and gold.

@@ -53,9 +53,9 @@ internal static class StoneCircleLayout
             PlaceStele(stage, scene, u, v, stage.Floor.ScaleRelativeTo(v, cv), stone, rune);
         }
         // Because v grows downward here, the altar sits just below the centre.
-        var (auu, auv) = (cu, cv + 0.005);
-        if (!scene.IsSea(auu, auv))
-            PlaceAltar(stage, scene, auu, auv, stage.Floor.ScaleRelativeTo(auv, cv), stone);
+        var (altarU, altarV) = (cu, cv + 0.005);
+        if (!scene.IsSea(altarU, altarV))
+            PlaceAltar(stage, scene, altarU, altarV, stage.Floor.ScaleRelativeTo(altarV, cv), stone);
 
         ForestWoods.Background(canvas, scene, 3, stage);
 
@@ -83,7 +83,7 @@ internal static class StoneCircleLayout
             PropKind.Standing,
             Footprint.Round(u, v, height * 0.9 * 0.17 * 1.7 / aspect, aspect),
             (c, s) => Monuments.Stele(c, s, u, v, height * 0.9, stone, shape, rune),
-            new ShadowCast(0.26));
+            new ShadowCast(ShadowCast.DefaultAlpha));
     }
 
     /// <summary>The circle's broken altar: a low stepped stone the stones stand

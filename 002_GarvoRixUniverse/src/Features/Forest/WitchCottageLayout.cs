@@ -188,16 +188,16 @@ internal sealed class WitchCottageLayout
         double width = _half * 0.13;
         // Along the shadow-side slope by _chimneyAlong of the eave, plus half the set-back, so the
         // stack stands in the middle of the receding roof.
-        double chimneyU = _u + _shadowSide * (_chimneyAlong * ThatchEave + _depthU * 0.5);
-        // Despite its name, this is the top of the stack: the higher of the two foot points (the
-        // smaller v) raised by _chimneyRise of _size, so the top is level however steep the slope.
-        double footV = Math.Min(ChimneyFootV(chimneyU - width), ChimneyFootV(chimneyU + width)) - _size * _chimneyRise;
+        double chimneyU = _u + _shadowSide * (_chimneyAlong * ThatchEave + _depthU * ChimneyBack);
+        // The top of the stack: the higher of the two foot points (the smaller v) raised by
+        // _chimneyRise of _size, so the top is level however steep the slope.
+        double stackTopV = Math.Min(ChimneyFootV(chimneyU - width), ChimneyFootV(chimneyU + width)) - _size * _chimneyRise;
         _canvas.FillPolygon(
         [
             new Vec(chimneyU - width, ChimneyFootV(chimneyU - width)),
             new Vec(chimneyU + width, ChimneyFootV(chimneyU + width)),
-            new Vec(chimneyU + width * 0.92, footV),
-            new Vec(chimneyU - width * 0.92, footV),
+            new Vec(chimneyU + width * 0.92, stackTopV),
+            new Vec(chimneyU - width * 0.92, stackTopV),
         ], (pu, pv) => _scene.Shade(_p.Stone.Darken(0.1),
             _scene.Round(pu, chimneyU, width) * 0.5
             + Texture.Bricks(pu, pv, _aspect, 0.008) * 0.6));
@@ -206,7 +206,7 @@ internal sealed class WitchCottageLayout
         double lintelV = _size * 0.025;
         // The cap runs from one lintel depth above the top to 0.4 of one below, and is 15 percent
         // wider than the stack.
-        _canvas.FillRect(chimneyU - width * 1.15, footV - lintelV, chimneyU + width * 1.15, footV + lintelV * 0.4,
+        _canvas.FillRect(chimneyU - width * 1.15, stackTopV - lintelV, chimneyU + width * 1.15, stackTopV + lintelV * 0.4,
             _scene.Shade(_p.Stone.Darken(0.25), _scene.Round(chimneyU, chimneyU, width) * 0.5));
 
         Rgb smoke = _p.Haze.Lighten(_scene.IsNight ? 0.0 : 0.3);
@@ -218,7 +218,7 @@ internal sealed class WitchCottageLayout
             // Nine puffs with h from 0 to 1 wobble by a sine and drift by h², rising 0.16 above
             // the cap in all.
             Vec at = new(chimneyU + Math.Sin(h * 5.0) * 0.012 + h * h * smokeDir * 0.08,
-                footV - lintelV - 0.008 - h * 0.16);
+                stackTopV - lintelV - 0.008 - h * 0.16);
             // Radius grows from 0.008 to 0.026 while opacity falls from 0.45 to 0.09.
             _canvas.FillCircle(at, 0.008 + h * 0.018, smoke, 0.45 * (1 - h * 0.8), 0.6);
         }
@@ -229,8 +229,8 @@ internal sealed class WitchCottageLayout
         // Undoes the chimney's half set-back and divides by the eave span to get RoofV's −1…1
         // coordinate. The result is raised by half the depth and then lowered by 0.01 of _size, so
         // the foot sinks into the thatch.
-        double x = (u - _shadowSide * _depthU * 0.5 - _u) / ThatchEave;
-        return RoofV(x) - _depthV * 0.5 + _size * 0.01;
+        double x = (u - _shadowSide * _depthU * ChimneyBack - _u) / ThatchEave;
+        return RoofV(x) - _depthV * ChimneyBack + _size * 0.01;
     }
 
     // The side wall in shade, set back from the front face toward the shadow side, with a timber post
@@ -240,11 +240,11 @@ internal sealed class WitchCottageLayout
         // The shadow-side edge of the front, and the same edge pushed back by the depth offset;
         // the far edge is also raised by _depthV, making a parallelogram.
         double faceU = _u + _shadowSide * _half;
-        double wakeU = faceU + _shadowSide * _depthU;
+        double backU = faceU + _shadowSide * _depthU;
         _canvas.FillPolygon(
         [
             new Vec(faceU, _baseV), new Vec(faceU, _wallTop),
-            new Vec(wakeU, _wallTop - _depthV), new Vec(wakeU, _baseV - _depthV),
+            new Vec(backU, _wallTop - _depthV), new Vec(backU, _baseV - _depthV),
         ], (pu, pv) => _scene.Shade(_plaster, -0.5
             + (_scene.Noise.Fbm(pu * _aspect * 60.0, pv * 60.0, 2) - 0.5) * 0.3));
 
@@ -351,13 +351,13 @@ internal sealed class WitchCottageLayout
     // The thatch's profile: pinched to a peak at the ridge, with a sag in the slope.
     private double RoofV(double x)
     {
-        // pit is 1 at the ridge (x = 0) and 0 at the eaves (x = ±1). The eaves sit 0.04 of _size
+        // peak is 1 at the ridge (x = 0) and 0 at the eaves (x = ±1). The eaves sit 0.04 of _size
         // below the wall top. The sine sag is zero at both eaves and is also cancelled at the
-        // ridge by 1 − pit. At x = ±0.5, pit ≈ 0.52, so with _sag = 0.1 each slope dips by about
+        // ridge by 1 − peak. At x = ±0.5, peak ≈ 0.52, so with _sag = 0.1 each slope dips by about
         // 0.034 of _size.
-        double pit = 1 - Math.Pow(Math.Abs(x), 1.05);
+        double peak = 1 - Math.Pow(Math.Abs(x), 1.05);
         double sag = Math.Sin((x + 1) * 0.5 * Math.PI) * _sag * _size;
-        return _wallTop + _size * 0.04 - pit * (_wallTop - RidgeV) + sag * (1 - pit);
+        return _wallTop + _size * 0.04 - peak * (_wallTop - RidgeV) + sag * (1 - peak);
     }
 
     // The thatched roof seen from the front, from eave to eave over the ridge, with its shadow-side slope
@@ -400,10 +400,10 @@ internal sealed class WitchCottageLayout
     private void ThatchSideSlope(List<Vec> roof, double eave)
     {
         // Walks from the ridge (index 10) to index 20 or 0, whichever eave is on the shadow side.
-        // The loop stops one step past the span, so the eave point is included.
-        int first = 10, span = _shadowSide > 0 ? 20 : 0;                         // crown, then down to the far eave
+        // The loop stops one step past lastIndex, so the eave point is included.
+        int first = 10, lastIndex = _shadowSide > 0 ? 20 : 0;                    // crown, then down to the far eave
         List<Vec> run = [];
-        for (int i = first; i != span + Math.Sign(span - first); i += Math.Sign(span - first))
+        for (int i = first; i != lastIndex + Math.Sign(lastIndex - first); i += Math.Sign(lastIndex - first))
         {
             run.Add(roof[i]);
         }
@@ -515,13 +515,13 @@ internal sealed class WitchCottageLayout
     private void FlowerPatch(Stage garden)
     {
         // Field daisies, buttercups and clover.
-        Wildflower[] andSoOn = [Wildflower.Daisy, Wildflower.Buttercup, Wildflower.Clover];
+        Wildflower[] kinds = [Wildflower.Daisy, Wildflower.Buttercup, Wildflower.Clover];
         int flowers = 8 + _r.Next(7);
         for (int i = 0; i < flowers; i++)
         {
             double u = _u + (_r.Chance(0.5) ? 1 : -1) * _r.Range(0.6, 2.0) * _half;
             double v = _fenceV + _r.Range(0.005, 0.05);
-            Wildflower kind = andSoOn[_r.Next(andSoOn.Length)];
+            Wildflower kind = kinds[_r.Next(kinds.Length)];
             garden.Place(PropKind.Cover,
                 Footprint.Point(u, v),
                 (canvas, scene) => FieldPlants.Paint(canvas, scene, kind, u, v, 0.012, 0.6));

@@ -43,7 +43,7 @@ internal static class WoodsLayout
         double depth = row / (double)(Rows - 1);
         // The farther rows are lerped further toward the haze; the nearer ones keep their own colour.
         Rgb foliage = p.Foliage.Lerp(p.Haze, 0.55 * (1 - depth));
-        Rgb bark = foliage.Darken(depth * 0.1);
+        Rgb leaves = foliage.Darken(depth * 0.1);
         // There are 16, 13, 10 and 7 trees from far to near.
         int trees = 16 - row * 3;
         for (int i = 0; i < trees; i++)
@@ -57,7 +57,7 @@ internal static class WoodsLayout
             if (!scene.IsLandAt(Math.Clamp(u, 0.0, 1.0), 0.02)) continue;
             height *= scene.Scale;
             bool conifer = r.Chance(coniferShare);
-            ForestWoods.PlaceTree(stage, u, v, conifer ? height * 1.25 / 1.2 : height, conifer, bark);
+            ForestWoods.PlaceTree(stage, u, v, conifer ? height * 1.25 / 1.2 : height, conifer, leaves);
         }
 
         // A thin mist after each row but the nearest.

@@ -55,7 +55,7 @@ internal sealed class RiverLayout
     {
         double a = _canvas.Aspect;
         PaintFarJungle();
-        (double bridgeV, double thinU, double stoneU, double stoneV) = PaintBridge();
+        (double bridgeV, double leftU, double rightU, double rightV) = PaintBridge();
         PaintRiver();
 
         var stage = new Stage(_canvas, _scene);
@@ -63,8 +63,8 @@ internal sealed class RiverLayout
         // off the river.
         stage.ReserveArea(PropKind.Water, InRiver);
         // The bridge's anchor trees keep their ground.
-        stage.Reserve(PropKind.Standing, Footprint.Round(thinU, bridgeV, 0.02, a));
-        stage.Reserve(PropKind.Standing, Footprint.Round(stoneU, stoneV, 0.02, a));
+        stage.Reserve(PropKind.Standing, Footprint.Round(leftU, bridgeV, 0.02, a));
+        stage.Reserve(PropKind.Standing, Footprint.Round(rightU, rightV, 0.02, a));
         PlantBankTrees(stage, bridgeV);
         PlaceStele(stage);
         // The undergrowth starts 0.03 below the river's source and uses InRiver as its area test.
@@ -85,7 +85,7 @@ internal sealed class RiverLayout
         stage.Paint();
     }
 
-    private (double V, double ThinU, double StoneU, double StoneV) PaintBridge()
+    private (double V, double LeftU, double RightU, double RightV) PaintBridge()
     {
         double a = _canvas.Aspect;
         // The bridge sits 30–38% of the way from the river's start to the bottom; for example,
@@ -99,15 +99,15 @@ internal sealed class RiverLayout
         Rgb leaves = JungleScenery.Leaves(_scene, 0.95);
         // The deck hangs from a point 28–36% of the tree's height above its base.
         double sag = v - h * _r.Range(0.28, 0.36);
-        // The right tree's base is jittered slightly off v; it is returned as StoneV.
-        double exit = v + _r.Range(-0.008, 0.008);
+        // The right tree's base is jittered slightly off v; it is returned as RightV.
+        double rightV = v + _r.Range(-0.008, 0.008);
 
         JunglePlants.JungleTree(_canvas, _scene, lU, v, h, leaves);
-        JunglePlants.JungleTree(_canvas, _scene, rU, exit, h * _r.Range(0.9, 1.05), leaves);
+        JunglePlants.JungleTree(_canvas, _scene, rU, rightV, h * _r.Range(0.9, 1.05), leaves);
         Bridges.Hanging(_canvas, _scene, new Vec(lU, sag), new Vec(rU, sag + _r.Range(-0.01, 0.01)),
             (rU - lU) * a * _r.Range(0.07, 0.11), leaves);
 
-        return (v, lU, rU, exit);
+        return (v, lU, rU, rightV);
     }
 
     private void PaintRiver()

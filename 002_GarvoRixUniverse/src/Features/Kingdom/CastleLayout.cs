@@ -59,12 +59,12 @@ internal static class CastleLayout
                     // Each return runs out from the wall's end by returnLen and down by
                     // returnDrop, toward the viewer. Its top drops a little more than the wall
                     // height at the far end.
-                    double left = baseV - wallHeight, right = baseV + returnDrop - wallHeight * 1.05; // the return's top at either end
+                    double innerTopV = baseV - wallHeight, outerTopV = baseV + returnDrop - wallHeight * 1.05; // the return's top at either end
                     // The lit side is shaded +.12, the other side -.35.
                     Rgb returnStone = scene.Shade(stone, sign * scene.LightSide > 0 ? .12 : -.35);
                     // The return wall, lit or shaded by which side faces the light.
                     canvas.FillPolygon(
-                        [new Vec(ex, baseV), new Vec(near, baseV + returnDrop), new Vec(near, right), new Vec(ex, left)],
+                        [new Vec(ex, baseV), new Vec(near, baseV + returnDrop), new Vec(near, outerTopV), new Vec(ex, innerTopV)],
                         (pu, pv) => scene.Shade(returnStone, Texture.Bricks(pu, pv, canvas.Aspect, .011) * .8));
                     // Three lighter bands along the top of the return.
                     for (int band = 0; band < 3; band++)
@@ -73,7 +73,7 @@ internal static class CastleLayout
                         // .071–.214, .357–.5 and .643–.786. Each band is .010 tall.
                         double a = (band + .25) / (3 + .5), b = a + 1d / 7;
                         double x0 = ex + (near - ex) * a, x1 = ex + (near - ex) * b;
-                        double y0 = left + (right - left) * a, y1 = left + (right - left) * b;
+                        double y0 = innerTopV + (outerTopV - innerTopV) * a, y1 = innerTopV + (outerTopV - innerTopV) * b;
                         canvas.FillPolygon([new Vec(x0, y0), new Vec(x1, y1), new Vec(x1, y1 - .010), new Vec(x0, y0 - .010)],
                             scene.Shade(returnStone, .35));
                     }
@@ -93,15 +93,15 @@ internal static class CastleLayout
         stage.Paint();
 
         // A few distant birds above the castle.
-        var mood = palette.SkyTop.Darken(.7);
+        var ink = palette.SkyTop.Darken(.7);
         for (int i = 0; i < 3; i++)
         {
             double u = center + rng.Range(-.22, .22), v = scene.GroundV(u) - rng.Range(.3, .4);
             double s = rng.Range(.005, .009);
             // Each bird is two strokes meeting at (u,v). The wing tips sit s*1.5 to either side in
             // aspect-corrected u and s/2 higher.
-            canvas.DrawLine(new Vec(u - s * 1.5 / canvas.Aspect, v - s * .5), new Vec(u, v), .0015, mood);
-            canvas.DrawLine(new Vec(u, v), new Vec(u + s * 1.5 / canvas.Aspect, v - s * .5), .0015, mood);
+            canvas.DrawLine(new Vec(u - s * 1.5 / canvas.Aspect, v - s * .5), new Vec(u, v), .0015, ink);
+            canvas.DrawLine(new Vec(u, v), new Vec(u + s * 1.5 / canvas.Aspect, v - s * .5), .0015, ink);
         }
     }
 
@@ -120,10 +120,10 @@ internal static class CastleLayout
                 // Every random value is drawn before the land test, so a rejected attempt still
                 // advances the generator.
                 double v = baseV + rng.Range(.08, .15);
-                var (x, gap) = road(v); // the road's centre and half-width at this depth
+                var (roadU, roadHalf) = road(v); // the road's centre and half-width at this depth
                 // The house centre sits beyond the road's edge by RoadClearance plus up to .08.
                 // Its size is scaled by the floor relative to the depth baseV+.09.
-                double u = x + side * (gap + RoadClearance + rng.Range(0, .08)), size = rng.Range(.032, .046) * scene.Scale * stage.Floor.ScaleRelativeTo(v, baseV + .09);
+                double u = roadU + side * (roadHalf + RoadClearance + rng.Range(0, .08)), size = rng.Range(.032, .046) * scene.Scale * stage.Floor.ScaleRelativeTo(v, baseV + .09);
                 var houseRoof = roof.Lerp(Swatches.Kingdom.RedRoof, rng.Range(.3, .8));
                 if (!scene.IsLandAt(u, 0.02)) continue;
                 var footprint = new Footprint(u, v, size * 1.2 / stage.Aspect, size * 1.1);
@@ -153,12 +153,12 @@ internal static class CastleLayout
                 // nx and ny normalise to an ellipse centred .12 size below v, with semi-axes
                 // yardHalf and .26 size. Pixels outside it return null instead of a colour.
                 double nx = (pu - u) / yardHalf, ny = (pv - v - size * .12) / (size * .26);
-                return nx * nx + ny * ny < 1 ? scene.Shade(dirt, -.12) : (Rgb?)null;
+                return nx * nx + ny * ny < 1 ? scene.Shade(dirt, -.12) : null;
             }, .45);
-        var (x, gap) = road(v);
+        var (roadU, roadHalf) = road(v);
         // Min and Max let the path run from the road's edge to the house on whichever side the
         // house stands. Its half-height is RoadClearance times size.
-        double roadFace = x + side * gap; // the road's edge at this depth
+        double roadFace = roadU + side * roadHalf; // the road's edge at this depth
         canvas.FillRect(Math.Min(roadFace, u), v - size * RoadClearance, Math.Max(roadFace, u), v + size * RoadClearance,
             scene.Shade(dirt, -.2), .4);
         var rail = scene.Shade(Swatches.Wood, -.25);
@@ -167,8 +167,8 @@ internal static class CastleLayout
         {
             // Five posts are spaced evenly across the fence's width, each .011 tall, with two
             // rails across them.
-            double x3 = u - half + 2 * half * post / 4;
-            canvas.FillRect(x3 - .0008, railV - .011, x3 + .0008, railV, rail, 1);
+            double postU = u - half + 2 * half * post / 4;
+            canvas.FillRect(postU - .0008, railV - .011, postU + .0008, railV, rail, 1);
         }
         canvas.FillRect(u - half, railV - .008, u + half, railV - .0065, rail, 1);
         canvas.FillRect(u - half, railV - .0045, u + half, railV - .003, rail, 1);

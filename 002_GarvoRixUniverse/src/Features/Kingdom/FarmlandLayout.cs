@@ -36,10 +36,10 @@ internal static class FarmlandLayout
             // The horizontal offset is multiplied by the aspect so that angles are measured in
             // square units.
             double angle = Math.Atan2((u - vanishing.U) * aspect, v - vanishing.V);
-            double rowT = Math.Log(v - vanishing.V);
+            double logDepth = Math.Log(v - vanishing.V);
             // Each row spans .2 radians. Each band spans a quarter step of log distance, so bands
             // shrink by a factor of about 1.28 per step toward the vanishing point.
-            double row = angle * 5, band = rowT * 4;
+            double row = angle * 5, band = logDepth * 4;
             int rowI = (int)Math.Floor(row), bandI = (int)Math.Floor(band);
             // The distance to the nearest row edge is scaled by the distance from the vanishing
             // point, so row furrows keep a similar width down the field. It is then combined with
@@ -54,9 +54,9 @@ internal static class FarmlandLayout
             // depth is 0 at the ground line and 1 at the frame's bottom. With groundV .5, v .75
             // gives .5 and a shade change of -.075.
             double depth = (v - groundV) / (1 - groundV);
-            Rgb top = scene.Shade(crop, weave - depth * .15);
+            Rgb field = scene.Shade(crop, weave - depth * .15);
             // Pixels with furrow under .035 become dark furrow lines, except in winter.
-            return furrow < .035 && !scene.IsWinter ? scene.Shade(palette.Foliage, -.3) : top;
+            return furrow < .035 && !scene.IsWinter ? scene.Shade(palette.Foliage, -.3) : field;
         });
 
         double millU = scene.FocusU, millBase = scene.GroundV(millU) + .02;

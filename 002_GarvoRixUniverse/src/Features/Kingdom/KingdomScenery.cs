@@ -116,9 +116,9 @@ internal static class KingdomScenery
         {
             // Even indices go left of the focus and odd ones go right, so the trees alternate
             // sides.
-            var side = i % 2 == 0;
+            var left = i % 2 == 0;
             // Each offset is measured from the edge of the given width, not from the centre.
-            var u = center + (side ? -1 : 1) * (width / 2 + rng.Range(0.02, behind ? 0.2 : 0.28));
+            var u = center + (left ? -1 : 1) * (width / 2 + rng.Range(0.02, behind ? 0.2 : 0.28));
             // Trees behind sit on the ground line or up to 0.015 below it. Trees in front sit 0.05
             // to 0.1 lower, nearer the viewer.
             var v = behind ? scene.GroundV(u) + rng.Range(0, 0.015) : scene.GroundV(u) + rng.Range(0.05, 0.1);

@@ -90,8 +90,8 @@ internal sealed class RiverBridgeLayout
     private void PaintFarScenery()
     {
         // The castle stands 0.12–0.25 to one side of the source.
-        var side = (_r.Chance(0.5) ? 1 : -1) * _r.Range(0.12, 0.25);
-        var castleU = _sourceU + side;
+        var offset = (_r.Chance(0.5) ? 1 : -1) * _r.Range(0.12, 0.25);
+        var castleU = _sourceU + offset;
         Castles.DistantCastle(_canvas, _scene, castleU, _scene.GroundV(castleU) + 0.002,
             _r.Range(0.07, 0.1) * _scene.Scale);
         // The trees get their own stage, painted at once, so they lie under the river shading and

@@ -143,10 +143,10 @@ internal static class RuinedCastleLayout
         for (var k = 18; k >= 0; k--)
         {
             var u = center - width / 2 + width * k / 18;
-            // drop is the wall's height at this point. With a 25% chance it is almost nothing (up
+            // The wall's height at this point. With a 25% chance it is almost nothing (up
             // to 0.015), leaving a breach; otherwise it is 0.035–0.07.
-            var drop = r.Chance(0.25) ? r.Range(0, 0.015) : r.Range(0.035, 0.07);
-            outline2.Add(new Vec(u, baseV - drop * scene.Scale));
+            var wallHeight = r.Chance(0.25) ? r.Range(0, 0.015) : r.Range(0.035, 0.07);
+            outline2.Add(new Vec(u, baseV - wallHeight * scene.Scale));
         }
 
         // The wall is shaded 0.1 darker than the towers and is not rounded.

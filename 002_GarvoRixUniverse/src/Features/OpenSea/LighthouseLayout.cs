@@ -236,34 +236,34 @@ internal sealed class LighthouseLayout
         // Props may stand on the grass or in the water at the cliff's foot.
         var stage = new Stage(_canvas, _scene, (u, v) => InGrass(u, v) || InSea(u, v), castShadow);
 
-        var din = rng.Range(.035, .06);
+        var towerD = rng.Range(.035, .06);
         // The tower stands .035 to .06 inland of the turn and .02 to .03 below the top edge there,
         // so its foot lands on the grass.
-        var v = TopV(din) + rng.Range(.02, .03);
+        var v = TopV(towerD) + rng.Range(.02, .03);
         var height = rng.Range(.32, .4) * _scene.Scale;
         var livery = (LighthouseLivery)rng.Next(3);
         var trim = livery == LighthouseLivery.BlackBands ? Swatches.OpenSea.BlackBand : Swatches.OpenSea.RedBand;
-        var u = U(din);
-        const double unitLean = .28;
+        var u = U(towerD);
+        const double shadowAlpha = .28;
         // The footprint radius in u, corrected for aspect: a tower of height .36 gets .0306
         // divided by the aspect.
-        var base_ = height * .085 / _aspect;
+        var towerRadius = height * .085 / _aspect;
         // This callback only runs during stage.Paint, and that is when _lantern gets its value.
         stage.PlaceFixed(PropKind.Structure,
-            Footprint.Round(u, v, base_, _aspect),
+            Footprint.Round(u, v, towerRadius, _aspect),
             (canvas, scene) => _lantern = Lighthouse.Tower(canvas, scene, u, v, height, livery, trim),
-            new ShadowCast(unitLean));
+            new ShadowCast(shadowAlpha));
 
         // The keeper's house stands on the inland side of the tower.
         var houseSize = height * rng.Range(.4, .5);
         // The house is offset inland by the tower's radius, the house's half-width and a .006 gap,
         // so the two footprints sit side by side.
-        var houseU = u + _s * (base_ + houseSize * .5 / _aspect + .006);
+        var houseU = u + _s * (towerRadius + houseSize * .5 / _aspect + .006);
         var houseV = v + rng.Range(.004, .012);
         stage.PlaceFixed(PropKind.Structure,
             new Footprint(houseU, houseV, houseSize * .5 / _aspect, .015),
             (canvas, scene) => Lighthouse.KeeperHouse(canvas, scene, houseU, houseV, houseSize),
-            new ShadowCast(unitLean, Deepest: .015));
+            new ShadowCast(shadowAlpha, Deepest: .015));
 
         // Boulders in the water off the cliff's foot, each with a line of foam.
         var stone = Tint.Field(_scene, Swatches.OpenSea.LooseRock, 1);
@@ -324,10 +324,10 @@ internal sealed class LighthouseLayout
             var span = rng.Range(.006, .010);
             if (!_scene.IsNight)
             {
-                var mood = _scene.Recipe.Time == TimeOfDay.Dusk
+                var ink = _scene.Recipe.Time == TimeOfDay.Dusk
                     ? Swatches.Seabird.Lerp(_scene.Palette.SkyTop, .15)
                     : _scene.Palette.SkyTop.Darken(.55);
-                Creatures.Birds(_canvas, _scene, p, count, .05, span, mood);
+                Creatures.Birds(_canvas, _scene, p, count, .05, span, ink);
             }
         }
     }

@@ -328,12 +328,12 @@ internal sealed class AqueductLayout
         Inside(z0 + PierHalf, z1 - PierHalf, Spring, DeckBottom, tone);
         // The far pier is a stump rising to 1.12–1.27, between the deck top and the upper arch
         // crown.
-        Stump(z1, 1 + (UpperTop - 1) * _r.Range(0.4, 0.9), tone);
+        Stump(z1, DeckTop + (UpperTop - DeckTop) * _r.Range(0.4, 0.9), tone);
         Spandrel(z0 + PierHalf, z1 - PierHalf, Spring, DeckBottom, tone);
         // The deck band is lighter by 0.15, and the near pier comes last so it covers the arch and
         // band.
-        Quad(z0 - PierHalf, z1 + PierHalf, DeckBottom, 1, tone + 0.15);
-        Quad(z0 - PierHalf, z0 + PierHalf, 0, 1, tone);
+        Quad(z0 - PierHalf, z1 + PierHalf, DeckBottom, DeckTop, tone + 0.15);
+        Quad(z0 - PierHalf, z0 + PierHalf, 0, DeckTop, tone);
     }
 
     private void PaintFallenSpan(double z0, double z1, double tone)
@@ -370,25 +370,24 @@ internal sealed class AqueductLayout
 
         // Each deck height is drawn behind the arches that spring from it, so a slab backs every
         // spandrel instead of letting the curve float against the gap
-        Inside(z0 + 0.035, mid - 0.028, UpperSpring, UpperTop, tone, bottom: 1);
-        Inside(mid + 0.028, z1 - 0.035, UpperSpring, UpperTop, tone, bottom: 1);
+        Inside(z0 + 0.035, mid - 0.028, UpperSpring, UpperTop, tone, bottom: DeckTop);
+        Inside(mid + 0.028, z1 - 0.035, UpperSpring, UpperTop, tone, bottom: DeckTop);
         // Far pier before the lower spandrel and the near pier last, so nearer shapes cover
         // farther ones along the bay.
-        Quad(z1 - PierHalf, z1 + PierHalf, 0, 1, tone);
+        Quad(z1 - PierHalf, z1 + PierHalf, 0, DeckTop, tone);
         Spandrel(z0 + PierHalf, z1 - PierHalf, Spring, DeckBottom, tone);
 
-        Quad(z0 - PierHalf, z1 + PierHalf, DeckBottom, 1, tone + 0.15);
-        var mid2 = (z0 + z1) / 2;
-        Spandrel(z0 + 0.035, mid2 - 0.028, UpperSpring, UpperTop, tone);
-        Spandrel(mid2 + 0.028, z1 - 0.035, UpperSpring, UpperTop, tone);
-        Quad(mid2 - 0.028, mid2 + 0.028, 1, UpperTop, tone);
-        Quad(z0 - 0.035, z0 + 0.035, 1, UpperTop, tone);
+        Quad(z0 - PierHalf, z1 + PierHalf, DeckBottom, DeckTop, tone + 0.15);
+        Spandrel(z0 + 0.035, mid - 0.028, UpperSpring, UpperTop, tone);
+        Spandrel(mid + 0.028, z1 - 0.035, UpperSpring, UpperTop, tone);
+        Quad(mid - 0.028, mid + 0.028, DeckTop, UpperTop, tone);
+        Quad(z0 - 0.035, z0 + 0.035, DeckTop, UpperTop, tone);
         // Channel band from 1.30 to 1.36, the lightest face at tone +0.25, with a highlight line
         // along its top whose width thins as 1/z0.
         Quad(z0 - PierHalf, z1 + PierHalf, UpperTop, ChannelTop, tone + 0.25);
         _canvas.DrawLine(Project(z0 - PierHalf, ChannelTop), Project(z1 + PierHalf, ChannelTop), 0.002 / z0, _scene.Shade(_stone, 0.7), 0.8);
 
-        Quad(z0 - PierHalf, z0 + PierHalf, 0, 1, tone);
+        Quad(z0 - PierHalf, z0 + PierHalf, 0, DeckTop, tone);
 
         // Ivy on some of the piers
         if (_r.Chance(0.35))
@@ -396,7 +395,7 @@ internal sealed class AqueductLayout
             var pier = Project(z0, 0);
             // Ivy height is the screen height of the lower springing line at this pier, scaled by
             // 0.6–1.2.
-            GroundPlants.DenseIvy(_canvas, _scene, pier.U, pier.V, (Project(z0, 0).V - Project(z0, 0.55).V) * _r.Range(0.6, 1.2));
+            GroundPlants.DenseIvy(_canvas, _scene, pier.U, pier.V, (Project(z0, 0).V - Project(z0, Spring).V) * _r.Range(0.6, 1.2));
         }
     }
 
@@ -438,7 +437,7 @@ internal sealed class AqueductLayout
                 var bushSize = _r.Range(0.025, 0.045);
                 var leaves = _scene.Palette.Foliage;
                 stage.Place(PropKind.Standing, Footprint.Round(u, v, bushSize / _aspect, _aspect),
-                    (_, _) => Flora.Bush(_canvas, _scene, u, v, bushSize, leaves), new ShadowCast(0.26, default, default, default));
+                    (_, _) => Flora.Bush(_canvas, _scene, u, v, bushSize, leaves), new ShadowCast(ShadowCast.DefaultAlpha, default, default, default));
             }
         }
 

@@ -61,14 +61,14 @@ internal static class CrystalHallLayout
             // Each cluster blends 30% of the way from the accent colour towards a saturated colour
             // of random hue. The clusters share a palette tone but differ from one another.
             Rgb tint = accent.Lerp(Rgb.FromHsv(r.NextDouble(), 0.7, 1.0), 0.3);
-            double width = r.Range(0.8, 1.3);
+            double scale = r.Range(0.8, 1.3);
             // Each cluster gets up to five random spots. It stops at the first spot PlaceCluster
             // accepts, and it is dropped if all five fail.
             for (int attempt = 0; attempt < 5; attempt++)
             {
                 double u = r.Range(0.05, 0.95);
                 if (UndergroundScenery.PlaceCluster(stage, u, stage.Scene.GroundV(u) + r.Range(0.02, 0.18), tint,
-                        width, fixedSpot: false))
+                        scale, fixedSpot: false))
                 {
                     break;
                 }

@@ -29,17 +29,17 @@ internal static class LakeCavernLayout
         var shoreV = scene.HorizonV + 0.05;
 
         // the far shore: crystal clusters standing in their own groundplane
-        var near = new Stage(canvas, scene);
-        ShoreCrystals(near, palette.Accent, random, shoreV);
-        near.Paint();
+        var farShore = new Stage(canvas, scene);
+        ShoreCrystals(farShore, palette.Accent, random, shoreV);
+        farShore.Paint();
 
         // 0.93 is the lake's near edge at the centre of the frame.
         MirrorLake(canvas, scene, shoreV, 0.93);
 
-        var shore = new Stage(canvas, scene);
-        WallStalagmites(shore, random, rock, shoreV);
-        GlowToadstools(shore, canvas.Aspect, random);
-        shore.Paint();
+        var foreground = new Stage(canvas, scene);
+        WallStalagmites(foreground, random, rock, shoreV);
+        GlowToadstools(foreground, canvas.Aspect, random);
+        foreground.Paint();
     }
 
     private static void ShoreCrystals(Stage shore, Rgb accent, IRandomSource random, double shoreV)
@@ -103,7 +103,7 @@ internal static class LakeCavernLayout
         var mirror = WaterBlur.Build(canvas, shoreV);
 
         var shoreRow = (int)(shoreV * height);
-        canvas.Shade((u, v, what) =>
+        canvas.Shade((u, v, _) =>
         {
             // the lake's near edge curves back toward the sides
             var edge = nearV - Math.Pow(Math.Abs(u - 0.5) * 2, 4) * 0.08;

@@ -47,13 +47,13 @@ internal static class SkylightCavernLayout
         canvas.AddGlow(new Vec(center, 0.07), 0.2, sky, 0.5);
 
         // the light it sheds
-        var spread = scene.HorizonV + 0.25;
+        var coneBottomV = scene.HorizonV + 0.25;
         // The cone widens from 0.8 to 1.6 rim widths, reaching 0.25 below the horizon, and is
         // drawn faintly at 0.13.
         canvas.FillPolygon(new Vec[]
         {
             new(center - rimU * 0.8, 0.07), new(center + rimU * 0.8, 0.07),
-            new(center + rimU * 1.6, spread), new(center - rimU * 1.6, spread),
+            new(center + rimU * 1.6, coneBottomV), new(center - rimU * 1.6, coneBottomV),
         }, sky.Lighten(0.4), 0.13);
         var near = new Stage(canvas, scene);
 

@@ -39,13 +39,13 @@ internal sealed class ObsidianFortressLayout
         _u = scene.FocusU;
 
         // The crag's foot, crest and half-widths.
-        double k = scene.Scale;
+        double scale = scene.Scale;
         // Capping the foot at 0.84 keeps the moat's bottom, at most 0.84 + 0.065, inside the
         // frame.
         _footV = Math.Min(0.84, scene.GroundV(_u) + _r.Range(0.12, 0.15));
-        _crestV = _footV - _r.Range(0.24, 0.28) * k;
-        _halfFoot = _r.Range(0.14, 0.17) * k;
-        _halfTop = _r.Range(0.065, 0.08) * k;
+        _crestV = _footV - _r.Range(0.24, 0.28) * scale;
+        _halfFoot = _r.Range(0.14, 0.17) * scale;
+        _halfTop = _r.Range(0.065, 0.08) * scale;
 
         // A moat across the crag's foot, where the lavafalls land and the causeway starts.
         _moatTop = _footV - 0.035;
@@ -167,15 +167,15 @@ internal sealed class ObsidianFortressLayout
     private void Gate()
     {
         double scale = _scene.Scale;
-        double gate = 0.022 * scale;
+        double gateHalf = 0.022 * scale;
         double height = 0.075 * scale;
         double sill = _footV + 0.006;
         var dark = _scene.Shade(Swatches.Obsidian, -0.2);
         // A dark obsidian arch 1.6 times as wide and 1.18 times as tall is drawn first. It frames
         // the lava-filled opening.
-        _canvas.FillPolygon(Arch(gate * 1.6, height * 1.18, sill), dark);
+        _canvas.FillPolygon(Arch(gateHalf * 1.6, height * 1.18, sill), dark);
         // The opening is HotLava at the sill and blends to Lava one arch-height above it.
-        _canvas.FillPolygon(Arch(gate, height, sill), (_, pv) =>
+        _canvas.FillPolygon(Arch(gateHalf, height, sill), (_, pv) =>
             Swatches.HotLava.Lerp(Swatches.Lava, Math.Clamp((sill - pv) / height, 0, 1)).Darken(0.1));
         _canvas.AddGlow(new Vec(_u, sill - height * 0.4), 0.08, Swatches.Lava, 0.4);
     }
@@ -204,11 +204,11 @@ internal sealed class ObsidianFortressLayout
     private void Causeway()
     {
         double scale = _scene.Scale;
-        double nearHalf = 0.026 * scale;
-        // farHalf is not multiplied by scale, so at the frame's bottom edge the causeway is always
-        // 0.18 wide.
-        double farHalf = 0.09;
-        double near = _footV + 0.006;
+        double gateHalf = 0.026 * scale;
+        // bottomHalf is not multiplied by scale, so at the frame's bottom edge the causeway is
+        // always 0.18 wide.
+        double bottomHalf = 0.09;
+        double gateV = _footV + 0.006;
         var slab = Swatches.Obsidian.Lerp(_scene.Palette.Stone, 0.3);
         // The shaded strip is placed on the side given by LightSide.
         double side = _scene.LightSide;
@@ -217,8 +217,8 @@ internal sealed class ObsidianFortressLayout
         _canvas.FillPolygon(
             new[]
             {
-                new Vec(_u + side * nearHalf, near), new Vec(_u + side * farHalf, 1.01),
-                new Vec(_u + side * (farHalf + 0.012), 1.01), new Vec(_u + side * (nearHalf + 0.003), near + 0.008),
+                new Vec(_u + side * gateHalf, gateV), new Vec(_u + side * bottomHalf, 1.01),
+                new Vec(_u + side * (bottomHalf + 0.012), 1.01), new Vec(_u + side * (gateHalf + 0.003), gateV + 0.008),
             }, (_, pv) =>
             {
                 var dark = _scene.Shade(slab, -0.7);
@@ -231,8 +231,8 @@ internal sealed class ObsidianFortressLayout
         _canvas.FillPolygon(
             new[]
             {
-                new Vec(_u - nearHalf, near), new Vec(_u + nearHalf, near),
-                new Vec(_u + farHalf, 1.01), new Vec(_u - farHalf, 1.01),
+                new Vec(_u - gateHalf, gateV), new Vec(_u + gateHalf, gateV),
+                new Vec(_u + bottomHalf, 1.01), new Vec(_u - bottomHalf, 1.01),
             }, (pu, pv) =>
                 _scene.Shade(slab, 0.05 + Texture.Tiles(pu, pv, _aspect, 0.018) * 0.45)
                     .Lerp(Swatches.Lava.Darken(0.2),
