@@ -142,7 +142,7 @@ public static class Planets
     /// A ring around a planet: <paramref name="front" /> is the part in front of
     /// the surface, the other half behind it, both tilted by the same amount.
     /// </summary>
-    /// <seealso cref="M:GarvoRix.Universe.Detail.Planets.Planet(GarvoRix.Core.Drawing.Canvas,GarvoRix.Universe.UniverseScene,GarvoRix.Core.Randomness.IRandomSource,GarvoRix.Core.Drawing.Vec,System.Double,GarvoRix.Core.Drawing.Rgb)" />
+    /// <seealso cref="M:GarvoRix.Universe.Detail.Planets.Planet(GarvoRix.Universe.Canvas,GarvoRix.Universe.UniverseScene,GarvoRix.Core.Randomness.IRandomSource,GarvoRix.Universe.Vec,System.Double,GarvoRix.Universe.Rgb)" />
     public static void Ring(
         Canvas canvas,
         Vec center,

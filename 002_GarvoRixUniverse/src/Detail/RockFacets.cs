@@ -135,27 +135,27 @@ public sealed class RockFacets(ValueNoise noise, double aspect, int seed)
 
 /// <summary>The lighting of one spot of rock — how lit or how shadowed each facet or
 /// detail effect makes it, in the same scale.</summary>
-/// <param name="Buttress">The first lighting term.</param>
-/// <param name="Gullies">The dark gullies.</param>
+/// <param name="Streaks">The wide streaks.</param>
+/// <param name="Veins">The darker veins.</param>
 /// <param name="Turn">A cell's tilt.</param>
-/// <param name="Crack">The cracks.</param>
-/// <param name="Streaks">The streaks.</param>
+/// <param name="Gully">The dark gully at a cell edge.</param>
+/// <param name="Cracks">The cracks.</param>
 /// <param name="Grain">The fine grain.</param>
-/// <seealso cref="P:GarvoRix.Universe.Detail.RockLight.Buttress" />
-/// <seealso cref="P:GarvoRix.Universe.Detail.RockLight.Gullies" />
-/// <seealso cref="P:GarvoRix.Universe.Detail.RockLight.Turn" />
-/// <seealso cref="P:GarvoRix.Universe.Detail.RockLight.Crack" />
 /// <seealso cref="P:GarvoRix.Universe.Detail.RockLight.Streaks" />
+/// <seealso cref="P:GarvoRix.Universe.Detail.RockLight.Veins" />
+/// <seealso cref="P:GarvoRix.Universe.Detail.RockLight.Turn" />
+/// <seealso cref="P:GarvoRix.Universe.Detail.RockLight.Gully" />
+/// <seealso cref="P:GarvoRix.Universe.Detail.RockLight.Cracks" />
 /// <seealso cref="P:GarvoRix.Universe.Detail.RockLight.Grain" />
 public readonly record struct RockLight(
-    double Buttress,
-    double Gullies,
-    double Turn,
-    double Crack,
     double Streaks,
+    double Veins,
+    double Turn,
+    double Gully,
+    double Cracks,
     double Grain)
 {
     /// <summary>All of the above, summed — how much the spot brightens or darkens the
     /// rock over it.</summary>
-    public double Total => Buttress + Gullies + Turn + Crack + Streaks + Grain;
+    public double Total => Streaks + Veins + Turn + Gully + Cracks + Grain;
 }

@@ -505,7 +505,7 @@ internal static class RidgePainter
                 RockLight r = facets.At(u, v);
                 // Bare summits take their grain from the rock facets instead of from noise, damped
                 // by the haze.
-                grain = (r.Turn * 0.9 + r.Buttress * 0.6 + r.Crack * 0.35 + r.Gullies * 0.3 + r.Streaks * 0.35 + r.Grain * 0.6) * (1 - haze * 0.6);
+                grain = (r.Turn * 0.9 + r.Streaks * 0.6 + r.Gully * 0.35 + r.Veins * 0.3 + r.Cracks * 0.35 + r.Grain * 0.6) * (1 - haze * 0.6);
             }
             else if (peaks > 0 && sharp && !mesa && ridgeWeight > 0)
             {

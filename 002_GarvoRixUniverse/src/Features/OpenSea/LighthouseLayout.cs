@@ -191,7 +191,7 @@ internal sealed class LighthouseLayout
         // weathering -.45.
         var scarf = below > .92 ? .2 : 0.0;        // the under-grass overhang, where the two join
         var weathering = below < .15 ? -.45 : (1 - below) * -.25; // the band the spray keeps bare
-        return _scene.Shade(rock, facing * .3 + f.Buttress + f.Gullies + f.Turn + f.Crack + f.Streaks + f.Grain + scarf + weathering);
+        return _scene.Shade(rock, facing * .3 + f.Streaks + f.Veins + f.Turn + f.Gully + f.Cracks + f.Grain + scarf + weathering);
     }
 
     private Rgb Grass(double pu, double pv)
